@@ -1,0 +1,39 @@
+using System;
+using System.Collections.Generic;
+
+public static class DictionaryExtensions
+{
+    public static TValue GetOrAdd<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key, TValue defaultValue)
+    {
+        TValue result;
+        dictionary.TryGetValue(key, out result);
+        // A stored null counts as missing; the key itself is not checked.
+        if (result == null)
+        {
+            result = defaultValue;
+            dictionary.Add(key, defaultValue);
+        }
+        return result;
+    }
+
+    /// <summary>
+    /// Returns the first match in enumeration order, or null.
+    /// </summary>
+    public static KeyValuePair<TKey, TValue>? FindKeyValuePair<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, Func<KeyValuePair<TKey, TValue>, bool> predicate)
+    {
+        foreach (KeyValuePair<TKey, TValue> obj in dictionary)
+        {
+            if (predicate(obj))
+            {
+                return new KeyValuePair<TKey, TValue>?(obj);
+            }
+        }
+        return null;
+    }
+
+    public static NiceDictionary<string, object> CreateIgnoreCaseDictionary(object dict)
+    {
+        // Keys differing only in case make this copy throw.
+        return new NiceDictionary<string, object>((NiceDictionary<string, object>)dict, StringComparer.OrdinalIgnoreCase);
+    }
+}

@@ -1,0 +1,10 @@
+using EVDEFEN.Model;
+
+namespace EVDEFEN {
+	/// <summary>
+	/// Takes no input; implementations alone decide how the SecondaryIdentifier is built.
+	/// </summary>
+	public interface ILogonStrategy {
+		SecondaryIdentifier GenerateSecondaryIdentifier ();
+	}
+}

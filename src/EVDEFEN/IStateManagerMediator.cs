@@ -1,0 +1,18 @@
+using System;
+using TGClient;
+
+namespace EVDEFEN {
+	
+	public interface IStateManagerMediator {
+		StateManager StateManager {get;}
+
+		void EnsureCredentialsValid();
+
+		/// <summary>
+		/// The async variant reports its outcome through the action and failureAction callbacks.
+		/// </summary>
+		void EnsureCredentialsValidAsync ( SerializableRequest request, Action action, Action failureAction );
+
+		ClientState DestroyState();
+	}
+}

@@ -1,0 +1,37 @@
+using UnityEngine;
+using SharedCore;
+
+/// <summary>
+/// Class Handles Factory Challenge Lid effect.
+/// </summary>
+public class FactoryChallengeLid : MonoBehaviour
+{
+
+	public GameObject LidGO;
+
+	/// <summary>
+	/// Listeners are added once in Awake and removed in OnDisable; re-enabling does not add them
+	/// back.
+	/// </summary>
+	public void Awake()
+	{
+		Messenger.AddListener(ChallengeRegionsAssistantEvents.OnHideLid, HideLid);
+		Messenger.AddListener(ChallengeRegionsAssistantEvents.OnShowLid, ShowLid);
+	}
+
+	public void OnDisable()
+	{
+		Messenger.RemoveListener(ChallengeRegionsAssistantEvents.OnHideLid, HideLid);
+		Messenger.RemoveListener(ChallengeRegionsAssistantEvents.OnShowLid, ShowLid);
+	}
+
+	public void ShowLid()
+	{
+		LidGO.SetActive(true);
+	}
+
+	public void HideLid()
+	{
+		LidGO.SetActive(false);
+	}
+}

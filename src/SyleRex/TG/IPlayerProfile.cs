@@ -1,0 +1,5 @@
+namespace SyleRex.TG {
+	public interface IPlayerProfile {
+		bool Merge( IPlayerProfile value );
+	}
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Collect is zero and is therefore the value of any unset TargetMethod field.
+/// </summary>
+public enum TargetMethod
+{
+    Collect,
+    Clear,
+    CharacterActivation
+}
