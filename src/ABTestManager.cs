@@ -163,7 +163,7 @@ public class ABTestManager : MonoService<ABTestManager>
             public int _value;
             public Integer(object input)
             {
-                _value = (int)input;
+                _value = Convert.ToInt32(input);
             }
             // default ctor for serialization
             public Integer() { }
@@ -176,7 +176,7 @@ public class ABTestManager : MonoService<ABTestManager>
             public float _value;
             public FloatingPoint(object input)
             {
-                _value = (float)input;
+                _value = Convert.ToSingle(input);
             }
             // default ctor for serialization
             public FloatingPoint() { }
@@ -1045,8 +1045,17 @@ public class ABTestManager : MonoService<ABTestManager>
         ReportEnteredExperiments(context);
     }
 
-    public void ReportEnteredExperiments(string context)
+    /// <summary>
+    /// With enterValid the experiments are first selected in this context (EnterValidExperiments
+    /// reports them).
+    /// </summary>
+    public void ReportEnteredExperiments(string context, bool enterValid = false)
     {
+        if (enterValid)
+        {
+            EnterValidExperiments(context);
+            return;
+        }
         if (!IsInit || localExperiments == null || localExperiments.Experiments == null)
             return;
         var contextVariables = VariablesForScript(context);

@@ -19,10 +19,16 @@ using Fabric.Crashlytics;
 using EVDEFEN;
 using EVDEFEN.Model;
 using EVDEFEN.Net;
+using SyleRex.TG.Core.Model.Requests;
+using SyleRex.TG.Core.Model.Responses.Vortex;
+using ServiceInfo = SyleRex.TG.Core.Model.ServiceInfo;
+using CompositeUpdate = SyleRex.TG.Core.Model.Responses.Vault.CompositeUpdate;
+using Merge = SyleRex.TG.Core.Model.Responses.Vault.Merge;
+using Meta = SyleRex.TG.Core.Model.Responses.Vault.Meta;
+using Payment = SyleRex.TG.Core.Model.Responses.Vault.PaymentModel;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Fabric;
 
 public class BackendService : MonoService<BackendService>
 {
@@ -46,7 +52,7 @@ public class BackendService : MonoService<BackendService>
 
 	public IEnvironment EnvTarget;
 	public static string Env;
-	public TGClient Client;
+	public EVDEFEN.TGClient Client;
 	private TGLogonStrategy logonStrategy;
 
 	public BackendConfigHelper ConfigHelper;
@@ -136,6 +142,9 @@ public class BackendService : MonoService<BackendService>
 		get { return bFingerprintInit && bVaultInit; }
 	}
 
+	/// <summary>True once the login has succeeded or fallen back to the offline state.</summary>
+	public static bool IsLoginAttemptDone { get { return bFingerprintInit; } }
+
 	public static bool IsOfflineNotLoggedIn
 	{
 		get { return !bLoggedIn || IsOffline; }
@@ -222,6 +231,7 @@ public class BackendService : MonoService<BackendService>
 		ServicePointManager.ServerCertificateValidationCallback = RemoteCertificateValidationCallback;
 
 		ProtocolPolicy.Instance = new LogProtocolPolicy();
+		SyleRex.TG.TGApi.Init();
 
 		string encryptionKey = AppId;
 
@@ -233,7 +243,7 @@ public class BackendService : MonoService<BackendService>
 			new TGClient.PersistenceManager(Application.persistentDataPath, "requestsV002.tg", encryptionKey);
 		logonStrategy = new TGLogonStrategy();
 
-		Client = new TGClient(EnvTarget, new TGResponseListener(), stateManager, requestsPersistence, logonStrategy);
+		Client = new EVDEFEN.TGClient(EnvTarget, new TGResponseListener(), stateManager, requestsPersistence, logonStrategy);
 
 		LoadLocalProfile(delegate
 		{

@@ -1,4 +1,4 @@
-using BoardData;
+using static BoardData;
 using SharedCore;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,6 @@ using NCalc;
 using SyleRex.TG;
 using SyleRex.TG.Config.Models.GameEvents;
 using SharedCore;
-using TMPro;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using I2.Loc;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;

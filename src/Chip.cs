@@ -4,9 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using SharedCore.Shuffle;
-using SharedCore.State.Skill;
-using SharedCore.Serializer.Configuration;
 
 /// <summary>
 /// Board piece kept in an object pool. Awake runs once per instance; OnRetrieve and OnRecycle
@@ -479,7 +476,7 @@ public class Chip : PooledComponentInterface
         }
     }
 
-    public enum RecentlyFellDirection { Down, Left, Right }
+    public enum RecentlyFellDirection { Down, Left, Right, None }
     public RecentlyFellDirection FellDirection = RecentlyFellDirection.Down;
 
     public float NumSecondsAtRest
@@ -720,6 +717,17 @@ public class Chip : PooledComponentInterface
         return false;
     }
   
+    public static class SpecialId
+    {
+        // The score bonus (cherry) chip.
+        public const int ScoreBonus = 10;
+    }
+
+    public void PlayMinimizeAnimation()
+    {
+        if (View && View.anim) View.anim.SetTrigger("Minimize");
+    }
+
     public void BeginShuffle()
     {
         if (View && View.anim) View.anim.SetTrigger("ShuffleBegin");

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG;
 using TMPro;
 using DG.Tweening;
 

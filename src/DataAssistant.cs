@@ -8,7 +8,7 @@ using Random = UnityEngine.Random;
 /// <summary>
 /// A persistent core class that provides global access to static data.
 /// </summary>
-public class DataAssistant : MonoService<DataAssistant>
+public abstract class DataAssistant : MonoService<DataAssistant>
 {
     #region Public Fields
 
@@ -25,6 +25,20 @@ public class DataAssistant : MonoService<DataAssistant>
 
 
     #region Public Methods and Operators
+
+    /// <summary>
+    /// The board's match patterns, near-miss (hint) patterns and mix table, and the settings text
+    /// read and written by IniParser.JsonIniParser: the game's subclass supplies them.
+    /// </summary>
+    public abstract Pattern[] GetPatterns();
+
+    public abstract Pattern[] GetOneOffPatterns();
+
+    public abstract Mix[] GetMixes();
+
+    public abstract string GetConfigString();
+
+    public abstract void SaveConfigString(string configData);
 
     public virtual void DispatchEventFromMonitor(EventMonitor monitor)
     {

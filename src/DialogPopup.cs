@@ -1,5 +1,4 @@
 using UnityEngine;
-using PW;
 
 public class DialogPopup : MonoBehaviour
 {

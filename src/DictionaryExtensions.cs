@@ -31,9 +31,9 @@ public static class DictionaryExtensions
         return null;
     }
 
-    public static NiceDictionary<string, object> CreateIgnoreCaseDictionary(object dict)
+    public static NiceDictionary<string, object> CreateIgnoreCaseDictionary(this object dict)
     {
         // Keys differing only in case make this copy throw.
-        return new NiceDictionary<string, object>((NiceDictionary<string, object>)dict, StringComparer.OrdinalIgnoreCase);
+        return new NiceDictionary<string, object>((IDictionary<string, object>)dict, StringComparer.OrdinalIgnoreCase);
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using SharedCore;
 using UnityEngine;
-using SessionData;
 using TMPro;
 
 /// <summary>

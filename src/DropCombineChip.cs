@@ -1,8 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
-using SessionData;
 using SharedCore;
-using Merge;
 using UnityEngine;
 
 public class DropCombineChip : Chip {

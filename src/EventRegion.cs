@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using SharedCore;
 
-using DG.Tweening;
 
 public class EventRegion : Region
 {

@@ -1,9 +1,7 @@
 using SharedCore;
 using System.Collections.Generic;
-using TMPro;
 using Analytics;
 using I2.Loc;
-using TouchScript.Gestures.TransformGestures;
 using UnityEngine;
 using SyleRex.TG;
 

@@ -7,7 +7,6 @@ using Assets.Scripts.Game.BoardEntities.Drops.Unique;
 using Assets.Scripts.Game.CutScenes;
 using Assets.Scripts.Game.Getters;
 using Assets.Scripts.UI.Advertising;
-using Fabric.Answers;
 using Fabric.Crashlytics;
 using SharedCore;
 using Newtonsoft.Json.Linq;
@@ -23,9 +22,6 @@ using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.UI;
 using TG.Octopus;
-using SRF;
-using SRF.Service;
-using SRDebugger.Internal;
 
 #region Documentation
 
@@ -123,6 +119,7 @@ public class Game : MonoService<Game>
 
     [HeaderAttribute("Other Settings")]
     public bool logProfileTimingInfo = false;
+    public int FPS_target = 30;
 
     public static DropboxBrowser Files;
 
@@ -132,6 +129,10 @@ public class Game : MonoService<Game>
     public static bool ProfileLoading = true;
     public static System.Threading.Thread MainThread;
     public static int YearClassDevice = 2017;
+    /// <summary>Devices rated 2014 or older, the ones Start gives half-resolution textures.</summary>
+    public static bool slowOldDevice { get { return YearClassDevice <= 2014; } }
+    /// <summary>The main map scene, loaded beside "Game" by GamePreloadScene.</summary>
+    public static string GetMapSceneName { get { return "MapRegions_3D"; } }
 
     public static bool ApplicationQuitting { get; private set; }
 
@@ -527,7 +528,7 @@ public class Game : MonoService<Game>
         Application.logMessageReceived += HandleLog;
 
         // vSyncCount must be 0, otherwise Unity ignores targetFrameRate.
-        Application.targetFrameRate = 30;
+        Application.targetFrameRate = FPS_target;
         QualitySettings.vSyncCount = 0;
 
         Initialized = true;
@@ -649,7 +650,7 @@ public class Game : MonoService<Game>
         ServicePointManager.ServerCertificateValidationCallback = BackendService.RemoteCertificateValidationCallback;
 
         // get configjson
-        string url = "https://levels.example/cfg/";
+        string url = EVDEFEN.BackendConfigHelper.levelsEndpoint;
         string jsonText = EVDEFEN.BackendConfigHelper.GetSync(url + "config.json");
         // The raw config is written before parsing, so it is saved even when map or regions are
         // missing.

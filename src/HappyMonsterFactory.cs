@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using ClientAndServerShared.ThostedClient2WebAPI;
-using Com.LuisPedroFonseca.ProCamera2D.TopDownShooter;
 using SharedCore;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityExtensions;
 
 /// <summary>
 /// Map factory that shows its star threshold, plays its destruction, turns into a garden and grants

@@ -193,7 +193,7 @@ public abstract class IBlock : MonoBehaviour, IBoardSettleBlocker
         }
     }
 
-    public int BlockingResolutionPriority { get { return 500; } }
+    public virtual int BlockingResolutionPriority { get { return 500; } }
 
     public virtual void RequestDestroyBlock()
     {
@@ -514,7 +514,7 @@ public abstract class IBlock : MonoBehaviour, IBoardSettleBlocker
             board.RegisterSettleBlocker(this);
     }
 
-    public IEnumerator PerformPreSettleOperation()
+    public virtual IEnumerator PerformPreSettleOperation()
     {
         float waitStartTime = Time.time;
         // Checked once per frame until logical destruction happens or

@@ -2,7 +2,6 @@ using SharedCore;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using TMPro;
 using I2.Loc;
 using PenaltyKickPrototype;
 

@@ -357,6 +357,26 @@ public class Level : MonoService<Level>
 		}
 		return ret;
 	}
+
+	/// <summary>
+	/// Where an event's level sits: its path in the event's config ("levels.level_3"), its number,
+	/// the progression path it belongs to (0 main, 1 LTLE, 2 factory challenge) and the event.
+	/// </summary>
+	public class ManifestKey
+	{
+		public readonly string ConfigPath;
+		public readonly int LevelNumber;
+		public readonly int PathType;
+		public readonly SyleRex.TG.Config.Models.GameEvents.GameEvent Source;
+
+		public ManifestKey(string configPath, int levelNumber, int pathType, SyleRex.TG.Config.Models.GameEvents.GameEvent source)
+		{
+			ConfigPath = configPath;
+			LevelNumber = levelNumber;
+			PathType = pathType;
+			Source = source;
+		}
+	}
 }
 
 // timeline variables

@@ -116,6 +116,23 @@ public class LevelData
         return levelData;
     }
 
+    /// <summary>
+    /// Writes the level as JSON in the form LoadJsonLevel reads ($type names for scenario steps,
+    /// defaults left out), creating the folder if needed.
+    /// </summary>
+    public void Save(string path)
+    {
+        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path)));
+        File.WriteAllText(path, JsonConvert.SerializeObject(this, Formatting.Indented, new JsonSerializerSettings()
+        {
+            DefaultValueHandling = DefaultValueHandling.Ignore,
+            TypeNameHandling = TypeNameHandling.Auto,
+            TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
+            PreserveReferencesHandling = PreserveReferencesHandling.Objects
+        }));
+        Path = path;
+    }
+
     public void InitializeBoards()
     {
         if (null == TaggedScenarios)

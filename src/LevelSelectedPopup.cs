@@ -1,6 +1,5 @@
 using UnityEngine;
 using SharedCore;
-using I2.Loc;
 using SharedCore.BackendAssistant;
 using SharedCore.BackendAssistant.Requests;
 

@@ -1,4 +1,3 @@
-using Havok.ProceduralAnimation;
 using UnityEngine;
 
 public class MapAssistant : MonoBehaviour

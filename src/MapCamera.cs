@@ -5,11 +5,8 @@ using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using System;
-using k3d;
 using System.Linq;
 using UnityEngine.UI;
-using DG.Tweening;
-using GameServices;
 
 /// <summary>
 /// Drives the world-map camera: pan and pinch within a region, tap to zoom between the world view

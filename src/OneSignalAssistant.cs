@@ -1,6 +1,5 @@
 using UnityEngine;
 using SharedCore;
-using OneSignalPush.MiniJSON;
 using System.Collections.Generic;
 using System.Collections;
 using System;

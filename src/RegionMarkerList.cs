@@ -1,4 +1,3 @@
-using Diagnostics;
 using UnityEngine;
 
 [RequireComponent(typeof(SplineTools))]

@@ -331,6 +331,14 @@ public class RegionsAssistant : MonoBehaviour
         return false;
     }
 
+    /// <summary>
+    /// Called by RewardAssistant when a level is completed. The main map has no chests to settle;
+    /// the event maps override this to schedule their chest rewards.
+    /// </summary>
+    public virtual void OnLevelComplete()
+    {
+    }
+
     public void ResetAllProgress()
     {
         UpdateButtonsOnCurrentRegion();

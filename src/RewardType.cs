@@ -9,4 +9,6 @@ public enum RewardType
     HardCurrency,
     Lifes,
     Booster,
+    Boost,
+    UnlimitedLives,
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using SharedCore;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Spine.Unity;
 
 public partial class SelectTargetMinigame : IMinigame
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Nebulous.Tutorial;
-using SRF;
 using UnityEngine;
 using UnityEngine.UI;
 

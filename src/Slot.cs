@@ -48,6 +48,9 @@ public class Slot : MonoBehaviour,
 
     public bool _shadow = false;
 
+    // Set while a minigame highlight sits on this slot.
+    public bool HasHighlight;
+
     public bool teleportTarget = false;
 
     IBlock 							   _cachedBlock = null;
@@ -541,7 +544,7 @@ public class Slot : MonoBehaviour,
 	/// onChipExit fires even when the same chip is set again. Data colour and powerup are written
 	/// before the same-chip return, so they refresh in that case too.
 	/// </summary>
-	public void SetChip(Chip chip, bool falling)
+	public void SetChip(Chip chip, bool falling = true)
 	{
 		if (_cachedChip != null && onChipExit != null)
 		{
@@ -1097,7 +1100,9 @@ public class Slot : MonoBehaviour,
     /// Runs at most once per movement id unless forceDestroy. Only one layer is hit: the block,
     /// else the chip, else the underlay. The result comes only from DestroyChip.
     /// </summary>
-    public bool CrushSlot(bool isAffectSurrounding = false, bool forceDestroy = false, bool snapToSlot = true, bool crushedByMatch = false)
+    /// createPowerup false suppresses the follow-up chip a crushed piece may leave (it is told it
+    /// went in a match); ignoreExtraEvents leaves the underlay and the surrounding blocks alone.
+    public bool CrushSlot(bool isAffectSurrounding = false, bool forceDestroy = false, bool snapToSlot = true, bool crushedByMatch = false, bool createPowerup = true, bool ignoreExtraEvents = false)
 	{
         var pleaseDestroyMe = false;
         if (lastMoveIdHandled == MonoService<SessionAssistant>.Instance.CurrentSession.LastMovementId && !forceDestroy)
@@ -1113,9 +1118,9 @@ public class Slot : MonoBehaviour,
 		else if(Chip)
 		{
 			var protectUnder 	= Chip.ProtectUnder;
-			pleaseDestroyMe = Chip.DestroyChip(forceDestroy, snapToSlot, crushedByMatch);
+			pleaseDestroyMe = Chip.DestroyChip(forceDestroy, snapToSlot, crushedByMatch || !createPowerup);
 			
-			if (Under)
+			if (Under && !ignoreExtraEvents)
 			{
 			    if (!protectUnder)
 			    {
@@ -1127,12 +1132,12 @@ public class Slot : MonoBehaviour,
 			    }
 			}
 
-			if (isAffectSurrounding)
+			if (isAffectSurrounding && !ignoreExtraEvents)
 			{
                 CrushBlock(this.X, this.Y, isAffectSurrounding, forceDestroy);
             }
 		}
-		else if(Under)
+		else if(Under && !ignoreExtraEvents)
 		{
 		    Under.Crush();
 		}
@@ -1144,11 +1149,11 @@ public class Slot : MonoBehaviour,
     /// Each orthogonal neighbour not yet handled this move, or any when forced, gets
     /// OnBlockRadiusCrush even without a block. Its block is crushed only if it allows near-slot
     /// crushing, and that neighbour is then marked handled. The block at (x,y) is crushed without
-    /// that check.
+    /// that check. crushedbyMatch hits the neighbours as a match does.
     /// </summary>
-    public void CrushBlock(int x, int y, bool radius, bool force = false)
+    public void CrushBlock(int x, int y, bool radius = false, bool force = false, bool crushedbyMatch = false)
     {
-        if (radius)
+        if (radius || crushedbyMatch)
         {
             foreach (var side in Utils.FourSides)
             {

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using TBSessionAssistant;
+using static TBSessionAssistant;
 using SharedCore;
 
 /// <summary>
@@ -214,7 +214,7 @@ public class TBCharacter : Character
 	/// </summary>
 	public void CheckCharacterBecameNervous()
 	{
-		if( Board.Active.Level.Limitation != PWTypes.LevelLimitation.Score )
+		if( Board.Active.Level.Limitation != Limitation.Score )
 		{
 			return;
 		}

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using EVDEFEN;
 using EVDEFEN.Model;
+using SyleRex.TG.Core.Model.Requests;
 using UnityEngine;
 
 public class TGResponseListener : IResponseListener

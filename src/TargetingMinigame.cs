@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using SharedCore;
 using UnityEngine;
 using Random = UnityEngine.Random;
-using Spine.Unity;
 
 public class TargetingMinigame : IMinigame
 {

@@ -5,9 +5,7 @@ using System.Linq;
 using SharedCore;
 using UnityEngine;
 using UnityEngine.UI;
-using SRF;
 using Newtonsoft.Json;
-using DG.Tweening;
 
 using UnityEngine.EventSystems;
 

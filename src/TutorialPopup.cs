@@ -4,6 +4,7 @@ using TMPro;
 using I2.Loc;
 using Prime31;
 using UnityEngine;
+using SharedCore;
 
 /// <summary>
 /// Pooled tutorial popup that shows one character and one line, both read from the cut scene's temp

@@ -5,14 +5,11 @@ using SharedCore;
 using UnityEngine;
 using System;
 using System.Text.RegularExpressions;
-using Dado;
-using LongNumbers;
 using SyleRex.Analytics;
 using SyleRex.InAppPurchases;
 using SyleRex.TG.Tools;
 using UnityEngine.Assertions;
 using UnityEngine.Events;
-using DG.Tweening;
 using SyleRex.TG.Tools.SavedPreferences;
 using Random = UnityEngine.Random;
 

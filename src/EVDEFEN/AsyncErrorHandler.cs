@@ -1,5 +1,3 @@
-using EVDEFEN.Model;
-
 namespace EVDEFEN {
 	/// <summary>
 	/// Takes a single AsyncException, the same argument IInternalResponseListener.onError receives.

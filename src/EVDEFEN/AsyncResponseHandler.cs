@@ -1,5 +1,3 @@
-using EVDEFEN.Model;
-
 namespace EVDEFEN {
 	/// <summary>
 	/// Generic over the payload type T, so one delegate serves every response type.

@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Net;
 using System.IO;
 using UnityEngine.Networking;
-using EVDEFEN.Octopus.debug;
 
 namespace EVDEFEN
 {
@@ -19,7 +18,9 @@ namespace EVDEFEN
 
         public const string localPath = "LocalCDN/";
 
-        private static string endpoint = "https://cdn.example/octopus-pub$ENV$/YOUR_CONFIG_ID";
+        // The CDN; runs and tests point it at a local stand-in.
+        public static string endpoint = "https://cdn.example/octopus-pub$ENV$/YOUR_CONFIG_ID";
+        public static string levelsEndpoint = "https://levels.example/cfg/";
         private static readonly NiceDictionary<EConfigType, string> _configLocations = new NiceDictionary<EConfigType, string>
         {
             { EConfigType.APPCONFIG, "/cfg/" },

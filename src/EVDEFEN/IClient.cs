@@ -1,11 +1,4 @@
-using EVDEFEN.Net;
 using TGClient;
-using TGClient.Convenience;
-using TGClient.Requests.Base;
-using TGClient.Requests.Fingerprint;
-using TGClient.Requests.Sonar;
-using TGClient.Requests.Vault;
-using TGClient.Requests.Vortex;
 
 namespace EVDEFEN {
 	/// <summary>

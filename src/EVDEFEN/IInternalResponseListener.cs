@@ -1,5 +1,3 @@
-using EVDEFEN.Model;
-
 namespace EVDEFEN {
 	/// <summary>
 	/// Unlike IResponseListener, onError here receives no list of pending requests.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using EVDEFEN.json;
 using EVDEFEN.Model;
 using EVDEFEN.Net;
+using SyleRex.TG.Tools;
 
 namespace EVDEFEN {
 	public interface IProtocolPolicy {

@@ -1,5 +1,6 @@
 using System;
 using TGClient;
+using SyleRex.TG.Core.Model.Requests;
 
 namespace EVDEFEN {
 	

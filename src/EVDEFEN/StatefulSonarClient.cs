@@ -3,6 +3,9 @@ using System.Collections.Generic;
 
 using EVDEFEN.Model;
 using EVDEFEN.Net;
+using SyleRex.TG.Core.Model.Requests;
+using ServiceInfo = SyleRex.TG.Core.Model.ServiceInfo;
+using CreateNotificationResponse = SyleRex.TG.Core.Model.Responses.Sonar.CreateNotificationResponse;
 
 namespace EVDEFEN
 {

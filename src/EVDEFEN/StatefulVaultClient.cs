@@ -6,8 +6,17 @@ using Newtonsoft.Json.Linq;
 
 using EVDEFEN.Model;
 using EVDEFEN.Net;
-using EVDEFEN.Storage;
-using EVDEFEN.Validation;
+using SyleRex.TG.Core.Model.Requests;
+using SyleRex.TG.Core.Model.Responses.Vortex;
+using SyleRex.TG.Tools;
+using ServiceInfo = SyleRex.TG.Core.Model.ServiceInfo;
+using CompositeUpdate = SyleRex.TG.Core.Model.Responses.Vault.CompositeUpdate;
+using Merge = SyleRex.TG.Core.Model.Responses.Vault.Merge;
+using Meta = SyleRex.TG.Core.Model.Responses.Vault.Meta;
+using Payment = SyleRex.TG.Core.Model.Responses.Vault.PaymentModel;
+using ExchangeData = SyleRex.TG.Core.Model.Responses.Vault.ExchangeData;
+using ExchangeKey = SyleRex.TG.Core.Model.Responses.Vault.ExchangeKey;
+using LockedVaultVersionException = SyleRex.TG.Core.Exceptions.LockedVaultVersionException;
 
 namespace EVDEFEN
 {

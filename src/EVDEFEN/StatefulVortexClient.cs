@@ -2,6 +2,9 @@ using System;
 
 using EVDEFEN.Model;
 using EVDEFEN.Net;
+using SyleRex.TG.Core.Model.Requests;
+using SyleRex.TG.Core.Model.Responses.Vortex;
+using ServiceInfo = SyleRex.TG.Core.Model.ServiceInfo;
 
 namespace EVDEFEN
 {

@@ -4,12 +4,14 @@ using System.Security.Cryptography;
 using System.Linq;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using EVDEFEN;
-using EVDEFEN.JWT;
-using EVDEFEN.Merge;
 using EVDEFEN.Model;
 using EVDEFEN.Net;
-using Object = UnityEngine.Object;
+using SyleRex.TG.Core.Model.Requests;
+using SyleRex.TG.Core.Model.Responses.Vortex;
+using ServiceInfo = SyleRex.TG.Core.Model.ServiceInfo;
+using TGException = SyleRex.TG.Core.Exceptions.TGException;
+using HttpException = SyleRex.TG.Core.Exceptions.HttpException;
+using LockedVaultVersionException = SyleRex.TG.Core.Exceptions.LockedVaultVersionException;
 using System.Runtime.Serialization;
 
 namespace EVDEFEN {
@@ -62,8 +64,10 @@ namespace EVDEFEN {
         /// <summary>
         /// Wraps a callback so that every outcome updates StateManager and the retry policy before
         /// the caller sees it.
+        /// The vault, vortex and sonar clients name their calls stateBypass (they go out without the
+        /// identity flow); their results are caught like any other, which keeps the vault version.
         /// </summary>
-        protected AsyncCallback<T> asyncCatch<T>(SerializableRequest request, AsyncCallback<T> callback, bool doCatch = true) {
+        protected AsyncCallback<T> asyncCatch<T>(SerializableRequest request, AsyncCallback<T> callback, bool doCatch = true, bool stateBypass = false) {
             return new AsyncCallback<T>(
                 response => {
                     // Exact type match, so subclasses of CreateIdentityRequest do not clear the
@@ -156,7 +160,7 @@ namespace EVDEFEN {
             stateManagerMediator.EnsureCredentialsValid();
             if (!cm.HasAllCredentialsValid()) {
                 // Thrown with JWT_TOKEN even when the missing part is the identity.
-                throw new MissingCredentialsException("We have no credentials to perform sync requests", TGClient.CMFields.JWT_TOKEN);
+                throw new MissingCredentialsException("We have no credentials to perform sync requests", global::TGClient.CMFields.JWT_TOKEN);
             }
         }
 
@@ -173,11 +177,11 @@ namespace EVDEFEN {
                             ProtocolPolicy.Instance.Log("With token: {0}:{1}", request.GetType().FullName, request.RequestId);
                             callback();
                         } else {
-                            retryPolicy.onError(new AsyncException(new MissingCredentialsException("We have no credentials", TGClient.CMFields.JWT_TOKEN), request, GetType(), RequestQueueName()));
+                            retryPolicy.onError(new AsyncException(new MissingCredentialsException("We have no credentials", global::TGClient.CMFields.JWT_TOKEN), request, GetType(), RequestQueueName()));
                         }
                     },
                     () => {
-                        retryPolicy.onError(new AsyncException(new MissingCredentialsException("Token update failed", TGClient.CMFields.JWT_TOKEN), request, GetType(), RequestQueueName()));
+                        retryPolicy.onError(new AsyncException(new MissingCredentialsException("Token update failed", global::TGClient.CMFields.JWT_TOKEN), request, GetType(), RequestQueueName()));
                     }
                 );
             } catch(Exception e) {

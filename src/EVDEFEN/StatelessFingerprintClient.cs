@@ -2,6 +2,9 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using EVDEFEN.Model;
 using EVDEFEN.Net;
+using SyleRex.TG.Core.Model.Responses.Vortex;
+using SyleRex.TG.Tools;
+using AppRequest = SyleRex.TG.Core.Model.AppRequest;
 using Method = EVDEFEN.Net.Http.Method;
 
 namespace EVDEFEN {

@@ -1,6 +1,7 @@
 using System.Collections.Specialized;
 using EVDEFEN.Model;
 using EVDEFEN.Net;
+using CreateNotificationResponse = SyleRex.TG.Core.Model.Responses.Sonar.CreateNotificationResponse;
 using Method = EVDEFEN.Net.Http.Method;
 
 namespace EVDEFEN {

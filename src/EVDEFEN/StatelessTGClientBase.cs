@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using EVDEFEN.Model;
 using EVDEFEN.Net;
+using SyleRex.TG.Tools;
+using ServiceInfo = SyleRex.TG.Core.Model.ServiceInfo;
 using Method = EVDEFEN.Net.Http.Method;
 
 namespace EVDEFEN {

@@ -4,7 +4,17 @@ using System.Collections.Specialized;
 using Newtonsoft.Json.Linq;
 using EVDEFEN.Model;
 using EVDEFEN.Net;
-using EVDEFEN.Net.Http;
+using static EVDEFEN.Net.Http;
+using SyleRex.TG.Core.Model.Responses.Vortex;
+using SyleRex.TG.Tools;
+using CompositeUpdate = SyleRex.TG.Core.Model.Responses.Vault.CompositeUpdate;
+using Merge = SyleRex.TG.Core.Model.Responses.Vault.Merge;
+using Meta = SyleRex.TG.Core.Model.Responses.Vault.Meta;
+using Payment = SyleRex.TG.Core.Model.Responses.Vault.PaymentModel;
+using ExchangeData = SyleRex.TG.Core.Model.Responses.Vault.ExchangeData;
+using ExchangeKey = SyleRex.TG.Core.Model.Responses.Vault.ExchangeKey;
+using LockedVaultVersionException = SyleRex.TG.Core.Exceptions.LockedVaultVersionException;
+using UnhandledHttpException = SyleRex.TG.Core.Exceptions.UnhandledHttpException;
 
 namespace EVDEFEN
 {

@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using EVDEFEN.Model;
 using EVDEFEN.Net;
-using EVDEFEN.Net.Http;
+using static EVDEFEN.Net.Http;
+using SyleRex.TG.Core.Model.Responses.Vortex;
+using SyleRex.TG.Tools;
+using AppRequest = SyleRex.TG.Core.Model.AppRequest;
 
 namespace EVDEFEN
 {

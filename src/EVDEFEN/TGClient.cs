@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using EVDEFEN.Model;
 using EVDEFEN.Net;
+using SyleRex.TG.Core.Model.Requests;
+using TGException = SyleRex.TG.Core.Exceptions.TGException;
 using TGClient;
 
 namespace EVDEFEN

@@ -1,4 +1,3 @@
-using Extensions;
 using SyleRex.TG;
 using SyleRex.TG.Core.Persistence;
 using SyleRex.TG.Mediator.Config;
@@ -268,7 +267,7 @@ namespace SharedCore
                 if (rewards != null && rewards.Count > 0)
                 {
                     MonoService<AnalyticsAssistant>.Instance.RegisterEventMonitor<AdRewardClaimedEvent>(rewards, InGameAdSource, AdRewardClaimedEvent.AdType.VideoAd);
-                    MonoService<RewardAssistant>.Instance.ShowRewardScreen(rewards, RewardAssistant.RewardMoment.RewardOnScreenShow, showCongratsScreen: true, claimReward: true);
+                    MonoService<RewardAssistant>.Instance.ShowRewardScreen(rewards, RewardAssistant.RewardMoment.RewardOnScreenShow);
                     OnRewardClaimed();
                 }
             }

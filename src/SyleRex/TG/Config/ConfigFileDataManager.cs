@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using SyleRex.TG.Mediator.Config;
-using SyleRex.TG.Common.TGGlobal;
 
 namespace SyleRex.TG.Config
 {

@@ -1,10 +1,5 @@
 using System.Collections.Generic;
-using SyleRex.TG.Config;
 using SyleRex.TG.Mediator.Config;
-using SyleRex.TG.Models;
-using Newtonsoft.Json.Linq;
-using SyleRex.TG.Core.Extensions;
-using SyleRex.TG.Models.SkuTest;
 
 namespace SyleRex.TG.Config
 {

@@ -93,6 +93,14 @@ namespace SyleRex.TG.Tools {
 			return result;
 		}
 
+		/// <summary>
+		/// Every value of a repeated name becomes its own pair: type=a&amp;type=b.
+		/// </summary>
+		public static string ToQueryString( this NameValueCollection parameters ) {
+			return string.Join( "&", parameters.AllKeys.SelectMany( key => parameters.GetValues( key ),
+				( key, value ) => Uri.EscapeDataString( key ) + "=" + Uri.EscapeDataString( value ) ) );
+		}
+
 		public static void PutAll<T>( this ICollection<T> target, IEnumerable<T> source) {
 			foreach (T item in source) {
 				target.Add( item );

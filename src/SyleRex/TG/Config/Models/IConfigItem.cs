@@ -42,6 +42,9 @@ namespace SyleRex.TG.Config.Models
 		NOT_PARTICIPATE = 2,
 		NOT_AVAILABLE = 3,
 		PAST_DUE = 4,
+		ENROLLING = PARTICIPATE,
+		PLAY = PARTICIPATE,
+		DONT_PLAY = NOT_PARTICIPATE,
 	}
 
 	public enum TGConfigDataType

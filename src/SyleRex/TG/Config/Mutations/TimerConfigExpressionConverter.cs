@@ -33,5 +33,6 @@ namespace SyleRex.TG.Config.Mutations
 		Static = 1,
 		[JsonProperty("lazy")]
 		Lazy = 2,
+		None = Dynamic,
 	}
 }

@@ -2,7 +2,7 @@ using System.IO;
 using System.Text;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
-using ProtocolPolicy;
+using static SyleRex.TG.Core.ProtocolPolicy;
 
 namespace SyleRex.TG.Core.Persistence
 {

@@ -1,5 +1,5 @@
 using Newtonsoft.Json;
-using ProtocolPolicy;
+using static SyleRex.TG.Core.ProtocolPolicy;
 
 namespace SyleRex.TG.Core.Persistence
 {

@@ -17,14 +17,8 @@ namespace SyleRex.TG.Core.Stateful
     /// Analytics client. Both calls wait for WithToken but send a null JWT, so no Authorization
     /// header is attached.
     /// </summary>
-    public class StatefulSonarClient : StatefulClientBase
+    public partial class StatefulSonarClient
     {
-        public StatefulSonarClient(Environment.IEnvironment environment, IStateManagerMediator stateManagerMediator)
-            : base(stateManagerMediator)
-        {
-            statelessClient = new StatelessTgClient(environment.Sonar);
-        }
-
         public void SendStats(JObject stats, 
 				IDictionary<String, String> parameters,
 				Action<TGResponse<AnalyticsResponse>> onSuccess, Action<Exception> onFail)

@@ -131,7 +131,7 @@ namespace SyleRex.TG.Mediator.Config
 
         private void LoadLocal()
         {
-            participationPersistence = new PersistenceManager(participationPath, BackendController.AppId);
+            participationPersistence = new PersistenceManager(participationPath, TGSettings.Load().AppId);
             participations = participationPersistence.Load(new Dictionary<int, ParticipateData>());
             
             ItemsList = new List<T>();
@@ -168,7 +168,7 @@ namespace SyleRex.TG.Mediator.Config
             {
                 var itemId = Path.GetFileName(path);
 
-                var itemManifestManager = new BundlePersistenceManager(path + "/manifest.json", BackendController.AppId);
+                var itemManifestManager = new BundlePersistenceManager(path + "/manifest.json", TGSettings.Load().AppId);
                 var manifestStr = itemManifestManager.Load(string.Empty);
                 if (string.IsNullOrEmpty(manifestStr))
                 {
@@ -226,7 +226,7 @@ namespace SyleRex.TG.Mediator.Config
                     continue;
                 }
 
-                var itemConfigManager = new BundlePersistenceManager(path + "/config.json", BackendController.AppId);
+                var itemConfigManager = new BundlePersistenceManager(path + "/config.json", TGSettings.Load().AppId);
                 var configItemStr = itemConfigManager.Load(string.Empty);
                 if (string.IsNullOrEmpty(configItemStr))
                 {

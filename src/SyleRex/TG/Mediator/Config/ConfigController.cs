@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using SyleRex.Extensions.Dictionaries;
-using SyleRex.GBLogicInterface;
-using SyleRex.MessagingCore.Messages.V2;
 using SyleRex.TG.Config;
 using SyleRex.TG.Config.Mutations;
 using SyleRex.TG.Config.Models;
-using SyleRex.TG.Config.Models.Backend;
 using SyleRex.TG.Config.Models.Experiments;
 using SyleRex.TG.Config.Models.GameEvents;
 using SyleRex.TG.Core;
@@ -15,7 +11,6 @@ using SyleRex.TG.Mediator.Utils;
 using Models = SyleRex.TG.Config.Models;
 using UnityEngine;
 using System.IO;
-using SyleRex.TG.Mediator.Core.Persistence;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -3,7 +3,6 @@ using SyleRex.TG.Core.Persistence;
 using SyleRex.TG.Mediator.Utils;
 using UnityEngine;
 using SyleRex.TG.Core;
-using SyleRex.TG.Mediator.Core.Persistence;
 
 namespace SyleRex.TG.Mediator.Config
 {
@@ -53,7 +52,7 @@ namespace SyleRex.TG.Mediator.Config
 
         public static void Load()
         {
-            persistence = new PersistenceManager(TGFilesPaths.ConfigInfo, BackendController.AppId);
+            persistence = new PersistenceManager(TGFilesPaths.ConfigInfo, TGSettings.Load().AppId);
 
             configLoadingInfoModel = persistence.Load(new ConfigLoadingInfoModel());
 

@@ -22,7 +22,7 @@ namespace SyleRex.TG.Mediator.Config
     {
         private readonly MutationSegment segment;
 
-		public MutationValueData(MutationSegment segment, string path, ConfigurationData data, int itemId) : base(path, data, itemId)
+		public MutationValueData(MutationSegment segment, string path, ConfigurationData data, int itemId = -1) : base(path, data, itemId)
         {
 			this.segment = segment;
         }

@@ -5,8 +5,6 @@ using SyleRex.TG.Config.Models;
 using SyleRex.TG.Config.Models.Experiments;
 using SyleRex.TG.Core;
 using Newtonsoft.Json.Linq;
-using SyleRex.TG.Core.Extensions;
-using SyleRex.TG.Utils;
 
 namespace SyleRex.TG.Mediator.Config
 {

@@ -1,6 +1,6 @@
 using System;
 using SyleRex.TG.Core.Model.Responses.Vault;
-using SyleRex.TG.Core.Net.Http;
+using static SyleRex.TG.Core.Net.Http;
 
 namespace SyleRex.TG.Core.Model.Requests.Vault
 {

@@ -1,5 +1,4 @@
 using System;
-using SyleRex.TG.Core.Entity;
 using Newtonsoft.Json;
 
 namespace SyleRex.TG.Core.Model.Responses.Fingerprint

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using SyleRex.TG.Core.Entity;
 using Newtonsoft.Json;
 
 namespace SyleRex.TG.Core.Model.Responses.Sonar

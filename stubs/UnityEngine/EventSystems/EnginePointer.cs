@@ -1,0 +1,52 @@
+// Stand-in for UnityEngine (event system): the host's pointer feed. Each call reaches the first object, from the target up
+// through its parents, that has an active, enabled handler of that kind, and calls every such handler on it (as the engine's event system does).
+using System;
+using System.Linq;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+	public static partial class Engine
+	{
+		public static bool PointerDown(GameObject target, Vector2 position, PointerEventData.InputButton button = PointerEventData.InputButton.Left) =>
+			Send<IPointerDownHandler>(target, Data(position, false, button), (h, d) => h.OnPointerDown(d));
+		public static bool PointerUp(GameObject target, Vector2 position, bool dragging = false) =>
+			Send<IPointerUpHandler>(target, Data(position, dragging), (h, d) => h.OnPointerUp(d));
+		public static bool PointerClick(GameObject target, Vector2 position) =>
+			Send<IPointerClickHandler>(target, Data(position, false), (h, d) => h.OnPointerClick(d));
+		public static bool PointerEnter(GameObject target, Vector2 position, bool dragging = true) =>
+			Send<IPointerEnterHandler>(target, Data(position, dragging), (h, d) => h.OnPointerEnter(d));
+		public static bool BeginDrag(GameObject target, Vector2 position) =>
+			Send<IBeginDragHandler>(target, Data(position, true), (h, d) => h.OnBeginDrag(d));
+		public static bool Drag(GameObject target, Vector2 position) =>
+			Send<IDragHandler>(target, Data(position, true), (h, d) => h.OnDrag(d));
+		public static bool EndDrag(GameObject target, Vector2 position) =>
+			Send<IEndDragHandler>(target, Data(position, true), (h, d) => h.OnEndDrag(d));
+
+		/// <summary>A tap as a person makes it: down, up, then click on the same object. False when nothing took the click.</summary>
+		public static bool Tap(GameObject target, Vector2 position)
+		{
+			PointerDown(target, position);
+			PointerUp(target, position);
+			return PointerClick(target, position);
+		}
+
+		public static bool Tap(GameObject target) => Tap(target, new Vector2(Screen.width / 2f, Screen.height / 2f));
+
+		static PointerEventData Data(Vector2 position, bool dragging, PointerEventData.InputButton button = PointerEventData.InputButton.Left) =>
+			new PointerEventData { position = position, dragging = dragging, button = button };
+
+		static bool Send<T>(GameObject target, PointerEventData data, Action<T, PointerEventData> call) where T : class, IEventSystemHandler
+		{
+			if (target == null || !target.activeInHierarchy) return false;
+			for (Transform t = target.transform; t != null; t = t.parent)
+			{
+				var handlers = t.GetComponents<Component>().OfType<T>().Where(h => !(h is Behaviour b) || b.isActiveAndEnabled).ToArray();
+				if (handlers.Length == 0) continue;
+				foreach (var h in handlers) call(h, data);
+				return true;
+			}
+			return false;
+		}
+	}
+}

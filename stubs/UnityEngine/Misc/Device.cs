@@ -1,0 +1,40 @@
+// Stand-in for UnityEngine (device settings): the screen (its size and dpi set by the host), quality settings kept as set,
+// and what the device reports about itself (this machine's OS, a fixed model name and a per-machine identifier).
+using System;
+
+namespace UnityEngine
+{
+	public static class SleepTimeout
+	{
+		public const int NeverSleep = -1;
+		public const int SystemSetting = -2;
+	}
+
+	public static class Screen
+	{
+		/// <summary>Host settings: the screen's size in pixels and its dots per inch.</summary>
+		public static int width { get; set; } = 1080;
+		public static int height { get; set; } = 1920;
+		public static float dpi { get; set; } = 420f;
+		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+	}
+
+	public enum BlendWeights { OneBone = 1, TwoBones = 2, FourBones = 4 }
+
+	public static class QualitySettings
+	{
+		public static int masterTextureLimit { get; set; }
+		public static BlendWeights blendWeights { get; set; } = BlendWeights.FourBones;
+		public static int vSyncCount { get; set; } = 1;
+	}
+
+	public static class SystemInfo
+	{
+		public static string operatingSystem => Environment.OSVersion.ToString();
+		public static string deviceModel => "Stand-in Device";
+
+		/// <summary>Fixed for this machine, as a device's is: a hash of the machine's name.</summary>
+		public static string deviceUniqueIdentifier =>
+			Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName))).ToLowerInvariant();
+	}
+}

@@ -1,0 +1,85 @@
+// Stand-in for UnityEngine (scene management): loads the scenes the host registers by name. A scene is a builder that creates
+// its root objects; a single load first destroys every root object but those kept by DontDestroyOnLoad, an additive load adds
+// to what is there, and an async load builds the scene on a later frame once its operation may activate.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine.SceneManagement
+{
+	public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+	public static class SceneManager
+	{
+		static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
+		// The root objects each loaded scene created, by scene name.
+		static readonly Dictionary<string, List<GameObject>> loaded = new Dictionary<string, List<GameObject>>();
+
+		static SceneManager() { Engine.Resetting += loaded.Clear; }
+
+		/// <summary>Host entry: makes a scene loadable by name; the builder creates the scene's root objects.</summary>
+		public static void RegisterScene(string name, Action builder) { builders[name] = builder; }
+
+		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
+
+		public static void LoadScene(string sceneName, LoadSceneMode mode)
+		{
+			if (!builders.ContainsKey(sceneName))
+			{
+				Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
+				return;
+			}
+			// As in the engine, a synchronous load completes at the start of the next frame.
+			Engine.Later(Time.time, () => Build(sceneName, mode));
+		}
+
+		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+		{
+			if (!builders.ContainsKey(sceneName))
+			{
+				Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
+				return null;
+			}
+			var op = new AsyncOperation();
+			Engine.Later(Time.time, () => Step(op, sceneName, mode));
+			return op;
+		}
+
+		// Loading reaches 0.9 on the first frame and waits there until the operation may activate.
+		static void Step(AsyncOperation op, string sceneName, LoadSceneMode mode)
+		{
+			if (!op.allowSceneActivation)
+			{
+				op.progress = 0.9f;
+				Engine.Later(Time.time, () => Step(op, sceneName, mode));
+				return;
+			}
+			Build(sceneName, mode);
+			op.Finish();
+		}
+
+		static void Build(string sceneName, LoadSceneMode mode)
+		{
+			if (mode == LoadSceneMode.Single)
+			{
+				foreach (var go in Roots().Where(go => !go.dontDestroyOnLoad)) Object.Destroy(go);
+				loaded.Clear();
+			}
+			var before = new HashSet<GameObject>(Roots());
+			builders[sceneName]();
+			loaded[sceneName] = Roots().Where(go => !before.Contains(go)).ToList();
+		}
+
+		static IEnumerable<GameObject> Roots() => Engine.AllObjects().Where(go => go.transform.parent == null).ToList();
+
+		/// <summary>Destroys the root objects the scene created that are still at the root and not kept by DontDestroyOnLoad.</summary>
+		public static bool UnloadScene(string sceneName)
+		{
+			if (!loaded.TryGetValue(sceneName, out var roots)) return false;
+			loaded.Remove(sceneName);
+			foreach (var go in roots)
+				if (go != null && go.transform.parent == null && !go.dontDestroyOnLoad) Object.Destroy(go);
+			return true;
+		}
+	}
+}
