@@ -611,4 +611,53 @@ public class AudioAssistant : MonoService<AudioAssistant>
         PlayerPrefs.SetInt("MuteEffects", muteEffects ? 1 : 0);
         PlayerPrefs.Save();
     }
+
+	public string mapTrackName = "Map";
+	public string gamePlayTrackName = "GamePlay";
+	float pausedMusicTime = -1f;
+
+	/// <summary>A theme's own music for the map or for levels, in place of the track of that name.</summary>
+	public void SetMapMusicOverride(AudioClip clip) { SetTrackClip(mapTrackName, clip); }
+
+	public void SetGamePlayMusicOverride(AudioClip clip) { SetTrackClip(gamePlayTrackName, clip); }
+
+	void SetTrackClip(string trackName, AudioClip clip)
+	{
+		if (clip == null)
+			return;
+		MusicTrack track = tracks.Find(t => t.name == trackName);
+		if (track == null)
+			tracks.Add(track = new MusicTrack { name = trackName });
+		track.track = clip;
+		if (currentTrack == trackName && !muteMusic)
+			PlayMusic(trackName, true);
+	}
+
+	public void PauseMusic()
+	{
+		if (!music.isPlaying)
+			return;
+		pausedMusicTime = music.time;
+		music.Stop();
+	}
+
+	public void UnPauseMusic()
+	{
+		if (pausedMusicTime < 0f || muteMusic)
+			return;
+		music.Play();
+		music.time = pausedMusicTime;
+		pausedMusicTime = -1f;
+	}
+
+	/// <summary>Stops the effects and, unless exceptMusic, the music.</summary>
+	public void StopAllAudio(bool exceptMusic)
+	{
+		sfx.Stop();
+		if (!exceptMusic)
+		{
+			music.Stop();
+			pausedMusicTime = -1f;
+		}
+	}
 }

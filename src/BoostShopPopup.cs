@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Boosts;
 using I2.Loc;
-using TBCharacter;
+using static TBCharacter;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,6 +3,13 @@ using SharedCore;
 
 public class ChallengeEventChest : EventChestNode
 {
+	/// <summary>Reward states as GetChestRewardState gives them: complete but not yet marked, and granted.</summary>
+	public static class RewardState
+	{
+		public const int ReadyForRestore = (int)ChestState.LOCKED;
+		public const int Collected = (int)ChestState.REWARD_GRANTED;
+	}
+
 	public GameObject[] DisableWhenOpen;
 
 	/// <summary>
@@ -13,7 +20,7 @@ public class ChallengeEventChest : EventChestNode
 	{
 		if (MonoService<LimitedTimeEventAssistant>.Instance)
 		{
-			var progression = MonoService<LimitedTimeEventAssistant>.Instance.GetProgressionForEvent(EventId, (int) LimitedTimeEventAssistant.EventType.FactoryChallenge);
+			var progression = MonoService<LimitedTimeEventAssistant>.Instance.GetProgressionForEvent(EventId, LimitedTimeEventAssistant.EventType.FactoryChallenge);
 			var challengeRegionsAssistant = RegionsAssistant.Instance as ChallengeRegionsAssistant;
 
 			if (challengeRegionsAssistant)
@@ -82,7 +89,7 @@ public class ChallengeEventChest : EventChestNode
 		// state.
 		SaveStateThatUserShouldGetTheReward();
 
-		var task = new Task("PlayerMovedOnThisChestButton", needCache: false, isAsync: true, deleteOnDone: true);
+		var task = new Task("PlayerMovedOnThisChestButton", lockInput: false, recentTask: true, autoDeactivateOnFinished: true);
 		task.onStart +=
 			delegate (Task t)
 			{

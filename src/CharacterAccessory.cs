@@ -154,7 +154,7 @@ public class CharacterAccessory : MonoBehaviour
 	{
 		if (TargetCollectible == TargetType.Chip && accessory == this)
 		{
-			if (Target != null && Target.TargetMethod == TargetMethod.Collection)
+			if (Target != null && Target.TargetMethod == TargetMethod.Collect)
 			{
 				// change predicted count
 				predictedTargetValue -= chip.ApplyMultiplier(chip.CollectionValue);
@@ -179,7 +179,7 @@ public class CharacterAccessory : MonoBehaviour
 			return;
 		}
 
-		if (Target != null && Target.TargetMethod == TargetMethod.Collection)
+		if (Target != null && Target.TargetMethod == TargetMethod.Collect)
 		{
 			// With CountDown false this is the number collected. Count 3 of totalTarget 10 gives
 			// 7. The clamp keeps it within 0..totalTarget.
@@ -284,7 +284,7 @@ public class CharacterAccessory : MonoBehaviour
 	protected virtual void SetupTotalTargetValue()
 	{
 		// Other target methods leave totalTarget unchanged here; subclasses override this.
-		if (Target.TargetMethod == TargetMethod.Collection)
+		if (Target.TargetMethod == TargetMethod.Collect)
 		{
 			totalTarget = Target.Count;
 		}

@@ -7,6 +7,15 @@ using SharedCore;
 
 public class ChipAttribute : PooledComponentInterface
 {
+	/// <summary>
+	/// PowerIds of chips that attributes treat specially: Soda is the score bonus chip that the
+	/// superfood zap may replace like a plain chip.
+	/// </summary>
+	public static class EChipAttributes
+	{
+		public const int Soda = Chip.SpecialId.ScoreBonus;
+	}
+
 	[Header("Common Slot Pauses")]
 	public float MixedSlotsPauseDuration = 0.5f;
 	public float MatchedSlotPauseDuration = 0.5f;

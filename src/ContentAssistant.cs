@@ -2,7 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
+using System.Text;
+using Newtonsoft.Json;
 using SharedCore;
 using UnityEngine;
 
@@ -250,6 +251,8 @@ public class ContentAssistant : MonoService<ContentAssistant>
         ResourceTypes.Value[type].Add(pair);
     }
 
+    static readonly JsonSerializerSettings TypedJson = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All };
+
     public string ObjectToString(object obj)
     {
         float time = 0.0f;
@@ -262,8 +265,9 @@ public class ContentAssistant : MonoService<ContentAssistant>
 
         using (var ms = new MemoryStream())
         {
-            var bf = new BinaryFormatter();
-            bf.Serialize(ms, obj);
+            // JSON that records the types stands in for BinaryFormatter (gone from .NET).
+            var json = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(obj, TypedJson));
+            ms.Write(json, 0, json.Length);
 
             if (profileContentAssistant)
             {
@@ -300,7 +304,7 @@ public class ContentAssistant : MonoService<ContentAssistant>
                 }
             }
 
-            return new BinaryFormatter().Deserialize(ms);
+            return JsonConvert.DeserializeObject(new StreamReader(ms).ReadToEnd(), TypedJson);
         }
     }
 

@@ -160,7 +160,7 @@ public class EventChestNode : LevelButton
 
     public virtual Task DoRewardEarnedFlow()
     {
-        var task = new Task("ShowRewardsPopupTask", needCache: false, isAsync: true, deleteOnDone: true);
+        var task = new Task("ShowRewardsPopupTask", lockInput: false, recentTask: true, autoDeactivateOnFinished: true);
 
         // Shared flag set by the close callback; the next step blocks until it is true.
         var isClosed = new ReferenceValue<bool>(false);

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Fabric.Answers;
-using MatchingPair;
 
 public class FabricAnalyticsProcessor : IAnalyticsEventProcessor
 {

@@ -8,7 +8,6 @@ using Facebook.Unity;
 using System.Linq;
 using MiniJSON;
 using Newtonsoft.Json.Linq;
-using Montage.Logging;
 using System.Text;
 using EVDEFEN.Model;
 
@@ -67,6 +66,8 @@ public class FacebookAssistant : MonoService<FacebookAssistant>
 
 	private bool isAppFriendsReady;
 	private bool isInvitableFriendsReady;
+	public bool IsAppFriendsReady { get { return isAppFriendsReady; } }
+	public bool IsInvitableFriendsReady { get { return isInvitableFriendsReady; } }
 	private int _pendingAppRequests;
 
 	void OnEnable()
@@ -181,7 +182,10 @@ public class FacebookAssistant : MonoService<FacebookAssistant>
 
 	#region Link Facebook id
 
-	void LinkFacebookId(bool silent=false)
+	// The retry entry (BackendService retries an Action).
+	void LinkFacebookId() { LinkFacebookId(false); }
+
+	void LinkFacebookId(bool silent)
 	{
 		// Only one link attempt waits at a time, and a new call replaces the pending one.
 		if (_waitLinkFbCoro != null)
@@ -434,6 +438,11 @@ public class FacebookAssistant : MonoService<FacebookAssistant>
 			return _allFriends;
 		}
     }
+
+	public Dictionary<string, FacebookFriendData> GetAllInviteableFriends()
+	{
+		return FB_InvitableFriends;
+	}
 
 	public Dictionary<string, FacebookFriendData> GetAllSendableFriends()
 	{
@@ -1007,12 +1016,18 @@ public class FacebookAssistant : MonoService<FacebookAssistant>
 		Messenger.Broadcast(OnFbLogout);
 	}
 
-	public void SetProfilePicture(string id, Image image)
+	public void SetProfilePicture(string id, Image image, Action onSet = null)
 	{
-		StartCoroutine(DoSetProfilePicture(id, image));
+		// The implicit bool check skips an Image that was destroyed during the download.
+		StartCoroutine(DoSetProfilePicture(id, sprite => { if (image) image.overrideSprite = sprite; }, onSet));
 	}
 
-	IEnumerator DoSetProfilePicture(string id, Image image)
+	public void SetProfilePicture(string id, SpriteRenderer renderer, Action onSet)
+	{
+		StartCoroutine(DoSetProfilePicture(id, sprite => { if (renderer) renderer.sprite = sprite; }, onSet));
+	}
+
+	IEnumerator DoSetProfilePicture(string id, Action<Sprite> apply, Action onSet)
 	{
 		Texture2D texture = null;
 		string photoUrl = string.Empty;
@@ -1047,10 +1062,11 @@ public class FacebookAssistant : MonoService<FacebookAssistant>
 			}
 		}
 
-		// The implicit bool check skips an Image that was destroyed during the download.
-		if (texture != null && image)
+		if (texture != null)
 		{
-			image.overrideSprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+			apply(Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f)));
+			if (onSet != null)
+				onSet();
 		}
 		
 		yield return null;

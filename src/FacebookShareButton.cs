@@ -1,5 +1,4 @@
 using SharedCore;
-using TG.Download;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,12 +1,3 @@
-using Assets.Scripts.Content;
-using Assets.Scripts.Game;
-using Assets.Scripts.Game.BoardEntities.Drops.Blockers;
-using Assets.Scripts.Game.BoardEntities.Drops.Feature;
-using Assets.Scripts.Game.BoardEntities.Drops.Feature.Totems;
-using Assets.Scripts.Game.BoardEntities.Drops.Unique;
-using Assets.Scripts.Game.CutScenes;
-using Assets.Scripts.Game.Getters;
-using Assets.Scripts.UI.Advertising;
 using Fabric.Crashlytics;
 using SharedCore;
 using Newtonsoft.Json.Linq;
@@ -21,7 +12,6 @@ using System.Net.Security;
 using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.UI;
-using TG.Octopus;
 
 #region Documentation
 

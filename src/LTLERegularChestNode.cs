@@ -30,7 +30,7 @@ public class LTLERegularChestNode : EventChestNode
     {
         if (MonoService<LimitedTimeEventAssistant>.Instance)
         {
-            var progression = MonoService<LimitedTimeEventAssistant>.Instance.GetProgressionForEvent(EventId, (int) LimitedTimeEventAssistant.EventType.LTLE);
+            var progression = MonoService<LimitedTimeEventAssistant>.Instance.GetProgressionForEvent(EventId, LimitedTimeEventAssistant.EventType.LTLE);
             var eventRegionsAssistant = RegionsAssistant.Instance as EventRegionsAssistant;
 
             if (eventRegionsAssistant)
@@ -49,7 +49,7 @@ public class LTLERegularChestNode : EventChestNode
         // granting.
         SaveStateThatUserShouldGetTheReward();
 
-        var task = new Task("PlayerMovedOnThisChestButton", needCache: false, isAsync: true, deleteOnDone: true);
+        var task = new Task("PlayerMovedOnThisChestButton", lockInput: false, recentTask: true, autoDeactivateOnFinished: true);
 
         task.onStart += delegate (Task t)
         {
@@ -90,7 +90,7 @@ public class LTLERegularChestNode : EventChestNode
 
     private Task MoveAvatarToNextNodeIfNeed()
     {
-        var task = new Task("MoveAvatarToNextNodeIfNeed", needCache: false, isAsync: true, deleteOnDone: true);
+        var task = new Task("MoveAvatarToNextNodeIfNeed", lockInput: false, recentTask: true, autoDeactivateOnFinished: true);
 
         if (!IsMoveNextSceduled)
         {

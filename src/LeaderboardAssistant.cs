@@ -10,6 +10,9 @@ public class LeaderboardAssistant : MonoService<LeaderboardAssistant>
     public Dictionary<string, JToken> FriendScores = new Dictionary<string, JToken>();
 
     public Dictionary<int, Dictionary<string,int>> LevelScores = new Dictionary<int, Dictionary<string, int>>();
+    // Per friend, the highest main-path level with a score; true once friends' vaults arrived.
+    public Dictionary<string, int> MainPathLeaderboard = new Dictionary<string, int>();
+    public bool IsOnPublicVaultsReady;
 
     #region Monobehaviour API
 
@@ -22,6 +25,7 @@ public class LeaderboardAssistant : MonoService<LeaderboardAssistant>
 
     private void OnPublicVaultsReady()
     {
+        IsOnPublicVaultsReady = true;
         // Returns early when no friend data arrived.
         if (MonoService<FacebookAssistant>.Instance.FriendsPublicVaultData.Count < 1)
         {
@@ -62,6 +66,9 @@ public class LeaderboardAssistant : MonoService<LeaderboardAssistant>
                             // LevelScores is never cleared, so entries from earlier calls stay. A
                             // repeated friend id at the same level overwrites the old score.
                             LevelScores[level][friendId] = score;
+                            int best;
+                            if (score > 0 && (!MainPathLeaderboard.TryGetValue(friendId, out best) || best < level))
+                                MainPathLeaderboard[friendId] = level;
                         }
                         else
                         {

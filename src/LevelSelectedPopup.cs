@@ -1,7 +1,5 @@
 using UnityEngine;
 using SharedCore;
-using SharedCore.BackendAssistant;
-using SharedCore.BackendAssistant.Requests;
 
 public class LevelSelectedPopup : MonoBehaviour
 {

@@ -1,5 +1,3 @@
-using SyleRex.SharedCore;
-using SyleRex.ShowTime;
 using SyleRex.TG;
 using SyleRex.TG.Config.Models.GameEvents;
 using SyleRex.TG.Tools;
@@ -9,12 +7,7 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 using SharedCore;
-using SyleRex.LogicGames.MechanicsV2.FactoryChallenge;
-using SyleRex.LogicGames.MechanicsV2._Scripts.FactoryChallenge.Scripts.Teaser;
-using Newtonsoft.Json;
-using SyleRex.ConfigModule;
 
-using SyleRex.LogicGames.MechanicsV2._Scripts.FactoryChallenge.Scripts;
 using SyleRex.TG.Config;
 
 public class LimitedTimeEventAssistant : MonoService<LimitedTimeEventAssistant>
@@ -57,7 +50,7 @@ public class LimitedTimeEventAssistant : MonoService<LimitedTimeEventAssistant>
                 {
                     // Only events with a body and Async participation are tracked. Everything else
                     // is left out of Events.
-                    if (gameEvent.Body != null && gameEvent.Participation == EVDEFEN.EventParticipationTypeDTO.Async)
+                    if (gameEvent.Body != null && gameEvent.Participation == SyleRex.TG.Config.Models.ParticipationEnum.PARTICIPATE)
                     {
                         string key = gameEvent.Id.ToString();
                         if (oldEvents != null && oldEvents.ContainsKey(key))
@@ -551,7 +544,7 @@ public class LimitedTimeEventAssistant : MonoService<LimitedTimeEventAssistant>
         yield return null;
 
         // Order is the previous MBL scene first, then the main map, then the event map.
-        MBLSceneLoader.UnloadLastLoadedScene(priority: true);
+        SceneLoader.UnloadLastLoadedScene(priority: true);
 
         MonoService<AsyncSceneLoadAssistant>.Instance[getUnloadSceneNameFunc()].Unload();
 
@@ -582,7 +575,7 @@ public class LimitedTimeEventAssistant : MonoService<LimitedTimeEventAssistant>
 
         yield return null;
         yield return null;
-        MBLSceneLoader.SetSceneActiveSave(LoadedScene);
+        SceneLoader.SetSceneActiveSave(LoadedScene);
         
         float delayToShowUI = 0.25f;
         // Camera zoom and the map-shown broadcast wait until after the new scene is made active.
@@ -716,6 +709,11 @@ public class LimitedTimeEventAssistant : MonoService<LimitedTimeEventAssistant>
         return pathType == 2
         ? MonoService<ProfileAssistant>.Instance.LocalProfile.ChallengeProgression(eventId, pathType)
         : MonoService<ProfileAssistant>.Instance.LocalProfile.EventProgression(eventId, pathType);
+    }
+
+    public PlayerProfile.LevelCountsCollection GetProgressionForEvent(string eventId, EventType type)
+    {
+        return GetProgressionForEvent(eventId, type == EventType.FactoryChallenge ? 2 : 1);
     }
 
     public int GetActiveEventProgress(EventType type)

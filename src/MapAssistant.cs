@@ -17,6 +17,7 @@ public class MapAssistant : MonoBehaviour
 
     public void InitMap()
     {
+        RegionsAssistant.Instance.Init();
         RegionsAssistant.Instance.InitAllRegions();
         MapAvatarsAssistant.Instance.Init();
         // The camera initialises and zooms only after regions and avatars are initialised.

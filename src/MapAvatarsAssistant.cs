@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class MapAvatarsAssistant : MonoBehaviour
@@ -53,6 +54,10 @@ public class MapAvatarsAssistant : MonoBehaviour
     }
 
     private int _currentAvatarLevelId;
+    public int CurrentAvatarLevelId
+    {
+        get { return _currentAvatarLevelId; }
+    }
     
     private void Awake()
     {
@@ -66,7 +71,7 @@ public class MapAvatarsAssistant : MonoBehaviour
         // Spawning comes first. The marker id is then set to MaxLevel, so no walk is pending right
         // after Init.
         SpawnAvatarAtMaxLevel();
-        _currentAvatarLevelId = MonoService<ProfileAssistant>.Instance.LocalProfile.MaxLevel;
+        _currentAvatarLevelId = RegionsAssistant.Instance.MaxLevelOfActivePath();
     }
 
     public bool IsNewLevelUnlocked()
@@ -74,8 +79,8 @@ public class MapAvatarsAssistant : MonoBehaviour
         // True only when the marker lags behind MaxLevel and MaxLevel is still within the last
         // available level. Marker 4, MaxLevel 5, last available 5 gives true; MaxLevel 6 with last
         // available 5 gives false.
-        return _currentAvatarLevelId < MonoService<ProfileAssistant>.Instance.LocalProfile.MaxLevel &&
-               !(MonoService<ProfileAssistant>.Instance.LocalProfile.MaxLevel > RegionsAssistant.Instance.GetLastAvailableLevelid());
+        return _currentAvatarLevelId < RegionsAssistant.Instance.MaxLevelOfActivePath() &&
+               !(RegionsAssistant.Instance.MaxLevelOfActivePath() > RegionsAssistant.Instance.GetLastAvailableLevelid());
     }
 
     public bool IsNeedToMoveAvatar()
@@ -99,14 +104,14 @@ public class MapAvatarsAssistant : MonoBehaviour
         // Start and end levels are read when the task is built, not when the walk starts.
         movementTask.then(
                 PlayerAvatar.SplineWalker.Walk(_currentAvatarLevelId,
-                    MonoService<ProfileAssistant>.Instance.LocalProfile.MaxLevel,
+                    RegionsAssistant.Instance.MaxLevelOfActivePath(),
                     MapTiming.Instance.WalkAnimationDuration, null, null))
             .recent().onFinishAll += task => 
         {
             // The marker id catches up only after the walk finishes, so IsNewLevelUnlocked stays
             // true while it is in progress.
             MapAssistant.Camera.StopFollowing();
-            _currentAvatarLevelId = MonoService<ProfileAssistant>.Instance.LocalProfile.MaxLevel;
+            _currentAvatarLevelId = RegionsAssistant.Instance.MaxLevelOfActivePath();
         };
         
         movementTask.then("WaitForAvatarMovementLock", new SharedCore.BlockWhile(() => SharedCore.LockWrapper.Locked(LockAvatarMovementKey)));
@@ -119,7 +124,16 @@ public class MapAvatarsAssistant : MonoBehaviour
         // The two delays run one after the other, so the pause is their sum.
         movementTask.then("WaitForAvatarTimeout", new SharedCore.BlockForSeconds(MapTiming.Instance.TimeoutBeforeAvatarEndOfSequence));
         movementTask.then("WaitForAvatarTimeout", new SharedCore.BlockForSeconds(MapTiming.Instance.showLevelPopupForNewLevel));
-        
+
+        return rootTask;
+    }
+
+    /// <summary>
+    /// Queues what follows the avatar's walk (a character intro or the new level's dialog) under
+    /// the chain's PostAvatarMovementTask step.
+    /// </summary>
+    public void PostMoveAvatarTask()
+    {
         var root = MapTiming.Instance.root.task;
         var startLevelTask = root.getDeep("PostAvatarMovementTask", true);
 
@@ -147,8 +161,19 @@ public class MapAvatarsAssistant : MonoBehaviour
                 };
             }
         }
+    }
 
-        return rootTask;
+    /// <summary>True when the active path's next level has a level node (not a chest) on this map.</summary>
+    public bool IsNextLevelAvailable()
+    {
+        int next = RegionsAssistant.Instance.NextLevel();
+        return RegionsAssistant.Instance.Regions.Any(r => r.Levels.Any(l => l.Level_id == next && !(l is EventChestNode)));
+    }
+
+    /// <summary>True when the avatar stands past the active path's furthest level, as after a progress reset.</summary>
+    public bool IsAvatarAheadOfTheBestLevel()
+    {
+        return _currentAvatarLevelId > RegionsAssistant.Instance.MaxLevelOfActivePath();
     }
 
     public void CenterCameraOnAvatar()

@@ -43,6 +43,7 @@ public class MapCamera : MonoBehaviour, IPointerClickHandler, IPointerDownHandle
     public Transform RegionProperties;
     [HideInInspector]
     public int _currentRegion;
+    public int CurrentRegionIndex { get { return CurrentRegion; } }
     public int CurrentRegion
     {
         get { return _currentRegion; }
@@ -607,7 +608,7 @@ public class MapCamera : MonoBehaviour, IPointerClickHandler, IPointerDownHandle
     /// <summary>
     /// Camera will always follow the object it is assigned to
     /// </summary>
-    public void StartFollowing(Transform target, bool isNextRegion, bool clampToTarget = true)
+    public void StartFollowing(Transform target, bool isNextRegion = false, bool clampToTarget = true)
     {
 
         // The previous target is kept so callers can return to it.
@@ -653,9 +654,9 @@ public class MapCamera : MonoBehaviour, IPointerClickHandler, IPointerDownHandle
             yield return null;
         }
     }
-    public Task SmoothTranslateTask(Transform target, float totalTime = 1f)
+    public Task SmoothTranslateTask(Transform target, float totalTime = 1f, bool makeCurrent = true)
     {
-        return new Task(new Focus(_touchCam, target, _dragBounds, totalTime), true, true);
+        return new Task(new Focus(_touchCam, target, _dragBounds, totalTime), true, makeCurrent);
     }
 
     /// <summary>

@@ -107,6 +107,9 @@ public class MapTiming : MonoBehaviour
     public float TimeoutBeforeAvatarEndOfSequence = .3f;
 
     public float TimeBeforeMoveAvatar = 0.66f;
+
+    [Tooltip("Delay after coming back from a level, while the loading screen hides")]
+    public float DelayForPostGameLoadScreen = 0.5f;
     #endregion
     #region Happy Monster 
     [Header("Happy Monster")]

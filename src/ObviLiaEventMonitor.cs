@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using TG.Err;
 
 public abstract class ObviLiaEventMonitor : EventMonitor
 {

@@ -100,6 +100,87 @@ public class PlayerProfile
 
 	public Dictionary<int, ChallengeStateVariables> Challenges = new Dictionary<int, ChallengeStateVariables>();
 
+	[JsonIgnore] public int LivesCount { get { return this[PlayerProfileKeys.LivesKey]; } set { this[PlayerProfileKeys.LivesKey] = value; } }
+	/// <summary>Lives are not spent until this time (UTC).</summary>
+	public DateTime UnlimitedLivesEndTime = DateTime.MinValue;
+
+	/// <summary>Adds minutes of unlimited lives, after any that are still running.</summary>
+	public void AddUnlimitedLivesTime(int minutes)
+	{
+		var now = EVDEFEN.IndependentClock.Instance.ReliableUtcNow();
+		UnlimitedLivesEndTime = (UnlimitedLivesEndTime > now ? UnlimitedLivesEndTime : now).AddMinutes(minutes);
+	}
+
+	/// <summary>Rewards shown but not yet granted, replayed at the next start (by key).</summary>
+	public Dictionary<string, List<RewardData>> SceduledRewards = new Dictionary<string, List<RewardData>>();
+	public Dictionary<string, EventRewardClaimedEvent.EventRewardAnalyticsData> SceduledRewardsAnalyticEvent = new Dictionary<string, EventRewardClaimedEvent.EventRewardAnalyticsData>();
+
+	/// <summary>Per event id, the state of each of its rewards (chest id or config key to state).</summary>
+	public Dictionary<string, Dictionary<string, int>> EventsRewardsInt = new Dictionary<string, Dictionary<string, int>>();
+	[NoSave(NoSaveAttribute.ELocation.SERVER)]
+	public Dictionary<string, Dictionary<string, int>> LocalEventsRewardsInt = new Dictionary<string, Dictionary<string, int>>();
+	public Dictionary<string, Dictionary<string, int>> ChallengeEventRewards = new Dictionary<string, Dictionary<string, int>>();
+	public Dictionary<string, ChallengeEventProgressData> ChallengeEventProgress = new Dictionary<string, ChallengeEventProgressData>();
+
+	/// <summary>Level progress on each event's path (pathType 1) and each challenge's path (pathType 2), by event id.</summary>
+	public Dictionary<string, LevelCountsCollection> EventsProgression = new Dictionary<string, LevelCountsCollection>();
+	public Dictionary<string, LevelCountsCollection> ChallengesProgression = new Dictionary<string, LevelCountsCollection>();
+	/// <summary>Per event id, the chests passed on its path (map levels = path levels + chests).</summary>
+	public Dictionary<string, int> ChestsProgression = new Dictionary<string, int>();
+
+	[NoSave(NoSaveAttribute.ELocation.SERVER)]
+	public string ActiveEventId = string.Empty;
+	private LevelCountsCollection activeProgressionPath;
+	/// <summary>The path now played: the main one unless an event map set its own.</summary>
+	[JsonIgnore] public LevelCountsCollection ActiveProgressionPath { get { return activeProgressionPath ?? LevelProgression; } set { activeProgressionPath = value; } }
+	[JsonIgnore] public LevelCountsCollection ActiveEventProgression { get { return EventProgression(ActiveEventId, 1); } }
+	[JsonIgnore] public LevelCountsCollection ActiveChallengeProgression { get { return ChallengeProgression(ActiveEventId, 2); } }
+
+	public LevelCountsCollection EventProgression(string eventId, int pathType)
+	{
+		return Progression(pathType == 2 ? ChallengesProgression : EventsProgression, eventId);
+	}
+
+	public LevelCountsCollection ChallengeProgression(string eventId, int pathType)
+	{
+		return EventProgression(eventId, pathType);
+	}
+
+	static LevelCountsCollection Progression(Dictionary<string, LevelCountsCollection> paths, string eventId)
+	{
+		eventId = eventId ?? string.Empty;
+		LevelCountsCollection path;
+		if (!paths.TryGetValue(eventId, out path))
+			paths[eventId] = path = new LevelCountsCollection();
+		int id;
+		path.PathEventId = int.TryParse(eventId, out id) ? id : -1;
+		return path;
+	}
+
+	public int GetChestsProgressionForEvent(string eventId)
+	{
+		int chests;
+		return ChestsProgression.TryGetValue(eventId ?? string.Empty, out chests) ? chests : 0;
+	}
+
+	public void SetChestsProgressionForEvent(string eventId, int chests)
+	{
+		ChestsProgression[eventId ?? string.Empty] = chests;
+	}
+
+	/// <summary>Stars earned on the path's levels from..to (both included).</summary>
+	public static int StarsCollectedOnProgressionRegion(LevelCountsCollection progression, int from, int to)
+	{
+		return progression == null ? 0 : progression.Data.Where(l => l.Key >= from && l.Key <= to).Sum(l => l.Value.Stars);
+	}
+
+	[Serializable]
+	public class ChallengeEventProgressData
+	{
+		public int TargetCollected;
+		public int TargetCollectedVisual;
+	}
+
 	/// <summary>
 	/// The setter keeps only the earliest real timestamp. MinValue is ignored; when unset any later
 	/// value is taken, otherwise only an earlier one.
@@ -526,6 +607,18 @@ public class PlayerProfile
 	public class LevelCountsCollection
 	{
 		public Dictionary<int, LevelCounts> Data = new Dictionary<int, LevelCounts>();
+		/// <summary>The event the path belongs to (-1 for none or the main path).</summary>
+		public int PathEventId = -1;
+
+		public int MaxCompletedLevel()
+		{
+			return Data.Where(l => l.Value.HasBeatenLevel()).Select(l => l.Key).DefaultIfEmpty(0).Max();
+		}
+
+		public int NextLevel()
+		{
+			return MaxCompletedLevel() + 1;
+		}
 
 		public LevelCountsCollection()
 		{

@@ -48,7 +48,7 @@ public class Region : MonoBehaviour
         }
     }
 
-    public void Init()
+    public virtual void Init()
     {
         ProfilingHelper.BeginStart("Region");
         if (!Markers)

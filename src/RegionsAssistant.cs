@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using HappyMonster;
 using SharedCore;
 using UnityEngine;
 
@@ -17,12 +16,12 @@ public class RegionsAssistant : MonoBehaviour
     /// </summary>
     public static int LevelsPerRegion = 20;
 
-    private static RegionsAssistant _instance;
+    protected static RegionsAssistant _instance;
     /// <summary>
     /// Starts at -1 because GetMaxLevelSave is clamped to 0 or more, so the first lookup never hits
     /// the cache.
     /// </summary>
-    private int _cachedMaxLevel = -1;
+    protected int _cachedMaxLevel = -1;
 
     #region PublicVariables
 
@@ -37,7 +36,7 @@ public class RegionsAssistant : MonoBehaviour
     #region PrivateVariables
 
     private LevelButton _recentlyActiveLevel;
-    private bool _isReturnFromGame;
+    protected bool _isReturnFromGame;
 
     #endregion
 
@@ -71,7 +70,7 @@ public class RegionsAssistant : MonoBehaviour
         get { return GetMaxCompletedLevelButton(); }
     }
 
-    private LevelButton _cachedLevelMaxButton;
+    protected LevelButton _cachedLevelMaxButton;
 
     /// <summary>
     /// Most recently active (not completed) level, will highlight progress from here on.
@@ -93,11 +92,21 @@ public class RegionsAssistant : MonoBehaviour
         set { _recentlyActiveLevel = value; }
     }
 
-    private void Awake()
+    public static bool HasInstance
+    {
+        get { return Instance != null; }
+    }
+
+    /// <summary>
+    /// Sets the map up (MapAssistant.InitMap calls it before InitAllRegions): the main path is the
+    /// active progression; event maps override this for theirs.
+    /// </summary>
+    public virtual void Init()
     {
         ProfilingHelper.BeginAwake("RegionAssistant");
 
         _instance = this;
+        MonoService<ProfileAssistant>.Instance.LocalProfile.ActiveProgressionPath = MonoService<ProfileAssistant>.Instance.LocalProfile.LevelProgression;
         
         // Falls back to child Region components, which also fixes the order and numbering of
         // regions.
@@ -137,7 +146,7 @@ public class RegionsAssistant : MonoBehaviour
         }
     }
 
-    public void InitializeRegionView()
+    public virtual void InitializeRegionView()
     {
         // Runs only once after a return from a level. A pending skip is consumed here but leaves
         // the return flag set, so the next call still runs.
@@ -228,6 +237,7 @@ public class RegionsAssistant : MonoBehaviour
             // Places the avatar move after the top bar is shown and before the post-movement
             // marker.
             mainTask.before("PostAvatarMovementTask", MapAvatarsAssistant.Instance.MoveAvatarTask());
+            MapAvatarsAssistant.Instance.PostMoveAvatarTask();
         }
         else if (_isReturnFromGame)
         {
@@ -345,7 +355,7 @@ public class RegionsAssistant : MonoBehaviour
         MapAvatarsAssistant.Instance.ResetAllProgress();
     }
 
-    void OnBackToMap()
+    protected void OnBackToMap()
     {
         _isReturnFromGame = true;
     }
@@ -469,7 +479,7 @@ public class RegionsAssistant : MonoBehaviour
         return GetLastAvailableLevelid() == GetRecentlyActiveLevel().Level_id;
     }
 
-    public LevelButton GetMaxCompletedLevelButton()
+    public virtual LevelButton GetMaxCompletedLevelButton()
     {
         var maxLvl = GetMaxLevelSave();
         // Keyed on the saved max level. A null result is not cached, so a missing button is
@@ -488,6 +498,53 @@ public class RegionsAssistant : MonoBehaviour
             }
         }
         return null;
+    }
+
+    /// <summary>The scene of the board for levels of this map; null keeps each level's own.</summary>
+    public virtual string MBLSceneOverrideName()
+    {
+        return null;
+    }
+
+    public virtual bool IsNeedToMoveTheAvatar
+    {
+        get { return MapAvatarsAssistant.Instance.IsNeedToMoveAvatar(); }
+    }
+
+    /// <summary>Map slots before the path's levels (event maps count the chests passed); none on the main map.</summary>
+    public virtual int RegionOffset
+    {
+        get { return 0; }
+    }
+
+    /// <summary>The next level to play on this map's path.</summary>
+    public virtual int NextLevel()
+    {
+        return MonoService<ProfileAssistant>.Instance.LocalProfile.MaxLevel;
+    }
+
+    /// <summary>Any level up to the next one can be played on the main map.</summary>
+    public virtual bool IsClickable(int levelId)
+    {
+        return levelId <= NextLevel();
+    }
+
+    /// <summary>The furthest level of the active path (the one the avatar stands on).</summary>
+    public virtual int MaxLevelOfActivePath()
+    {
+        return GetMaxLevelSave();
+    }
+
+    /// <summary>The furthest level of the active path that has a node on this map.</summary>
+    public int MaxLoadedLevelOfActivePath()
+    {
+        return Mathf.Min(MaxLevelOfActivePath(), GetLastAvailableLevelid());
+    }
+
+    /// <summary>True once the active path has reached this map's last level node.</summary>
+    public bool WasLastLoadedLevelPlayed()
+    {
+        return GetLastAvailableLevelid() > 0 && MaxLoadedLevelOfActivePath() == GetLastAvailableLevelid();
     }
 
     public int GetLastAvailableLevelid()

@@ -1,5 +1,3 @@
-using SyleRex.UIFramework;
-using SyleRex.Utilities;
 using System;
 
 /// <summary>

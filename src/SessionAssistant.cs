@@ -2,7 +2,6 @@ using System.Linq;
 
 using UnityEngine;
 
-using SharedCore.Extensions;
 
 using SharedCore;
 

@@ -1,5 +1,4 @@
 using TMPro;
-using UIFramework;
 using UnityEngine;
 
 public class ShowFPS : MonoBehaviour

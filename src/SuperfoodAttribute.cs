@@ -3,6 +3,20 @@ using UnityEngine;
 
 public class SuperfoodAttribute : ChipAttribute
 {
+	/// <summary>
+	/// PowerIds of the special chips, named as their chipType: the power-ups a pattern creates
+	/// (MTL 1, M4V 6, M4H 7, M5 8), the superfood the meter spawns (9) and the megafood (90).
+	/// </summary>
+	public enum ChipType
+	{
+		MTL = 1,
+		M4V = 6,
+		M4H = 7,
+		M5 = 8,
+		SuperFood = 9,
+		NorvedexFood = 90
+	}
+
 	public GameObject m5MixEffectVertical;
 
 	public GameObject m5BottomMixHorizontal;

@@ -1,4 +1,3 @@
-using SyleRex.UIFramework;
 using SharedCore;
 using UnityEngine;
 

@@ -547,6 +547,14 @@ public static class UnityExtension
         return comp;
     }
 
+    /// <summary>
+    /// Gives the rect this width and height, keeping its anchors and pivot.
+    /// </summary>
+    public static void SetSize(this RectTransform rectTransform, Vector2 size)
+    {
+        rectTransform.sizeDelta += size - rectTransform.rect.size;
+    }
+
     public static T GetOrAddComponent<T>(this Component parent) where T : Component
     {
         T comp = parent.GetComponent<T>();

@@ -1,6 +1,6 @@
 namespace Boosts
 {
-    using TBCharacter;
+    using static TBCharacter;
     using UnityEngine;
     using UnityEngine.EventSystems;
 

@@ -1,6 +1,6 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing): a Google Play store with no payment behind it. Initialisation makes
 // the configured products available (no store catalogue here, so their metadata is empty); every purchase fails as
-// cancelled by the user unless a test or the host first calls TestStore.SetPaid for that product. A paid purchase
+// cancelled by the user unless a test's own call first sets it with TestStore.SetPaid. A paid purchase
 // issues a Unity IAP receipt (Store, TransactionID, Payload with the Google purchase json) that only this store's
 // validator recognises; a purchase left Pending is delivered again at the next initialisation until confirmed.
 using System;
@@ -39,7 +39,7 @@ namespace UnityEngine.Purchasing
 		void WriteSandboxJSON(HashSet<ProductDefinition> products);
 	}
 
-	/// <summary>The stand-in's own entry for tests and the host (not part of Unity IAP).</summary>
+	/// <summary>The stand-in's own entry for tests only (not part of Unity IAP); the host never sets a purchase paid.</summary>
 	public static class TestStore
 	{
 		internal static readonly HashSet<string> Paid = new HashSet<string>();

@@ -42,15 +42,11 @@ namespace UnityEngine
 			t.gameObject.dontDestroyOnLoad = true;
 		}
 
-		// Releases what the object holds; overridden by objects that own more than their flag.
-		internal virtual void OnDestroyed() => destroyed = true;
-
 		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 		public static Object FindObjectOfType(Type type) => FindObjectsOfType(type).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 		static Object[] FindObjectsOfType(Type type) =>
-			Engine.AllObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.components)
-				.Where(c => type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)).ToArray();
+			Engine.AllObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.components).Where(type.IsInstanceOfType).ToArray();
 
 		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, null);

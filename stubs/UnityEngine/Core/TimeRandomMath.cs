@@ -5,20 +5,18 @@ namespace UnityEngine
 {
 	public static partial class Time
 	{
-		static float step = 1f / 30f;
 		public static float timeScale { get; set; } = 1f;
 		static double scaled, unscaled;
 		public static float time => (float)scaled;
 		public static float realtimeSinceStartup => (float)unscaled;
-		public static float deltaTime => step * timeScale;
+		public static float deltaTime => Engine.FrameStep * timeScale;
 		public static float smoothDeltaTime => deltaTime;
-		public static float unscaledDeltaTime => step;
+		public static float unscaledDeltaTime => Engine.FrameStep;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static int frameCount { get; private set; }
 
 		internal static void Advance(float frameStep)
 		{
-			step = frameStep;
 			scaled += (double)frameStep * timeScale;
 			unscaled += frameStep;
 			frameCount++;
@@ -28,7 +26,7 @@ namespace UnityEngine
 			scaled = unscaled = 0;
 			frameCount = 0;
 			timeScale = 1f;
-			step = Engine.FrameStep;
+			fixedDeltaTime = 0.02f;
 		}
 	}
 

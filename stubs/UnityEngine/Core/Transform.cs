@@ -37,6 +37,8 @@ namespace UnityEngine
 			: parent0.InverseTransformDirection(rotation * translation);
 		public void Rotate(Vector3 eulers) => localRot = localRot * Quaternion.Euler(eulers);
 		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
+		public void Rotate(Vector3 axis, float angle, Space relativeTo) => rotation = relativeTo == Space.World
+			? Quaternion.AxisAngle(axis, angle) * rotation : rotation * Quaternion.AxisAngle(axis, angle);
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
@@ -188,4 +190,5 @@ namespace UnityEngine
 			fourCornersArray[3] = TransformPoint(new Vector3(r.x + r.width, r.y));
 		}
 	}
+	public enum Space { World, Self }
 }

@@ -102,7 +102,7 @@ namespace UnityEngine
 		// Rotates z, then x, then y (degrees), as the engine does.
 		public static Quaternion Euler(float x, float y, float z) => AxisAngle(Vector3.up, y) * AxisAngle(Vector3.right, x) * AxisAngle(Vector3.forward, z);
 		public static Quaternion Euler(Vector3 euler) => Euler(euler.x, euler.y, euler.z);
-		static Quaternion AxisAngle(Vector3 axis, float degrees)
+		internal static Quaternion AxisAngle(Vector3 axis, float degrees)
 		{
 			float h = degrees * Mathf.Deg2Rad * 0.5f, s = MathF.Sin(h);
 			return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(h));

@@ -1,0 +1,25 @@
+// The outside hosts, on 127.0.0.1: the backend stand-in (identity, vault, analytics) and the CDN stand-in serving
+// assets/Cdn (config, experiments, events, level zips); the game's host settings are pointed at them.
+using System;
+using Backend;
+
+static class Servers
+{
+	static BackendServer backend;
+
+	public static void Start(string cdnFolder)
+	{
+		backend = BackendServer.Start();
+		EVDEFEN.TGEnv.Host = backend.Url;
+		string cdn = Cdn.CdnServer.Start(cdnFolder);
+		SyleRex.TG.Mediator.Config.TGFileLoader.BaseUrl = cdn;
+		EVDEFEN.BackendConfigHelper.endpoint = cdn.TrimEnd('/');
+		EVDEFEN.BackendConfigHelper.levelsEndpoint = cdn + "cfg/";
+		UnityEngine.Debug.Log("Player: backend at " + backend.Url + ", CDN at " + cdn);
+	}
+
+	public static void Stop()
+	{
+		backend.Stop();
+	}
+}
