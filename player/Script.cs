@@ -2,11 +2,15 @@
 //   <frame> click <object>          down, up and click on the object (Button.onClick, IPointerClickHandler)
 //   <frame> tap <object>            the same
 //   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
+//   <frame> swipe match             the same, for the first swap the player can see makes a match (Board.FindMovesThatMatch)
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
 //   <frame> dump                    the active pages with their texts, and the board as a grid
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there
+//   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
+//                                   "board|YouWin" waits for either
 // <frame> is a frame number, or +N: N frames after the line before (after its wait ended). <object> is an active
-// object's name or the end of its path ("LevelSelectedPopup/Play"). Blank lines and lines starting with # are skipped.
+// object's name or the end of its path ("YouWin/Continue"); "A|B" takes the first of them there. Blank lines and lines
+// starting with # are skipped.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,7 +40,7 @@ class Script
 				at = words[0].StartsWith("+") ? previous + int.Parse(words[0].Substring(1)) : int.Parse(words[0]);
 			if (frame < at)
 				return;
-			if (words[1] == "wait" && Find(words[2]) == null)
+			if (words[1] == "wait" && !words[2].Split('|').Any(w => w == "board" ? BoardReady() : Find(w) != null))
 				return;
 			Debug.Log("Player: frame " + frame + ": " + string.Join(" ", words.Skip(1)));
 			Act(words);
@@ -59,7 +63,15 @@ class Script
 					Debug.LogWarning("Player: nothing to " + words[1] + " named " + words[2]);
 				break;
 			case "swipe":
-				int x1 = int.Parse(words[2]), y1 = int.Parse(words[3]), x2 = int.Parse(words[4]), y2 = int.Parse(words[5]);
+				var move = words[2] == "match" && Board.Active ? Board.Active.FindMovesThatMatch(true).FirstOrDefault() : null;
+				if (words[2] == "match" && move == null)
+				{
+					Debug.LogWarning("Player: no swap that matches");
+					break;
+				}
+				int x1 = move != null ? move.fromX : int.Parse(words[2]), y1 = move != null ? move.fromY : int.Parse(words[3]);
+				int x2 = move != null ? move.toX : int.Parse(words[4]), y2 = move != null ? move.toY : int.Parse(words[5]);
+				Debug.Log("Player: swipe " + x1 + "," + y1 + " -> " + x2 + "," + y2);
 				var from = SlotAt(x1, y1);
 				var to = SlotAt(x2, y2);
 				if (from == null || to == null)
@@ -92,13 +104,21 @@ class Script
 		return slot ? slot.gameObject : null;
 	}
 
-	/// <summary>The active object of that name, or whose path ends with it.</summary>
-	static GameObject Find(string name)
+	static bool BoardReady()
 	{
-		foreach (var root in Engine.Roots)
-			foreach (var t in root.GetComponentsInChildren<Transform>())
-				if (t.gameObject.activeInHierarchy && (t.name == name || Path(t).EndsWith("/" + name)))
-					return t.gameObject;
+		var board = Board.Active;
+		var sessions = MonoService<SessionAssistant>.Instance;
+		return board && board.IsSettled && board.IsUserSwipesAllowed && sessions && sessions.IsPlaying && sessions.CurrentSession && !sessions.CurrentSession.IsPaused;
+	}
+
+	/// <summary>The active object of that name, or whose path ends with it; of "A|B", the first there.</summary>
+	static GameObject Find(string names)
+	{
+		foreach (var name in names.Split('|'))
+			foreach (var root in Engine.Roots)
+				foreach (var t in root.GetComponentsInChildren<Transform>())
+					if (t.gameObject.activeInHierarchy && (t.name == name || Path(t).EndsWith("/" + name)))
+						return t.gameObject;
 		return null;
 	}
 

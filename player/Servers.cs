@@ -1,6 +1,7 @@
 // The outside hosts, on 127.0.0.1: the backend stand-in (identity, vault, analytics) and the CDN stand-in serving
-// assets/Cdn (config, experiments, events, level zips); the game's host settings are pointed at them.
-using System;
+// assets/Cdn (config, experiments, events, level zips); the game's host settings are pointed at them. The backend keeps
+// its state in backend-server.json in the data folder, so a later start with that folder knows the saved login.
+using System.IO;
 using Backend;
 
 static class Servers
@@ -9,7 +10,7 @@ static class Servers
 
 	public static void Start(string cdnFolder)
 	{
-		backend = BackendServer.Start();
+		backend = BackendServer.Start(0, Path.Combine(UnityEngine.Application.persistentDataPath, "backend-server.json"));
 		EVDEFEN.TGEnv.Host = backend.Url;
 		string cdn = Cdn.CdnServer.Start(cdnFolder);
 		SyleRex.TG.Mediator.Config.TGFileLoader.BaseUrl = cdn;

@@ -93,7 +93,7 @@ public class BasketCollector : SuperfoodCollector
 									|| self.chipType == Fields.M4H
 							    || self.PowerId == MixedPowers.M4M
 							    || self.PowerId == MixedPowers.FM4L) {
-									var temporaryChip = ObjectPoolManager.Retrieve (self.BaseChip).GetComponent<Chip> ();
+									var temporaryChip = ObjectPoolManagerExtension.Retrieve (self.BaseChip).GetComponent<Chip> ();
 									// Earlier clones draw on top. With Copies 2 the orders are 9,
 									// 8, 7.
 									visual = temporaryChip.View.CloneVisual (false, "Foreground", 7 + target.Copies - i);

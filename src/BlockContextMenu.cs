@@ -18,7 +18,7 @@ public class BlockContextMenu : MonoBehaviour
         this.groupId.text = idText;
     }
 
-    public void setstrengthText(string strText)
+    public void setStrengthText(string strText)
     {
         this.strength.text = strText;
     }

@@ -47,6 +47,9 @@ public class BoardData
 
     public List<SpawnRulesGroup> GeneratorGroups;
 
+    /// <summary>Prize groups of the board's vault blocks, found by their VaultGroupId.</summary>
+    public List<VaultBlockGroup> VaultGroups;
+
     private const int MaxSize = 18;
     public int Width = 9;
     public int Height = 9;
@@ -298,6 +301,7 @@ public class BoardData
             Slots = Slots != null ? Slots.Select(s => s.Clone()).ToList() : null,
             ScenarioData = ScenarioData != null ? ScenarioData.Select(x => x).ToList() : null,
             GeneratorGroups = GeneratorGroups != null ? GeneratorGroups.Select(x => x.Clone()).ToList() : null,
+            VaultGroups = VaultGroups != null ? VaultGroups.Select(x => x.Clone()).ToList() : null,
             Targets = Targets != null ? Targets.Select(x => x.Clone()).ToList() : null,
             Width = Width,
             Height = Height,

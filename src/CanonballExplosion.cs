@@ -109,7 +109,7 @@ public class CanonballExplosion
         
         ObjectPoolManagerExtension.Retrieve(_effectHolder, ImpactName, GetCenterOfExplosion());
         
-        AudioAssistant.Shot("sfx_cascade_pop", clipVolume:1f, Pitch:1);
+        AudioAssistant.Shot("sfx_cascade_pop", volume: 1f);
 
         // The centre cells are crushed at once. Rings are then crushed at Chebyshev distance 1 to
         // 8 from the nearest centre, one ring per delay.
@@ -160,7 +160,7 @@ public class CanonballExplosion
             {
                 if (slot)
                 {
-                    AudioAssistant.Shot("sfx_cascade_pop", clipVolume: 1f, Pitch: 1);
+                    AudioAssistant.Shot("sfx_cascade_pop", volume: 1f);
                     CrushSlotWithEffectAndScore(slot);
                     // slotsList is the same list as slots, so removing from it also shrinks what
                     // GetCenterOfExplosion averages over. Read the centre before this point.

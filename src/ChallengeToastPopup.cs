@@ -1,4 +1,3 @@
-using DataTypes;
 using UnityEngine;
 
 public class ChallengeToastPopup : MonoBehaviour

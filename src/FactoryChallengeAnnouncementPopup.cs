@@ -1,6 +1,5 @@
 using SharedCore;
 using System.Collections.Generic;
-using Analytics;
 using I2.Loc;
 using UnityEngine;
 using SyleRex.TG;

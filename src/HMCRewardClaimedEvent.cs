@@ -10,7 +10,7 @@ public class HMCRewardClaimedEvent : ObviLiaEventMonitor
 		base.Setup(pars);
 		Add("factory_color", (int)pars[1]);
 		Add("RegionNumber", ProfileAssistant.Instance.LocalProfile.SelectedRegion);
-		foreach (var reward in (List<RewardData>)pars[0])
+		foreach (var reward in (List<HappyMonsterFactoryReward>)pars[0])
 			Add("reward_" + reward.Type, reward.Amount);
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ClientAndServerShared.ThostedClient2WebAPI;
 using SharedCore;
 using TMPro;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Match3.Game.Scripts;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -122,7 +121,7 @@ public abstract class IMinigame : MonoBehaviour
         }
 
         // The food count restarts from zero before the superfood is collected.
-        TBSessionAssistant.Instance.CurrentSession.eatenFood = 0;
+        ((TBSession)TBSessionAssistant.Instance.CurrentSession).eatenFood = 0;
         _eaten = 0;
 
         // Collect SuperFoods going away...
@@ -180,7 +179,7 @@ public abstract class IMinigame : MonoBehaviour
 
     public virtual IEnumerator Activate()
     {
-        TBSessionAssistant.Instance.CurrentSession.eatenFood = 0;
+        ((TBSession)TBSessionAssistant.Instance.CurrentSession).eatenFood = 0;
         // Confirm that the character ability was activated
         SharedCore.Messenger.Broadcast(TBSessionAssistant.TBEvents.CharacterAbilityActivationConfirmed);
         yield return null;
@@ -227,7 +226,7 @@ public abstract class IMinigame : MonoBehaviour
         {
             // Food credited for a non-M5 mix: 7 for NorvedexFood, 3 for SuperFood, 1 for anything
             // else. This path reads both chips' slots, so a and b must be non-null.
-            TBSessionAssistant.Instance.CurrentSession.eatenFood = _mixEffect == nameof(SuperfoodAttribute.ChipType.NorvedexFood) ? 7 : _mixEffect == 
+            ((TBSession)TBSessionAssistant.Instance.CurrentSession).eatenFood = _mixEffect == nameof(SuperfoodAttribute.ChipType.NorvedexFood) ? 7 : _mixEffect == 
                 nameof(SuperfoodAttribute.ChipType.SuperFood) ? 3 : 1;
             mixChipA.Slot.Paused = false;
             mixChipB.Slot.Paused = false;
@@ -369,11 +368,11 @@ public abstract class IMinigame : MonoBehaviour
         // At least 1 food is always credited, even when every chip was protected or none matched.
         if (_eaten == 0)
         {
-            TBSessionAssistant.Instance.CurrentSession.eatenFood = 1;
+            ((TBSession)TBSessionAssistant.Instance.CurrentSession).eatenFood = 1;
         }
         else
         {
-            TBSessionAssistant.Instance.CurrentSession.eatenFood = _eaten;
+            ((TBSession)TBSessionAssistant.Instance.CurrentSession).eatenFood = _eaten;
         }
         MonoService<SessionAssistant>.Instance.CurrentSession.IsPaused = false;
 

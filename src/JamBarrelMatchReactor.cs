@@ -1,4 +1,3 @@
-using Merge;
 using SharedCore;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using I2.Loc;
-using PenaltyKickPrototype;
 
 /// <summary>
 /// Announcement for LTLE events. ShowEventAnnouncementPopup sends every other event type to the

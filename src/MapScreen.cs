@@ -8,6 +8,7 @@ using UnityEngine;
 public class MapScreen : CPanel
 {
 	public static MapScreen Instance;
+	public const string OnLastCoinFlown = "MapScreen.OnLastCoinFlown";
 
 	/// <summary>Coin picture that flies; instantiated under the screen.</summary>
 	public GameObject coinPrefab;
@@ -46,7 +47,7 @@ public class MapScreen : CPanel
 		int launched = 0, arrived = 0;
 		return new Task("FlyGold", (t, dt) =>
 		{
-			elapsed += dt;
+			elapsed += (float)dt;
 			for (; launched < amount && elapsed >= launched * interval; launched++)
 			{
 				if (!coinPrefab || !goldTarget)
@@ -60,6 +61,7 @@ public class MapScreen : CPanel
 			if (arrived < amount)
 				return false;
 			MonoService<ProfileAssistant>.Instance.SaveLocalProfile();
+			Messenger.Broadcast(OnLastCoinFlown);
 			return true;
 		}, true, false);
 	}

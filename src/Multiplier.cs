@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using SharedCore;
-using SharedCore.Extensions;
 using UnityEngine;
 
 /// <summary>

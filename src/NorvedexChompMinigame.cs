@@ -32,6 +32,7 @@ public class NorvedexChompMinigame : IMinigame
     public List<ShakeParameters> ChompShakeParameters;
 
     public GameObject TileHighlightPrefab;
+    public GameObject highlightsParent;
 
     protected float MaximumWaitToShakeTime = 4;
 

@@ -20,6 +20,6 @@ public class ObjectMove : MonoBehaviour
     void Update()
     {
         _time += Time.deltaTime;
-        transform.localPosition = _start + Amplitude * Mathf.Sin(_time * Frequency * 2f * Mathf.PI);
+        transform.localPosition = _start + Amplitude * Mathf.Sin(_time * Frequency * 2f * (float)System.Math.PI);
     }
 }

@@ -17,4 +17,7 @@ public partial class SROptions
 
 	/// <summary>When set, a chip leaves its slot as soon as its destruction starts instead of when it is recycled.</summary>
 	public bool ChipRemoveImmediately { get; set; }
+
+	/// <summary>When set, the experiment file downloads are sent to a broken address, to try the offline path.</summary>
+	public bool BreakExperimentFileDownload { get; set; }
 }

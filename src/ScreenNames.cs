@@ -81,5 +81,7 @@ FactoryChallengeConfirmReset,
 FactoryChallengeAnnouncementPopup,
 FactoryChallengeExpiredPopup,
 FactoryChallengeRewardPopup,
-WatchAdPopup	
+WatchAdPopup,
+EventAnnouncementPopup,
+MapScreenWorldViewProgress
 }

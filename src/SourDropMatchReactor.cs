@@ -1,5 +1,3 @@
-using Merge;
-using SessionData;
 using UnityEngine;
 using System.Linq;
 using SharedCore;

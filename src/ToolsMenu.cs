@@ -5,6 +5,7 @@ using System.Linq;
 using SharedCore;
 using UnityEngine;
 using UnityEngine.UI;
+using SRF;
 using Newtonsoft.Json;
 
 using UnityEngine.EventSystems;
@@ -593,7 +594,7 @@ public class ToolsMenu : MonoService<ToolsMenu>
             Name = PlayerPrefs.GetString("Name", "Test_") + Game.Random.Range(0, 1000)
 		};
 		
-        var data = new BoardData(isDynamic: true)
+        var data = new BoardData(true)
         {
             Width =  9,
             Height = 9

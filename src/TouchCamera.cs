@@ -12,7 +12,7 @@ public class TouchCamera : MonoBehaviour
 
     public Camera Camera;
     /// <summary>The map's ground: the z = 0 plane.</summary>
-    public Plane _groundPlane = new Plane(Vector3.back, Vector3.zero);
+    public Plane _groundPlane = new Plane(-Vector3.forward, Vector3.zero);
 
     public bool AllowPan = true;
     public bool AllowZoom = true;
@@ -188,7 +188,7 @@ public class TouchCamera : MonoBehaviour
             return;
         _shakeTime += Time.deltaTime;
         float fade = 1 - Mathf.Clamp01(_shakeTime / _shakeLength);
-        float phase = _shakeTime * 2 * Mathf.PI;
+        float phase = _shakeTime * 2 * (float)System.Math.PI;
         _shakeOffset = fade * new Vector3(_shakePower.x * Mathf.Sin(phase * _shakeFrequency.x),
             _shakePower.y * Mathf.Sin(phase * _shakeFrequency.y), _shakePower.z * Mathf.Sin(phase * _shakeFrequency.z));
         transform.position += _shakeOffset;

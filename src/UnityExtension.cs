@@ -176,6 +176,27 @@ public static class UnityExtension
         }
     }
 
+    /// <summary>
+    /// Destroys every child (at the end of the frame, as Destroy does).
+    /// </summary>
+    public static void Clear(this Transform self)
+    {
+        for (int i = self.childCount - 1; i >= 0; i--)
+        {
+            GameObject.Destroy(self.GetChild(i).gameObject);
+        }
+    }
+
+    /// <summary>
+    /// The element's rectangle in screen pixels, measured from the top-left corner of the screen (GUI space).
+    /// </summary>
+    public static Rect GetScreenRect(this RectTransform self)
+    {
+        var corners = new Vector3[4];
+        self.GetWorldCorners(corners);
+        return new Rect(corners[0].x, Screen.height - corners[1].y, corners[2].x - corners[0].x, corners[1].y - corners[0].y);
+    }
+
     public static Transform FindDeep(this Transform self, string name)
     {
         for (int i = 0; i < self.transform.childCount; i++)

@@ -82,7 +82,7 @@ public static class Utils
 	/// <summary>
 	/// An item drawn from the given generator, or from the engine's random without one.
 	/// </summary>
-	public static T GetRandom<T>(IList<T> list, RandomGenerator generator = null)
+	public static T GetRandom<T>(this IList<T> list, RandomGenerator generator = null)
 	{
 		return list[generator != null ? generator.Range(0, list.Count) : UnityEngine.Random.Range(0, list.Count)];
 	}

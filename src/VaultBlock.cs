@@ -4,13 +4,6 @@ using System.Linq;
 using SharedCore;
 using UnityEngine;
 using System;
-using System.Text.RegularExpressions;
-using SyleRex.Analytics;
-using SyleRex.InAppPurchases;
-using SyleRex.TG.Tools;
-using UnityEngine.Assertions;
-using UnityEngine.Events;
-using SyleRex.TG.Tools.SavedPreferences;
 using Random = UnityEngine.Random;
 
 [Serializable]
@@ -242,7 +235,7 @@ public class VaultBlock : IBlock
         if (Board.Active != null && Board.Active.Data.VaultGroups != null)
         {
             VaultBlockGroup _prizeGroup = Board.Active.Data.VaultGroups.Find(vault => vault.Id == _vaultGroupId);
-            if (_prizeGroup)
+            if (_prizeGroup != null)
             {
                 _myPrize = _prizeGroup.GetRandomPrize();
             }
@@ -677,7 +670,7 @@ public class VaultBlock : IBlock
 
     private void TakeDamage(bool isForceDamage = false)
     {
-        if (SessionAssistant.isBurnDownStartedOnThisBoard())
+        if (Board.BurnDownStartedOnThisBoard)
         {
             return;
         }

@@ -182,8 +182,8 @@ namespace SharedCore
 
             adCappingPersistance = new PersistenceManager
             (
-                filePath: Path.Combine(Application.persistentDataPath, "adservice.tg"),
-                cryptoKey: "YOUR_CRYPTO_KEY"
+                path: Path.Combine(Application.persistentDataPath, "adservice.tg"),
+                encryptionKey: "YOUR_CRYPTO_KEY"
             );
 
             adCappingInfo = adCappingPersistance.Load(new AdCapInfo());

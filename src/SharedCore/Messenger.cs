@@ -23,8 +23,12 @@ namespace SharedCore
 			permanentMessages.Add(eventType);
 		}
 
+		static Messenger()
+		{
+			SceneManager.sceneLoaded += (scene, mode) => OnSceneLoaded(mode);
+		}
+
 		// A single-mode load destroys the old scenes' objects, so their listeners go with them.
-		// To be subscribed to SceneManager.sceneLoaded once the engine stand-in raises it.
 		private static void OnSceneLoaded(LoadSceneMode mode)
 		{
 			if (mode != LoadSceneMode.Single)

@@ -4,7 +4,9 @@
 // it (HMAC-SHA256 of the body and the salt) and answered with a JWT (HS256, signed with the identity's key) in the
 // X-Jwt header, which Bearer calls must carry. The vault keeps one realm per identity with a version; a write whose
 // expected version is not the current one answers INVALID_VERSION. It holds no store: a payment verifies only when
-// the billing stand-in issued its receipt (TestStore.WasIssued); any other answers NOT_FOUND.
+// the billing stand-in issued its receipt (TestStore.WasIssued); any other answers NOT_FOUND. Given a state file, it
+// loads the identities, secondary-id bindings and vaults from it at start and writes them back (a temp file moved in
+// place) after each request that may change them, so a later process on the same file knows the saved logins.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,6 +21,7 @@ using UnityEngine.Purchasing;
 
 namespace Backend
 {
+	[JsonObject(MemberSerialization.OptIn)]
 	public class BackendServer
 	{
 		enum Code { OK, INTERNAL_FAILURE, INVALID_TOKEN, PERMISSION_DENIED, MALFORMED_REQUEST, NOT_FOUND, INVALID_PATH, INVALID_VERSION }
@@ -45,14 +48,20 @@ namespace Backend
 		public Uri Url { get; private set; }
 
 		readonly HttpListener listener = new HttpListener();
-		readonly Dictionary<string, Identity> identities = new Dictionary<string, Identity>();
-		readonly Dictionary<string, string> boundTo = new Dictionary<string, string>();
-		readonly Dictionary<string, JObject> realms = new Dictionary<string, JObject>();
+		[JsonProperty] readonly Dictionary<string, Identity> identities = new Dictionary<string, Identity>();
+		[JsonProperty] readonly Dictionary<string, string> boundTo = new Dictionary<string, string>();
+		[JsonProperty] readonly Dictionary<string, JObject> realms = new Dictionary<string, JObject>();
+		string stateFile;
 
-		/// <summary>Starts a server on 127.0.0.1 (a free port when none is given); Url is its address.</summary>
-		public static BackendServer Start(int port = 0)
+		/// <summary>Starts a server on 127.0.0.1 (a free port when none is given); Url is its address. With a state
+		/// file, the state is loaded from it (when it exists) and kept in it.</summary>
+		public static BackendServer Start(int port = 0, string stateFile = null)
 		{
-			var server = new BackendServer();
+			var server = new BackendServer { stateFile = stateFile };
+			if (stateFile != null && File.Exists(stateFile))
+			{
+				JsonConvert.PopulateObject(File.ReadAllText(stateFile), server);
+			}
 			if (port == 0)
 			{
 				port = FreePort();
@@ -100,6 +109,11 @@ namespace Backend
 				lock (this)
 				{
 					data = Handle(context.Request, body, headers);
+					if (stateFile != null && context.Request.HttpMethod != "GET")
+					{
+						File.WriteAllText(stateFile + ".tmp", JsonConvert.SerializeObject(this));
+						File.Move(stateFile + ".tmp", stateFile, true);
+					}
 				}
 				envelope["code"] = (int)Code.OK;
 				envelope["data"] = data;

@@ -1,5 +1,5 @@
-// Stand-in for SRF (the SRDebugger framework): the service locator (one instance a service, made on first request)
-// and its JSON reader/writer (MiniJSON's).
+// Stand-in for SRF (the SRDebugger framework): the service locator (one instance a service, made on first request),
+// its JSON reader/writer (MiniJSON's) and the list extensions the game calls.
 using System;
 using System.Collections.Generic;
 using SRDebugger.Services;
@@ -35,5 +35,26 @@ namespace SRF
 	public static class Json
 	{
 		public static object Deserialize(string json) => MiniJSON.Json.Deserialize(json);
+	}
+}
+
+namespace SRF
+{
+	public static class SRFIListExtensions
+	{
+		// Removes and returns the last item.
+		public static T PopLast<T>(this IList<T> list)
+		{
+			var last = list[list.Count - 1];
+			list.RemoveAt(list.Count - 1);
+			return last;
+		}
+
+		public static void Swap<T>(this IList<T> list, int i, int j)
+		{
+			var item = list[i];
+			list[i] = list[j];
+			list[j] = item;
+		}
 	}
 }

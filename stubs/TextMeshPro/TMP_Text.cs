@@ -12,6 +12,7 @@ namespace TMPro
 
 		public virtual string text { get => value; set => this.value = value ?? ""; }
 		public float fontSize { get; set; } = 36f;
+		public TMP_FontAsset font { get; set; }
 		public bool enableWordWrapping { get; set; } = true;
 		public bool isOverlay { get; set; }
 		public Color faceColor { get; set; } = Color.white;

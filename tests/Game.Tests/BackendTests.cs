@@ -44,9 +44,9 @@ namespace Game.Tests
             }
         }
 
-        BackendServer Serve(int port = 0)
+        BackendServer Serve(int port = 0, string stateFile = null)
         {
-            var server = BackendServer.Start(port);
+            var server = BackendServer.Start(port, stateFile);
             servers.Add(server);
             TGEnv.Host = server.Url;
             return server;
@@ -91,20 +91,35 @@ namespace Game.Tests
             return request;
         }
 
+        static CompositeGetResponse Read(EVDEFEN.TGClient client, Listener listener)
+        {
+            var read = new CompositeGetRequest(new List<string> { "data", "metadata", "payments" });
+            client.Vault.CompositeGet(read);
+            return Await<AsyncResponse<Dictionary<string, CompositeGetResponse>>>(listener, r => r.Request == read).HttpResponse.content["default/" + client.StateManager.PrimaryId];
+        }
+
         [Fact]
         public void FirstLoginCreatesAnIdentityAndALaterStartReusesTheSavedCredentials()
         {
-            Serve();
-            var first = Start(new Listener());
+            var stateFile = Path.Combine(dir, "backend-server.json");
+            var server = Serve(0, stateFile);
+            var listener = new Listener();
+            var first = Start(listener);
             Assert.Equal(TGClient.CredentialsStatus.NO_CREDENTIALS, first.StateManager.Status);
             Login(first);
             var primaryId = first.StateManager.PrimaryId;
             Assert.DoesNotContain(primaryId, File.ReadAllText(Path.Combine(dir, "credentials.tg")));
+            var save = Save(first, "level", 12);
+            Await<AsyncResponse<VaultOperationResult>>(listener, r => r.Request == save);
+            server.Stop();
 
-            var later = Start(new Listener());
+            Serve(0, stateFile);
+            var laterListener = new Listener();
+            var later = Start(laterListener);
             Assert.Equal(TGClient.CredentialsStatus.HAS_ALL_CREDENTIALS, later.StateManager.Status);
             Login(later);
             Assert.Equal(primaryId, later.StateManager.PrimaryId);
+            Assert.Equal(12, (int)Read(later, laterListener).data["level"]);
         }
 
         [Fact]
@@ -117,9 +132,7 @@ namespace Game.Tests
             var save = Save(client, "level", 12);
             Await<AsyncResponse<VaultOperationResult>>(listener, r => r.Request == save);
 
-            var read = new CompositeGetRequest(new List<string> { "data", "metadata", "payments" });
-            client.Vault.CompositeGet(read);
-            var realm = Await<AsyncResponse<Dictionary<string, CompositeGetResponse>>>(listener, r => r.Request == read).HttpResponse.content["default/" + client.StateManager.PrimaryId];
+            var realm = Read(client, listener);
             Assert.Equal(12, (int)realm.data["level"]);
             Assert.Equal(realm.version, client.StateManager.LastKnownVaultVersion);
         }

@@ -19,6 +19,19 @@ namespace UnityEngine
 			return file == null ? null : (T)(Object)new TextAsset(name, File.ReadAllBytes(file));
 		}
 
+		// Loads at once; the request is done when it is returned.
+		public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
+		{
+			var request = new AssetBundleRequest { asset = LoadAsset<T>(name) };
+			request.Finish();
+			return request;
+		}
+
 		public void Unload(bool unloadAllLoadedObjects) { folder = null; }
+	}
+
+	public class AssetBundleRequest : AsyncOperation
+	{
+		public Object asset { get; internal set; }
 	}
 }

@@ -48,6 +48,7 @@ namespace UnityEngine
 		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
 		public Vector2 position => new Vector2(x, y);
 		public Vector2 size => new Vector2(width, height);
+		public Vector2 center => new Vector2(x + width / 2, y + height / 2);
 	}
 
 	public partial struct Bounds

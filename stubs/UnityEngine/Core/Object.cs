@@ -51,6 +51,7 @@ namespace UnityEngine
 		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, null);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, (position, rotation));
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, (position, rotation));
 
 		static Object Clone(Object original, Transform parent, (Vector3 position, Quaternion rotation)? place)
 		{
@@ -145,7 +146,9 @@ namespace UnityEngine
 			if (type.Assembly == typeof(Object).Assembly && type.IsValueType) return value;
 			var result = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) == null
 				? System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type) : Activator.CreateInstance(type, true);
+			(value as ISerializationCallbackReceiver)?.OnBeforeSerialize();
 			CopyFields(value, result, map, depth + 1);
+			(result as ISerializationCallbackReceiver)?.OnAfterDeserialize();
 			return result;
 		}
 	}

@@ -7,6 +7,23 @@ namespace UnityEngine
 {
 	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
+	public struct Plane
+	{
+		Vector3 normal;
+		float distance;
+
+		public Plane(Vector3 inNormal, Vector3 inPoint) { normal = inNormal.normalized; distance = -Vector3.Dot(normal, inPoint); }
+
+		// False when the ray runs parallel to the plane or points away from it.
+		public bool Raycast(Ray ray, out float enter)
+		{
+			float along = Vector3.Dot(ray.direction, normal);
+			if (System.Math.Abs(along) < 1e-6f) { enter = 0f; return false; }
+			enter = -(Vector3.Dot(ray.origin, normal) + distance) / along;
+			return enter > 0f;
+		}
+	}
+
 	public struct Ray
 	{
 		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }

@@ -9,13 +9,36 @@ namespace UnityEngine.SceneManagement
 {
 	public enum LoadSceneMode { Single = 0, Additive = 1 }
 
+	public struct Scene
+	{
+		public string name { get; internal set; }
+		public bool isLoaded => name != null && SceneManager.IsLoaded(name);
+		public bool IsValid() => name != null;
+	}
+
 	public static class SceneManager
 	{
 		static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
 		// The root objects each loaded scene created, by scene name.
 		static readonly Dictionary<string, List<GameObject>> loaded = new Dictionary<string, List<GameObject>>();
 
-		static SceneManager() { Engine.Resetting += loaded.Clear; }
+		static string active;
+
+		static SceneManager() { Engine.Resetting += () => { loaded.Clear(); active = null; }; }
+
+		public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
+		internal static bool IsLoaded(string name) => loaded.ContainsKey(name);
+
+		/// <summary>A scene not loaded is not valid.</summary>
+		public static Scene GetSceneByName(string name) => new Scene { name = loaded.ContainsKey(name) ? name : null };
+
+		public static bool SetActiveScene(Scene scene)
+		{
+			if (!scene.isLoaded) return false;
+			active = scene.name;
+			return true;
+		}
 
 		/// <summary>Host entry: makes a scene loadable by name; the builder creates the scene's root objects.</summary>
 		public static void RegisterScene(string name, Action builder) { builders[name] = builder; }
@@ -68,6 +91,8 @@ namespace UnityEngine.SceneManagement
 			var before = new HashSet<GameObject>(Roots());
 			builders[sceneName]();
 			loaded[sceneName] = Roots().Where(go => !before.Contains(go)).ToList();
+			if (active == null || mode == LoadSceneMode.Single) active = sceneName;
+			sceneLoaded?.Invoke(new Scene { name = sceneName }, mode);
 		}
 
 		static IEnumerable<GameObject> Roots() => Engine.AllObjects().Where(go => go.transform.parent == null).ToList();

@@ -25,6 +25,7 @@ namespace UnityEngine.UI
 	{
 		string value = "";
 		public virtual string text { get => value; set => this.value = value ?? ""; }
+		public int fontSize { get; set; } = 14;
 	}
 
 }

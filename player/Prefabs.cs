@@ -1,0 +1,94 @@
+// The prefabs, in their plainest working form: the core prefab the "Game" scene's Game loads, and what the game loads
+// from Resources by path ("Scripts/...", "<ResourceCategory>/<name>" through ContentAssistant).
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+static class Prefabs
+{
+	/// <summary>The services the game reaches through MonoService&lt;T&gt;.Instance without creating them, one object each.</summary>
+	static readonly Type[] Services =
+	{
+		typeof(BackendService), typeof(ProfileAssistant), typeof(TBSessionAssistant), typeof(Level), typeof(TBDataAssistant),
+		typeof(RewardAssistant), typeof(LevelLoaderAssistant), typeof(ProjectParameters), typeof(AudioAssistant),
+		typeof(TBLocalizationAssistant), typeof(AnalyticsAssistant), typeof(Boosts.BoostsAssistant), typeof(FacebookAssistant),
+		typeof(SharedCore.AdService), typeof(GoldGiftAssistant), typeof(NotificationAssistant), typeof(LimitedTimeEventAssistant),
+		typeof(ChallengeEventAssistant), typeof(LeaderboardAssistant), typeof(CascadeEmphaticManager),
+		typeof(CharacterIntoScreenController), typeof(GameHelpAssistant), typeof(DropboxBrowser),
+	};
+
+	/// <summary>Game.corePrefab: the services, instantiated under Game when it wakes.</summary>
+	public static GameObject Core()
+	{
+		var core = Make.Prefab("Core");
+		foreach (var type in Services)
+			Make.Obj(type.Name, core.transform, type);
+		return core;
+	}
+
+	public static void Register()
+	{
+		Engine.RegisterResource("Scripts/ObjectPoolManager", () => Make.Prefab("ObjectPoolManager", typeof(ObjectPoolManager)));
+		Engine.RegisterResource("Scripts/ScoreAssistant", () => Make.Prefab("ScoreAssistant", typeof(ScoreAssistant)));
+		Engine.RegisterResource("Scripts/CutSceneManager", CutScenes);
+		Engine.RegisterResource("Scripts/ContentAssistant", Content);
+		foreach (var item in Items)
+			Engine.RegisterResource(item.Value + "/" + item.Key, Item(item.Key));
+	}
+
+	/// <summary>The pieces ContentAssistant makes by name, with the category (Resources folder) each sits in.</summary>
+	static readonly Dictionary<string, ResourceCategory> Items = new Dictionary<string, ResourceCategory>
+	{
+		{ "Slot", ResourceCategory.Items },
+		{ "SimpleChip", ResourceCategory.Items },
+	};
+
+	static Func<UnityEngine.Object> Item(string name)
+	{
+		switch (name)
+		{
+			case "Slot":
+				return () =>
+				{
+					var slot = Make.Prefab(name, typeof(Slot), typeof(SlotTeleport), typeof(BoxCollider2D), typeof(SpriteRenderer));
+					slot.GetComponent<BoxCollider2D>().size = Vector2.one;
+					return slot;
+				};
+			default:
+				// A chip of one colour (set when made): power id 0, one collector, its view.
+				return () =>
+				{
+					var chip = Make.Prefab(name, typeof(Chip), typeof(ChipCollector), typeof(ChipViewComponent), typeof(SpriteRenderer));
+					chip.GetComponent<Chip>().chipType = name;
+					return chip;
+				};
+		}
+	}
+
+	/// <summary>ContentAssistant with its lists as the editor fills them: which category each piece is in, and the pieces by component.</summary>
+	static UnityEngine.Object Content()
+	{
+		var prefab = Make.Prefab("ContentAssistant", typeof(ContentAssistant));
+		var content = prefab.GetComponent<ContentAssistant>();
+		var byType = new Dictionary<Type, List<KeyValuePair<string, ResourceCategory>>> { { typeof(Chip), new List<KeyValuePair<string, ResourceCategory>>() } };
+		foreach (var item in Items)
+		{
+			content.NameToCategory[item.Key] = item.Value;
+			if (item.Key != "Slot")
+				byType[typeof(Chip)].Add(new KeyValuePair<string, ResourceCategory>(item.Key, item.Value));
+		}
+		content.ResourceTypes.Value = byType;
+		return prefab;
+	}
+
+	/// <summary>CutSceneManager with the click button its steps wait on and the holder of the character UI.</summary>
+	static UnityEngine.Object CutScenes()
+	{
+		var prefab = Make.Prefab("CutSceneManager", typeof(CutSceneManager));
+		var manager = prefab.GetComponent<CutSceneManager>();
+		manager.UICharacters = Make.Obj("UICharacters", prefab.transform);
+		manager.skip_button = Make.Add<Button>(Make.Obj("SkipButton", prefab.transform));
+		return prefab;
+	}
+}

@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// A start-up booster (bombs, ladybird, rainbow) picked before a level. A click puts the booster
+/// in the bag, when the profile holds a charge of it, or takes it out again; the SUBooster
+/// object of each booster in the bag spends the charge and leaves the bag when the level starts.
+/// </summary>
+public class SUBoosterButton : MonoBehaviour, IPointerClickHandler
+{
+	public static List<string> bag = new List<string>();
+
+	public string boosterName;
+	public GameObject selectedMark;
+
+	void OnEnable()
+	{
+		Refresh();
+	}
+
+	public void OnPointerClick(PointerEventData eventData)
+	{
+		if (bag.Contains(boosterName))
+		{
+			bag.Remove(boosterName);
+		}
+		else if (MonoService<ProfileAssistant>.Instance.LocalProfile[boosterName] > 0)
+		{
+			bag.Add(boosterName);
+		}
+		Refresh();
+	}
+
+	void Refresh()
+	{
+		if (selectedMark)
+		{
+			selectedMark.SetActive(bag.Contains(boosterName));
+		}
+	}
+}
