@@ -24,6 +24,10 @@ static class Prefabs
 		var core = Make.Prefab("Core");
 		foreach (var type in Services)
 			Make.Obj(type.Name, core.transform, type);
+		// AudioAssistant plays music on its object's first AudioSource and effects on the second.
+		var audio = core.transform.Find("AudioAssistant").gameObject;
+		Make.Add<AudioSource>(audio);
+		Make.Add<AudioSource>(audio);
 		return core;
 	}
 
