@@ -63,7 +63,7 @@ static class Prefabs
 				// A chip of one colour (set when made): power id 0, one collector, its view.
 				return () =>
 				{
-					var chip = Make.Prefab(name, typeof(Chip), typeof(ChipCollector), typeof(ChipViewComponent), typeof(SpriteRenderer));
+					var chip = Make.Prefab(name, typeof(Chip), typeof(ChipCollector), typeof(ChipViewComponent), typeof(SpriteRenderer), typeof(Animator));
 					chip.GetComponent<Chip>().chipType = name;
 					return chip;
 				};

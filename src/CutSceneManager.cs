@@ -122,6 +122,8 @@ public class CutSceneManager : MonoService<CutSceneManager>
 	{
 		if (type == ScenarioType.CHARACTER_INTRODUCTION || type == ScenarioType.CHARACTER_BOARD_TRANSITION)
 			StartCoroutine(PlayBoardScenario());
+		else if (type == ScenarioType.CHARACTER_LEVEL_PASSED)
+			MonoService<SessionAssistant>.Instance.CurrentSession.DeclareWin();
 	}
 
 	/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 
 public static class DictionaryExtensions
 {
@@ -33,7 +34,8 @@ public static class DictionaryExtensions
 
     public static NiceDictionary<string, object> CreateIgnoreCaseDictionary(this object dict)
     {
-        // Keys differing only in case make this copy throw.
-        return new NiceDictionary<string, object>((IDictionary<string, object>)dict, StringComparer.OrdinalIgnoreCase);
+        // Keys differing only in case make this copy throw. Config read through Newtonsoft comes as JObject.
+        var jObject = dict as JObject;
+        return new NiceDictionary<string, object>(jObject != null ? jObject.ToObject<Dictionary<string, object>>() : (IDictionary<string, object>)dict, StringComparer.OrdinalIgnoreCase);
     }
 }

@@ -19,7 +19,7 @@ public class LevelButton : MonoBehaviour
     public UnityEvent onArriveEvent = new UnityEvent();
     /// <summary>Clicks go through even while map input is locked or the level is not clickable.</summary>
     public bool ForceAllowClick;
-    /// <summary>OpenLevelDialog selects the level without showing the dialog.</summary>
+    /// <summary>The next OpenLevelDialog selects the level without showing the dialog.</summary>
     public bool HideLevelSelectedPopup;
 
     /// <summary>Star marks, the first ones shown for the stars won on the level.</summary>
@@ -123,6 +123,7 @@ public class LevelButton : MonoBehaviour
             {
                 MonoService<UIAssistant>.Instance.ShowPage("LevelSelectedPopup");
             }
+            HideLevelSelectedPopup = false;
         });
     }
 

@@ -23,6 +23,9 @@ namespace UnityEngine
 	{
 		Keyframe[] keys0;
 
+		/// <summary>An empty curve, as the engine gives a serialized curve the inspector left unset.</summary>
+		public AnimationCurve() : this(new Keyframe[0]) { }
+
 		/// <summary>Host entry (inspector data): the curve through the given keys.</summary>
 		public AnimationCurve(params Keyframe[] keys) { keys0 = keys.OrderBy(k => k.time).ToArray(); }
 
