@@ -33,12 +33,23 @@ static class Prefabs
 
 	public static void Register()
 	{
-		Engine.RegisterResource("Scripts/ObjectPoolManager", () => Make.Prefab("ObjectPoolManager", typeof(ObjectPoolManager)));
+		Engine.RegisterResource("Scripts/ObjectPoolManager", PoolManager);
+		foreach (var bubble in new[] { ScoreBubble.BubbleAssetName, ScoreBubble.BonusBubbleAssetName })
+			Engine.RegisterResource("ObjectPoolPrefabs/" + bubble, () => Make.Prefab(bubble, typeof(ScoreBubble)));
 		Engine.RegisterResource("Scripts/ScoreAssistant", () => Make.Prefab("ScoreAssistant", typeof(ScoreAssistant)));
 		Engine.RegisterResource("Scripts/CutSceneManager", CutScenes);
 		Engine.RegisterResource("Scripts/ContentAssistant", Content);
 		foreach (var item in Items)
 			Engine.RegisterResource(item.Value + "/" + item.Key, Item(item.Key));
+	}
+
+	/// <summary>ObjectPoolManager with the pools the code takes items from by name (each loads its prefab from ObjectPoolPrefabs/).</summary>
+	static UnityEngine.Object PoolManager()
+	{
+		var prefab = Make.Prefab("ObjectPoolManager", typeof(ObjectPoolManager));
+		foreach (var bubble in new[] { ScoreBubble.BubbleAssetName, ScoreBubble.BonusBubbleAssetName })
+			Make.Obj(bubble, prefab.transform, typeof(ObjectPool));
+		return prefab;
 	}
 
 	/// <summary>The pieces ContentAssistant makes by name, with the category (Resources folder) each sits in.</summary>

@@ -31,6 +31,9 @@ class Script
 		at = -1;
 	}
 
+	/// <summary>True once every line has been done.</summary>
+	public bool Done => next >= lines.Count;
+
 	public void Run(int frame)
 	{
 		while (next < lines.Count)

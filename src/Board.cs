@@ -445,6 +445,10 @@ public class Board : MonoBehaviour
 		}
 		var chip = prefab.gameObject.Retrieve().GetComponent<Chip>();
 		chip.Color = color == ChipColor.Random ? RandomColorAt(x, y) : color;
+		// A chip matches on its colour's axes and on those its prefab lists.
+		int colorAxes = Chip.ConvertChipColorToMatchableAxis(chip.Color);
+		chip.Matchable.SetMatchableAxes(chip.MatchableProperties.Select(a => (int)a)
+			.Concat(Enumerable.Range(0, 32).Where(a => (colorAxes & (1 << a)) != 0)).ToList());
 		chip.Board = this;
 		chip.transform.parent = slot.transform;
 		chip.View.Initialize();

@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 /// <summary>
 /// One piece a generator group can spawn, with its weight and limits. The int limits are fields
@@ -7,10 +8,13 @@ using System;
 [Serializable]
 public class PieceSpawnRules
 {
-	public ChipColor Color = ChipColor.Random;
+	/// <summary>Red by default, as level files leave default values out (Random is written as -1).</summary>
+	public ChipColor Color;
 	public int powerupId;
+	[DefaultValue(1)]
 	public int weight = 1;
 	/// <summary>Also spawned while the board is first filled.</summary>
+	[DefaultValue(true)]
 	public bool SpawnInitial = true;
 	/// <summary>Favoured until the board holds this many.</summary>
 	public int MinOnBoard;

@@ -12,7 +12,7 @@ public class UnityMainThreadDispatcher : MonoBehaviour
 
 	public static UnityMainThreadDispatcher Instance()
 	{
-		if (!instance) throw new Exception("UnityMainThreadDispatcher could not find the UnityMainThreadDispatcher object. Please ensure you have added it to your scene.");
+		if (!instance) throw new InvalidOperationException("There is no UnityMainThreadDispatcher in the scene.");
 		return instance;
 	}
 

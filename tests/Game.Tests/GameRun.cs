@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using UnityEngine;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The game as the start joins it (player/): the backend and CDN stand-ins, the scenes and prefabs, the preload
+	/// scene, and frames driven by input lines in the start's own format.
+	/// </summary>
+	sealed class GameRun : IDisposable
+	{
+		public readonly string Data;
+		int frame;
+
+		public GameRun(string data = null, int seed = 1)
+		{
+			Engine.Reset();
+			Data = data ?? Directory.CreateTempSubdirectory("game-run").FullName;
+			Engine.DataPath = Data;
+			Engine.Seed = seed;
+			Servers.Start(Path.Combine(Engine.AssetsPath, "Cdn"));
+			Prefabs.Register();
+			Scenes.Register();
+			Scenes.BuildPreload();
+		}
+
+		/// <summary>Runs the lines (frames relative to now, "+N") to their end; false if they are not done in time.</summary>
+		public bool Play(int maxFrames, params string[] lines)
+		{
+			var script = new Script(lines);
+			int start = frame;
+			for (; frame - start < maxFrames && !script.Done; frame++)
+			{
+				script.Run(frame);
+				Engine.Step();
+			}
+			return script.Done;
+		}
+
+		/// <summary>
+		/// Lets the requests in flight come back while the game still runs. The servers and objects stay until the next
+		/// run's Engine.Reset: an answer arriving after its game is gone would find no dispatcher to run it on.
+		/// </summary>
+		public void Dispose()
+		{
+			var until = DateTime.UtcNow.AddMilliseconds(300);
+			while (DateTime.UtcNow < until)
+			{
+				Engine.Step();
+				System.Threading.Thread.Sleep(5);
+			}
+		}
+	}
+}
