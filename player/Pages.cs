@@ -130,6 +130,7 @@ static class Pages
 		darkener.Ui_Parent = darkener.transform;
 		var arrow = Make.Obj("TutorialArrow", darkener.transform);
 		darkener.tutorialArrow = arrow.AddComponent<RectTransform>();
+		darkener.tutorialArrowAnimator = Make.Add<Animator>(arrow);
 		darkener.tutorialOffset = Make.Obj("TutorialOffset", arrow.transform);
 	}
 }

@@ -57,6 +57,8 @@ static class Prefabs
 	{
 		{ "Slot", ResourceCategory.Items },
 		{ "SimpleChip", ResourceCategory.Items },
+		{ "M4V", ResourceCategory.SpecialChips },
+		{ "M4H", ResourceCategory.SpecialChips },
 	};
 
 	static Func<UnityEngine.Object> Item(string name)
@@ -71,22 +73,46 @@ static class Prefabs
 					return slot;
 				};
 			default:
-				// A chip of one colour (set when made): power id 0, one collector, its view.
+				// A chip of one colour (set when made): one collector, its view; power id 0 but for the line bombs.
 				return () =>
 				{
 					var chip = Make.Prefab(name, typeof(Chip), typeof(ChipCollector), typeof(ChipViewComponent), typeof(SpriteRenderer), typeof(Animator));
 					chip.GetComponent<Chip>().chipType = name;
+					chip.GetComponent<Animator>().runtimeAnimatorController = ChipAnimator;
+					if (name == "M4V" || name == "M4H")
+					{
+						// The line bombs a match of four makes (power ids of the M4 patterns): crushed, they clear their column or row.
+						chip.GetComponent<Chip>().PowerId = name == "M4V" ? 6 : 7;
+						var bomb = Make.Add<LineBombAttribute>(chip);
+						bomb.crushColumn = name == "M4V";
+						bomb.crushRow = name == "M4H";
+					}
 					return chip;
 				};
 		}
 	}
+
+	/// <summary>
+	/// A chip's animator: it idles; "Die" plays the crush and ends in "Destroy", the state ChipCollector.Crush waits for;
+	/// ChipViewComponent puts a recycled chip back through "ResetToDefault".
+	/// </summary>
+	static readonly RuntimeAnimatorController ChipAnimator = new RuntimeAnimatorController()
+		.AddParameter("Die", AnimatorControllerParameterType.Trigger)
+		.AddState("Idle", loop: true).AddState("ResetToDefault").AddState("Die").AddState("Destroy", loop: true)
+		.AddTransition("ResetToDefault", "Idle").AddTransition(null, "Die", "Die").AddTransition("Die", "Destroy");
 
 	/// <summary>ContentAssistant with its lists as the editor fills them: which category each piece is in, and the pieces by component.</summary>
 	static UnityEngine.Object Content()
 	{
 		var prefab = Make.Prefab("ContentAssistant", typeof(ContentAssistant));
 		var content = prefab.GetComponent<ContentAssistant>();
-		var byType = new Dictionary<Type, List<KeyValuePair<string, ResourceCategory>>> { { typeof(Chip), new List<KeyValuePair<string, ResourceCategory>>() } };
+		// The game's blocks and unders: none in the shipped levels.
+		var byType = new Dictionary<Type, List<KeyValuePair<string, ResourceCategory>>>
+		{
+			{ typeof(Chip), new List<KeyValuePair<string, ResourceCategory>>() },
+			{ typeof(IBlock), new List<KeyValuePair<string, ResourceCategory>>() },
+			{ typeof(Under), new List<KeyValuePair<string, ResourceCategory>>() },
+		};
 		foreach (var item in Items)
 		{
 			content.NameToCategory[item.Key] = item.Value;

@@ -282,7 +282,8 @@ public class Board : MonoBehaviour
 		Messenger.Broadcast<Board>(OnBoardEditorRefresh, this);
 	}
 
-	void Clear()
+	/// <summary>Hands the chips back to their pool and removes the slots (before a rebuild, or before the board goes).</summary>
+	public void Clear()
 	{
 		foreach (var slot in Slots)
 		{

@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// The view of a level's background scene: when the scene is loaded it becomes the session's
 /// CurrentLevelView. It places the board, brings the character and the game camera to it on each
-/// board intro or board transition, and removes the board when the level ends.
+/// board intro or board transition, then shows the field's page, and removes the board when the
+/// level ends.
 /// </summary>
 public class LevelView : MonoBehaviour
 {
@@ -70,7 +71,10 @@ public class LevelView : MonoBehaviour
 	public void SetBoardPosition(Board board)
 	{
 		if (_board && _board != board)
+		{
+			_board.Clear();
 			Destroy(_board.gameObject);
+		}
 		_board = board;
 		if (board)
 			board.transform.position = (BoardPosition ? BoardPosition : transform).position;
@@ -118,6 +122,8 @@ public class LevelView : MonoBehaviour
 		if (camera && _board)
 			yield return StartCoroutine(MoveCamera(camera.transform, _board.transform.position + CameraOffset));
 		WaitingForTransition = false;
+		// The board is in view: the field's HUD with its pause button comes up.
+		MonoService<UIAssistant>.Instance.ShowPage("FieldPauseButton");
 		Messenger.Broadcast("CharacterArrivedAtBoardAndCameraCentered");
 	}
 
@@ -130,7 +136,12 @@ public class LevelView : MonoBehaviour
 		StopAllCoroutines();
 		WaitingForTransition = false;
 		if (removeBoard && _board)
+		{
+			// Its chips go back to their pool, and it is out of play at once: no more updates before it goes.
+			_board.Clear();
+			_board.gameObject.SetActive(false);
 			Destroy(_board.gameObject);
+		}
 		if (removeBoard)
 			_board = null;
 	}

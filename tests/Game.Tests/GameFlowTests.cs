@@ -7,12 +7,17 @@ namespace Game.Tests
 	/// <summary>The jobs a player meets, run through the game as the start joins it.</summary>
 	public class GameFlowTests
 	{
+		static bool LoggedIn()
+		{
+			return BackendService.Instance.Client.StateManager.Status == TGClient.CredentialsStatus.HAS_ALL_CREDENTIALS;
+		}
+
 		[Fact]
 		public void FirstStartShowsTheTitleWithLevelOneSelected()
 		{
 			using (var run = new GameRun())
 			{
-				Assert.True(run.Play(900, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Play(3000, "+0 wait TitleScreen/Play"));
 				Assert.Equal("TitleScreen", UIAssistant.Instance.GetCurrentPage());
 				Assert.Equal(1, Level.Selected.LevelNumber);
 			}
@@ -25,7 +30,8 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				data = run.Data;
-				Assert.True(run.Play(900, "+0 wait TitleScreen/Play", "+30 wait TitleScreen/Play"));
+				Assert.True(run.Play(3000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(LoggedIn, 3000));
 				primaryId = BackendService.Instance.Client.StateManager.PrimaryId;
 				ProfileAssistant.Instance.LocalProfile.MaxLevel = 2;
 				ProfileAssistant.Instance.SaveProfile();
@@ -33,7 +39,8 @@ namespace Game.Tests
 			}
 			using (var run = new GameRun(data))
 			{
-				Assert.True(run.Play(900, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Play(3000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(LoggedIn, 3000));
 				Assert.Equal(primaryId, BackendService.Instance.Client.StateManager.PrimaryId);
 				Assert.Equal(2, ProfileAssistant.Instance.LocalProfile.MaxLevel);
 			}

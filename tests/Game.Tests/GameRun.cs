@@ -33,9 +33,28 @@ namespace Game.Tests
 			for (; frame - start < maxFrames && !script.Done; frame++)
 			{
 				script.Run(frame);
-				Engine.Step();
+				Step();
 			}
 			return script.Done;
+		}
+
+		/// <summary>Runs frames until the condition holds; false if it does not within maxFrames.</summary>
+		public bool Until(Func<bool> condition, int maxFrames)
+		{
+			for (int i = 0; i < maxFrames; i++, frame++)
+			{
+				if (condition())
+					return true;
+				Step();
+			}
+			return condition();
+		}
+
+		// A frame here takes far less than its 1/30 s; the pause lets the answers from the servers come back.
+		static void Step()
+		{
+			Engine.Step();
+			System.Threading.Thread.Sleep(1);
 		}
 
 		/// <summary>
@@ -46,10 +65,7 @@ namespace Game.Tests
 		{
 			var until = DateTime.UtcNow.AddMilliseconds(300);
 			while (DateTime.UtcNow < until)
-			{
-				Engine.Step();
-				System.Threading.Thread.Sleep(5);
-			}
+				Step();
 		}
 	}
 }

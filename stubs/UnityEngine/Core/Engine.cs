@@ -11,6 +11,12 @@ namespace UnityEngine
 {
 	public static partial class Engine
 	{
+		// As in the engine's player, an exception that escapes a background thread is logged and the game goes on.
+		static Engine()
+		{
+			System.Runtime.ExceptionServices.ExceptionHandling.SetUnhandledExceptionHandler(e => { Debug.LogException(e); return true; });
+		}
+
 		// Settings (kept across Reset).
 		public static string DataPath { get; set; } = Path.Combine(Path.GetTempPath(), "game-data");
 		public static string AssetsPath { get => assetsPath ??= FindAssets(); set => assetsPath = value; }
