@@ -2,7 +2,6 @@
 //   <frame> click <object>          down, up and click on the object (Button.onClick, IPointerClickHandler)
 //   <frame> tap <object>            the same
 //   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
-//   <frame> swipe match             the same, for the first swap the player can see makes a match (Board.FindMovesThatMatch)
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
 //   <frame> dump                    the active pages with their texts, and the board as a grid
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there
@@ -66,14 +65,7 @@ class Script
 					Debug.LogWarning("Player: nothing to " + words[1] + " named " + words[2]);
 				break;
 			case "swipe":
-				var move = words[2] == "match" && Board.Active ? Board.Active.FindMovesThatMatch(true).FirstOrDefault() : null;
-				if (words[2] == "match" && move == null)
-				{
-					Debug.LogWarning("Player: no swap that matches");
-					break;
-				}
-				int x1 = move != null ? move.fromX : int.Parse(words[2]), y1 = move != null ? move.fromY : int.Parse(words[3]);
-				int x2 = move != null ? move.toX : int.Parse(words[4]), y2 = move != null ? move.toY : int.Parse(words[5]);
+				int x1 = int.Parse(words[2]), y1 = int.Parse(words[3]), x2 = int.Parse(words[4]), y2 = int.Parse(words[5]);
 				Debug.Log("Player: swipe " + x1 + "," + y1 + " -> " + x2 + "," + y2);
 				var from = SlotAt(x1, y1);
 				var to = SlotAt(x2, y2);

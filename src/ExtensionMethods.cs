@@ -12,23 +12,41 @@ using UnityEngine;
 /// </summary>
 public static class ExtensionMethods
 {
-	static readonly JsonSerializerSettings DeepCopySettings = new JsonSerializerSettings
-	{
-		TypeNameHandling = TypeNameHandling.Auto,
-		ObjectCreationHandling = ObjectCreationHandling.Replace,
-		ReferenceLoopHandling = ReferenceLoopHandling.Ignore
-	};
-
 	/// <summary>
-	/// A copy made through the level-file serializer: whatever a level file keeps is copied, the
-	/// rest (JsonIgnore, NonSerialized) is left at its default.
+	/// A copy as a binary serializer's round trip makes it: every field, public or private, copied deep, but the
+	/// [NonSerialized] ones, which are left at their default. Engine objects, types and delegates are shared.
 	/// </summary>
 	public static T DeepCopy<T>(this T source)
 	{
-		if (source == null)
-			return default(T);
-		var json = JsonConvert.SerializeObject(source, typeof(T), DeepCopySettings);
-		return JsonConvert.DeserializeObject<T>(json, DeepCopySettings);
+		return (T)Copy(source, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
+	}
+
+	static object Copy(object value, Dictionary<object, object> copies)
+	{
+		if (value == null || value is string || value is UnityEngine.Object || value is MemberInfo || value is Delegate)
+			return value;
+		var type = value.GetType();
+		if (type.IsPrimitive || type.IsEnum)
+			return value;
+		object copy;
+		if (copies.TryGetValue(value, out copy))
+			return copy;
+		var array = value as Array;
+		if (array != null)
+		{
+			var arrayCopy = (Array)array.Clone();
+			copies[value] = arrayCopy;
+			for (int i = 0; i < array.Length; i++)
+				arrayCopy.SetValue(Copy(array.GetValue(i), copies), i);
+			return arrayCopy;
+		}
+		copy = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+		copies[value] = copy;
+		for (var t = type; t != null; t = t.BaseType)
+			foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				if (!field.IsNotSerialized)
+					field.SetValue(copy, Copy(field.GetValue(value), copies));
+		return copy;
 	}
 
 	/// <summary>

@@ -1,10 +1,13 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
 	using Assert = Xunit.Assert;
 
-	/// <summary>The jobs a player meets, run through the game as the start joins it.</summary>
+	/// <summary>The jobs a player meets, run through the game as the start joins it (seed 1: the same board each run).</summary>
 	public class GameFlowTests
 	{
 		static bool LoggedIn()
@@ -12,26 +15,141 @@ namespace Game.Tests
 			return BackendService.Instance.Client.StateManager.Status == TGClient.CredentialsStatus.HAS_ALL_CREDENTIALS;
 		}
 
+		static string Page()
+		{
+			return UIAssistant.Instance.GetCurrentPage();
+		}
+
+		static string Cells()
+		{
+			var board = Board.Active;
+			return string.Concat(Enumerable.Range(0, board.Height).SelectMany(y => Enumerable.Range(0, board.Width)
+				.Select(x => board[x, y].Chip ? board[x, y].Chip.Color.ToString()[0] : '.')));
+		}
+
+		/// <summary>A first start, played from the title screen to the board of level 1.</summary>
+		static GameRun ToBoard()
+		{
+			var run = new GameRun();
+			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
+			return run;
+		}
+
 		[Fact]
 		public void FirstStartShowsTheTitleWithLevelOneSelected()
 		{
+			if (Isolated.Elsewhere(this))
+				return;
 			using (var run = new GameRun())
 			{
-				Assert.True(run.Play(3000, "+0 wait TitleScreen/Play"));
-				Assert.Equal("TitleScreen", UIAssistant.Instance.GetCurrentPage());
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.Equal("TitleScreen", Page());
 				Assert.Equal(1, Level.Selected.LevelNumber);
+			}
+		}
+
+		[Fact]
+		public void ASwapThatDoesNotMatchSwapsBackAndCostsNoMove()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToBoard())
+			{
+				var before = Cells();
+				Assert.True(run.Play(300, "+0 swipe 0 0 0 1", "+5 wait board"));
+				Assert.Equal(before, Cells());
+				Assert.Equal(10, SessionAssistant.Instance.CurrentSession.MovesCount);
+			}
+		}
+
+		[Fact]
+		public void ASwapThatMatchesCrushesFallsAndRefills()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToBoard())
+			{
+				var before = Cells();
+				Assert.True(run.Play(300, "+0 swipe 5 0 5 1", "+5 wait board"));
+				Assert.Equal(9, SessionAssistant.Instance.CurrentSession.MovesCount);
+				Assert.Equal(75, ScoreAssistant.Instance.Score.Value);
+				Assert.NotEqual(before, Cells());
+				Assert.DoesNotContain('.', Cells());
+			}
+		}
+
+		[Fact]
+		public void ChipsFallingIntoAMatchCrushAgainInTheSameMove()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToBoard())
+			{
+				Assert.True(run.Play(300, "+0 swipe 5 0 5 1", "+5 wait board"));
+				var frames = new List<int>();
+				SharedCore.Messenger.AddListener<Solution>(Board.OnMatchedSolution, s => frames.Add(Time.frameCount));
+				Assert.True(run.Play(600, "+0 swipe 3 1 3 2", "+5 wait board|YouWin"));
+				Assert.True(frames.Distinct().Count() > 1);
+			}
+		}
+
+		[Fact]
+		public void TheLevelsScoreReachedWinsTheLevelAndUnlocksTheNext()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToBoard())
+			{
+				Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
+				Assert.Equal(2, ProfileAssistant.Instance.LocalProfile.MaxLevel);
+				Assert.True(run.Play(600, "+0 click YouWin/Continue", "+0 wait Map3D"));
+			}
+		}
+
+		[Fact]
+		public void MovesRunningOutBeforeTheScoreLosesTheLevel()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToBoard())
+			{
+				Board.Active.Level.TargetScore = 100000;
+				SessionAssistant.Instance.CurrentSession._moveCount = 1;
+				Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait NoMoreMoves", "+0 click NoMoreMoves/GiveUp", "+5 wait YouLose"));
+				Assert.Equal(1, ProfileAssistant.Instance.LocalProfile.MaxLevel);
+			}
+		}
+
+		[Fact]
+		public void TheLevelPopupStartsTheLevelOnlyWithALifeLeft()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				var profile = ProfileAssistant.Instance.LocalProfile;
+				profile["life"] = 0;
+				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
+				Assert.True(run.Play(600, "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+5 wait NotEnoughLives"));
+				profile["life"] = 5;
+				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
+				Assert.True(run.Play(1500, "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+5 wait board"));
+				Assert.Equal(4, profile["life"]);
 			}
 		}
 
 		[Fact]
 		public void SecondStartReusesTheSavedProgressAndLogin()
 		{
+			if (Isolated.Elsewhere(this))
+				return;
 			string data, primaryId;
 			using (var run = new GameRun())
 			{
 				data = run.Data;
-				Assert.True(run.Play(3000, "+0 wait TitleScreen/Play"));
-				Assert.True(run.Until(LoggedIn, 3000));
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(LoggedIn, 10000));
 				primaryId = BackendService.Instance.Client.StateManager.PrimaryId;
 				ProfileAssistant.Instance.LocalProfile.MaxLevel = 2;
 				ProfileAssistant.Instance.SaveProfile();
@@ -39,8 +157,8 @@ namespace Game.Tests
 			}
 			using (var run = new GameRun(data))
 			{
-				Assert.True(run.Play(3000, "+0 wait TitleScreen/Play"));
-				Assert.True(run.Until(LoggedIn, 3000));
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(LoggedIn, 10000));
 				Assert.Equal(primaryId, BackendService.Instance.Client.StateManager.PrimaryId);
 				Assert.Equal(2, ProfileAssistant.Instance.LocalProfile.MaxLevel);
 			}

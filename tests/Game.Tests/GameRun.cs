@@ -50,11 +50,9 @@ namespace Game.Tests
 			return condition();
 		}
 
-		// A frame here takes far less than its 1/30 s; the pause lets the answers from the servers come back.
 		static void Step()
 		{
 			Engine.Step();
-			System.Threading.Thread.Sleep(1);
 		}
 
 		/// <summary>

@@ -12,9 +12,11 @@ namespace UnityEngine
 	public static partial class Engine
 	{
 		// As in the engine's player, an exception that escapes a background thread is logged and the game goes on.
+		// A process has one such handler: a second engine in it (a test's fresh copy) keeps the first.
 		static Engine()
 		{
-			System.Runtime.ExceptionServices.ExceptionHandling.SetUnhandledExceptionHandler(e => { Debug.LogException(e); return true; });
+			try { System.Runtime.ExceptionServices.ExceptionHandling.SetUnhandledExceptionHandler(e => { Debug.LogException(e); return true; }); }
+			catch (InvalidOperationException) { }
 		}
 
 		// Settings (kept across Reset).
@@ -83,7 +85,28 @@ namespace UnityEngine
 			foreach (var o in destroyQueue.ToList()) DestroyNow(o);
 			destroyQueue.Clear();
 			behaviours.RemoveAll(b => b.destroyed);
+			AwaitBackground();
 			Time.Advance(FrameStep);
+		}
+
+		// On a device a frame lasts its 1/30 s, time enough for the background work it started (a file load, an
+		// answer from a server on this machine). Frames run much faster here, so a frame ends once the thread pool
+		// has no work left (at most a second): what a frame started has finished by the next, and runs repeat.
+		// Pool threads busy with the host's own work (a test runner's), counted at Reset.
+		static int idleBusy;
+
+		static void AwaitBackground()
+		{
+			var until = DateTime.UtcNow.AddSeconds(1);
+			while (DateTime.UtcNow < until && (System.Threading.ThreadPool.PendingWorkItemCount > 0 || BusyThreads() > idleBusy))
+				System.Threading.Thread.Sleep(1);
+		}
+
+		static int BusyThreads()
+		{
+			System.Threading.ThreadPool.GetAvailableThreads(out int available, out _);
+			System.Threading.ThreadPool.GetMaxThreads(out int max, out _);
+			return max - available;
 		}
 
 		public static void Run(int frames)
@@ -115,6 +138,7 @@ namespace UnityEngine
 			Application.Reset();
 			Debug.Reset();
 			QuitRequested = false;
+			idleBusy = BusyThreads();
 			Resetting?.Invoke();
 		}
 
