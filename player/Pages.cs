@@ -102,6 +102,15 @@ static class Pages
 		});
 		foreach (var name in new[] { "ConnectingPopup", "NoConnectionPopup" })
 			Panel<CPanel>(name, p => Make.Button("Close", p, ui.HideCurrentPage));
+
+		// The shop: a button buying the one pack, and the popups telling how a purchase ended.
+		Panel<CPanel>("Store", p => Make.Add<StorePurchaserIAP>(Make.Obj("Gold", p, typeof(Button))).sku = Prefabs.GoldPack);
+		foreach (var name in new[] { "PurchaseSuccess", "PurchaseCanceled" })
+			Panel<CPanel>(name, p =>
+			{
+				var popup = Make.Add<GenericStorePopup>(p.gameObject);
+				Make.Button("Close", p, () => popup.OnCloseStorePopup(name));
+			});
 		return root;
 	}
 

@@ -18,6 +18,9 @@ static class Prefabs
 		typeof(CharacterIntoScreenController), typeof(GameHelpAssistant), typeof(DropboxBrowser),
 	};
 
+	/// <summary>The shop's one product (its id and its store sku).</summary>
+	public const string GoldPack = "tb_gold_1";
+
 	/// <summary>Game.corePrefab: the services, instantiated under Game when it wakes.</summary>
 	public static GameObject Core()
 	{
@@ -28,6 +31,10 @@ static class Prefabs
 		var audio = core.transform.Find("AudioAssistant").gameObject;
 		Make.Add<AudioSource>(audio);
 		Make.Add<AudioSource>(audio);
+		// The shop's catalogue (inspector lists): one pack of gold sold through the store.
+		var store = Make.Add<StoreAssistant>(Make.Obj("StoreAssistant", core.transform));
+		store.iaps.Add(new StoreAssistant.IAP { id = GoldPack, sku = GoldPack });
+		store.items.Add(new StoreAssistant.ItemInfo { id = GoldPack, name = "Gold", goodCount = 10, usdPrice = 0.99f, packNumber = 1 });
 		return core;
 	}
 
@@ -59,6 +66,11 @@ static class Prefabs
 		{ "SimpleChip", ResourceCategory.Items },
 		{ "M4V", ResourceCategory.SpecialChips },
 		{ "M4H", ResourceCategory.SpecialChips },
+		{ "M5", ResourceCategory.SpecialChips },
+		{ "MTL", ResourceCategory.SpecialChips },
+		{ "Block", ResourceCategory.Blocks },
+		{ "Ice", ResourceCategory.Blocks },
+		{ "Jam", ResourceCategory.Unders },
 	};
 
 	static Func<UnityEngine.Object> Item(string name)
@@ -72,8 +84,20 @@ static class Prefabs
 					slot.GetComponent<BoxCollider2D>().size = Vector2.one;
 					return slot;
 				};
+			// A block fills its cell; ice covers the chip in it; jam lies under the chip.
+			case "Block":
+				return () => Make.Prefab(name, typeof(Block), typeof(SpriteRenderer));
+			case "Ice":
+				return () =>
+				{
+					var ice = Make.Prefab(name, typeof(Ice), typeof(SpriteRenderer));
+					ice.GetComponent<Ice>().AllowsChipInSlot = true;
+					return ice;
+				};
+			case "Jam":
+				return () => Make.Prefab(name, typeof(Under), typeof(SpriteRenderer));
 			default:
-				// A chip of one colour (set when made): one collector, its view; power id 0 but for the line bombs.
+				// A chip of one colour (set when made): one collector, its view; power id 0 but for the specials.
 				return () =>
 				{
 					var chip = Make.Prefab(name, typeof(Chip), typeof(ChipCollector), typeof(ChipViewComponent), typeof(SpriteRenderer), typeof(Animator));
@@ -86,6 +110,21 @@ static class Prefabs
 						var bomb = Make.Add<LineBombAttribute>(chip);
 						bomb.crushColumn = name == "M4V";
 						bomb.crushRow = name == "M4H";
+					}
+					if (name == "M5")
+					{
+						// The colour bomb of a match of five: crushed, it zaps the chips of one colour.
+						chip.GetComponent<Chip>().PowerId = 8;
+						Make.Add<ColorCollectorAttribute>(chip);
+					}
+					if (name == "MTL")
+					{
+						// The bomb of a T or L match: crushed, it clears the 3x3 cells around it.
+						chip.GetComponent<Chip>().PowerId = 1;
+						var bomb = Make.Add<PatternBombAttribute>(chip);
+						bomb.patternWidth = bomb.patternHeight = 3;
+						for (int i = 0; i < 9; i++)
+							bomb.damageDetails.Add(new DamageBehaviour(new Vector2(i % 3, i / 3)));
 					}
 					return chip;
 				};
@@ -116,8 +155,9 @@ static class Prefabs
 		foreach (var item in Items)
 		{
 			content.NameToCategory[item.Key] = item.Value;
+			var type = item.Value == ResourceCategory.Blocks ? typeof(IBlock) : item.Value == ResourceCategory.Unders ? typeof(Under) : typeof(Chip);
 			if (item.Key != "Slot")
-				byType[typeof(Chip)].Add(new KeyValuePair<string, ResourceCategory>(item.Key, item.Value));
+				byType[type].Add(new KeyValuePair<string, ResourceCategory>(item.Key, item.Value));
 		}
 		content.ResourceTypes.Value = byType;
 		return prefab;

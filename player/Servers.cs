@@ -8,6 +8,9 @@ static class Servers
 {
 	static BackendServer backend;
 
+	/// <summary>The backend stand-in now running (what it received, for the tests).</summary>
+	public static BackendServer Backend { get { return backend; } }
+
 	public static void Start(string cdnFolder)
 	{
 		backend = BackendServer.Start(0, Path.Combine(UnityEngine.Application.persistentDataPath, "backend-server.json"));

@@ -457,17 +457,14 @@ public class Board : MonoBehaviour
 		if (broadcaster)
 			broadcaster.Initialize(chip.Color);
 
+		// Swapped in one step: an emptied generator slot would spawn a chip of its own in between.
 		var old = slot.Chip;
-		if (old && old != chip)
-		{
-			slot.Chip = null;
-			if (!replace && !old.Destroying)
-			{
-				Messenger.Broadcast<Chip>(OnChipRecycle, old);
-				old.gameObject.Recycle();
-			}
-		}
 		slot.Chip = chip;
+		if (old && old != chip && !replace && !old.Destroying)
+		{
+			Messenger.Broadcast<Chip>(OnChipRecycle, old);
+			old.gameObject.Recycle();
+		}
 		Messenger.Broadcast<Chip>(OnChipCreateMask, chip);
 		return chip;
 	}

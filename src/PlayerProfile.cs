@@ -93,7 +93,8 @@ public class PlayerProfile
 	[NoSave(NoSaveAttribute.ELocation.SERVER)]
 	public DateTime daily_raward = default(DateTime);
 	[NoSave(NoSaveAttribute.ELocation.SERVER)]
-	public Dictionary<string, int> inventory = new Dictionary<string, int> ();
+	// A new player starts with full lives (ProjectParameters.lifes_limit, 5); a saved profile replaces the count.
+	public Dictionary<string, int> inventory = new Dictionary<string, int> { { PlayerProfileKeys.LivesKey, 5 } };
 
 
 	public List<string> ABTestExperimentList = new List<string> ();
