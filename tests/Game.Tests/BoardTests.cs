@@ -22,8 +22,7 @@ namespace Game.Tests
 
 		static GameRun ToBoard()
 		{
-			var run = new GameRun();
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
+			var run = GameRun.ToBoard();
 			// Play goes on: the level's score is out of reach.
 			Board.Active.Level.TargetScore = 100000;
 			return run;

@@ -27,14 +27,6 @@ namespace Game.Tests
 				.Select(x => board[x, y].Chip ? board[x, y].Chip.Color.ToString()[0] : '.')));
 		}
 
-		/// <summary>A first start, played from the title screen to the board of level 1.</summary>
-		static GameRun ToBoard()
-		{
-			var run = new GameRun();
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
-			return run;
-		}
-
 		[Fact]
 		public void FirstStartShowsTheTitleWithLevelOneSelected()
 		{
@@ -53,7 +45,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToBoard())
+			using (var run = GameRun.ToBoard())
 			{
 				var before = Cells();
 				Assert.True(run.Play(300, "+0 swipe 0 0 0 1", "+5 wait board"));
@@ -67,7 +59,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToBoard())
+			using (var run = GameRun.ToBoard())
 			{
 				var before = Cells();
 				Assert.True(run.Play(300, "+0 swipe 5 0 5 1", "+5 wait board"));
@@ -83,7 +75,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToBoard())
+			using (var run = GameRun.ToBoard())
 			{
 				Assert.True(run.Play(300, "+0 swipe 5 0 5 1", "+5 wait board"));
 				var frames = new List<int>();
@@ -98,7 +90,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToBoard())
+			using (var run = GameRun.ToBoard())
 			{
 				Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
 				Assert.Equal(2, ProfileAssistant.Instance.LocalProfile.MaxLevel);
@@ -111,7 +103,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToBoard())
+			using (var run = GameRun.ToBoard())
 			{
 				Board.Active.Level.TargetScore = 100000;
 				SessionAssistant.Instance.CurrentSession._moveCount = 1;

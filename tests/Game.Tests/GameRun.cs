@@ -25,6 +25,14 @@ namespace Game.Tests
 			Scenes.BuildPreload();
 		}
 
+		/// <summary>A first start (seed 1), played from the title screen to the board of level 1.</summary>
+		public static GameRun ToBoard()
+		{
+			var run = new GameRun();
+			Xunit.Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
+			return run;
+		}
+
 		/// <summary>Runs the lines (frames relative to now, "+N") to their end; false if they are not done in time.</summary>
 		public bool Play(int maxFrames, params string[] lines)
 		{

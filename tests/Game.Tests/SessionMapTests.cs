@@ -16,16 +16,9 @@ namespace Game.Tests
 	/// </summary>
 	public class SessionMapTests
 	{
-		static GameRun ToBoard()
-		{
-			var run = new GameRun();
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
-			return run;
-		}
-
 		static GameRun Won(List<int> scores = null)
 		{
-			var run = ToBoard();
+			var run = GameRun.ToBoard();
 			Assert.True(run.Play(300, "+0 swipe 5 0 5 1", "+5 wait board"));
 			Messenger.AddListener<Solution>(Board.OnMatchedSolution, s => scores?.Add(ScoreAssistant.Instance.Score.Value));
 			Assert.True(run.Play(1500, "+0 swipe 3 1 3 2", "+5 wait YouWin"));
@@ -69,7 +62,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToBoard())
+			using (var run = GameRun.ToBoard())
 			{
 				Assert.True(run.Play(300, "+0 click PauseButton/Pause", "+0 click Pause/Quit", "+0 wait Map3D"));
 				Assert.Null(SessionAssistant.Instance.CurrentSession);
@@ -83,7 +76,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToBoard())
+			using (var run = GameRun.ToBoard())
 			{
 				Board.Active.Level.TargetScore = 100000;
 				SessionAssistant.Instance.CurrentSession._moveCount = 1;

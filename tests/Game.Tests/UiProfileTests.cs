@@ -24,13 +24,6 @@ namespace Game.Tests
 			return BackendService.Instance.Client.StateManager.Status == TGClient.CredentialsStatus.HAS_ALL_CREDENTIALS;
 		}
 
-		static GameRun ToBoard()
-		{
-			var run = new GameRun();
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
-			return run;
-		}
-
 		static List<JObject> Events()
 		{
 			var backend = Servers.Backend;
@@ -43,7 +36,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToBoard())
+			using (var run = GameRun.ToBoard())
 			{
 				Assert.True(run.Play(100, "+0 click PauseButton/Pause", "+0 wait Pause/Resume"));
 				Assert.Equal("Pause", Page());
@@ -76,7 +69,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToBoard())
+			using (var run = GameRun.ToBoard())
 			{
 				// Level Started (1), Level Ended (2: how the last level ended) and Board Ended (3), each with the level in key1.
 				Assert.True(run.Until(() => Events().Count(e => (int)e["key1"] == 1 && (int)e["event_id"] <= 3) == 3, 600));
