@@ -22,6 +22,8 @@ public class TitleScreen : CPanel
 	protected override void OnEnable()
 	{
 		base.OnEnable();
+		// The SDK's services are up by now: the timed events downloaded since the start are taken in.
+		LimitedTimeEventAssistant.OnPlayEnabled();
 		Messenger.Broadcast("TitlePlayButtonShown");
 	}
 

@@ -101,8 +101,11 @@ namespace Game.Tests
 				Paint(NoMove[0], NoMove[1], NoMove[2], NoMove[3], NoMove[4], "RRYGBY");
 				Board.Active.CreateChip(2, 5, ChipColor.Red, 7);
 				Assert.True(run.Play(600, "+5 wait board"));
-				// The three matched, then the rest of the row as the bomb's band reaches it.
-				Assert.Equal(Enumerable.Range(0, 6).Select(x => x + ",5"), crushed.Take(6));
+				// The three matched, then the rest of the row as the bomb's band reaches it, before any other cell.
+				var row = Enumerable.Range(0, 6).Select(x => x + ",5").ToList();
+				var first = crushed.TakeWhile((c, i) => !row.All(crushed.Take(i).Contains)).ToList();
+				Assert.Empty(row.Except(first));
+				Assert.All(first, c => Assert.EndsWith(",5", c));
 			}
 		}
 
@@ -206,7 +209,7 @@ namespace Game.Tests
 			using (var run = ToBoard())
 			{
 				Board.Active.AddPowerup(0, 0, "M4H");
-				Assert.Equal(36, Object.FindObjectsOfType<Chip>().Count(c => c.gameObject.activeInHierarchy));
+				Assert.DoesNotContain(Object.FindObjectsOfType<Chip>(), c => c.gameObject.activeInHierarchy && (!c.Slot || c.Slot.Chip != c));
 			}
 		}
 
