@@ -6,7 +6,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
-static class Pages
+static partial class Pages
 {
 	static UIAssistant ui;
 	static Transform canvas;
@@ -111,8 +111,25 @@ static class Pages
 				var popup = Make.Add<GenericStorePopup>(p.gameObject);
 				Make.Button("Close", p, () => popup.OnCloseStorePopup(name));
 			});
+
+		// The pages of each area, one file each (Pages.<Area>.cs).
+		ShellPages();
+		CloudPages();
+		LevelPages();
+		PiecesPages();
+		MapPages();
+		EventsPages();
+		SocialPages();
 		return root;
 	}
+
+	static partial void ShellPages();
+	static partial void CloudPages();
+	static partial void LevelPages();
+	static partial void PiecesPages();
+	static partial void MapPages();
+	static partial void EventsPages();
+	static partial void SocialPages();
 
 	/// <summary>A page of one panel of that class, named after the page and hidden until shown.</summary>
 	static CPanel Panel<T>(string page, Action<Transform> fill) where T : CPanel

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-static class Prefabs
+static partial class Prefabs
 {
 	/// <summary>The services the game reaches through MonoService&lt;T&gt;.Instance without creating them, one object each.</summary>
 	static readonly Type[] Services =
@@ -35,6 +35,14 @@ static class Prefabs
 		var store = Make.Add<StoreAssistant>(Make.Obj("StoreAssistant", core.transform));
 		store.iaps.Add(new StoreAssistant.IAP { id = GoldPack, sku = GoldPack });
 		store.items.Add(new StoreAssistant.ItemInfo { id = GoldPack, name = "Gold", goodCount = 10, usdPrice = 0.99f, packNumber = 1 });
+		// What each area adds to the core prefab (Prefabs.<Area>.cs).
+		CoreShell(core.transform);
+		CoreCloud(core.transform);
+		CoreLevel(core.transform);
+		CorePieces(core.transform);
+		CoreMap(core.transform);
+		CoreEvents(core.transform);
+		CoreSocial(core.transform);
 		return core;
 	}
 
@@ -48,6 +56,36 @@ static class Prefabs
 		Engine.RegisterResource("Scripts/ContentAssistant", Content);
 		foreach (var item in Items)
 			Engine.RegisterResource(item.Value + "/" + item.Key, Item(item.Key));
+		// What each area registers (Prefabs.<Area>.cs).
+		ShellPrefabs();
+		CloudPrefabs();
+		LevelPrefabs();
+		PiecesPrefabs();
+		MapPrefabs();
+		EventsPrefabs();
+		SocialPrefabs();
+	}
+
+	static partial void CoreShell(Transform core);
+	static partial void CoreCloud(Transform core);
+	static partial void CoreLevel(Transform core);
+	static partial void CorePieces(Transform core);
+	static partial void CoreMap(Transform core);
+	static partial void CoreEvents(Transform core);
+	static partial void CoreSocial(Transform core);
+	static partial void ShellPrefabs();
+	static partial void CloudPrefabs();
+	static partial void LevelPrefabs();
+	static partial void PiecesPrefabs();
+	static partial void MapPrefabs();
+	static partial void EventsPrefabs();
+	static partial void SocialPrefabs();
+
+	/// <summary>A piece an area adds (Prefabs.&lt;Area&gt;.cs): registered under its category, and in ContentAssistant's lists.</summary>
+	static void Piece(string name, ResourceCategory category, Func<UnityEngine.Object> make)
+	{
+		Items[name] = category;
+		Engine.RegisterResource(category + "/" + name, make);
 	}
 
 	/// <summary>ObjectPoolManager with the pools the code takes items from by name (each loads its prefab from ObjectPoolPrefabs/).</summary>
@@ -56,7 +94,19 @@ static class Prefabs
 		var prefab = Make.Prefab("ObjectPoolManager", typeof(ObjectPoolManager));
 		foreach (var bubble in new[] { ScoreBubble.BubbleAssetName, ScoreBubble.BonusBubbleAssetName })
 			Make.Obj(bubble, prefab.transform, typeof(ObjectPool));
+		foreach (var name in Pools)
+			Make.Obj(name, prefab.transform, typeof(ObjectPool));
 		return prefab;
+	}
+
+	/// <summary>The pools the areas add (Prefabs.&lt;Area&gt;.cs), each with its prefab under ObjectPoolPrefabs/.</summary>
+	static readonly List<string> Pools = new List<string>();
+
+	static void Pool(string name, Func<UnityEngine.Object> make)
+	{
+		if (!Pools.Contains(name))
+			Pools.Add(name);
+		Engine.RegisterResource("ObjectPoolPrefabs/" + name, make);
 	}
 
 	/// <summary>The pieces ContentAssistant makes by name, with the category (Resources folder) each sits in.</summary>

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-static class Scenes
+static partial class Scenes
 {
 	/// <summary>The level backgrounds the levels in assets/ name (GameSceneBackground), the first being SceneLoader.defaultScene.</summary>
 	static readonly string[] Backgrounds = { "MBL_Scene_0" };
@@ -16,7 +16,13 @@ static class Scenes
 		SceneManager.RegisterScene("MapRegions_3D", BuildMap);
 		foreach (var name in Backgrounds)
 			SceneManager.RegisterScene(name, () => BuildBackground(name));
+		// The scenes of each area (Scenes.<Area>.cs).
+		MapScenes();
+		EventsScenes();
 	}
+
+	static partial void MapScenes();
+	static partial void EventsScenes();
 
 	/// <summary>The first scene: the splash, the loading panel with its bar, and GamePreloadScene under a root it destroys when done.</summary>
 	public static void BuildPreload()
