@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine (scene management): loads the scenes the host registers by name. A scene is a builder that creates
 // its root objects; a single load first destroys every root object but those kept by DontDestroyOnLoad, an additive load adds
-// to what is there, and an async load builds the scene on a later frame once its operation may activate.
+// to what is there, and async loads run one at a time, the highest priority first: each reaches 0.9 on its first frame and builds
+// the scene on a later frame once its operation may activate.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +25,10 @@ namespace UnityEngine.SceneManagement
 
 		static string active;
 
-		static SceneManager() { Engine.Resetting += () => { loaded.Clear(); active = null; }; }
+		// The async loads not done yet, the one running first.
+		static readonly List<(AsyncOperation op, string name, LoadSceneMode mode)> pending = new List<(AsyncOperation, string, LoadSceneMode)>();
+
+		static SceneManager() { Engine.Resetting += () => { loaded.Clear(); pending.Clear(); active = null; }; }
 
 		public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
 
@@ -64,21 +68,31 @@ namespace UnityEngine.SceneManagement
 				return null;
 			}
 			var op = new AsyncOperation();
-			Engine.Later(Time.time, () => Step(op, sceneName, mode));
+			pending.Add((op, sceneName, mode));
+			if (pending.Count == 1)
+				Engine.Later(Time.time, Step);
 			return op;
 		}
 
-		// Loading reaches 0.9 on the first frame and waits there until the operation may activate.
-		static void Step(AsyncOperation op, string sceneName, LoadSceneMode mode)
+		// The running load reaches 0.9 on its first frame and waits there until the operation may activate; once built,
+		// the next load of the highest priority starts on the next frame.
+		static void Step()
 		{
-			if (!op.allowSceneActivation)
+			var (op, sceneName, mode) = pending[0];
+			if (op.progress < 0.9f || !op.allowSceneActivation)
 			{
 				op.progress = 0.9f;
-				Engine.Later(Time.time, () => Step(op, sceneName, mode));
+				Engine.Later(Time.time, Step);
 				return;
 			}
+			pending.RemoveAt(0);
 			Build(sceneName, mode);
 			op.Finish();
+			if (pending.Count == 0) return;
+			var next = pending.OrderByDescending(p => p.op.priority).First();
+			pending.Remove(next);
+			pending.Insert(0, next);
+			Engine.Later(Time.time, Step);
 		}
 
 		static void Build(string sceneName, LoadSceneMode mode)
