@@ -137,6 +137,18 @@ class Script
 				text.Append("  [" + page.name + "] " + string.Join(" | ", texts) + "\n");
 			}
 		}
+		if (MapScreen.Instance && MapScreen.Instance.gameObject.activeInHierarchy && RegionsAssistant.HasInstance)
+		{
+			// The map: each region's level buttons (number, "L" when locked, a * a star), its challenge path's, the avatar's level.
+			var camera = MapAssistant.Camera;
+			text.Append("map: " + (camera.bAtRegionZoomLevel ? "region " + (camera.CurrentRegion + 1) : "world") + " view, avatar at level "
+				+ MapAvatarsAssistant.Instance.CurrentAvatarLevelId + "\n");
+			foreach (var region in RegionsAssistant.Instance.Regions)
+				text.Append("  region " + (region.regionId + 1) + ": " + string.Join(" ", region.Levels
+					.Concat(region.GetComponentsInChildren<ChallengeLevelButton>(true).Where(b => b.gameObject.activeSelf)).Select(b =>
+					b.Level_id + (b.LockedView.activeSelf ? "L" : "") + new string('*', b.Stars.Count(s => s.activeSelf))
+					+ (b is ChallengeLevelButton ? "(challenge)" : ""))) + "\n");
+		}
 		var board = Board.Active;
 		if (board)
 		{
