@@ -153,8 +153,9 @@ public class MapAvatarsAssistant : MonoBehaviour
                 startLevelTask.then("OpenLevelDialog", true).recent().onStart += task =>
                 {
                     // MaxCompletedLevel is checked when the step starts, because the button may be
-                    // gone by then.
-                    if (RegionsAssistant.Instance.MaxCompletedLevel)
+                    // gone by then. A challenge path unlocked here shows its page first; its
+                    // close opens the dialog.
+                    if (RegionsAssistant.Instance.MaxCompletedLevel && !RegionsAssistant.Instance.UnlockChallengePathForCurrentNodeIfAppropriate())
                     {
                         RegionsAssistant.Instance.MaxCompletedLevel.OpenLevelDialog(false);
                     }
