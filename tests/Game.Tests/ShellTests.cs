@@ -1,0 +1,50 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	using Assert = Xunit.Assert;
+
+	/// <summary>The shell of the game, run from the start: first-launch flow, settings, sound, localization, pools, dev settings and tools.</summary>
+	public class ShellTests
+	{
+		static AudioSource Music()
+		{
+			return AudioAssistant.Instance.GetComponents<AudioSource>()[0];
+		}
+
+		static bool Playing(string track)
+		{
+			return Music().isPlaying && Music().clip.name == track;
+		}
+
+		[Fact]
+		public void EachPagePlaysItsMusicAndAColourBombItsCascadeSounds()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(() => Playing("Map"), 300));
+				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 wait board"));
+				Assert.True(run.Until(() => Playing("GamePlay"), 300));
+
+				// A red colour bomb in a row of three reds: crushed, it zaps the reds with its cascade sounds.
+				Board.Active.Level.TargetScore = 100000;
+				// The bomb's zap and crush effects are the board's prefabs; without them it plays with its effects off.
+				var game = typeof(Board).Assembly.GetType("Game");
+				game.GetField("disableVFX").SetValue(Object.FindObjectOfType(game), true);
+				string[] rows = { "RGBYRG", "BYRGBY", "RGBYRG", "BYRGBY", "RGBYRG", "RRYGBY" };
+				for (int y = 0; y < rows.Length; y++)
+					for (int x = 0; x < rows[y].Length; x++)
+						Board.Active.CreateChip(x, y, rows[y][x] == 'R' ? ChipColor.Red : rows[y][x] == 'G' ? ChipColor.Green : rows[y][x] == 'B' ? ChipColor.Blue : ChipColor.Yellow, 0);
+				Board.Active.CreateChip(2, 5, ChipColor.Red, 8);
+				Assert.True(run.Until(() => AudioAssistant.cascadeIndex > 0, 600));
+				Assert.True(run.Play(600, "+0 wait board"));
+				Assert.Empty(Engine.Errors);
+			}
+		}
+	}
+}
