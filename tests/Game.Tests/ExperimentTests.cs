@@ -70,9 +70,7 @@ namespace Game.Tests
 				return;
 			using (var run = new GameRun())
 			{
-				Assert.True(run.Until(() => ProfileAssistant.Instance != null && ProfileAssistant.Instance.LocalProfile != null, 10000));
-				Assert.False(ABTestManager.IsInit);
-				ProfileAssistant.Instance.LocalProfile.MaxLevel = 3;
+				SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => ProfileAssistant.Instance.LocalProfile.MaxLevel = 3);
 				Assert.True(run.Until(() => ABTestManager.IsInit, 10000));
 				Assert.False(Experiment("2").IsParticipating);
 				Assert.False(Experiment("2").IsExcluded);

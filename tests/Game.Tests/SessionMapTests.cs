@@ -152,9 +152,8 @@ namespace Game.Tests
 				return;
 			using (var run = new GameRun())
 			{
-				// Past level 2, the player is outside the level-2 experiment: the shipped level is read.
-				Assert.True(run.Until(() => ProfileAssistant.Instance != null && ProfileAssistant.Instance.LocalProfile != null, 10000));
-				ProfileAssistant.Instance.LocalProfile.MaxLevel = 3;
+				// Past level 2 (set on the loaded profile), the player is outside the level-2 experiment: the shipped level is read.
+				Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => ProfileAssistant.Instance.LocalProfile.MaxLevel = 3);
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 				LevelData level = null;
 				Level.GetLevel(2, l => level = l);
