@@ -371,7 +371,7 @@ public class Session : MonoBehaviour
     IEnumerator YouWin()
     {
         AudioAssistant.Shot("YouWin", 1f, 0);
-        PlayerPrefs.SetInt("FirstPass", 1);
+        PlayerPrefs.SetInt(Game.FirstTimeFlowCompletedFlag, 1);
 
         var profile = MonoService<ProfileAssistant>.Instance.LocalProfile;
         // Gives one life back, never above the limit.

@@ -20,6 +20,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASecondStartAfterLevelOneIsWonOpensTheMap()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			string data;
+			using (var run = GameRun.ToBoard())
+			{
+				data = run.Data;
+				Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
+			}
+			using (var run = new GameRun(data))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait Map3D", "+30 wait Map3D"));
+				Assert.Equal(UIAssistant.MapPage, UIAssistant.Instance.GetCurrentPage());
+				Assert.Null(SessionAssistant.Instance.CurrentSession);
+			}
+		}
+
+		[Fact]
 		public void EachPagePlaysItsMusicAndAColourBombItsCascadeSounds()
 		{
 			if (Isolated.Elsewhere(this))
