@@ -39,7 +39,7 @@ static partial class Pages
 				popup.Stars[i] = Make.Obj("Star" + (i + 1), p);
 				popup.StarsUnfilled[i] = Make.Obj("StarUnfilled" + (i + 1), p);
 			}
-			Make.Obj("Number", p, typeof(I2.Loc.Localize), typeof(LevelSelectedNumber));
+			Make.Obj("Number", p, typeof(I2.Loc.Localize), typeof(LevelSelectedNumber)).GetComponent<I2.Loc.Localize>().Term = "Level";
 			Make.Obj("Name", p, typeof(TextMeshProUGUI), typeof(LevelNameLabel));
 			Make.Button("Play", p, popup.OnPlayButtonClick);
 			Make.Button("Close", p, popup.PlayHide);

@@ -1,6 +1,8 @@
-// Stand-in for I2 Localization (I2.Loc): terms come from the loaded language source; the build ships none, so a
-// term has no data and its translation is the term itself.
+// Stand-in for I2 Localization (I2.Loc): terms come from the language source, the text asset "I2Languages" (lines of
+// Key,English after a header; assets/Resources/I2Languages.csv); a term it lacks has no data and its translation is
+// the term itself.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace I2.Loc
 {
@@ -11,8 +13,23 @@ namespace I2.Loc
 
 	public static class LocalizationManager
 	{
-		// The language source: term -> data for the current language (empty: no source is shipped).
-		internal static readonly Dictionary<string, TermData> Source = new Dictionary<string, TermData>();
+		// The language source: term -> data for the current language, read when first asked.
+		static Dictionary<string, TermData> source;
+
+		static Dictionary<string, TermData> Source => source ??= Load();
+
+		static Dictionary<string, TermData> Load()
+		{
+			var terms = new Dictionary<string, TermData>();
+			var asset = UnityEngine.Resources.Load<UnityEngine.TextAsset>("I2Languages");
+			foreach (var line in asset != null ? asset.text.Split('\n').Skip(1) : new string[0])
+			{
+				int comma = line.IndexOf(',');
+				if (comma > 0)
+					terms[line.Substring(0, comma)] = new TermData { Translation = line.Substring(comma + 1).TrimEnd('\r') };
+			}
+			return terms;
+		}
 
 		public static TermData GetTermData(string term)
 		{

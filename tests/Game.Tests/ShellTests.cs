@@ -1,4 +1,5 @@
 using System.Linq;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -9,6 +10,14 @@ namespace Game.Tests
 	/// <summary>The shell of the game, run from the start: first-launch flow, settings, sound, localization, pools, dev settings and tools.</summary>
 	public class ShellTests
 	{
+		/// <summary>A first start, with level 1 won by two swaps (seed 1).</summary>
+		static GameRun Won()
+		{
+			var run = GameRun.ToBoard();
+			Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
+			return run;
+		}
+
 		static AudioSource Music()
 		{
 			return AudioAssistant.Instance.GetComponents<AudioSource>()[0];
@@ -25,16 +34,27 @@ namespace Game.Tests
 			if (Isolated.Elsewhere(this))
 				return;
 			string data;
-			using (var run = GameRun.ToBoard())
-			{
+			using (var run = Won())
 				data = run.Data;
-				Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
-			}
 			using (var run = new GameRun(data))
 			{
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait Map3D", "+30 wait Map3D"));
 				Assert.Equal(UIAssistant.MapPage, UIAssistant.Instance.GetCurrentPage());
 				Assert.Null(SessionAssistant.Instance.CurrentSession);
+			}
+		}
+
+		[Fact]
+		public void TheLevelPopupShowsTheLevelsNumberAndNameInEnglish()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = Won())
+			{
+				Assert.True(run.Play(600, "+0 click YouWin/Continue", "+0 wait LevelSelectedPopup/Play"));
+				var popup = GameObject.Find("LevelSelectedPopup").transform;
+				Assert.Equal("Level 2", popup.Find("Number").GetComponent<TMP_Text>().text);
+				Assert.Equal("Level 2", popup.Find("Name").GetComponent<TMP_Text>().text);
 			}
 		}
 
