@@ -84,6 +84,10 @@ static partial class Scenes
 		Make.Obj("CharacterUnlock", root.transform, typeof(CharacterUnlock));
 
 		var camera = Make.Add<MapCamera>(Make.Obj("MapCamera", root.transform));
+		// Its collider lies just before the map, over all of it, so that a finger on the map reaches the camera's handlers first.
+		var catcher = camera.GetComponent<BoxCollider>();
+		catcher.center = new Vector3(0, 0, -1);
+		catcher.size = new Vector3(1000, 1000, 0.1f);
 		var mainCamera = Make.Obj("MapMainCamera", camera.transform, typeof(Camera), typeof(TouchCamera));
 		mainCamera.transform.localRotation = Quaternion.Euler(30, 0, 0);
 		camera.MainCamera = mainCamera.GetComponent<Camera>();

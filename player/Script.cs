@@ -1,15 +1,22 @@
 // The input file: one action to a line, done before the frame it names, as a person would act.
-//   <frame> click <object>          down, up and click on the object (Button.onClick, IPointerClickHandler)
+//   <frame> click <object>          down, up and click on the object (Button.onClick, IPointerClickHandler); on an object with no
+//                                   pointer handler (a map level button), at its screen point on what is there (the map camera)
 //   <frame> tap <object>            the same
+//   <frame> drag <x1> <y1> <x2> <y2> a finger from screen point (x1,y1) to (x2,y2) over 10 frames (pixels from the bottom left of
+//                                   the 1080x1920 screen): a touch and the pointer down, drag and up on what is under it
+//   <frame> pinch <factor>          two fingers about the screen's centre, 400 pixels apart, to factor times that over 10 frames
+//                                   (above 1 zooms in, below 1 out)
+//   <frame> pause                   the app goes to the background: OnApplicationFocus(false), OnApplicationPause(true) to all
+//   <frame> resume                  it comes back: OnApplicationPause(false), OnApplicationFocus(true)
 //   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
-//   <frame> dump                    the active pages with their texts, and the board as a grid
+//   <frame> dump                    the active pages with their texts, the map camera's place and zoom, and the board as a grid
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there
 //   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
 //                                   "board|YouWin" waits for either
-// <frame> is a frame number, or +N: N frames after the line before (after its wait ended). <object> is an active
-// object's name or the end of its path ("YouWin/Continue"); "A|B" takes the first of them there. Blank lines and lines
-// starting with # are skipped.
+// <frame> is a frame number, or +N: N frames after the line before (after its wait ended, a drag or pinch its last
+// frame). <object> is an active object's name or the end of its path ("YouWin/Continue"); "A|B" takes the first of them
+// there. Blank lines and lines starting with # are skipped.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +28,8 @@ using UnityEngine.UI;
 class Script
 {
 	readonly List<string[]> lines;
+	// The frames still to come of a gesture (drag, pinch), one each frame, before the next line.
+	readonly Queue<Action> steps = new Queue<Action>();
 	int next, at;
 
 	public Script(IEnumerable<string> text)
@@ -31,10 +40,16 @@ class Script
 	}
 
 	/// <summary>True once every line has been done.</summary>
-	public bool Done => next >= lines.Count;
+	public bool Done => next >= lines.Count && steps.Count == 0;
 
 	public void Run(int frame)
 	{
+		if (steps.Count > 0)
+		{
+			steps.Dequeue()();
+			previous = frame;
+			return;
+		}
 		while (next < lines.Count)
 		{
 			var words = lines[next];
@@ -49,12 +64,17 @@ class Script
 			previous = frame;
 			next++;
 			at = -1;
+			if (steps.Count > 0)
+			{
+				steps.Dequeue()();
+				return;
+			}
 		}
 	}
 
 	int previous;
 
-	static void Act(string[] words)
+	void Act(string[] words)
 	{
 		switch (words[1])
 		{
@@ -78,6 +98,23 @@ class Script
 				Engine.PointerEnter(to, Vector2.zero);
 				Engine.PointerUp(from, Vector2.zero);
 				break;
+			case "drag":
+				Fingers(new[] { Point(words, 2) }, new[] { Point(words, 4) });
+				break;
+			case "pinch":
+				var centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+				var half = new Vector2(200f, 0f);
+				var factor = float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture);
+				Fingers(new[] { centre - half, centre + half }, new[] { centre - half * factor, centre + half * factor });
+				break;
+			case "pause":
+				Engine.SendToAll("OnApplicationFocus", false);
+				Engine.SendToAll("OnApplicationPause", true);
+				break;
+			case "resume":
+				Engine.SendToAll("OnApplicationPause", false);
+				Engine.SendToAll("OnApplicationFocus", true);
+				break;
 			case "key":
 				Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[2]));
 				break;
@@ -89,6 +126,47 @@ class Script
 			default:
 				Debug.LogWarning("Player: unknown action " + words[1]);
 				break;
+		}
+	}
+
+	static Vector2 Point(string[] words, int i)
+	{
+		return new Vector2(int.Parse(words[i]), int.Parse(words[i + 1]));
+	}
+
+	/// <summary>
+	/// Fingers moving from one screen point to another, a frame at a time, as the engine feeds them: the touches (Input) and
+	/// the pointer events on what is under each finger where it went down: down; then begin drag and drag as it moves; up and
+	/// end drag when it lifts.
+	/// </summary>
+	void Fingers(Vector2[] from, Vector2[] to)
+	{
+		const int moves = 10;
+		var targets = from.Select(Engine.ObjectAt).ToArray();
+		for (int step = 0; step <= moves + 1; step++)
+		{
+			int s = step;
+			steps.Enqueue(() =>
+			{
+				for (int i = 0; i < from.Length; i++)
+				{
+					var p = from[i] + (to[i] - from[i]) * (Mathf.Min(s, moves) / (float)moves);
+					Engine.Touch(p, s == 0 ? TouchPhase.Began : s > moves ? TouchPhase.Ended : TouchPhase.Moved);
+					if (s == 0)
+						Engine.PointerDown(targets[i], p);
+					else if (s <= moves)
+					{
+						if (s == 1)
+							Engine.BeginDrag(targets[i], p);
+						Engine.Drag(targets[i], p);
+					}
+					else
+					{
+						Engine.PointerUp(targets[i], p, true);
+						Engine.EndDrag(targets[i], p);
+					}
+				}
+			});
 		}
 	}
 
@@ -137,6 +215,9 @@ class Script
 				text.Append("  [" + page.name + "] " + string.Join(" | ", texts) + "\n");
 			}
 		}
+		var map = MapCamera.main;
+		if (map && map.MainCamera)
+			text.Append("map: camera at " + map.MainCamera.transform.position + ", zoom " + map.curZoom + "\n");
 		var board = Board.Active;
 		if (board)
 		{

@@ -27,7 +27,7 @@ namespace UnityEngine
 		readonly Dictionary<int, float> values = new Dictionary<int, float>();
 		readonly HashSet<int> triggers = new HashSet<int>();
 		RuntimeAnimatorController controller;
-		RuntimeAnimatorController.State state;
+		internal RuntimeAnimatorController.State state;
 		float normalizedTime;
 		bool fresh;
 

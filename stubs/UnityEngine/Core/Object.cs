@@ -72,6 +72,8 @@ namespace UnityEngine
 				{
 					CopyFields(c, pair.Value, map, 0);
 					if (c is Behaviour b) ((Behaviour)pair.Value).enabled0 = b.enabled0;
+					// The engine's clone of an animator is in the original's state (a state is no serialized field here).
+					if (c is Animator animator) ((Animator)pair.Value).state = animator.state;
 				}
 			if (parent != null) rootCopy.transform.SetParent(parent, false);
 			else Engine.Created(rootCopy);
