@@ -1,11 +1,14 @@
 // The start: a console program that does the engine's part and no more. It starts the backend and CDN stand-ins on
 // 127.0.0.1 and points the game's settings at them, makes the scenes and prefabs the game loads by name (Scenes.cs,
 // Prefabs.cs, Pages.cs), builds the preload scene and runs frames, feeding the input file's lines (Script.cs).
-//   dotnet run --project player -- [--seed N] [--data DIR] [--frames N] [--input FILE]
-//   --seed N     seed of the engine's Random (default 1); runs with the same seed and input repeat
-//   --data DIR   the persistent data folder (PlayerPrefs, profile, backend state; default <temp>/game-data)
-//   --frames N   frames to run, 30 to a second (default 9000); Application.Quit ends the run sooner
-//   --input FILE lines that act as a person would at a frame (see Script.cs)
+//   dotnet run --project player -- [--seed N] [--data DIR] [--frames N] [--input FILE] [--server FILE] [--cdn DIR]
+//   --seed N      seed of the engine's Random (default 1); runs with the same seed and input repeat
+//   --data DIR    the persistent data folder (PlayerPrefs, profile, backend state; default <temp>/game-data)
+//   --frames N    frames to run, 30 to a second (default 9000); Application.Quit ends the run sooner
+//   --input FILE  lines that act as a person would at a frame (see Script.cs)
+//   --server FILE the backend's state file (default backend-server.json in the data folder); two data folders (two
+//                 devices) naming one file share one server
+//   --cdn DIR     the folder the CDN serves (default assets/Cdn)
 // The log goes to standard output. The exit code is 0 unless an option is wrong.
 using System;
 using System.IO;
@@ -16,7 +19,7 @@ static class Program
 	static int Main(string[] args)
 	{
 		int seed = 1, frames = 9000;
-		string data = Path.Combine(Path.GetTempPath(), "game-data"), input = null;
+		string data = Path.Combine(Path.GetTempPath(), "game-data"), input = null, server = null, cdn = Path.Combine(Engine.AssetsPath, "Cdn");
 		for (int i = 0; i < args.Length; i++)
 		{
 			string value = i + 1 < args.Length ? args[i + 1] : null;
@@ -26,8 +29,10 @@ static class Program
 				case "--frames" when int.TryParse(value, out frames): i++; break;
 				case "--data" when value != null: data = value; i++; break;
 				case "--input" when value != null: input = value; i++; break;
+				case "--server" when value != null: server = Path.GetFullPath(value); i++; break;
+				case "--cdn" when value != null: cdn = value; i++; break;
 				default:
-					Console.Error.WriteLine("usage: dotnet run --project player -- [--seed N] [--data DIR] [--frames N] [--input FILE]");
+					Console.Error.WriteLine("usage: dotnet run --project player -- [--seed N] [--data DIR] [--frames N] [--input FILE] [--server FILE] [--cdn DIR]");
 					return 2;
 			}
 		}
@@ -35,7 +40,7 @@ static class Program
 
 		Engine.DataPath = Path.GetFullPath(data);
 		Engine.Seed = seed;
-		Servers.Start(Path.Combine(Engine.AssetsPath, "Cdn"));
+		Servers.Start(cdn, server);
 		Prefabs.Register();
 		Scenes.Register();
 		Scenes.BuildPreload();

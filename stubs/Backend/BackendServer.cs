@@ -3,10 +3,13 @@
 // ({"code", "data", "meta": {"serverTime", "failures"}}). Identities get a signature key; logins are checked against
 // it (HMAC-SHA256 of the body and the salt) and answered with a JWT (HS256, signed with the identity's key) in the
 // X-Jwt header, which Bearer calls must carry. The vault keeps one realm per identity with a version; a write whose
-// expected version is not the current one answers INVALID_VERSION. It holds no store: a payment verifies only when
-// the billing stand-in issued its receipt (TestStore.WasIssued); any other answers NOT_FOUND. Given a state file, it
-// loads the identities, secondary-id bindings and vaults from it at start and writes them back (a temp file moved in
-// place) after each request that may change them, so a later process on the same file knows the saved logins.
+// expected version is not the current one answers INVALID_VERSION. A secondary id (a device id) already bound stays
+// bound to its identity when another identity is created with it; a vault read returns the vaults of every identity
+// sharing a secondary id with the reader, and a merge of those into the reader's vault takes their shared ids with it.
+// It holds no store: a payment verifies only when the billing stand-in issued its receipt (TestStore.WasIssued); any
+// other answers NOT_FOUND. Given a state file, it loads the identities, secondary-id bindings, vaults and analytics
+// events from it at start and writes them back (a temp file moved in place) after each request that may change them,
+// so a later process on the same file knows the saved logins.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,7 +47,7 @@ namespace Backend
 		/// <summary>The salt the client signs with (its placeholder).</summary>
 		public string Salt = "PUT_RANDOM_SALT_HERE";
 		/// <summary>The values of every analytics event received, in order.</summary>
-		public readonly List<JObject> Events = new List<JObject>();
+		[JsonProperty] public readonly List<JObject> Events = new List<JObject>();
 		public Uri Url { get; private set; }
 
 		readonly HttpListener listener = new HttpListener();
@@ -173,14 +176,26 @@ namespace Backend
 					return mapping;
 				case "GET data/composite":
 					var reader = Authorize(request, null);
-					JObject realm;
-					return realms.TryGetValue(reader.Id, out realm) ? new JObject { ["default/" + reader.Id] = realm } : new JObject();
+					var vaults = new JObject();
+					foreach (var id in Sharing(reader).Where(realms.ContainsKey))
+					{
+						vaults["default/" + id] = realms[id];
+					}
+					return vaults;
 				case "PUT data/composite":
 					return Write(Authorize(request, null).Id, (JObject)json, new string[0]);
 				case "POST data/merge":
 					var merger = Authorize(request, null);
-					var sources = json["sources"].Values<string>().Select(s => s.Replace("default/", "")).Where(s => s != merger.Id).ToArray();
-					return Write(merger.Id, (JObject)json["composite"], sources);
+					var sources = json["sources"].Values<string>().Select(s => s.Replace("default/", "")).Where(s => s != merger.Id && Sharing(merger).Contains(s)).ToArray();
+					var merged = Write(merger.Id, (JObject)json["composite"], sources);
+					foreach (var source in sources)
+					{
+						foreach (var sid in merger.SecondaryIds.Properties().Select(p => p.Name).Where(sid => identities[source].SecondaryIds.Remove(sid)))
+						{
+							boundTo[sid] = merger.Id;
+						}
+					}
+					return merged;
 				default:
 					if (request.HttpMethod == "POST" && path.Length == 3 && path[0] == "data" && path[1] == "public")
 					{
@@ -191,7 +206,7 @@ namespace Backend
 							JObject found;
 							if (realms.TryGetValue(id, out found))
 							{
-								result[id] = found["data"]["public"] ?? new JObject();
+								result["default/" + id] = new JObject { ["public"] = found["data"]["public"] ?? new JObject() };
 							}
 						}
 						return result;
@@ -225,7 +240,10 @@ namespace Backend
 			if (sid != null && sid["id"] != null)
 			{
 				identity.SecondaryIds[(string)sid["id"]] = sid["data"] ?? new JObject();
-				boundTo[(string)sid["id"]] = identity.Id;
+				if (!boundTo.ContainsKey((string)sid["id"]))
+				{
+					boundTo[(string)sid["id"]] = identity.Id;
+				}
 			}
 			headers["X-Jwt"] = "Bearer " + Token(identity);
 			return FullIdentityJson(identity);
@@ -290,6 +308,12 @@ namespace Backend
 				realms.Remove(merged);
 			}
 			return new JObject { ["newVersion"] = realm["version"] };
+		}
+
+		/// <summary>The ids of the identity and of those sharing one of its secondary ids.</summary>
+		IEnumerable<string> Sharing(Identity identity)
+		{
+			return identities.Values.Where(i => i == identity || i.SecondaryIds.Properties().Any(p => identity.SecondaryIds[p.Name] != null)).Select(i => i.Id);
 		}
 
 		Identity Find(string id)
