@@ -1,5 +1,5 @@
 // The shell's part of the prefabs: the AudioAssistant's music tracks and sounds (blank clips under the names the code
-// plays).
+// plays), and the score bubbles that go back to their pool.
 using UnityEngine;
 
 static partial class Prefabs
@@ -29,5 +29,17 @@ static partial class Prefabs
 			audio.tracks.Add(new AudioAssistant.MusicTrack { name = track, track = new AudioClip(track, 60) });
 		foreach (var sound in Sounds)
 			audio.sounds.Add(new AudioAssistant.Sound { name = sound, clips = { new AudioClip(sound) } });
+	}
+
+	/// <summary>A score bubble: the end of its one-second animation recycles it (AnimationEvents.DestroySelf), and a
+	/// recycled bubble's animation starts over.</summary>
+	static GameObject Bubble(string name)
+	{
+		var bubble = Make.Prefab(name, typeof(ScoreBubble), typeof(Animator), typeof(SharedCore.AnimationEvents));
+		var clip = new AnimationClip("Bubble", 1f);
+		clip.AddEvent(new AnimationEvent { time = clip.length, functionName = "DestroySelf" });
+		bubble.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController().AddState("Bubble", clip);
+		bubble.GetComponent<SharedCore.AnimationEvents>().recycleAnimation = "Bubble";
+		return bubble;
 	}
 }

@@ -50,7 +50,7 @@ static partial class Prefabs
 	{
 		Engine.RegisterResource("Scripts/ObjectPoolManager", PoolManager);
 		foreach (var bubble in new[] { ScoreBubble.BubbleAssetName, ScoreBubble.BonusBubbleAssetName })
-			Engine.RegisterResource("ObjectPoolPrefabs/" + bubble, () => Make.Prefab(bubble, typeof(ScoreBubble)));
+			Engine.RegisterResource("ObjectPoolPrefabs/" + bubble, () => Bubble(bubble));
 		Engine.RegisterResource("Scripts/ScoreAssistant", () => Make.Prefab("ScoreAssistant", typeof(ScoreAssistant)));
 		Engine.RegisterResource("Scripts/CutSceneManager", CutScenes);
 		Engine.RegisterResource("Scripts/ContentAssistant", Content);

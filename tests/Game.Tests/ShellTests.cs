@@ -59,6 +59,19 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheScoreBubblesOfLevelOneAreBackInTheirPoolInLevelTwo()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = Won())
+			{
+				Assert.True(run.Play(1500, "+0 click YouWin/Continue", "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+5 wait board"));
+				Assert.Equal(2, Board.Active.LevelNumber);
+				Assert.Empty(Object.FindObjectsOfType<ScoreBubble>());
+			}
+		}
+
+		[Fact]
 		public void EachPagePlaysItsMusicAndAColourBombItsCascadeSounds()
 		{
 			if (Isolated.Elsewhere(this))
