@@ -434,16 +434,16 @@ public class PlayerProfile
 
 	/// <summary>
 	/// Only MaxLevel and inventory are checked. Progression, challenges and other fields don't make
-	/// a profile non-empty.
+	/// a profile non-empty, nor do lives, which every new player starts with.
 	/// </summary>
 	public bool IsEmpty()
 	{
 		if (MaxLevel > 1)
 			return false;
 
-		foreach (var i in inventory.Values)
+		foreach (var i in inventory)
 		{
-			if (i > 0)
+			if (i.Key != PlayerProfileKeys.LivesKey && i.Value > 0)
 				return false;
 		}
 

@@ -267,6 +267,7 @@ public class SessionAssistant : MonoService<SessionAssistant>
 		// is selected.
 		ProfileAssistant.Instance.LocalProfile.LastLevelPlayed = ProfileAssistant.Instance.LocalProfile.SelectedLevel;
 		++ProfileAssistant.Instance.LocalProfile.NumberGamesPlayed;
+		ProfileAssistant.Instance.LocalProfile.LastSessionStart = System.DateTime.UtcNow;
 		ProfileAssistant.Instance.LocalProfile.IncrementGamesPlayedOnLevel (ProfileAssistant.Instance.LocalProfile.SelectedLevel);
 		AnalyticsAssistant.Instance.RegisterEventMonitor<LevelStartedEvent>(data, ProfileAssistant.Instance.LocalProfile["life"]+1);
 		AnalyticsAssistant.Instance.RegisterEventMonitor<LevelEndEvent>(data);

@@ -64,6 +64,20 @@ public class UIAssistant : MonoService<UIAssistant>
 		base.Awake();
 		screenWidth = Screen.width;
 		screenHeight = Screen.height;
+		// BackendService restoring a save from another identity: the popups are put away and its popup shows.
+		SharedCore.Messenger.AddListener("HideAllUI", ResetUIAssistantState);
+		SharedCore.Messenger.AddListener(ScreenNames.RestoreSavePopup.ToString(), ShowRestoreSavePopup);
+	}
+
+	void OnDestroy()
+	{
+		SharedCore.Messenger.RemoveListener("HideAllUI", ResetUIAssistantState);
+		SharedCore.Messenger.RemoveListener(ScreenNames.RestoreSavePopup.ToString(), ShowRestoreSavePopup);
+	}
+
+	void ShowRestoreSavePopup()
+	{
+		ShowPopup(ScreenNames.RestoreSavePopup.ToString());
 	}
 
 	void Update()

@@ -13,13 +13,13 @@ namespace Game.Tests
 		public readonly string Data;
 		int frame;
 
-		public GameRun(string data = null, int seed = 1)
+		public GameRun(string data = null, int seed = 1, string cdn = null)
 		{
 			Engine.Reset();
 			Data = data ?? Directory.CreateTempSubdirectory("game-run").FullName;
 			Engine.DataPath = Data;
 			Engine.Seed = seed;
-			Servers.Start(Path.Combine(Engine.AssetsPath, "Cdn"));
+			Servers.Start(cdn ?? Path.Combine(Engine.AssetsPath, "Cdn"));
 			Prefabs.Register();
 			Scenes.Register();
 			Scenes.BuildPreload();

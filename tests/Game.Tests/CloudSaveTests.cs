@@ -1,0 +1,173 @@
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+	using Assert = Xunit.Assert;
+
+	/// <summary>
+	/// The cloud save through the start: the server's copy taken in after login, the save conflict, two identities on one
+	/// device id merged, the restore and forced-update popups. Two starts share a server as two data folders sharing the
+	/// backend stand-in's state file.
+	/// </summary>
+	public class CloudSaveTests
+	{
+		static PlayerProfile Profile { get { return ProfileAssistant.Instance.LocalProfile; } }
+
+		static string Here([CallerFilePath] string file = "") => Path.GetDirectoryName(file);
+
+		static string State(string data) => Path.Combine(data, "backend-server.json");
+
+		/// <summary>The vaults the backend stand-in keeps, by identity.</summary>
+		static JObject Vaults(string data) => (JObject)JObject.Parse(File.ReadAllText(State(data)))["realms"];
+
+		static bool LoggedIn()
+		{
+			return BackendService.Instance.Client.StateManager.Status == TGClient.CredentialsStatus.HAS_ALL_CREDENTIALS;
+		}
+
+		/// <summary>A first start whose player reaches level 3 (level 2 won, two stars) and saves; its data folder.</summary>
+		static string Played()
+		{
+			using (var run = new GameRun())
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(LoggedIn, 10000));
+				Profile.MaxLevel = 3;
+				Profile.SetLevelBeaten(2, 900, 2);
+				ProfileAssistant.Instance.SaveProfile();
+				Assert.True(run.Until(() => Vaults(run.Data).Properties().Any(v => (int)v.Value["data"]["MaxLevel"] == 3), 10000));
+				return run.Data;
+			}
+		}
+
+		/// <summary>A second device of the same player: a fresh data folder on the first one's server.</summary>
+		static string SecondDevice(string first)
+		{
+			var data = Directory.CreateTempSubdirectory("game-run").FullName;
+			File.Copy(State(first), State(data));
+			return data;
+		}
+
+		[Fact]
+		public void ALostLocalProfileWithTheLoginKeptGetsItsProgressBack()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var data = Played();
+			File.Delete(Path.Combine(data, "profile.tg"));
+			using (var run = new GameRun(data))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(() => Profile.MaxLevel == 3, 10000));
+				Assert.Equal(2, Profile.LevelProgression[2].Stars);
+				// Past the first level's flow: Play opens the map.
+				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 wait Map3D"));
+			}
+		}
+
+		[Fact]
+		public void ACloudSaveAheadOfThisDeviceIsOfferedBesideItAndTheChosenOneIsHeldAndSaved()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var data = Played();
+			// Another device of this player went on to level 5.
+			var state = JObject.Parse(File.ReadAllText(State(data)));
+			var vault = ((JObject)state["realms"]).Properties().Single().Value;
+			vault["data"]["MaxLevel"] = 5;
+			File.WriteAllText(State(data), state.ToString());
+			using (var run = new GameRun(data))
+			{
+				Assert.True(run.Play(10000, "+0 wait SaveConflictPopup/Choose"));
+				Assert.Equal(new[] { "3", "2", "5", "2" }, new[] { SaveConflictPopup.CurrentSave_Levels, SaveConflictPopup.CurrentSave_Cherries,
+					SaveConflictPopup.PreviousSave_Levels, SaveConflictPopup.PreviousSave_Cherries });
+				Assert.True(run.Play(600, "+0 click PreviousSave/Select", "+0 click SaveConflictPopup/Choose", "+0 wait Map3D"));
+				Assert.Equal(5, Profile.MaxLevel);
+				Assert.True(run.Until(() => (string)Vaults(data).Properties().Single().Value["version"] != (string)vault["version"], 10000));
+				Assert.Equal(5, (int)Vaults(data).Properties().Single().Value["data"]["MaxLevel"]);
+			}
+		}
+
+		[Fact]
+		public void ACloudSaveBehindThisDeviceIsMergedInWithoutAsking()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var data = Played();
+			// The cloud is behind on the main path but holds three stars on level 2.
+			var state = JObject.Parse(File.ReadAllText(State(data)));
+			var vault = ((JObject)state["realms"]).Properties().Single().Value["data"];
+			vault["MaxLevel"] = 2;
+			vault["levelProgression"]["Data"]["2"]["Stars"] = 3;
+			File.WriteAllText(State(data), state.ToString());
+			using (var run = new GameRun(data))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(() => Profile.LevelProgression[2].Stars == 3, 10000));
+				Assert.Equal(3, Profile.MaxLevel);
+				Assert.Equal("TitleScreen", UIAssistant.Instance.GetCurrentPage());
+			}
+		}
+
+		[Fact]
+		public void ANewPlayersLivesDoNotCountAsProgressButOtherItemsAndLevelsDo()
+		{
+			var profile = new PlayerProfile();
+			Assert.True(profile.IsEmpty());
+			profile["bomb"] = 1;
+			Assert.False(profile.IsEmpty());
+			Assert.False(new PlayerProfile { MaxLevel = 2 }.IsEmpty());
+		}
+
+		[Fact]
+		public void ASecondIdentityOnTheSameDeviceIdMergesBothProgressesIntoOneVault()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var data = SecondDevice(Played());
+			// This device's own save: further on the main path (level 4 won), level 2 not won here.
+			var own = new PlayerProfile { MaxLevel = 5 };
+			own.SetLevelBeaten(4, 700, 3);
+			new TGClient.PersistenceManager(data, "profile.tg", BackendService.AppId).saveState(own);
+			using (var run = new GameRun(data))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(() => LoggedIn() && Vaults(data).Count == 1 && Vaults(data).ContainsKey(BackendService.Instance.Client.StateManager.PrimaryId), 10000));
+				var merged = Vaults(data).Properties().Single().Value["data"];
+				Assert.Equal(5, (int)merged["MaxLevel"]);
+				Assert.Equal(2, (int)merged["levelProgression"]["Data"]["2"]["Stars"]);
+				Assert.Equal(3, (int)merged["levelProgression"]["Data"]["4"]["Stars"]);
+			}
+		}
+
+		[Fact]
+		public void ARestoreFromAnotherIdentityOnThisDeviceShowsItsPopup()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun(SecondDevice(Played())))
+			{
+				Assert.True(run.Play(10000, "+0 wait RestoreSavePopup/Ok", "+0 wait TitleScreen/Play", "+0 click RestoreSavePopup/Ok"));
+				Assert.Equal(3, Profile.MaxLevel);
+				Assert.Equal("TitleScreen", UIAssistant.Instance.GetCurrentPage());
+				Assert.False(UIAssistant.Instance.GetPage("RestoreSavePopup").panels[0].gameObject.activeSelf);
+			}
+		}
+
+		[Fact]
+		public void AConfigOfferingANewerForcedVersionShowsTheUpdatePopup()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun(cdn: Path.Combine(Here(), "UpdateCdn")))
+			{
+				Assert.True(run.Play(10000, "+0 wait UpdateGameVersionPopup/Title"));
+				Assert.Equal("UpdateGameVersionPopup", UIAssistant.Instance.GetCurrentPage());
+			}
+		}
+	}
+}
