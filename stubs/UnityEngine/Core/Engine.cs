@@ -279,27 +279,32 @@ namespace UnityEngine
 			foreach (var c in coroutines.Where(c => c.owner == owner && which(c)).ToList()) Finish(c);
 		}
 
+		// A yielded routine runs as a coroutine of its own: one that has ended before yielding anything (or a Coroutine
+		// already done) has the routine that yielded it go on in the next frame, as after a yield of null.
 		static void Advance(Coroutine c)
 		{
 			c.waitingFor = null;
+			IEnumerator started = null;
 			while (!c.done)
 			{
 				var top = c.stack.Peek();
 				bool more;
 				try { more = top.MoveNext(); }
 				catch (Exception e) { Report(e); Finish(c); return; }
+				object y = null;
 				if (!more)
 				{
 					c.stack.Pop();
 					if (c.stack.Count == 0) { Finish(c); return; }
-					continue;
+					if (top != started) continue;
 				}
-				var y = top.Current;
-				if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
+				else
+					y = top.Current;
+				if (y is IEnumerator nested) { c.stack.Push(nested); started = nested; continue; }
 				if (y is Coroutine other)
 				{
-					if (other.done) continue;
-					other.waiters.Add(c);
+					if (other.done) y = null;
+					else other.waiters.Add(c);
 				}
 				c.waitingFor = y;
 				c.yieldFrame = Time.frameCount;
