@@ -160,12 +160,29 @@ static partial class Prefabs
 						var bomb = Make.Add<LineBombAttribute>(chip);
 						bomb.crushColumn = name == "M4V";
 						bomb.crushRow = name == "M4H";
+						// Swapped with a line bomb, it clears the row and the column of the swap; with a T or L bomb, three of each.
+						foreach (var with in new[] { "M4V M4H", "MTL" })
+						{
+							var mix = Make.Add<LineBombAttribute>(chip);
+							mix.triggerCondition = LineBombAttribute.ExplosionTiming.onMix;
+							mix.crushRow = mix.crushColumn = true;
+							mix.mixRequirement = with;
+							mix.extraWidth = with == "MTL" ? 1 : 0;
+						}
 					}
 					if (name == "M5")
 					{
-						// The colour bomb of a match of five: crushed, it zaps the chips of one colour.
+						// The colour bomb of a match of five: crushed, it zaps the chips of one colour; swapped with a chip or
+						// a special (power ids 0, the T/L bomb's, the line bombs', its own), it mixes with it.
 						chip.GetComponent<Chip>().PowerId = 8;
-						Make.Add<ColorCollectorAttribute>(chip);
+						var bomb = Make.Add<ColorCollectorAttribute>(chip);
+						bomb.MixablePowerIds.AddRange(new[] { 0, 1, 6, 7, 8 });
+						// Its effects: the activation, which ends itself; the zap it sends to each chip; a chip's tilt, which
+						// the chip's view copies from the holder's "Chip" child until the holder ends itself.
+						bomb.crushEffect = Effect("M5Activate");
+						bomb.zapPrefab = Make.Prefab("M5Zap");
+						bomb.chipTiltPrefab = Effect("M5ChipTilt");
+						Make.Obj("Chip", bomb.chipTiltPrefab.transform);
 					}
 					if (name == "MTL")
 					{
@@ -175,10 +192,27 @@ static partial class Prefabs
 						bomb.patternWidth = bomb.patternHeight = 3;
 						for (int i = 0; i < 9; i++)
 							bomb.damageDetails.Add(new DamageBehaviour(new Vector2(i % 3, i / 3)));
+						// Swapped with another, it clears the 5x5 cells around the swap (the pattern's own size).
+						var mix = Make.Add<PatternBombAttribute>(chip);
+						mix.triggerCondition = PatternBombAttribute.ExplosionTiming.onMix;
+						mix.mixRequirement = name;
+						for (int i = 0; i < 25; i++)
+							mix.damageDetails.Add(new DamageBehaviour(new Vector2(i % 5, i / 5)));
 					}
 					return chip;
 				};
 		}
+	}
+
+	/// <summary>An effect that plays once and ends itself (AnimationEvents.DestroySelf), from its start each time it is used.</summary>
+	static GameObject Effect(string name)
+	{
+		var effect = Make.Prefab(name, typeof(Animator), typeof(SharedCore.AnimationEvents));
+		var clip = new AnimationClip("Play", 0.3f);
+		clip.AddEvent(new AnimationEvent { time = 0.3f, functionName = "DestroySelf" });
+		effect.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController().AddState("Play", clip);
+		effect.GetComponent<SharedCore.AnimationEvents>().recycleAnimation = "Play";
+		return effect;
 	}
 
 	/// <summary>
