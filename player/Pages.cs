@@ -104,7 +104,11 @@ static partial class Pages
 			Panel<CPanel>(name, p => Make.Button("Close", p, ui.HideCurrentPage));
 
 		// The shop: a button buying the one pack, and the popups telling how a purchase ended.
-		Panel<CPanel>("Store", p => Make.Add<StorePurchaserIAP>(Make.Obj("Gold", p, typeof(Button))).sku = Prefabs.GoldPack);
+		Panel<StoreScreen>("Store", p =>
+		{
+			Make.Add<StorePurchaserIAP>(Make.Obj("Gold", p, typeof(Button))).sku = Prefabs.GoldPack;
+			Make.Button("Close", p, p.GetComponent<StoreScreen>().CloseScreen);
+		});
 		foreach (var name in new[] { "PurchaseSuccess", "PurchaseCanceled" })
 			Panel<CPanel>(name, p =>
 			{

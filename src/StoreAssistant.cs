@@ -541,6 +541,8 @@ public class StoreAssistant : MonoBehaviour, IStoreListener
 	#region StorePage & Popup
 	public void ShowStorePage(string popup, bool bInstant = false)
 	{
+		// The popup that tells how a purchase ended replaces the ConnectingPopup that PurchaseIAP shows.
+		MonoService<UIAssistant>.Instance.HidePopup("ConnectingPopup", true);
 		MonoService<UIAssistant>.Instance.ShowPopup(popup, bInstant);
 		_lastPopup = popup;
 	}

@@ -14,6 +14,75 @@ namespace Game.Tests
 	{
 		static PlayerProfile Profile { get { return ProfileAssistant.Instance.LocalProfile; } }
 
+		static string Page()
+		{
+			return UIAssistant.Instance.GetCurrentPage();
+		}
+
+		/// <summary>A start of a player past the first level's flow, from the title to the map.</summary>
+		static GameRun ToMap(string data = null)
+		{
+			var run = new GameRun(data);
+			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
+			Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
+			return run;
+		}
+
+		[Fact]
+		public void TheStoreOpensFromTheMapAPurchaseEndsUnpaidAndTheBackKeyLeavesIt()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				Assert.True(run.Play(600, "+0 click MapScreenTopBar/Gold", "+0 wait Store/Gold"));
+				// The store's server check has come back (it hides the connecting popup it may have shown) before the purchase.
+				var checking = typeof(StoreAssistant).GetField("_waitForGetServiceInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				Assert.True(run.Until(() => !(bool)checking.GetValue(StoreAssistant.Instance), 600));
+				Assert.True(run.Play(600, "+0 click Store/Gold", "+0 wait PurchaseCanceled/Close"));
+				Assert.True(run.Play(600, "+0 click PurchaseCanceled/Close", "+5 key Escape", "+0 wait Map3D"));
+				Assert.Equal(0, Profile.HardCurrencyAmount);
+				Assert.Null(GameObject.Find("ConnectingPopup"));
+				// Nothing holds the queued pages back any more.
+				UIAssistant.Instance.ShowPage("TitleScreen", true, false);
+				Assert.True(run.Play(10, "+1 wait TitleScreen/Play"));
+			}
+		}
+
+		[Fact]
+		public void TheStoreOpenedWithAReturnCallbackRunsItWhenClosed()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				bool back = false;
+				UIAssistant.Instance.ShowPage("Store", (System.Action)(() => back = true));
+				Assert.True(run.Play(100, "+0 wait Store/Close", "+0 click Store/Close"));
+				Assert.True(back);
+			}
+		}
+
+		[Fact]
+		public void WithNoLivesNotEnoughLivesRefillsForGoldOrOpensTheStore()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				Profile["life"] = 0;
+				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
+				Assert.True(run.Play(600, "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+5 wait NotEnoughLives/Refill"));
+				Assert.True(run.Play(600, "+0 click NotEnoughLives/Refill", "+0 wait Store/Close", "+0 click Store/Close", "+0 wait NotEnoughLives/Refill"));
+				Assert.Equal(0, Profile["life"]);
+				Profile.HardCurrencyAmount = 12;
+				Assert.True(run.Play(600, "+0 click NotEnoughLives/Refill", "+0 wait LevelSelectedPopup/Play"));
+				Assert.Equal(5, Profile["life"]);
+				Assert.Equal(0, Profile.HardCurrencyAmount);
+			}
+		}
+
 		[Fact]
 		public void TheRewardPopupGrantsOnCloseAndThenCallsBack()
 		{
