@@ -4,15 +4,39 @@
 using System;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 static partial class Pages
 {
 	static partial void SocialPages()
 	{
-		// The map's top bar, shown over the map page too: the gold counter's button opens the store.
+		// The map's top bar, shown over the map page too: the lives, and the gold counter whose button opens the store.
 		var topBar = ui.GetPage("MapScreenTopBar").panels[0].transform;
 		ui.GetPage(UIAssistant.MapPage).panels.Add(topBar.GetComponent<CPanel>());
-		Make.Button("Gold", topBar, () => StoreAssistant.Instance.ShowStore());
+		Make.Add<ItemCounter>(Make.Text("Lives", topBar, "").gameObject).item = "life";
+		var gold = Make.Button("Gold", topBar, () => StoreAssistant.Instance.ShowStore()).transform;
+		Make.Add<ItemCounter>(Make.Text("Count", gold, "").gameObject).item = "gold";
+
+		// The trailer, which gives gold the first time; once it was watched (or past level 16) Meet the Buds shows beside it,
+		// on the top bar that stays up under the trailer's popup.
+		Make.Button("Trailer", topBar, () => ui.ShowPage("WatchTrailerPopup"));
+		Make.Add<BtnMeetTheBudsEnabler>(topBar.gameObject).button = Make.Button("MeetTheBuds", topBar, () => ui.ShowPage("MeetTheBudsPopup")).gameObject;
+		Panel<CPanel>("WatchTrailerPopup", p =>
+		{
+			Make.Add<Animation>(p.gameObject);
+			var trailer = Make.Add<WatchTrailerPopup>(p.gameObject);
+			trailer.rewardIndicatorIcon = Make.Obj("Reward", p);
+			trailer.readyToPlayIcon = Make.Obj("Ready", p);
+			trailer.loadingIcon = Make.Obj("Loading", p);
+			trailer.whiteFadeGradient = Make.Add<Image>(Make.Obj("WhiteFadeGradient", p));
+			trailer.whiteFadeImage = Make.Add<Image>(Make.Obj("WhiteFade", p));
+			trailer.watchText = Make.Text("Watch", p, "Watch the trailer").gameObject;
+			trailer.replayText = Make.Text("Replay", p, "Watch again").gameObject;
+			Make.Button("Play", p, () => trailer.HitPlay(0));
+			Make.Button("Close", p, trailer.CloseScreen);
+		});
+		ui.GetPage("WatchTrailerPopup").panels.Insert(0, topBar.GetComponent<CPanel>());
+		Panel<CPanel>("MeetTheBudsPopup", p => Make.Button("Close", p, Make.Add<MeetBuds>(p.gameObject).CloseMeetTheBuds));
 
 		// With no lives left: a refill for gold (the store when the gold is short).
 		var lives = (NotEnoughLives)ui.GetPage(nameof(NotEnoughLives)).panels[0];

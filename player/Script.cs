@@ -129,7 +129,7 @@ class Script
 		if (ui)
 		{
 			text.Append("page: " + ui.GetCurrentPage() + "\n");
-			foreach (var page in ui.pages.Where(p => p.panels.Any(c => c && c.gameObject.activeInHierarchy)))
+			foreach (var page in ui.pages.Where(p => p.panels.Count > 0 && p.panels.All(c => c && c.gameObject.activeInHierarchy)))
 			{
 				var texts = page.panels.Where(c => c && c.gameObject.activeInHierarchy).SelectMany(c =>
 					c.GetComponentsInChildren<Text>().Select(t => t.text).Concat(c.GetComponentsInChildren<TMP_Text>().Select(t => t.text)))

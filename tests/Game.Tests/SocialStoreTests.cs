@@ -102,5 +102,28 @@ namespace Game.Tests
 				Assert.True(closed);
 			}
 		}
+
+		[Fact]
+		public void TheTrailerGivesItsGoldOnceAndAfterItMeetTheBudsOpensAndClosesBackToTheMap()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				Assert.Null(GameObject.Find("MeetTheBuds"));
+				for (int i = 0; i < 2; i++)
+				{
+					Assert.True(run.Play(600, "+0 click MapScreenTopBar/Trailer", "+0 wait WatchTrailerPopup/Play", "+0 click WatchTrailerPopup/Play", "+0 wait WatchTrailerPopup/Replay"));
+					// The white fade that covers the popup while the video starts and ends is gone.
+					Assert.True(run.Until(() => GameObject.Find("WatchTrailerPopup/WhiteFade") == null, 600));
+					Assert.True(run.Play(600, "+0 click WatchTrailerPopup/Close", "+0 wait MapScreenTopBar/MeetTheBuds"));
+					Assert.True(run.Until(() => Profile.HardCurrencyAmount == 3, 600));
+				}
+				Assert.True(Profile.MeetTheBudsEnabled);
+				Assert.True(run.Play(600, "+0 click MapScreenTopBar/MeetTheBuds", "+0 wait MeetTheBudsPopup/Close", "+0 click MeetTheBudsPopup/Close", "+0 wait Map3D"));
+				Assert.Equal(UIAssistant.MapPage, Page());
+				Assert.Equal(3, Profile.HardCurrencyAmount);
+			}
+		}
 	}
 }
