@@ -2,6 +2,7 @@
 // Meet the Buds, in their plainest working form (Pages.cs builds the rest of the UI), and their buttons on the map's top
 // bar, the level popup and NotEnoughLives.
 using System;
+using SharedCore;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -37,6 +38,18 @@ static partial class Pages
 		});
 		ui.GetPage("WatchTrailerPopup").panels.Insert(0, topBar.GetComponent<CPanel>());
 		Panel<CPanel>("MeetTheBudsPopup", p => Make.Button("Close", p, Make.Add<MeetBuds>(p.gameObject).CloseMeetTheBuds));
+
+		// The rewarded video's popup for the top bar's placement; its listener sits on the canvas, which stays up.
+		var ads = Make.Add<WatchAdPopup>(canvas.gameObject);
+		ads.PlacementId = "map";
+		Make.Button("Video", topBar, AdService.TrySurfaceRewardedVideoPopup);
+		Panel<CPanel>(WatchAdPopup.PageName, p =>
+		{
+			Make.Text("Title", p, "Watch a video for gold");
+			ads.NoAdMessage = Make.Text("NoAd", p, "No video to watch now").gameObject;
+			Make.Button("Watch", p, ads.OnWatchButtonClick);
+			Make.Button("Close", p, ads.OnCloseButtonClick);
+		});
 
 		// With no lives left: a refill for gold (the store when the gold is short).
 		var lives = (NotEnoughLives)ui.GetPage(nameof(NotEnoughLives)).panels[0];

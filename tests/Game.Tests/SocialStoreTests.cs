@@ -125,5 +125,27 @@ namespace Game.Tests
 				Assert.Equal(3, Profile.HardCurrencyAmount);
 			}
 		}
+
+		[Fact]
+		public void TheRewardedVideoPopupMeetsNoAd()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				bool? available = null;
+				SharedCore.Messenger.AddListener<bool>(SharedCore.AdService.AdAvailableMessage, a => available = a);
+				// With no video to watch, the top bar's offer does not surface the popup.
+				Assert.True(run.Play(100, "+0 click MapScreenTopBar/Video", "+5 wait MapScreenTopBar/Video"));
+				Assert.Null(GameObject.Find("WatchAdPopup/Watch"));
+				// A popup shown while a video seemed there: Watch finds none, and the popup says so.
+				UIAssistant.Instance.ShowPage(WatchAdPopup.PageName, false, true);
+				Assert.True(run.Play(100, "+0 click WatchAdPopup/Watch", "+0 wait WatchAdPopup/NoAd"));
+				Assert.False(available.Value);
+				Assert.Equal(0, Profile.HardCurrencyAmount);
+				// What a watched video of this placement would give.
+				Assert.Equal(2, SharedCore.AdService.Instance.GetRewardListForPlacement("map")[0].Amount);
+			}
+		}
 	}
 }
