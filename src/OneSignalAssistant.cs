@@ -40,6 +40,8 @@ public class OneSignalAssistant : MonoService<OneSignalAssistant>
                
                  
         StartCoroutine(DelayPqIdTagAssignment());
+        // Once OneSignal tells whether push is allowed, the answer goes to analytics.
+        CheckPushNotificationsEverEnabled(() => StartCoroutine(DelayPermissionEvaluation()));
     }
 
     private IEnumerator DelayPermissionEvaluation()

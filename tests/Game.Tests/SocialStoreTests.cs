@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -13,6 +14,12 @@ namespace Game.Tests
 	public class SocialStoreTests
 	{
 		static PlayerProfile Profile { get { return ProfileAssistant.Instance.LocalProfile; } }
+
+		static List<Newtonsoft.Json.Linq.JObject> Events()
+		{
+			lock (Servers.Backend)
+				return Servers.Backend.Events.ToList();
+		}
 
 		static string Page()
 		{
@@ -145,6 +152,23 @@ namespace Game.Tests
 				Assert.Equal(0, Profile.HardCurrencyAmount);
 				// What a watched video of this placement would give.
 				Assert.Equal(2, SharedCore.AdService.Instance.GetRewardListForPlacement("map")[0].Amount);
+			}
+		}
+
+		[Fact]
+		public void APauseSchedulesTheRemindersAndAResumeCancelsThem()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				var pending = Assets.SimpleAndroidNotifications.NotificationManager.Pending;
+				Engine.SendToAll("OnApplicationPause", true);
+				Assert.True(pending.ContainsKey(1));
+				Engine.SendToAll("OnApplicationPause", false);
+				Assert.True(run.Until(() => pending.Count == 0, 600));
+				// Whether push is allowed went to the server once OneSignal answered.
+				Assert.True(run.Until(() => Events().Any(e => (int)e["event_id"] == 13), 600));
 			}
 		}
 	}
