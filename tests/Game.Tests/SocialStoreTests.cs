@@ -163,9 +163,9 @@ namespace Game.Tests
 			using (var run = ToMap())
 			{
 				var pending = Assets.SimpleAndroidNotifications.NotificationManager.Pending;
-				Engine.SendToAll("OnApplicationPause", true);
+				Assert.True(run.Play(10, "+0 pause"));
 				Assert.True(pending.ContainsKey(1));
-				Engine.SendToAll("OnApplicationPause", false);
+				Assert.True(run.Play(10, "+0 resume"));
 				Assert.True(run.Until(() => pending.Count == 0, 600));
 				// Whether push is allowed went to the server once OneSignal answered.
 				Assert.True(run.Until(() => Events().Any(e => (int)e["event_id"] == 13), 600));

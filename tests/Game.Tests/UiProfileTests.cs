@@ -72,7 +72,7 @@ namespace Game.Tests
 			using (var run = GameRun.ToBoard())
 			{
 				// Level Started (1), Level Ended (2: how the last level ended) and Board Ended (3), each with the level in key1.
-				Assert.True(run.Until(() => Events().Count(e => (int)e["key1"] == 1 && (int)e["event_id"] <= 3) == 3, 600));
+				Assert.True(run.Until(() => Events().Count(e => (int?)e["key1"] == 1 && (int)e["event_id"] <= 3) == 3, 600));
 			}
 		}
 
