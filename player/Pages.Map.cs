@@ -17,9 +17,9 @@ static partial class Pages
 	static partial void MapPages()
 	{
 		var sessions = (Func<SessionAssistant>)(() => MonoService<SessionAssistant>.Instance);
-		// The map screen and the region progress view stay up under the map's bars; the map screen holds the region HUD,
-		// which switches between the bars when it wakes: it comes last in each page, so the page it switches to replaces
-		// the whole page being shown.
+		// The map screen, the region progress view and the top bar stay up on the map's pages. The map screen holds the
+		// region HUD (RegionProgress): as it wakes and at world zoom it shows the page with the region's progress bar, at
+		// region zoom the top bar's page.
 		var map = ui.GetPage(UIAssistant.MapPage).panels[0];
 		var view = Panel<RegionProgressView>("MapScreenRegionProgressView", p =>
 			p.GetComponent<RegionProgressView>().starFactoryAttackAnimation = Make.Add<StarFactoryAttackAnimation>(Make.Obj("StarFactoryAttack", p)));
@@ -40,7 +40,7 @@ static partial class Pages
 			progress.fillImage = Make.Add<Image>(Make.Obj("Fill", progress.RegionBar.transform));
 			progress.starCounter = Make.Add<TextMeshProUGUI>(Make.Obj("Stars", progress.RegionBar.transform));
 		});
-		ui.GetPage("MapScreenWorldViewProgressUI").panels.AddRange(new[] { view, map });
+		ui.GetPage("MapScreenWorldViewProgressUI").panels.AddRange(new[] { view, map, ui.GetPage("MapScreenTopBar").panels[0] });
 
 		Panel<CPanel>("RegionUnlockedPopup", p =>
 		{

@@ -39,7 +39,7 @@ static partial class Pages
 				popup.Stars[i] = Make.Obj("Star" + (i + 1), p);
 				popup.StarsUnfilled[i] = Make.Obj("StarUnfilled" + (i + 1), p);
 			}
-			Make.Obj("Number", p, typeof(I2.Loc.Localize), typeof(LevelSelectedNumber));
+			Make.Obj("Number", p, typeof(I2.Loc.Localize), typeof(LevelSelectedNumber)).GetComponent<I2.Loc.Localize>().Term = "Level";
 			Make.Obj("Name", p, typeof(TextMeshProUGUI), typeof(LevelNameLabel));
 			Make.Button("Play", p, popup.OnPlayButtonClick);
 			Make.Button("Close", p, popup.PlayHide);
@@ -104,7 +104,11 @@ static partial class Pages
 			Panel<CPanel>(name, p => Make.Button("Close", p, ui.HideCurrentPage));
 
 		// The shop: a button buying the one pack, and the popups telling how a purchase ended.
-		Panel<CPanel>("Store", p => Make.Add<StorePurchaserIAP>(Make.Obj("Gold", p, typeof(Button))).sku = Prefabs.GoldPack);
+		Panel<StoreScreen>("Store", p =>
+		{
+			Make.Add<StorePurchaserIAP>(Make.Obj("Gold", p, typeof(Button))).sku = Prefabs.GoldPack;
+			Make.Button("Close", p, p.GetComponent<StoreScreen>().CloseScreen);
+		});
 		foreach (var name in new[] { "PurchaseSuccess", "PurchaseCanceled" })
 			Panel<CPanel>(name, p =>
 			{

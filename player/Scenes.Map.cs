@@ -42,6 +42,10 @@ static partial class Scenes
 
 		var regions = Make.Add<RegionsAssistant>(Make.Obj("Regions", root.transform));
 		var camera = Make.Add<MapCamera>(Make.Obj("MapCamera", root.transform));
+		// Its collider lies just before the map, over all of it, so that a finger on the map reaches the camera's handlers first.
+		var catcher = camera.GetComponent<BoxCollider>();
+		catcher.center = new Vector3(0, 0, -1);
+		catcher.size = new Vector3(1000, 1000, 0.1f);
 		camera.RegionProperties = Make.Obj("RegionProperties", camera.transform).transform;
 		var levels = LevelList();
 		regions.Regions = new Region[levels.Keys.Count(name => name.StartsWith("region_"))];
