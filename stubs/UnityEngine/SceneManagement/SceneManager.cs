@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine (scene management): loads the scenes the host registers by name. A scene is a builder that creates
 // its root objects; a single load first destroys every root object but those kept by DontDestroyOnLoad, an additive load adds
-// to what is there, and async loads run one at a time, the highest priority first: each reaches 0.9 on its first frame and builds
+// to what is there, and async loads run one at a time, the highest priority first: each loads over three frames (to 0.9) and builds
 // the scene on a later frame once its operation may activate.
 using System;
 using System.Collections.Generic;
@@ -74,14 +74,14 @@ namespace UnityEngine.SceneManagement
 			return op;
 		}
 
-		// The running load reaches 0.9 on its first frame and waits there until the operation may activate; once built,
-		// the next load of the highest priority starts on the next frame.
+		// The running load goes to 0.9 over three frames and waits there until the operation may activate; once built, the
+		// next load of the highest priority starts on the next frame.
 		static void Step()
 		{
 			var (op, sceneName, mode) = pending[0];
 			if (op.progress < 0.9f || !op.allowSceneActivation)
 			{
-				op.progress = 0.9f;
+				op.progress = Mathf.Min(op.progress + 0.3f, 0.9f);
 				Engine.Later(Time.time, Step);
 				return;
 			}
