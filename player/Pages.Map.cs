@@ -34,7 +34,7 @@ static partial class Pages
 		{
 			progress.RegionBar = Make.Obj("RegionBar", p);
 			progress.RegionScrollParent = progress.RegionBar.transform;
-			progress.regionTitles = new[] { Make.Add<Localize>(Make.Text("Region", progress.RegionBar.transform, "").gameObject) };
+			progress.regionTitles = new[] { Make.Add<Localize>(Make.Obj("Region", progress.RegionBar.transform, typeof(TextMeshProUGUI))) };
 			progress.progressPercent = new[] { Make.Add<TextMeshProUGUI>(Make.Obj("Percent", progress.RegionBar.transform)) };
 			progress.progressScrollBar = Make.Add<Scrollbar>(Make.Obj("Progress", progress.RegionBar.transform));
 			progress.fillImage = Make.Add<Image>(Make.Obj("Fill", progress.RegionBar.transform));
