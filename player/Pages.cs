@@ -50,7 +50,6 @@ static partial class Pages
 			Make.Text("Title", p, "Not enough lives");
 			Make.Button("Close", p, () => ui.ShowMap(false));
 		});
-		Panel<CPanel>("TargetModeDescription", p => Make.Button("Close", p, ui.ShowPreviousPage));
 
 		// The level's screens: the field's HUD stays on through FieldEmpty, Field and FieldPauseButton.
 		var hud = Panel<CPanel>("Field", p => Make.Obj("Score", p, typeof(TextMeshProUGUI), typeof(ScoreCounter)));
@@ -63,11 +62,6 @@ static partial class Pages
 		});
 		Panel<CPanel>(nameof(LevelStartDescription), p => Make.Button("Go", p, Make.Add<LevelStartDescription>(p.gameObject).OnGoButtonClick));
 		Panel<CPanel>("TargetIsReached", p => Make.Text("Title", p, "Target reached"));
-		Panel<CPanel>("NoMoreMoves", p =>
-		{
-			Make.Text("Title", p, "No more moves");
-			Make.Button("GiveUp", p, () => sessions().Continue());
-		});
 		Panel<CPanel>("YouWin", p =>
 		{
 			Make.Text("Title", p, "You win");

@@ -224,7 +224,7 @@ class Script
 			var session = MonoService<SessionAssistant>.Instance ? MonoService<SessionAssistant>.Instance.CurrentSession : null;
 			var score = MonoService<ScoreAssistant>.Instance;
 			text.Append("board " + board.Width + "x" + board.Height + " level " + board.LevelNumber
-				+ (session ? " moves " + session.MovesCount : "") + (score ? " score " + score.Score.Value : "") + "\n");
+				+ (session ? " moves " + session.MovesCount : "") + (session && board.Level.Limitation == Limitation.Time ? " time " + session.TimeLeft : "") + (score ? " score " + score.Score.Value : "") + "\n");
 			for (int y = 0; y < board.Height; y++)
 			{
 				for (int x = 0; x < board.Width; x++)

@@ -153,6 +153,7 @@ public class Session : MonoBehaviour
         // Read before this session changes the profile, so it holds the stars from earlier plays.
         PreviousStarsForLevel = MonoService<ProfileAssistant>.Instance.LocalProfile.LevelProgression[MonoService<ProfileAssistant>.Instance.LocalProfile.SelectedLevel].Stars;
         MovesCount = CurrentLevel.MoveCount;
+        TimeLeft = CurrentLevel.Duration;
  
         SharedCore.Messenger.Broadcast(SessionAssistant.Events.OnLevelLoaded, CurrentLevel.Path);
 
@@ -666,6 +667,7 @@ public class Session : MonoBehaviour
     {
         while (Wait)
             yield return new WaitForSeconds(0.5f);
+        _waitForMovesPopupCoro = null;
 
         // Bought moves during the popup let the session go on. Otherwise the limit ends it.
         if (MovesCount <= 0)
