@@ -116,7 +116,7 @@ static partial class Scenes
 	}
 
 	/// <summary>The level buttons on the map: one per level shipped in assets/StreamingAssets/levels.</summary>
-	const int Levels = 2;
+	const int Levels = 6;
 
 	/// <summary>A level's background: the LevelView that places the board.</summary>
 	static void BuildBackground(string name)
