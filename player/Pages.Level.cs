@@ -1,8 +1,6 @@
 // The pages of a level's goals and limits, in their plainest working form (Pages.cs builds the rest of the UI): the
 // description of the level's goal the level popup opens, and the page shown when moves or time run out.
 using I2.Loc;
-using UnityEngine;
-using UnityEngine.UI;
 
 static partial class Pages
 {
