@@ -83,6 +83,7 @@ public class ProfileAssistant : MonoService<ProfileAssistant>
 		MonoService<BackendService>.Instance.LocalProfile = profile;
 		profile.PostLoad();
 	}
+
 	public PlayerProfile LocalProfile
 	{
 		get { return MonoService<BackendService>.HasInstance() ? MonoService<BackendService>.Instance.LocalProfile : null; }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -44,6 +45,16 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>Changes the saved profile in the server's one vault, as another device's save would; the vault.</summary>
+		static JToken EditVault(string data, Action<JToken> edit)
+		{
+			var state = JObject.Parse(File.ReadAllText(State(data)));
+			var vault = ((JObject)state["realms"]).Properties().Single().Value;
+			edit(vault["data"]);
+			File.WriteAllText(State(data), state.ToString());
+			return vault;
+		}
+
 		/// <summary>A second device of the same player: a fresh data folder on the first one's server.</summary>
 		static string SecondDevice(string first)
 		{
@@ -76,10 +87,7 @@ namespace Game.Tests
 				return;
 			var data = Played();
 			// Another device of this player went on to level 5.
-			var state = JObject.Parse(File.ReadAllText(State(data)));
-			var vault = ((JObject)state["realms"]).Properties().Single().Value;
-			vault["data"]["MaxLevel"] = 5;
-			File.WriteAllText(State(data), state.ToString());
+			var vault = EditVault(data, profile => profile["MaxLevel"] = 5);
 			using (var run = new GameRun(data))
 			{
 				Assert.True(run.Play(10000, "+0 wait SaveConflictPopup/Choose"));
@@ -99,11 +107,11 @@ namespace Game.Tests
 				return;
 			var data = Played();
 			// The cloud is behind on the main path but holds three stars on level 2.
-			var state = JObject.Parse(File.ReadAllText(State(data)));
-			var vault = ((JObject)state["realms"]).Properties().Single().Value["data"];
-			vault["MaxLevel"] = 2;
-			vault["levelProgression"]["Data"]["2"]["Stars"] = 3;
-			File.WriteAllText(State(data), state.ToString());
+			EditVault(data, profile =>
+			{
+				profile["MaxLevel"] = 2;
+				profile["levelProgression"]["Data"]["2"]["Stars"] = 3;
+			});
 			using (var run = new GameRun(data))
 			{
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
