@@ -40,6 +40,8 @@ public class OneSignalAssistant : MonoService<OneSignalAssistant>
                
                  
         StartCoroutine(DelayPqIdTagAssignment());
+        // Once OneSignal tells whether push is allowed, the answer goes to analytics.
+        CheckPushNotificationsEverEnabled(() => StartCoroutine(DelayPermissionEvaluation()));
     }
 
     private IEnumerator DelayPermissionEvaluation()
@@ -68,8 +70,6 @@ public class OneSignalAssistant : MonoService<OneSignalAssistant>
         {
             OneSignal.SendTag(PQIDKey, PlayerPrefs.GetString("CachedPQID"));
         }
-        // Once the backend is up and OneSignal tells whether push is allowed, the answer goes to analytics.
-        CheckPushNotificationsEverEnabled(() => StartCoroutine(DelayPermissionEvaluation()));
     }
 
     public void CheckPushNotificationsEverEnabled(System.Action callback = null)

@@ -42,9 +42,16 @@ public class OneSignal
 		Console.WriteLine("[OneSignal] tag " + tagName + " = " + tagValue + (_appId == null ? " (not initialised: dropped)" : ""));
 	}
 
+	/// <summary>As the SDK's answer comes from the device's registration, not from the call: on the next frame, with no ids.</summary>
 	public static void IdsAvailable()
 	{
-		if (idsAvailableDelegate != null)
-			idsAvailableDelegate(null, null);
+		Action answer = null;
+		answer = () =>
+		{
+			UnityEngine.Engine.FrameStarted -= answer;
+			if (idsAvailableDelegate != null)
+				idsAvailableDelegate(null, null);
+		};
+		UnityEngine.Engine.FrameStarted += answer;
 	}
 }

@@ -39,6 +39,8 @@ namespace Game.Tests
 				Assert.True(run.Until(LoggedIn, 10000));
 				Profile.MaxLevel = 3;
 				Profile.SetLevelBeaten(2, 900, 2);
+				// Past the first level's flow, as a won level leaves it.
+				GamePreloadScene.isFirstAppFlow = false;
 				ProfileAssistant.Instance.SaveProfile();
 				Assert.True(run.Until(() => Vaults(run.Data).Properties().Any(v => (int)v.Value["data"]["MaxLevel"] == 3), 10000));
 				return run.Data;
