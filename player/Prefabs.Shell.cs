@@ -1,5 +1,5 @@
 // The shell's part of the prefabs: the AudioAssistant's music tracks and sounds (blank clips under the names the code
-// plays), and the score bubbles that go back to their pool.
+// plays), the dev-tunable settings, and the score bubbles that go back to their pool.
 using UnityEngine;
 
 static partial class Prefabs
@@ -29,6 +29,8 @@ static partial class Prefabs
 			audio.tracks.Add(new AudioAssistant.MusicTrack { name = track, track = new AudioClip(track, 60) });
 		foreach (var sound in Sounds)
 			audio.sounds.Add(new AudioAssistant.Sound { name = sound, clips = { new AudioClip(sound) } });
+		// The dev-tunable settings: it wakes after the data assistant whose settings text it reads.
+		Make.Obj("ConfigManager", core, typeof(ConfigManager));
 	}
 
 	/// <summary>A score bubble: the end of its one-second animation recycles it (AnimationEvents.DestroySelf), and a

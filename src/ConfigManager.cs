@@ -44,6 +44,8 @@ public class ConfigManager : MonoService<ConfigManager>
     protected override void Awake()
     {
         base.Awake();
+        UpdFields();
+        LoadFromConfig();
     }
 
     /// <summary>
@@ -261,6 +263,11 @@ public class ConfigManager : MonoService<ConfigManager>
         if (t == typeof(Color))
         {
             fInfo.SetValue(fInfo, ParsePrimitives.ParseColor(value));
+        }
+
+        if (t.IsEnum)
+        {
+            fInfo.SetValue(fInfo, Enum.Parse(t, value));
         }
     }
 

@@ -284,6 +284,10 @@ public static class ObjectPoolManagerExtension
 	{
 		//by definition of this overload, we assume the pool is setup at design time (dev-time should be ok with an editor pass)
 		//so we can trust that the referenced prefab can find it's pool -if we didn't do this, we would be using Retrieve all wrong.
+		// With pooling off, no pool is set up: a plain copy of the pool's prefab is made.
+		if(!ObjectPoolManager.ObjectPoolEnabled) {
+			return Resources.Load<GameObject>("ObjectPoolPrefabs/" + prefabName).Retrieve();
+		}
 		return ObjectPoolManager.Instance.GetPool(prefabName).Retrieve();
 	}
 	

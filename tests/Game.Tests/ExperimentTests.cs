@@ -133,8 +133,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-				// Nothing in the game creates it: a scene object would hold it, as here.
-				var config = new GameObject("ConfigManager").AddComponent<ConfigManager>();
+				var config = ConfigManager.Instance;
 				config.OverwriteSave();
 				Assert.DoesNotContain("ChipCollectFlyToGoalSpeed", File.ReadAllText(run.Data + "/Config.txt"));
 				ChipCollector.ChipCollectFlyToGoalSpeed = 20f;

@@ -72,6 +72,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASettingSavedInConfigTxtIsItsFieldsValueAtTheStart()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				// Saved by an earlier start: pooling off, chips falling the simple way.
+				new TBDataAssistant().SaveConfigString("{'ClassInfo':[{'ClassName':'ObjectPoolManager','Fields':{'ObjectPoolEnabled':{'Value':'False'}}},"
+					+ "{'ClassName':'ChipViewComponent','Fields':{'FallingType':{'Value':'Simple'}}}]}");
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board", "+0 swipe 5 0 5 1"));
+				Assert.Equal(ChipViewComponent.EFallingType.Simple, ChipViewComponent.FallingType);
+				Assert.False(ObjectPoolManager.ObjectPoolEnabled);
+				// With no pools, the match's score bubble is a plain copy of its prefab.
+				Assert.True(run.Until(() => Object.FindObjectsOfType<ScoreBubble>().Any(), 300));
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
 		public void EachPagePlaysItsMusicAndAColourBombItsCascadeSounds()
 		{
 			if (Isolated.Elsewhere(this))
