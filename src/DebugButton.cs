@@ -1,12 +1,12 @@
 using SharedCore;
-using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class DebugButton : MonoBehaviour
 {
     private int clickCount;
 
-    public TextMeshProUGUI OptionalOutputText;
+    public Text OptionalOutputText;
 
     private string origOutputText;
 

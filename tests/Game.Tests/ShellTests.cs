@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -15,6 +16,14 @@ namespace Game.Tests
 		{
 			var run = GameRun.ToBoard();
 			Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
+			return run;
+		}
+
+		/// <summary>Level 1 won, then the settings page from the map's top bar.</summary>
+		static GameRun InSettings()
+		{
+			var run = Won();
+			Assert.True(run.Play(600, "+0 click YouWin/Continue", "+0 wait MapScreenTopBar/Settings", "+0 click MapScreenTopBar/Settings"));
 			return run;
 		}
 
@@ -41,6 +50,42 @@ namespace Game.Tests
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait Map3D", "+30 wait Map3D"));
 				Assert.Equal(UIAssistant.MapPage, UIAssistant.Instance.GetCurrentPage());
 				Assert.Null(SessionAssistant.Instance.CurrentSession);
+			}
+		}
+
+		[Fact]
+		public void TheSettingsMuteMusicAndEffectsUntilTheNextStartAndHelpOpensTheHelpUrl()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			string data;
+			using (var run = InSettings())
+			{
+				data = run.Data;
+				var urls = new List<string>();
+				Application.logMessageReceived += (text, stack, type) => { if (text.StartsWith("Application.OpenURL")) urls.Add(text); };
+				Assert.True(run.Play(600, "+0 click Settings/Music", "+0 click Settings/Effects", "+0 click Settings/Help"));
+				Assert.Equal(new[] { "Application.OpenURL: https://help.example" }, urls);
+			}
+			using (var run = new GameRun(data))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+30 wait TitleScreen/Play"));
+				Assert.True(AudioAssistant.Instance.muteMusic && AudioAssistant.Instance.muteEffects);
+				Assert.False(Music().isPlaying);
+			}
+		}
+
+		[Fact]
+		public void FiveClicksOnTheDebugPagesButtonSendABugReport()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = InSettings())
+			{
+				Assert.True(run.Play(600, "+0 click Settings/Debug", "+0 click Debug/BugReport", "+0 click Debug/BugReport", "+0 click Debug/BugReport",
+					"+0 click Debug/BugReport", "+0 click Debug/BugReport"));
+				Assert.StartsWith("DID:", GameObject.Find("Output").GetComponent<UnityEngine.UI.Text>().text);
+				Assert.Empty(Engine.Errors);
 			}
 		}
 
