@@ -1,8 +1,9 @@
 // The shell's part of the UI: the music each page plays (the AudioAssistant's tracks "Map" and "GamePlay"); the
 // settings page, opened from the map's top bar (music and effects on or off, help, the debug page); the debug page,
-// whose bug report button sends a report on its fifth click and shows the ids in its output.
+// whose bug report button sends a report on its fifth click and shows the ids in its output; the FPS display.
 using System.Linq;
 using SharedCore;
+using TMPro;
 using UnityEngine.UI;
 
 static partial class Pages
@@ -28,6 +29,9 @@ static partial class Pages
 			Make.Button("Close", p, ui.ShowPreviousPage);
 		});
 		Make.Button("Settings", ui.GetPage("MapScreenTopBar").panels[0].transform, () => ui.ShowPage(ScreenNames.Settings.ToString()));
+		// The frame rate, over every page.
+		var fps = Make.Obj("FPS", canvas, typeof(TextMeshProUGUI), typeof(ShowFPS));
+		fps.GetComponent<ShowFPS>().tmpText = fps.GetComponent<TextMeshProUGUI>();
 	}
 
 	static void Soundtrack(string track, params string[] pages)

@@ -10,7 +10,7 @@
 //   <frame> resume                  it comes back: OnApplicationPause(false), OnApplicationFocus(true)
 //   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
-//   <frame> dump                    the active pages with their texts, the music playing, the map camera's place and zoom, and the board as a grid
+//   <frame> dump                    the active pages with their texts, the FPS display, the music playing, the map camera's place and zoom, and the board as a grid
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there
 //   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
 //                                   "board|YouWin" waits for either
@@ -215,6 +215,9 @@ class Script
 				text.Append("  [" + page.name + "] " + string.Join(" | ", texts) + "\n");
 			}
 		}
+		var fps = UnityEngine.Object.FindObjectOfType<ShowFPS>();
+		if (fps)
+			text.Append("fps: " + fps.tmpText.text + "\n");
 		var audio = MonoService<AudioAssistant>.Instance;
 		if (audio)
 		{

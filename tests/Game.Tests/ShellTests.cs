@@ -162,5 +162,17 @@ namespace Game.Tests
 				Assert.Empty(Engine.Errors);
 			}
 		}
+
+		[Fact]
+		public void TheFpsDisplayShowsTheFrameRateAgainstItsTarget()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(() => GameObject.Find("FPS").GetComponent<TMP_Text>().text.EndsWith("Trg:30"), 100));
+			}
+		}
 	}
 }
