@@ -149,9 +149,6 @@ namespace Game.Tests
 
 				// A red colour bomb in a row of three reds: crushed, it zaps the reds with its cascade sounds.
 				Board.Active.Level.TargetScore = 100000;
-				// The bomb's zap and crush effects are the board's prefabs; without them it plays with its effects off.
-				var game = typeof(Board).Assembly.GetType("Game");
-				game.GetField("disableVFX").SetValue(Object.FindObjectOfType(game), true);
 				string[] rows = { "RGBYRG", "BYRGBY", "RGBYRG", "BYRGBY", "RGBYRG", "RRYGBY" };
 				for (int y = 0; y < rows.Length; y++)
 					for (int x = 0; x < rows[y].Length; x++)
