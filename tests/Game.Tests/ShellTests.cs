@@ -19,11 +19,12 @@ namespace Game.Tests
 			return run;
 		}
 
-		/// <summary>Level 1 won, then the settings page from the map's top bar.</summary>
+		/// <summary>Level 1 won and level 2's popup closed, then the settings page from the map's top bar.</summary>
 		static GameRun InSettings()
 		{
 			var run = Won();
-			Assert.True(run.Play(600, "+0 click YouWin/Continue", "+0 wait MapScreenTopBar/Settings", "+0 click MapScreenTopBar/Settings"));
+			Assert.True(run.Play(1000, "+0 click YouWin/Continue", "+0 wait LevelSelectedPopup/Close", "+20 click LevelSelectedPopup/Close",
+				"+0 wait MapScreenTopBar/Settings", "+0 click MapScreenTopBar/Settings"));
 			return run;
 		}
 
