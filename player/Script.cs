@@ -227,6 +227,17 @@ class Script
 		var map = MapCamera.main;
 		if (map && map.MainCamera)
 			text.Append("map: camera at " + map.MainCamera.transform.position + ", zoom " + map.curZoom + "\n");
+		if (MapScreen.Instance && MapScreen.Instance.gameObject.activeInHierarchy && RegionsAssistant.HasInstance)
+		{
+			// Each region's level buttons (number, "L" when locked, a * a star), its challenge path's, the avatar's level.
+			text.Append("  " + (map.bAtRegionZoomLevel ? "region " + (map.CurrentRegion + 1) : "world") + " view, avatar at level "
+				+ MapAvatarsAssistant.Instance.CurrentAvatarLevelId + "\n");
+			foreach (var region in RegionsAssistant.Instance.Regions)
+				text.Append("  region " + (region.regionId + 1) + ": " + string.Join(" ", region.Levels
+					.Concat(region.GetComponentsInChildren<ChallengeLevelButton>(true).Where(b => b.gameObject.activeSelf)).Select(b =>
+					b.Level_id + (b.LockedView.activeSelf ? "L" : "") + new string('*', b.Stars.Count(s => s.activeSelf))
+					+ (b is ChallengeLevelButton ? "(challenge)" : ""))) + "\n");
+		}
 		var board = Board.Active;
 		if (board)
 		{
