@@ -2,6 +2,7 @@
 // from Resources by path ("Scripts/...", "<ResourceCategory>/<name>" through ContentAssistant).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -145,7 +146,7 @@ static partial class Prefabs
 					return ice;
 				};
 			case "Jam":
-				return () => Make.Prefab(name, typeof(Under), typeof(SpriteRenderer));
+				return () => Make.Prefab(name, typeof(Under), typeof(JamCollector), typeof(SpriteRenderer));
 			default:
 				// A chip of one colour (set when made): one collector, its view; power id 0 but for the specials.
 				return () =>
@@ -206,7 +207,7 @@ static partial class Prefabs
 		{
 			content.NameToCategory[item.Key] = item.Value;
 			var type = item.Value == ResourceCategory.Blocks ? typeof(IBlock) : item.Value == ResourceCategory.Unders ? typeof(Under) : typeof(Chip);
-			if (item.Key != "Slot")
+			if (item.Key != "Slot" && item.Value != ResourceCategory.Effects)
 				byType[type].Add(new KeyValuePair<string, ResourceCategory>(item.Key, item.Value));
 		}
 		content.ResourceTypes.Value = byType;
@@ -220,6 +221,14 @@ static partial class Prefabs
 		var manager = prefab.GetComponent<CutSceneManager>();
 		manager.UICharacters = Make.Obj("UICharacters", prefab.transform);
 		manager.skip_button = Make.Add<Button>(Make.Obj("SkipButton", prefab.transform));
+		// A speech bubble per character (named after it), holding the bubble its character shows: its text and animation.
+		manager.CharacterSpeech = Make.Add<CharacterSpeechManager>(Make.Obj("CharacterSpeech", manager.UICharacters.transform));
+		manager.CharacterSpeech.speechBubbles = Enum.GetNames(typeof(TBCharacter.ECharacter)).Skip(1).Select(name =>
+		{
+			var speech = Make.Obj(name, manager.CharacterSpeech.transform);
+			Make.Text("Text", Make.Obj("Bubble", speech.transform, typeof(Animation)).transform, "");
+			return speech;
+		}).ToArray();
 		return prefab;
 	}
 }

@@ -112,7 +112,7 @@ static partial class Scenes
 	}
 
 	/// <summary>The level buttons on the map: one per level shipped in assets/StreamingAssets/levels.</summary>
-	const int Levels = 2;
+	const int Levels = 16;
 
 	/// <summary>A level's background: the LevelView that places the board.</summary>
 	static void BuildBackground(string name)
@@ -120,6 +120,8 @@ static partial class Scenes
 		var root = Make.Root(name);
 		var view = Make.Add<LevelView>(root);
 		view.BoardPosition = Make.Obj("BoardPosition", root.transform).transform;
+		// The camera ProCamera2D drives and shakes: effects from the HUD start where it shows the HUD on the board's plane.
+		Make.Obj("GameCamera", root.transform, typeof(Camera), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2D), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DShake));
 		Make.Wake(root);
 	}
 }

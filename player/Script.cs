@@ -154,6 +154,13 @@ class Script
 				}
 				text.Append("\n");
 			}
+			// What lies on and under the chips, and the goals left.
+			foreach (var block in board.Slots.Where(s => s && s.Block).Select(s => s.Block).Distinct())
+				text.Append("block " + block.name + " at " + block.slots[0].X + "," + block.slots[0].Y + " level " + block.Level + "\n");
+			foreach (var slot in board.Slots.Where(s => s && s.Under))
+				text.Append("under " + slot.Under.name + " at " + slot.X + "," + slot.Y + "\n");
+			foreach (var target in board.Data.Targets)
+				text.Append("goal " + target.Name + " " + board.GetRemaining(target) + " of " + target.Count + "\n");
 		}
 		return text.ToString();
 	}
@@ -164,6 +171,7 @@ class Script
 		{
 			case ChipColor.Black: return 'K';
 			case ChipColor.Multicolor: return '*';
+			case ChipColor.Brown: return 'N';
 			default: return color.ToString()[0];
 		}
 	}

@@ -507,8 +507,9 @@ public class Board : MonoBehaviour
 		block.name = blockData.Id;
 		block.GroupId = blockData.Group;
 		block.Level = blockData.Level;
-		slot.Block = block;
+		// The block takes its data before its first slot initializes it (Initialize reads what the data sets).
 		block.BlockData = blockData;
+		slot.Block = block;
 		return block;
 	}
 
@@ -878,7 +879,8 @@ public class Board : MonoBehaviour
 		return FindRestingSolutions().Count == 0;
 	}
 
-	public bool IsSettled { get { return _settled && !_settling && PhysicallySettled(); } }
+	/// <summary>Settled, or still while the settle blockers run (what they wait for before acting).</summary>
+	public bool IsSettled { get { return (_settled && !_settling || SettleBlockersActive) && PhysicallySettled(); } }
 
 	public bool GetIsSettled()
 	{

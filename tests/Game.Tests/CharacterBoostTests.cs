@@ -1,0 +1,174 @@
+using System.Linq;
+using Xunit;
+
+namespace Game.Tests
+{
+	using Assert = Xunit.Assert;
+
+	/// <summary>
+	/// The levels with characters (7 to 12, seed 1): each starts from the same board, where swaps (2,1)-(2,2) and
+	/// (3,3)-(3,4) fill the superfood meter, the superfood lands on one of the three chips of the character's colour, and
+	/// swap (2,4)-(2,5) lines them up: the character eats it and its minigame runs as the board settles.
+	/// </summary>
+	public class CharacterBoostTests
+	{
+		const string FillMeter = "+0 swipe 2 1 2 2", Second = "+0 swipe 3 3 3 4", EatSuperfood = "+0 swipe 2 4 2 5";
+
+		/// <summary>A start whose profile has reached the level (as a saved profile would), played to that level's board.</summary>
+		internal static GameRun ToLevel(int level)
+		{
+			SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => BackendService.Instance.LocalProfile.MaxLevel = level);
+			var run = new GameRun();
+			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+			RegionsAssistant.Instance.Regions[0].Levels[level - 1].OpenLevelDialog(false);
+			Assert.True(run.Play(3000, "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+0 wait board"));
+			return run;
+		}
+
+		static TBCharacter Character { get { return TBSessionAssistant.Instance.CurrentCharacter; } }
+
+		static int Superfoods()
+		{
+			return Board.Active.GetSlots(allowChip: true).Count(s => s.Chip.PowerId == (int)SuperfoodAttribute.ChipType.SuperFood);
+		}
+
+		/// <summary>Plays the three swaps (or the last two); true once the character's minigame ran and the board took swipes (or the level was won) again.</summary>
+		static bool EatAndPlay(GameRun run, bool first = true)
+		{
+			Assert.True(run.Play(3000, first ? FillMeter : "+0 wait board", "+0 wait board", Second, "+0 wait board"));
+			Assert.True(Superfoods() > 0);
+			Assert.True(run.Play(100, EatSuperfood));
+			return run.Until(() => Character.HasActiveMinigame, 1500) && run.Play(3000, "+0 wait board|YouWin");
+		}
+
+		[Fact]
+		public void BreckysBombsAndTheMatchesFillThePicnicBasketAndAMultiplierBesideAMatchTagsIt()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(7))
+			{
+				Assert.Equal(TBCharacter.ECharacter.Brecky, Character.CharacterID);
+				var basket = (BasketBlock)Board.Active[5, 5].Block;
+				Assert.True(run.Play(3000, FillMeter, "+0 wait board"));
+				Assert.True(basket.Level < 16);
+				Assert.Empty(MultiplierCallout.activeMultipliers);
+				// The superfood's row starts beside the multiplier: its chips are tagged and their bonus called out.
+				Assert.True(EatAndPlay(run, first: false));
+				Assert.NotEmpty(MultiplierCallout.activeMultipliers);
+				Assert.True(run.Play(3000, "+0 wait YouWin"));
+				Assert.False(basket);
+			}
+		}
+
+		[Fact]
+		public void DozersFireballsHitTheFrostingItsColumnFedUntilItGoes()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(8))
+			{
+				Assert.Equal(TBCharacter.ECharacter.Dozer, Character.CharacterID);
+				var frosting = Board.Active[5, 2].Block;
+				// The second swap's match is under the frosting: its chips fly up into it.
+				Assert.True(run.Play(3000, FillMeter, "+0 wait board", Second, "+0 wait board"));
+				Assert.Equal(1, frosting.Level);
+				Assert.True(run.Play(100, EatSuperfood));
+				Assert.True(run.Until(() => !frosting, 1500));
+				Assert.True(run.Play(3000, "+0 wait YouWin"));
+			}
+		}
+
+		[Fact]
+		public void AMatchBesideTheCannonPrimesItAndItFiresJamAlongItsRowAsFranksCannonballLands()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(9))
+			{
+				Assert.Equal(TBCharacter.ECharacter.Frank, Character.CharacterID);
+				// The superfood's row starts beside the cannon, which fires to its right.
+				Assert.True(EatAndPlay(run));
+				Assert.False(Character.IsActive());
+				Assert.Null(Board.Active[0, 5].Block);
+				Assert.Equal(0, Remaining("Cannon"));
+				Assert.True(Enumerable.Range(1, 5).All(x => Board.Active[x, 5].Under && Board.Active[x, 5].Under.name == "Jam"));
+			}
+		}
+
+		[Fact]
+		public void EveryMatchHitsTheVaultWhichOpensOnItsLastAndFritzShocksChips()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(10))
+			{
+				Assert.Equal(TBCharacter.ECharacter.Fritz, Character.CharacterID);
+				var vault = Board.Active[5, 5].Block;
+				Assert.True(run.Play(3000, FillMeter, "+0 wait board", Second, "+0 wait board"));
+				Assert.Equal(1, vault.Level);
+				Assert.True(run.Play(100, EatSuperfood));
+				Assert.True(run.Until(() => !vault, 1500));
+				Assert.True(run.Until(() => Character.HasActiveMinigame, 1500));
+				Assert.True(run.Play(3000, "+0 wait YouWin"));
+			}
+		}
+
+		[Fact]
+		public void ThreeCoffeeSacksMergeIntoABeanThatGrrregChompsFirst()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(11))
+			{
+				Assert.Equal(TBCharacter.ECharacter.Grrreg, Character.CharacterID);
+				// The sacks' swap fills the meter in place of the second.
+				Assert.True(run.Play(3000, FillMeter, "+0 wait board", "+0 swipe 6 3 7 3", "+0 wait board"));
+				Assert.Equal(ChipColor.Brown, Board.Active[6, 3].Chip.Color);
+				Assert.Equal(0, Board.Active.GetSlots(allowChip: true).Count(s => s.Chip.chipType == "CoffeeSack"));
+				Assert.True(run.Play(100, EatSuperfood));
+				Assert.True(run.Until(() => Character.HasActiveMinigame, 1500));
+				Assert.True(run.Play(3000, "+0 wait YouWin"));
+			}
+		}
+
+		[Fact]
+		public void ASourDropInTheDropCellCountsAndRudyClearsTheWayForTheNext()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(12))
+			{
+				Assert.Equal(TBCharacter.ECharacter.Rudy, Character.CharacterID);
+				var goal = Board.Active.Data.Targets[0];
+				// Clearing the three below the lower drop lets it fall into the drop cell.
+				Assert.True(run.Play(3000, FillMeter, "+0 wait board", Second, "+0 wait board", "+0 swipe 6 5 7 5", "+0 wait board"));
+				Assert.True(run.Until(() => Board.Active.GetRemaining(goal) == 1, 300));
+				Assert.True(run.Play(100, EatSuperfood));
+				Assert.True(run.Until(() => Character.HasActiveMinigame, 1500));
+				Assert.True(run.Play(3000, "+0 wait YouWin"));
+				Assert.Equal(0, Board.Active.GetRemaining(goal));
+			}
+		}
+
+		[Fact]
+		public void ThreeJamBarrelsMatchedLeaveJamThatAMatchOverItClears()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(14))
+			{
+				Assert.True(run.Play(3000, "+0 swipe 2 1 3 1", "+0 wait board"));
+				Assert.True(Enumerable.Range(0, 3).All(x => Board.Active[x, 1].Under));
+				Assert.Equal(3, Remaining("Jam"));
+				Assert.True(run.Play(3000, "+0 swipe 2 1 2 2", "+0 wait YouWin"));
+				Assert.Equal(0, Remaining("Jam"));
+			}
+		}
+
+		static int Remaining(string name)
+		{
+			return Board.Active.GetRemaining(Board.Active.Data.Targets.First(t => t.BlockName == name));
+		}
+	}
+}
