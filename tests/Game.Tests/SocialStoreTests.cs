@@ -1,0 +1,175 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	using Assert = Xunit.Assert;
+
+	/// <summary>
+	/// Facebook, friends and gold gifts, the leaderboard, the store, rewards, ads and the trailer, notifications, lives and
+	/// Meet the Buds, through the game as the start joins it.
+	/// </summary>
+	public class SocialStoreTests
+	{
+		static PlayerProfile Profile { get { return ProfileAssistant.Instance.LocalProfile; } }
+
+		static List<Newtonsoft.Json.Linq.JObject> Events()
+		{
+			lock (Servers.Backend)
+				return Servers.Backend.Events.ToList();
+		}
+
+		static string Page()
+		{
+			return UIAssistant.Instance.GetCurrentPage();
+		}
+
+		/// <summary>A start of a player past the first level's flow, from the title to the map.</summary>
+		static GameRun ToMap(string data = null)
+		{
+			var run = new GameRun(data);
+			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
+			Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
+			return run;
+		}
+
+		[Fact]
+		public void TheStoreOpensFromTheMapAPurchaseEndsUnpaidAndTheBackKeyLeavesIt()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				Assert.True(run.Play(600, "+0 click MapScreenTopBar/Gold", "+0 wait Store/Gold"));
+				// The store's server check has come back (it hides the connecting popup it may have shown) before the purchase.
+				var checking = typeof(StoreAssistant).GetField("_waitForGetServiceInfo", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+				Assert.True(run.Until(() => !(bool)checking.GetValue(StoreAssistant.Instance), 600));
+				Assert.True(run.Play(600, "+0 click Store/Gold", "+0 wait PurchaseCanceled/Close"));
+				Assert.True(run.Play(600, "+0 click PurchaseCanceled/Close", "+5 key Escape", "+0 wait Map3D"));
+				Assert.Equal(0, Profile.HardCurrencyAmount);
+				Assert.Null(GameObject.Find("ConnectingPopup"));
+				// Nothing holds the queued pages back any more.
+				UIAssistant.Instance.ShowPage("TitleScreen", true, false);
+				Assert.True(run.Play(10, "+1 wait TitleScreen/Play"));
+			}
+		}
+
+		[Fact]
+		public void TheStoreOpenedWithAReturnCallbackRunsItWhenClosed()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				bool back = false;
+				UIAssistant.Instance.ShowPage("Store", (System.Action)(() => back = true));
+				Assert.True(run.Play(100, "+0 wait Store/Close", "+0 click Store/Close"));
+				Assert.True(back);
+			}
+		}
+
+		[Fact]
+		public void WithNoLivesNotEnoughLivesRefillsForGoldOrOpensTheStore()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				Profile["life"] = 0;
+				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
+				Assert.True(run.Play(600, "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+5 wait NotEnoughLives/Refill"));
+				Assert.True(run.Play(600, "+0 click NotEnoughLives/Refill", "+0 wait Store/Close", "+0 click Store/Close", "+0 wait NotEnoughLives/Refill"));
+				Assert.Equal(0, Profile["life"]);
+				Profile.HardCurrencyAmount = 12;
+				Assert.True(run.Play(600, "+0 click NotEnoughLives/Refill", "+0 wait LevelSelectedPopup/Play"));
+				Assert.Equal(5, Profile["life"]);
+				Assert.Equal(0, Profile.HardCurrencyAmount);
+			}
+		}
+
+		[Fact]
+		public void TheRewardPopupGrantsOnCloseAndThenCallsBack()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				bool closed = false;
+				RewardAssistant.Instance.ShowRewardScreen(new List<RewardData> { new RewardData { Type = RewardType.HardCurrency, Amount = 30 } },
+					RewardAssistant.RewardMoment.RewardOnButtonClick, () => closed = true);
+				Assert.True(run.Play(100, "+0 wait GenericRewardPopup/Close"));
+				Assert.Equal(0, Profile.HardCurrencyAmount);
+				Assert.Equal("30", GameObject.Find("HardCurrency/Amount").GetComponent<TMPro.TMP_Text>().text);
+				Assert.True(run.Play(100, "+0 click GenericRewardPopup/Close", "+1 wait TitleScreen/Play"));
+				Assert.Equal(30, Profile.HardCurrencyAmount);
+				Assert.True(closed);
+			}
+		}
+
+		[Fact]
+		public void TheTrailerGivesItsGoldOnceAndAfterItMeetTheBudsOpensAndClosesBackToTheMap()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				Assert.Null(GameObject.Find("MeetTheBuds"));
+				for (int i = 0; i < 2; i++)
+				{
+					Assert.True(run.Play(600, "+0 click MapScreenTopBar/Trailer", "+0 wait WatchTrailerPopup/Play", "+0 click WatchTrailerPopup/Play", "+0 wait WatchTrailerPopup/Replay"));
+					// The white fade that covers the popup while the video starts and ends is gone.
+					Assert.True(run.Until(() => GameObject.Find("WatchTrailerPopup/WhiteFade") == null, 600));
+					Assert.True(run.Play(600, "+0 click WatchTrailerPopup/Close", "+0 wait MapScreenTopBar/MeetTheBuds"));
+					Assert.True(run.Until(() => Profile.HardCurrencyAmount == 3, 600));
+				}
+				Assert.True(Profile.MeetTheBudsEnabled);
+				Assert.True(run.Play(600, "+0 click MapScreenTopBar/MeetTheBuds", "+0 wait MeetTheBudsPopup/Close", "+0 click MeetTheBudsPopup/Close", "+0 wait Map3D"));
+				Assert.Equal(UIAssistant.MapPage, Page());
+				Assert.Equal(3, Profile.HardCurrencyAmount);
+			}
+		}
+
+		[Fact]
+		public void TheRewardedVideoPopupMeetsNoAd()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				bool? available = null;
+				SharedCore.Messenger.AddListener<bool>(SharedCore.AdService.AdAvailableMessage, a => available = a);
+				// With no video to watch, the top bar's offer does not surface the popup.
+				Assert.True(run.Play(100, "+0 click MapScreenTopBar/Video", "+5 wait MapScreenTopBar/Video"));
+				Assert.Null(GameObject.Find("WatchAdPopup/Watch"));
+				// A popup shown while a video seemed there: Watch finds none, and the popup says so.
+				UIAssistant.Instance.ShowPage(WatchAdPopup.PageName, false, true);
+				Assert.True(run.Play(100, "+0 click WatchAdPopup/Watch", "+0 wait WatchAdPopup/NoAd"));
+				Assert.False(available.Value);
+				Assert.Equal(0, Profile.HardCurrencyAmount);
+				// What a watched video of this placement would give.
+				Assert.Equal(2, SharedCore.AdService.Instance.GetRewardListForPlacement("map")[0].Amount);
+			}
+		}
+
+		[Fact]
+		public void APauseSchedulesTheRemindersAndAResumeCancelsThem()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				var pending = Assets.SimpleAndroidNotifications.NotificationManager.Pending;
+				Assert.True(run.Play(10, "+0 pause"));
+				Assert.True(pending.ContainsKey(1));
+				Assert.True(run.Play(10, "+0 resume"));
+				Assert.True(run.Until(() => pending.Count == 0, 600));
+				// Whether push is allowed went to the server once OneSignal answered.
+				Assert.True(run.Until(() => Events().Any(e => (int)e["event_id"] == 13), 600));
+			}
+		}
+	}
+}
