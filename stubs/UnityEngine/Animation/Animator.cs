@@ -98,8 +98,6 @@ namespace UnityEngine
 		/// <summary>Advances the animator by deltaTime seconds (times speed), as the engine does each frame.</summary>
 		public void Update(float deltaTime)
 		{
-			// A copy made by Instantiate starts in its controller's default state, as the engine's does once awake.
-			if (state == null && controller != null) Enter(controller.states.FirstOrDefault(), 0f);
 			if (state == null) return;
 			float length = Mathf.Max(Clip.length, 0.0001f);
 			float before = fresh ? -1f : normalizedTime;
