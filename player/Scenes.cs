@@ -23,6 +23,7 @@ static partial class Scenes
 
 	static partial void MapScenes();
 	static partial void EventsScenes();
+	static partial void SocialMap(Transform map, MainRegionsAssistant regions);
 
 	/// <summary>The first scene: the splash, the loading panel with its bar, and GamePreloadScene under a root it destroys when done.</summary>
 	public static void BuildPreload()
@@ -58,7 +59,7 @@ static partial class Scenes
 		// The time to walk the whole path: here one step, at the pace the default 20 s gives a region of 20 levels.
 		Make.Add<MapTiming>(root).WalkAnimationDuration = 1;
 
-		var regions = Make.Add<RegionsAssistant>(Make.Obj("Regions", root.transform));
+		var regions = Make.Add<MainRegionsAssistant>(Make.Obj("Regions", root.transform));
 		var region = Make.Add<Region>(Make.Obj("Region_1", regions.transform));
 		region.Markers = Make.Add<RegionMarkerList>(Make.Obj("Markers", region.transform));
 		region.Markers.OrderedLevelMarkers = new Transform[Levels];
@@ -100,6 +101,7 @@ static partial class Scenes
 		var regionProps = Make.Obj("Region_1", camera.RegionProperties).transform;
 		ZoomLevel(regionProps, "World", new Vector3(0, 17, -30), 0, 0, 0);
 		ZoomLevel(regionProps, "Region", new Vector3(0, 9, -16), 6, 3, 1);
+		SocialMap(root.transform, regions);
 		Make.Wake(root);
 		// MapAssistant wakes last: its Awake sets up the regions, the avatar and the camera.
 		Make.Wake(Make.Obj("MapAssistant", null, typeof(MapAssistant)));

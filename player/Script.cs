@@ -218,6 +218,9 @@ class Script
 		var map = MapCamera.main;
 		if (map && map.MainCamera)
 			text.Append("map: camera at " + map.MainCamera.transform.position + ", zoom " + map.curZoom + "\n");
+		var friends = FriendAvatarManager.Instance;
+		if (friends && friends.allAvatars.Any(a => a && a.activeInHierarchy))
+			text.Append("map: friends at " + string.Join(", ", friends.allAvatars.Where(a => a && a.activeInHierarchy).Select(a => a.transform.parent.name)) + "\n");
 		var board = Board.Active;
 		if (board)
 		{

@@ -68,12 +68,14 @@ public class FriendAvatarManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Region changes and Facebook login build or show avatars. Logout destroys them.
+    /// Region changes, Facebook login and the friends' data coming in build or show avatars. Logout destroys them.
     /// </summary>
     void OnEnable()
     {
         Messenger.AddListener("FinishedMapCameraTransition", RegionChanged);
         Messenger.AddListener("FacebookAssistant.OnFacebookLoginSuccess", RegionChanged);
+        // The friends' levels are known once their public vaults are in (the login success comes before).
+        Messenger.AddListener(FacebookAssistant.OnPublicVaultsReady, RegionChanged);
         Messenger.AddListener("FacebookAssistant.OnFbLogout", DeleteAllFriendAvatars);
 
     }
@@ -82,6 +84,7 @@ public class FriendAvatarManager : MonoBehaviour
     {
         Messenger.RemoveListener("FinishedMapCameraTransition", RegionChanged);
         Messenger.RemoveListener("FacebookAssistant.OnFacebookLoginSuccess", RegionChanged);
+        Messenger.RemoveListener(FacebookAssistant.OnPublicVaultsReady, RegionChanged);
     }
 
     /// <summary>
@@ -204,7 +207,8 @@ public class FriendAvatarManager : MonoBehaviour
                 if (MeshFourPort != null)
                 {
                     MeshFourPort.transform.parent = tr;
-                    FriendAvatar avatar = MeshFourPort.GetComponentInChildren<FriendAvatar>();
+                    // The node's region may be hidden (zoomed out) while its avatars are built.
+                    FriendAvatar avatar = MeshFourPort.GetComponentInChildren<FriendAvatar>(true);
 
                     // Tracked so that DeleteAllFriendAvatars can destroy it.
                     allAvatars.Add(MeshFourPort);

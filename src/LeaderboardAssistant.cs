@@ -16,7 +16,8 @@ public class LeaderboardAssistant : MonoService<LeaderboardAssistant>
 
     #region Monobehaviour API
 
-    public void Start()
+    // On coming alive with the core services, before the map's friend avatars listen, so the scores are in when they read them.
+    void OnEnable()
     {
         Messenger.AddListener("FacebookAssistant.OnPublicVaultsReady", OnPublicVaultsReady);
     }

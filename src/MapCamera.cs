@@ -1414,6 +1414,7 @@ public class MapCamera : MonoBehaviour, IPointerClickHandler, IPointerDownHandle
         ResetTransistionEffects();
 
         _touchCam.TransitionFinished();
+        Messenger.Broadcast("FinishedMapCameraTransition");
     }
 
     /// <summary>

@@ -1,9 +1,11 @@
 // Stand-in for the Facebook SDK for Unity 7 (Facebook.Unity): init, login, Graph API, app requests, feed share and
 // app events, answered in-process. Nobody is signed in unless a test or the host sets FB.LocalUser: then the login
 // dialog signs in as that user and the Graph answers from that user's data. Graph calls without a session fail the way
-// the SDK reports it (an OAuthException error); callbacks run at once, as the callers allow.
+// the SDK reports it (an OAuthException error); callbacks run at once, as the callers allow. The app requests sent to
+// each user are kept in FB.StateFile when the host names one, so that players of other runs sharing it receive them.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 
@@ -40,7 +42,7 @@ namespace Facebook.Unity
 	/// <summary>
 	/// Someone the stand-in can sign in as (not part of the SDK). Graph fields ("id", "name", "first_name", and any a
 	/// test adds, e.g. "email", "picture") answer "me?fields=..."; Friends answer me/friends, InvitableFriends
-	/// me/invitable_friends; AppRequests holds the requests others sent to this user (me/apprequests).
+	/// me/invitable_friends; AppRequests holds the requests others sent to this user (me/apprequests); Feed what they shared.
 	/// </summary>
 	public class FacebookLocalUser
 	{
@@ -48,6 +50,8 @@ namespace Facebook.Unity
 		public List<FacebookLocalUser> Friends = new List<FacebookLocalUser>();
 		public List<FacebookLocalUser> InvitableFriends = new List<FacebookLocalUser>();
 		public List<Dictionary<string, object>> AppRequests = new List<Dictionary<string, object>>();
+		/// <summary>The links this user shared to their feed.</summary>
+		public List<string> Feed = new List<string>();
 
 		public FacebookLocalUser(string id, string name)
 		{
@@ -72,6 +76,9 @@ namespace Facebook.Unity
 	{
 		/// <summary>The person at the device (set by a test or the host's option); null: every login is cancelled.</summary>
 		public static FacebookLocalUser LocalUser;
+
+		/// <summary>Where the app requests sent to each user are kept (the user's id to the requests), or null.</summary>
+		public static string StateFile;
 
 		static FacebookLocalUser _user;
 		static int _requestCount;
@@ -122,6 +129,9 @@ namespace Facebook.Unity
 			{
 				var granted = IsLoggedIn && _user == LocalUser ? AccessToken.CurrentAccessToken.Permissions.Concat(permissions) : permissions;
 				_user = LocalUser;
+				foreach (var u in People())
+					if (Requests().TryGetValue(u.Id, out var kept))
+						u.AppRequests = kept;
 				AccessToken.CurrentAccessToken = new AccessToken(_user.Id, granted);
 				result = new Result(new Dictionary<string, object>
 				{
@@ -177,8 +187,34 @@ namespace Facebook.Unity
 			if (method == HttpMethod.GET && path == "me/apprequests")
 				return new Result(new Dictionary<string, object> { { "data", _user.AppRequests.Cast<object>().ToList() } }, null, false);
 			if (method == HttpMethod.DELETE && _user.AppRequests.RemoveAll(r => (string)r["id"] == path) > 0)
+			{
+				SaveRequests();
 				return new Result(new Dictionary<string, object> { { "success", true } }, null, false);
+			}
 			return Error("Unsupported " + method.ToString().ToLower() + " request. Object with ID '" + path + "' does not exist.", "GraphMethodException", 100);
+		}
+
+		static IEnumerable<FacebookLocalUser> People()
+		{
+			return new[] { _user }.Concat(_user.Friends).Concat(_user.InvitableFriends);
+		}
+
+		static Dictionary<string, List<Dictionary<string, object>>> Requests()
+		{
+			var settings = new JsonSerializerSettings { DateParseHandling = DateParseHandling.None };
+			return StateFile != null && File.Exists(StateFile)
+				? JsonConvert.DeserializeObject<Dictionary<string, List<Dictionary<string, object>>>>(File.ReadAllText(StateFile), settings)
+				: new Dictionary<string, List<Dictionary<string, object>>>();
+		}
+
+		static void SaveRequests()
+		{
+			if (StateFile == null)
+				return;
+			var all = Requests();
+			foreach (var u in People())
+				all[u.Id] = u.AppRequests;
+			File.WriteAllText(StateFile, JsonConvert.SerializeObject(all));
 		}
 
 		static Result Error(string message, string type, int code)
@@ -212,6 +248,8 @@ namespace Facebook.Unity
 						request["data"] = data;
 					r.AppRequests.Add(request);
 				}
+				SaveRequests();
+				Console.WriteLine("[Facebook] app request " + requestId + " from " + _user.Id + " to " + string.Join(",", recipients.Select(r => r.Id)) + ": " + message);
 				result = new Result(new Dictionary<string, object> { { "request", requestId }, { "to", recipients.Select(r => (object)r.Id).ToList() } }, null, false);
 			}
 			if (callback != null)
@@ -224,6 +262,11 @@ namespace Facebook.Unity
 			Result result = !IsLoggedIn
 				? Error("An active access token must be used to share.", "OAuthException", 2500)
 				: new Result(new Dictionary<string, object> { { "id", (string.IsNullOrEmpty(toId) ? _user.Id : toId) + "_" + (++_requestCount) } }, null, false);
+			if (IsLoggedIn)
+			{
+				_user.Feed.Add(link != null ? link.ToString() : null);
+				Console.WriteLine("[Facebook] " + _user.Id + " shared " + link + " (post " + result.ResultDictionary["id"] + ")");
+			}
 			if (callback != null)
 				callback(result);
 		}

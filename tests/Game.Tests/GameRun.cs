@@ -13,13 +13,15 @@ namespace Game.Tests
 		public readonly string Data;
 		int frame;
 
-		public GameRun(string data = null, int seed = 1)
+		/// <summary>A start with that data folder (a new one when null) and seed; server: the backend's state file, which
+		/// runs on other data folders may share (default: in the data folder).</summary>
+		public GameRun(string data = null, int seed = 1, string server = null)
 		{
 			Engine.Reset();
 			Data = data ?? Directory.CreateTempSubdirectory("game-run").FullName;
 			Engine.DataPath = Data;
 			Engine.Seed = seed;
-			Servers.Start(Path.Combine(Engine.AssetsPath, "Cdn"));
+			Servers.Start(Path.Combine(Engine.AssetsPath, "Cdn"), server);
 			Prefabs.Register();
 			Scenes.Register();
 			Scenes.BuildPreload();

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -27,9 +28,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>A start of a player past the first level's flow, from the title to the map.</summary>
-		static GameRun ToMap(string data = null)
+		static GameRun ToMap(string server = null)
 		{
-			var run = new GameRun(data);
+			var run = new GameRun(null, 1, server);
 			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
 			Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
@@ -169,6 +170,96 @@ namespace Game.Tests
 				Assert.True(run.Until(() => pending.Count == 0, 600));
 				// Whether push is allowed went to the server once OneSignal answered.
 				Assert.True(run.Until(() => Events().Any(e => (int)e["event_id"] == 13), 600));
+			}
+		}
+
+		/// <summary>
+		/// A player on their own device (on the server's state file) with a Facebook account ("id:name,..." as the start's
+		/// --facebook option: the player, then their friends who play; Cy does not play yet), who won level 1 when won is
+		/// set, signed in with Facebook from the map.
+		/// </summary>
+		static GameRun SignedIn(string server, string device, string facebook, bool won)
+		{
+			Facebook.Unity.FB.LogOut();
+			SystemInfo.deviceName = device;
+			Facebook.Unity.FB.LocalUser = Servers.FacebookUser(facebook, "1003:Cy Doe");
+			GameRun run;
+			if (won)
+			{
+				run = new GameRun(null, 1, server);
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board", "+0 swipe 5 0 5 1", "+5 wait board",
+					"+0 swipe 3 1 3 2", "+5 wait YouWin", "+15 click YouWin/Continue", "+0 wait LevelSelectedPopup/Close", "+20 click LevelSelectedPopup/Close"));
+			}
+			else
+				run = ToMap(server);
+			Assert.True(run.Play(600, "+0 wait MapScreenTopBar/Facebook", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginSuccess/Close", "+0 click FacebookLoginSuccess/Close"));
+			return run;
+		}
+
+		[Fact]
+		public void NotSignedInTheFacebookButtonShowsTheLoginFailed()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToMap())
+			{
+				Assert.True(run.Play(300, "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginFailed/Close", "+0 click FacebookLoginFailed/Close", "+0 wait MapScreenTopBar/Facebook"));
+				Assert.False(Facebook.Unity.FB.IsLoggedIn);
+			}
+		}
+
+		[Fact]
+		public void SignedInTheLoginLinksFriendsLoadAndAFriendShowsOnTheMapAndTheLeaderboard()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var server = Path.Combine(Directory.CreateTempSubdirectory("game-server").FullName, "server.json");
+			// Bob won level 1 and asks his friends for gold from the gift screen.
+			using (var run = SignedIn(server, "bob-phone", "1002:Bob Ray,1001:Ann Lee", true))
+			{
+				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
+				Assert.True(run.Play(600, "+0 wait LevelSelectedPopup/GoldGift", "+20 click LevelSelectedPopup/GoldGift", "+0 wait SendReceiveGoldPopup/Ask",
+					"+0 click SendReceiveGoldPopup/Ask", "+0 wait AskForGoldPopup/Send", "+0 click AskForGoldPopup/Send", "+0 wait SendReceiveGoldPopup/Close"));
+			}
+			using (var run = SignedIn(server, "ann-phone", "1001:Ann Lee,1002:Bob Ray", false))
+			{
+				var ann = Facebook.Unity.FB.LocalUser;
+				Assert.False(BackendService.Instance.CanBindSecondaryId(EVDEFEN.Model.SecondaryIdType.IDP_FACEBOOK, "1001"));
+				Assert.True(run.Play(600, "+0 wait Marker_2/FriendAvatar1(Clone)"));
+				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
+				Assert.True(run.Play(600, "+0 wait LeaderboardEntry(Clone)/Help"));
+				Assert.Equal("Bob Ray | 1200", string.Join(" | ", GameObject.Find("LeaderboardEntry(Clone)").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
+				Assert.True(run.Play(600, "+20 click LeaderboardEntry(Clone)/Help", "+0 wait HelpAFriendPopup/Help"));
+				Assert.True(run.Play(600, "+10 click HelpAFriendPopup/Help", "+0 wait LevelSelectedPopup/Close", "+0 click LevelSelectedPopup/Close"));
+				Assert.Single(ann.Friends[0].AppRequests, r => (string)r["data"] == GoldGiftAssistant.FbRequestKeySendGold && (string)r["message"] == "Bob Ray asked you for gold!");
+				Assert.True(run.Play(600, "+0 wait MapScreenTopBar/Invite", "+0 click MapScreenTopBar/Invite", "+0 wait FriendListItem(Clone)", "+5 click InviteFriendsPopup/Send", "+0 wait Map3D"));
+				Assert.Single(ann.InvitableFriends[0].AppRequests, r => !r.ContainsKey("data"));
+				Assert.True(run.Play(100, "+0 click MapScreenTopBar/Share"));
+				Assert.Single(ann.Feed);
+			}
+		}
+
+		[Fact]
+		public void TwoPlayersSharingAServerSendAndClaimGoldGifts()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var server = Path.Combine(Directory.CreateTempSubdirectory("game-server").FullName, "server.json");
+			string[] gift = { "+0 wait LevelSelectedPopup/GoldGift", "+20 click LevelSelectedPopup/GoldGift", "+0 wait SendReceiveGoldPopup/Close" };
+			using (var run = SignedIn(server, "ann-phone", "1001:Ann Lee,1002:Bob Ray", false))
+			{
+				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
+				Assert.True(run.Play(600, gift.Concat(new[] { "+0 wait SendItem(Clone)", "+0 click SendReceiveGoldPopup/AllFriends/Toggle",
+					"+5 click SendReceiveGoldPopup/SendAll", "+0 wait SendReceiveGoldPopup/Toast" }).ToArray()));
+				Assert.Equal("Gold sent to 2 friends!", GameObject.Find("SendReceiveGoldPopup/Toast").GetComponent<TMPro.TMP_Text>().text);
+			}
+			using (var run = SignedIn(server, "bob-phone", "1002:Bob Ray,1001:Ann Lee", false))
+			{
+				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
+				Assert.True(run.Play(600, gift.Concat(new[] { "+0 wait ClaimItem(Clone)/Claim", "+0 click ClaimItem(Clone)/Claim" }).ToArray()));
+				Assert.True(run.Until(() => GameObject.Find("ClaimItem(Clone)") == null, 600));
+				Assert.Equal(1, Profile.GoldGiftState.GiftsOnMeter);
+				Assert.Empty(Facebook.Unity.FB.LocalUser.AppRequests);
 			}
 		}
 	}

@@ -38,6 +38,9 @@ namespace UnityEngine
 			states.Add(new AnimationState(clip));
 		}
 
+		// For Instantiate: the clone has the original's clips (the component's clip list is no serialized field here).
+		internal void CopyClips(Animation from) { foreach (var s in from.states) AddClip(s.clip, s.name); }
+
 		public int GetClipCount() => states.Count;
 		public AnimationClip GetClip(string name) => this[name]?.clip;
 

@@ -74,6 +74,7 @@ namespace UnityEngine
 					if (c is Behaviour b) ((Behaviour)pair.Value).enabled0 = b.enabled0;
 					// The engine's clone of an animator is in the original's state (a state is no serialized field here).
 					if (c is Animator animator) ((Animator)pair.Value).state = animator.state;
+					if (c is Animation animation) ((Animation)pair.Value).CopyClips(animation);
 				}
 			if (parent != null) rootCopy.transform.SetParent(parent, false);
 			else Engine.Created(rootCopy);
@@ -131,6 +132,7 @@ namespace UnityEngine
 		{
 			if (value == null || value is string || value.GetType().IsPrimitive || value.GetType().IsEnum) return value;
 			if (value is Object o) return map.TryGetValue(o, out var m) ? m : o;
+			if (value is Events.UnityEventBase listeners) return listeners.Copy(map);
 			if (depth > 10) return null;
 			var type = value.GetType();
 			if (value is Array arr)

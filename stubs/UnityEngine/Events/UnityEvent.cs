@@ -1,6 +1,9 @@
 // Stand-in for UnityEngine (events): UnityEvent with 0-1 arguments and the UnityAction delegates; listeners run in the order added.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine.Events
 {
@@ -13,12 +16,28 @@ namespace UnityEngine.Events
 	{
 		List<Delegate> calls = new List<Delegate>();
 
-		// For Instantiate: the copy has the same listeners, and listeners added to one later do not reach the other.
-		internal UnityEventBase Copy()
+		// For Instantiate: the copy has the same listeners, and listeners added to one later do not reach the other. As the
+		// engine does with the inspector's listeners, one on an object of the cloned hierarchy (or a closure over such
+		// objects, as the host's inspector listeners are written) calls the object's clone.
+		internal UnityEventBase Copy(Dictionary<Object, Object> map)
 		{
 			var copy = (UnityEventBase)MemberwiseClone();
-			copy.calls = new List<Delegate>(calls);
+			copy.calls = calls.Select(d => Remap(d, map)).ToList();
 			return copy;
+		}
+
+		static Delegate Remap(Delegate d, Dictionary<Object, Object> map)
+		{
+			var target = d.Target;
+			if (target is Object o)
+				return map.TryGetValue(o, out var clone) ? d.Method.CreateDelegate(d.GetType(), clone) : d;
+			if (target == null || !target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false))
+				return d;
+			var closure = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, null);
+			foreach (var f in target.GetType().GetFields())
+				if (f.GetValue(target) is Object captured && map.TryGetValue(captured, out var capturedClone))
+					f.SetValue(closure, capturedClone);
+			return d.Method.CreateDelegate(d.GetType(), closure);
 		}
 
 		public void RemoveAllListeners() { calls.Clear(); }

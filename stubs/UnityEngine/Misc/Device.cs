@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (device settings): the screen (its size and dpi set by the host), quality settings kept as set,
-// and what the device reports about itself (this machine's OS, a fixed model name and a per-machine identifier).
+// and what the device reports about itself (this machine's OS, a fixed model name, the device's name and an identifier per device name).
 using System;
 
 namespace UnityEngine
@@ -33,8 +33,11 @@ namespace UnityEngine
 		public static string operatingSystem => Environment.OSVersion.ToString();
 		public static string deviceModel => "Stand-in Device";
 
-		/// <summary>Fixed for this machine, as a device's is: a hash of the machine's name.</summary>
+		/// <summary>Host setting: the device's name (this machine's, unless the host plays another device).</summary>
+		public static string deviceName { get; set; } = Environment.MachineName;
+
+		/// <summary>Fixed for the device, as a device's is: a hash of its name.</summary>
 		public static string deviceUniqueIdentifier =>
-			Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName))).ToLowerInvariant();
+			Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(deviceName))).ToLowerInvariant();
 	}
 }
