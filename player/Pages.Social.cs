@@ -60,8 +60,9 @@ static partial class Pages
 		share.ShareLinkUrl = SyleRex.TG.Mediator.Config.TGFileLoader.BaseUrl;
 		Panel<CPanel>("FacebookLoginSuccess", p =>
 		{
-			Make.Add<FacebookSuccessPopup>(p.gameObject).DescText = Make.Add<TextMeshProUGUI>(Make.Obj("Description", p));
-			p.GetComponent<FacebookSuccessPopup>().DescText.text = "Connected to Facebook";
+			var success = Make.Add<FacebookSuccessPopup>(p.gameObject);
+			success.DescText = Make.Add<TextMeshProUGUI>(Make.Obj("Description", p));
+			success.DescText.text = "Connected to Facebook";
 			Make.Button("Close", p, () => ui.HidePage("FacebookLoginSuccess"));
 		});
 		Panel<CPanel>("FacebookLoginFailed", p =>
@@ -134,9 +135,9 @@ static partial class Pages
 		picker.AskForGoldMenu = askForGold;
 		picker.thisPageName = p.name;
 		picker.SendInvitationsButton = Make.Button("Send", p, picker.OnInviteFriendsButton);
-		picker.AllFriendsToggle = Toggle("AllFriends", p, on => picker.OnAllFriendsToggled());
+		picker.AllFriendsToggle = HeldToggle("AllFriends", p, on => picker.OnAllFriendsToggled());
 		if (askForGold)
-			picker.TBFriendsToggle = Toggle("GameFriends", p, on => picker.OnTBfriendsToggled());
+			picker.TBFriendsToggle = HeldToggle("GameFriends", p, on => picker.OnTBfriendsToggled());
 		picker.scrollListContainter = Make.Obj("Friends", p).transform;
 		picker.spinner = Make.Obj("Spinner", p);
 		picker.SearchFilter = Make.Add<TMP_InputField>(Make.Obj("Search", p));
@@ -146,14 +147,14 @@ static partial class Pages
 		var item = Make.Prefab("FriendListItem", typeof(FriendListItem)).GetComponent<FriendListItem>();
 		item.nameField = Make.Add<TextMeshProUGUI>(Make.Obj("Name", item.transform));
 		item.portraitImage = Make.Add<Image>(Make.Obj("Portrait", item.transform));
-		item.toggle = Toggle("Tick", item.transform, on => item.OnToggleFriend());
+		item.toggle = HeldToggle("Tick", item.transform, on => item.OnToggleFriend());
 		item.TB_friendIcon = Make.Obj("GameFriend", item.transform);
 		picker.friendPrefab = item.gameObject;
 	}
 
 	/// <summary>
-	/// The gold gift screen (SendReceiveGoldPopup): the friends' gifts to claim and the friends to send gold to (row
-	/// prefabs in two looks, with their hide and idle clips), the select-all toggles, the send buttons, Connect, the toast,
+	/// The gold gift screen (SendReceiveGoldPopup): the friends' gifts to claim and the friends to send gold to (one row
+	/// prefab for both looks of each list, with its hide and idle clips), the select-all toggles, the send buttons, Connect, the toast,
 	/// the meter, the daily reset's countdown, Ask (the friend picker that asks for gold) and Close.
 	/// </summary>
 	static void GoldGiftPages()
@@ -164,8 +165,8 @@ static partial class Pages
 			screen.ConnectToFacebookButton = Make.Button("Connect", p, SignIn);
 			screen.ClaimAndSendAllButton = Make.Button("ClaimAndSendAll", p, screen.OnSendAllButtonClick);
 			screen.SendAllButton = Make.Button("SendAll", p, screen.OnSendAllButtonClick);
-			screen.AllFriendsToggle = Toggle("AllFriends", p, on => screen.OnAllFriendsToggled());
-			screen.ObviLiaFriendsToggle = Toggle("GameFriends", p, on => screen.OnObviLiaFriendsToggled());
+			screen.AllFriendsToggle = HeldToggle("AllFriends", p, on => screen.OnAllFriendsToggled());
+			screen.ObviLiaFriendsToggle = HeldToggle("GameFriends", p, on => screen.OnObviLiaFriendsToggled());
 			var list = screen.FriendsScrollList = Make.Add<GoldGiftsScrollList>(Make.Obj("Friends", p));
 			list.Content = Make.Obj("Content", list.transform);
 			list.Claim0Prefab = list.Claim1Prefab = GiftRow<GoldClaimListElement>("ClaimItem", row => Make.Button("Claim", row.transform, row.OnClaimClick));
@@ -209,7 +210,7 @@ static partial class Pages
 	}
 
 	/// <summary>A toggle in a holder of that name, calling the action when it changes.</summary>
-	static Toggle Toggle(string name, Transform parent, UnityEngine.Events.UnityAction<bool> onChanged)
+	static Toggle HeldToggle(string name, Transform parent, UnityEngine.Events.UnityAction<bool> onChanged)
 	{
 		var toggle = Make.Add<Toggle>(Make.Obj("Toggle", Make.Obj(name, parent).transform));
 		toggle.onValueChanged.AddListener(onChanged);
