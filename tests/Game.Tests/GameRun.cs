@@ -13,15 +13,16 @@ namespace Game.Tests
 		public readonly string Data;
 		int frame;
 
-		/// <summary>A start with that data folder (a new one when null) and seed; server: the backend's state file, which
-		/// runs on other data folders may share (default: in the data folder).</summary>
-		public GameRun(string data = null, int seed = 1, string server = null)
+		/// <summary>A start with that data folder (a new one when null) and seed; cdn: the folder the CDN serves (default
+		/// assets/Cdn); server: the backend's state file, which runs on other data folders may share (default: in the data
+		/// folder).</summary>
+		public GameRun(string data = null, int seed = 1, string cdn = null, string server = null)
 		{
 			Engine.Reset();
 			Data = data ?? Directory.CreateTempSubdirectory("game-run").FullName;
 			Engine.DataPath = Data;
 			Engine.Seed = seed;
-			Servers.Start(Path.Combine(Engine.AssetsPath, "Cdn"), server);
+			Servers.Start(cdn ?? Path.Combine(Engine.AssetsPath, "Cdn"), server);
 			Prefabs.Register();
 			Scenes.Register();
 			Scenes.BuildPreload();

@@ -30,7 +30,7 @@ namespace Game.Tests
 		/// <summary>A start of a player past the first level's flow, from the title to the map.</summary>
 		static GameRun ToMap(string server = null)
 		{
-			var run = new GameRun(null, 1, server);
+			var run = new GameRun(server: server);
 			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
 			Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
@@ -186,7 +186,7 @@ namespace Game.Tests
 			GameRun run;
 			if (won)
 			{
-				run = new GameRun(null, 1, server);
+				run = new GameRun(server: server);
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board", "+0 swipe 5 0 5 1", "+5 wait board",
 					"+0 swipe 3 1 3 2", "+5 wait YouWin", "+15 click YouWin/Continue", "+0 wait LevelSelectedPopup/Close", "+20 click LevelSelectedPopup/Close"));
 			}
