@@ -40,7 +40,7 @@ static partial class Scenes
 		Make.Add<MapTiming>(root).WalkAnimationDuration = 1;
 		Make.Obj("ChallengePathAssistant", root.transform, typeof(ChallengePathAssistant));
 
-		var regions = Make.Add<RegionsAssistant>(Make.Obj("Regions", root.transform));
+		var regions = Make.Add<MainRegionsAssistant>(Make.Obj("Regions", root.transform));
 		var camera = Make.Add<MapCamera>(Make.Obj("MapCamera", root.transform));
 		// Its collider lies just before the map, over all of it, so that a finger on the map reaches the camera's handlers first.
 		var catcher = camera.GetComponent<BoxCollider>();
@@ -63,6 +63,7 @@ static partial class Scenes
 			if (levels.TryGetValue("challenge_region_" + (r + 1), out challengeLevels))
 				ChallengePath(regions.Regions[r], challengeLevels);
 		}
+		SocialMap(root.transform, regions);
 
 		var avatars = Make.Add<MapAvatarsAssistant>(Make.Obj("Avatars", root.transform));
 		Make.Set(avatars, "_playarAvatar", Make.Obj("PlayerAvatar", avatars.transform, typeof(PlayerAvatar), typeof(AvatarSplineWalker)).GetComponent<PlayerAvatar>());

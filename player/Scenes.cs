@@ -22,6 +22,7 @@ static partial class Scenes
 
 	static partial void MapScenes();
 	static partial void EventsScenes();
+	static partial void SocialMap(Transform map, MainRegionsAssistant regions);
 
 	/// <summary>The first scene: the splash, the loading panel with its bar, and GamePreloadScene under a root it destroys when done.</summary>
 	public static void BuildPreload()

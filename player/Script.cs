@@ -238,6 +238,9 @@ class Script
 					b.Level_id + (b.LockedView.activeSelf ? "L" : "") + new string('*', b.Stars.Count(s => s.activeSelf))
 					+ (b is ChallengeLevelButton ? "(challenge)" : ""))) + "\n");
 		}
+		var friends = FriendAvatarManager.Instance;
+		if (friends && friends.allAvatars.Any(a => a && a.activeInHierarchy))
+			text.Append("map: friends at " + string.Join(", ", friends.allAvatars.Where(a => a && a.activeInHierarchy).Select(a => a.transform.parent.name)) + "\n");
 		var board = Board.Active;
 		if (board)
 		{
