@@ -10,7 +10,7 @@
 //   <frame> resume                  it comes back: OnApplicationPause(false), OnApplicationFocus(true)
 //   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
-//   <frame> dump                    the active pages with their texts, the map camera's place and zoom, and the board as a grid
+//   <frame> dump                    the active pages with their texts, the FPS display, the music playing, the map camera's place and zoom, and the board as a grid
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there
 //   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
 //                                   "board|YouWin" waits for either
@@ -207,7 +207,7 @@ class Script
 		if (ui)
 		{
 			text.Append("page: " + ui.GetCurrentPage() + "\n");
-			foreach (var page in ui.pages.Where(p => p.panels.Any(c => c && c.gameObject.activeInHierarchy)))
+			foreach (var page in ui.pages.Where(p => p.panels.Count > 0 && p.panels.All(c => c && c.gameObject.activeInHierarchy)))
 			{
 				var texts = page.panels.Where(c => c && c.gameObject.activeInHierarchy).SelectMany(c =>
 					c.GetComponentsInChildren<Text>().Select(t => t.text).Concat(c.GetComponentsInChildren<TMP_Text>().Select(t => t.text)))
@@ -215,9 +215,32 @@ class Script
 				text.Append("  [" + page.name + "] " + string.Join(" | ", texts) + "\n");
 			}
 		}
+		var fps = UnityEngine.Object.FindObjectOfType<ShowFPS>();
+		if (fps)
+			text.Append("fps: " + fps.tmpText.text + "\n");
+		var audio = MonoService<AudioAssistant>.Instance;
+		if (audio)
+		{
+			var music = audio.GetComponent<AudioSource>();
+			text.Append("sound: music " + (music.isPlaying ? music.clip.name : "off") + ", effects " + (audio.muteEffects ? "off" : "on") + "\n");
+		}
 		var map = MapCamera.main;
 		if (map && map.MainCamera)
 			text.Append("map: camera at " + map.MainCamera.transform.position + ", zoom " + map.curZoom + "\n");
+		if (MapScreen.Instance && MapScreen.Instance.gameObject.activeInHierarchy && RegionsAssistant.HasInstance)
+		{
+			// Each region's level buttons (number, "L" when locked, a * a star), its challenge path's, the avatar's level.
+			text.Append("  " + (map.bAtRegionZoomLevel ? "region " + (map.CurrentRegion + 1) : "world") + " view, avatar at level "
+				+ MapAvatarsAssistant.Instance.CurrentAvatarLevelId + "\n");
+			foreach (var region in RegionsAssistant.Instance.Regions)
+				text.Append("  region " + (region.regionId + 1) + ": " + string.Join(" ", region.Levels
+					.Concat(region.GetComponentsInChildren<ChallengeLevelButton>(true).Where(b => b.gameObject.activeSelf)).Select(b =>
+					b.Level_id + (b.LockedView.activeSelf ? "L" : "") + new string('*', b.Stars.Count(s => s.activeSelf))
+					+ (b is ChallengeLevelButton ? "(challenge)" : ""))) + "\n");
+		}
+		var friends = FriendAvatarManager.Instance;
+		if (friends && friends.allAvatars.Any(a => a && a.activeInHierarchy))
+			text.Append("map: friends at " + string.Join(", ", friends.allAvatars.Where(a => a && a.activeInHierarchy).Select(a => a.transform.parent.name)) + "\n");
 		var board = Board.Active;
 		if (board)
 		{
@@ -235,6 +258,13 @@ class Script
 				}
 				text.Append("\n");
 			}
+			// What lies on and under the chips, and the goals left.
+			foreach (var block in board.Slots.Where(s => s && s.Block).Select(s => s.Block).Distinct())
+				text.Append("block " + block.name + " at " + block.slots[0].X + "," + block.slots[0].Y + " level " + block.Level + "\n");
+			foreach (var slot in board.Slots.Where(s => s && s.Under))
+				text.Append("under " + slot.Under.name + " at " + slot.X + "," + slot.Y + "\n");
+			foreach (var target in board.Data.Targets)
+				text.Append("goal " + target.Name + " " + board.GetRemaining(target) + " of " + target.Count + "\n");
 		}
 		return text.ToString();
 	}
@@ -245,6 +275,7 @@ class Script
 		{
 			case ChipColor.Black: return 'K';
 			case ChipColor.Multicolor: return '*';
+			case ChipColor.Brown: return 'N';
 			default: return color.ToString()[0];
 		}
 	}

@@ -29,7 +29,7 @@ namespace Game.Tests
 				return;
 			using (var run = ToMap())
 			{
-				Assert.Equal("Map3D", UIAssistant.Instance.GetCurrentPage());
+				Assert.True(MapScreen.Instance.gameObject.activeInHierarchy);
 				Assert.True(run.Play(300, "+0 tap Marker_1/1", "+0 wait LevelSelectedPopup/Play"));
 			}
 		}
