@@ -16,16 +16,14 @@ namespace Game.Tests
 	/// </summary>
 	public class LevelRulesTests
 	{
-		/// <summary>A start with the levels up to this one open, the level's popup opened by its map button's tap handler.</summary>
+		/// <summary>A start with the levels up to this one open, the map shown (as the title does on a later start) and the level's button tapped.</summary>
 		static GameRun ToPopup(int level)
 		{
 			var run = new GameRun();
 			Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => MonoService<BackendService>.Instance.LocalProfile.MaxLevel = level);
 			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 			UIAssistant.Instance.ShowMap(false);
-			Assert.True(run.Play(300, "+0 wait Map3D"));
-			RegionsAssistant.Instance.Regions[0].Levels[level - 1].OnClick();
-			Assert.True(run.Play(300, "+0 wait LevelSelectedPopup/Play"));
+			Assert.True(run.Play(300, "+0 wait Map3D", "+0 tap Marker_" + level + "/" + level, "+0 wait LevelSelectedPopup/Play"));
 			return run;
 		}
 
