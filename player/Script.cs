@@ -227,6 +227,17 @@ class Script
 		var map = MapCamera.main;
 		if (map && map.MainCamera)
 			text.Append("map: camera at " + map.MainCamera.transform.position + ", zoom " + map.curZoom + "\n");
+		if (MapScreen.Instance && MapScreen.Instance.gameObject.activeInHierarchy && RegionsAssistant.HasInstance)
+		{
+			// Each region's level buttons (number, "L" when locked, a * a star), its challenge path's, the avatar's level.
+			text.Append("  " + (map.bAtRegionZoomLevel ? "region " + (map.CurrentRegion + 1) : "world") + " view, avatar at level "
+				+ MapAvatarsAssistant.Instance.CurrentAvatarLevelId + "\n");
+			foreach (var region in RegionsAssistant.Instance.Regions)
+				text.Append("  region " + (region.regionId + 1) + ": " + string.Join(" ", region.Levels
+					.Concat(region.GetComponentsInChildren<ChallengeLevelButton>(true).Where(b => b.gameObject.activeSelf)).Select(b =>
+					b.Level_id + (b.LockedView.activeSelf ? "L" : "") + new string('*', b.Stars.Count(s => s.activeSelf))
+					+ (b is ChallengeLevelButton ? "(challenge)" : ""))) + "\n");
+		}
 		var friends = FriendAvatarManager.Instance;
 		if (friends && friends.allAvatars.Any(a => a && a.activeInHierarchy))
 			text.Append("map: friends at " + string.Join(", ", friends.allAvatars.Where(a => a && a.activeInHierarchy).Select(a => a.transform.parent.name)) + "\n");
@@ -236,7 +247,7 @@ class Script
 			var session = MonoService<SessionAssistant>.Instance ? MonoService<SessionAssistant>.Instance.CurrentSession : null;
 			var score = MonoService<ScoreAssistant>.Instance;
 			text.Append("board " + board.Width + "x" + board.Height + " level " + board.LevelNumber
-				+ (session ? " moves " + session.MovesCount : "") + (score ? " score " + score.Score.Value : "") + "\n");
+				+ (session ? " moves " + session.MovesCount : "") + (session && board.Level.Limitation == Limitation.Time ? " time " + session.TimeLeft : "") + (score ? " score " + score.Score.Value : "") + "\n");
 			for (int y = 0; y < board.Height; y++)
 			{
 				for (int x = 0; x < board.Width; x++)
@@ -247,6 +258,13 @@ class Script
 				}
 				text.Append("\n");
 			}
+			// What lies on and under the chips, and the goals left.
+			foreach (var block in board.Slots.Where(s => s && s.Block).Select(s => s.Block).Distinct())
+				text.Append("block " + block.name + " at " + block.slots[0].X + "," + block.slots[0].Y + " level " + block.Level + "\n");
+			foreach (var slot in board.Slots.Where(s => s && s.Under))
+				text.Append("under " + slot.Under.name + " at " + slot.X + "," + slot.Y + "\n");
+			foreach (var target in board.Data.Targets)
+				text.Append("goal " + target.Name + " " + board.GetRemaining(target) + " of " + target.Count + "\n");
 		}
 		return text.ToString();
 	}
@@ -257,6 +275,7 @@ class Script
 		{
 			case ChipColor.Black: return 'K';
 			case ChipColor.Multicolor: return '*';
+			case ChipColor.Brown: return 'N';
 			default: return color.ToString()[0];
 		}
 	}

@@ -49,7 +49,7 @@ namespace Game.Tests
 			using (var run = new GameRun(data))
 			{
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait Map3D", "+30 wait Map3D"));
-				Assert.Equal(UIAssistant.MapPage, UIAssistant.Instance.GetCurrentPage());
+				Assert.True(MapScreen.Instance.gameObject.activeInHierarchy);
 				Assert.Null(SessionAssistant.Instance.CurrentSession);
 			}
 		}
