@@ -262,5 +262,28 @@ namespace Game.Tests
 				Assert.Empty(Facebook.Unity.FB.LocalUser.AppRequests);
 			}
 		}
+
+		[Fact]
+		public void ReachingLevel13SignedOutPromptsForFacebookAndSigningInThereClosesThePrompt()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => Profile.MaxLevel = 12);
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
+				Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
+				RegionsAssistant.Instance.Regions[0].Levels[11].OpenLevelDialog(false);
+				Assert.True(run.Play(1500, "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+0 wait board"));
+				// The game's own way to complete the board (its "for testing only" entry).
+				GameObject.Find("Game").transform.SendMessage("CompleteBoard", SendMessageOptions.RequireReceiver);
+				Assert.True(run.Play(1500, "+0 wait YouWin/Continue", "+15 click YouWin/Continue", "+0 wait FacebookLoginPrompt/Connect"));
+				Facebook.Unity.FB.LocalUser = new Facebook.Unity.FacebookLocalUser("1001", "Ann Lee");
+				Assert.True(run.Play(600, "+0 click FacebookLoginPrompt/Connect", "+0 wait FacebookLoginSuccess/Close"));
+				Assert.Null(GameObject.Find("FacebookLoginPrompt"));
+				Assert.True(Facebook.Unity.FB.IsLoggedIn);
+			}
+		}
 	}
 }
