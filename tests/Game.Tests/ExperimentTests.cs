@@ -70,7 +70,7 @@ namespace Game.Tests
 				return;
 			using (var run = new GameRun())
 			{
-				SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => ProfileAssistant.Instance.LocalProfile.MaxLevel = 3);
+				SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => BackendService.Instance.LocalProfile.MaxLevel = 3);
 				Assert.True(run.Until(() => ABTestManager.IsInit, 10000));
 				Assert.False(Experiment("2").IsParticipating);
 				Assert.False(Experiment("2").IsExcluded);

@@ -153,7 +153,7 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				// Past level 2 (set on the loaded profile), the player is outside the level-2 experiment: the shipped level is read.
-				Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => ProfileAssistant.Instance.LocalProfile.MaxLevel = 3);
+				Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => BackendService.Instance.LocalProfile.MaxLevel = 3);
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 				LevelData level = null;
 				Level.GetLevel(2, l => level = l);

@@ -270,7 +270,7 @@ namespace Game.Tests
 				return;
 			using (var run = new GameRun())
 			{
-				SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => Profile.MaxLevel = 12);
+				SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => BackendService.Instance.LocalProfile.MaxLevel = 12);
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 				PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
 				Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
