@@ -1,10 +1,13 @@
 // The board's blockers, the characters with their minigames, superfood and the boosts' pieces, in their plainest working
 // form: each prefab holds the children, components and fields its class reads; art is blank.
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using Boosts;
 using SharedCore;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 static partial class Prefabs
 {
@@ -56,6 +59,20 @@ static partial class Prefabs
 		// The effects the minigames take from their pools by name (Dozer's fireball and fire, Frank's impact).
 		foreach (var name in new[] { "DozerFireColumn", "MTLActivate_DozerMinigame", "DozerFireBall_MixM4H", "DozerFireBall_MixM4V", "DozerFireBall_MixMTL", CanonballExplosion.ImpactName, CanonballExplosion.ImpactTileName })
 			Pool(name, () => PlayOnce(name));
+		// The boosts: a button per boost on the boost screen (UI/Boosts<character>), the shooting star's cherry chips and
+		// their creation, the boosts' intros flying to the meter and its impact.
+		foreach (TBCharacter.ECharacter id in Enum.GetValues(typeof(TBCharacter.ECharacter)))
+		{
+			Engine.RegisterResource("UI/Boosts" + id, () => BoostButtons(id));
+			foreach (var intro in new[] { "BoostDoubleSuperfood", "BoostMegafood", "BoostShootingStar" })
+				Engine.RegisterResource(ResourceCategory.Boosts + "/" + intro + id + "Intro", () => Make.Prefab(intro + id + "Intro"));
+		}
+		Piece("CherryChip", ResourceCategory.CherryChips, () => Based(PieceChip("CherryChip", 10, typeof(ChipCollector))));
+		Piece("BonusChip_Creation", ResourceCategory.Effects, () => PlayOnce("BonusChip_Creation", typeof(ChipColorBroadcaster)));
+		Engine.RegisterResource(ResourceCategory.Effects + "/BoostImpactMeterFx", () => Make.Prefab("BoostImpactMeterFx"));
+		// The ladybird booster's ladybirds, one per chip colour, each a slot it crushes.
+		foreach (var color in Chip.colors)
+			Piece("Ladybird" + color, ResourceCategory.Effects, () => Make.Prefab("Ladybird" + color, typeof(Slot)));
 		Pool("DozerFireballFinal", () =>
 		{
 			var fireball = Make.Prefab("DozerFireballFinal");
@@ -64,8 +81,20 @@ static partial class Prefabs
 		});
 	}
 
+	/// <summary>The level the boosts unlock on: the boost screen shows from its first play on.</summary>
+	public const int BoostsUnlockLevel = 13;
+
 	static partial void CorePieces(Transform core)
 	{
+		// The boosts the assistant offers, each of its type, unlocked on the same level.
+		var assistant = core.Find("BoostsAssistant").GetComponent<BoostsAssistant>();
+		foreach (var type in new[] { typeof(DoubleSuperFoodBoost), typeof(MegafoodBoost), typeof(ShootingStarBoost) })
+		{
+			var boost = (BaseBoost)assistant.gameObject.AddComponent(type);
+			boost.BoostType = type == typeof(DoubleSuperFoodBoost) ? Boost.DoubleSuperFood : type == typeof(MegafoodBoost) ? Boost.Megafood : Boost.ShootingStar;
+			boost.UnlockLevel = BoostsUnlockLevel;
+			assistant.Boosts.Add(boost);
+		}
 		// What the superfood meter adds per match (pattern name up to its first "_"), per cascade step, per mix of two specials.
 		core.Find("TBDataAssistant").GetComponent<TBDataAssistant>().SuperfoodMeterValues = new[]
 		{
@@ -202,10 +231,43 @@ static partial class Prefabs
 	/// <summary>Superfood: a chip of the character's colour that the character eats when it is matched (and that mixes with a colour bomb).</summary>
 	static GameObject Superfood(string name, int powerId)
 	{
-		var chip = PieceChip(name, powerId, typeof(SuperfoodCollector), typeof(SuperfoodAttribute));
-		// The plain chip its look is made from where it flies away as a copy.
+		return Based(PieceChip(name, powerId, typeof(SuperfoodCollector), typeof(SuperfoodAttribute)));
+	}
+
+	/// <summary>A start-up booster's object: started with a level, it spends its charge and works through the level.</summary>
+	public static GameObject Booster(Type type)
+	{
+		return Make.Prefab(type.Name, type);
+	}
+
+	/// <summary>The chip with the plain chip its look is made from where it flies away as a copy.</summary>
+	static GameObject Based(GameObject chip)
+	{
 		chip.GetComponent<Chip>().BaseChip = Resources.Load<GameObject>(ResourceCategory.Items + "/SimpleChip");
 		return chip;
+	}
+
+	/// <summary>
+	/// The boost screen's buttons for a character's level: per boost its animator, a variant per state (named and labelled
+	/// after it), the box offering more, the counter and the colour icon.
+	/// </summary>
+	static GameObject BoostButtons(TBCharacter.ECharacter id)
+	{
+		var buttons = Make.Prefab("Boosts" + id);
+		foreach (Boost type in Enum.GetValues(typeof(Boost)))
+		{
+			var item = Make.Add<BoostUIItem>(Make.Obj(type.ToString(), buttons.transform, typeof(Animator)));
+			item.BoostType = type;
+			item.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController().AddParameter("State", AnimatorControllerParameterType.Int)
+				.AddParameter("EmptyPressed", AnimatorControllerParameterType.Trigger).AddParameter("ActivePressed", AnimatorControllerParameterType.Trigger)
+				.AddState("Idle", loop: true);
+			item.BoosterVariants = Enum.GetValues(typeof(BoostState)).Cast<BoostState>()
+				.Select(state => new BoosterVariant { State = state, GameObject = Make.Text(state.ToString(), item.transform, state.ToString()).gameObject }).ToArray();
+			item.BxAddBoost = Make.Obj("Add", item.transform);
+			item.AmmountCounters = new[] { Make.Obj("Amount", item.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
+			item.BoostColorIcons = new[] { Make.Obj("Icon", item.transform, typeof(Image)).GetComponent<Image>() };
+		}
+		return buttons;
 	}
 
 	/// <summary>An animation clip of that length whose events call these methods (name, or name:string argument) at its end.</summary>

@@ -9,6 +9,7 @@
 //   <frame> pause                   the app goes to the background: OnApplicationFocus(false), OnApplicationPause(true) to all
 //   <frame> resume                  it comes back: OnApplicationPause(false), OnApplicationFocus(true)
 //   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
+//   <frame> press <x> <y>           the mouse pressed on board slot (x,y) for a frame (button and pointer down), then let go
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
 //   <frame> dump                    the active pages with their texts, the map camera's place and zoom, and the board as a grid
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there
@@ -114,6 +115,15 @@ class Script
 			case "resume":
 				Engine.SendToAll("OnApplicationPause", false);
 				Engine.SendToAll("OnApplicationFocus", true);
+				break;
+			case "press":
+				var slot = SlotAt(int.Parse(words[2]), int.Parse(words[3]));
+				steps.Enqueue(() =>
+				{
+					Engine.PressMouseButton(0);
+					Engine.PointerDown(slot, Vector2.zero);
+				});
+				steps.Enqueue(() => Engine.PointerUp(slot, Vector2.zero));
 				break;
 			case "key":
 				Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[2]));

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SharedCore;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -13,6 +14,17 @@ public class SUBoosterButton : MonoBehaviour, IPointerClickHandler
 
 	public string boosterName;
 	public GameObject selectedMark;
+	/// <summary>The booster's object, made when a level starts with the booster in the bag.</summary>
+	public GameObject booster;
+
+	void Awake()
+	{
+		Messenger.AddListener(SessionAssistant.Events.OnStartSession, () =>
+		{
+			if (bag.Contains(boosterName))
+				Instantiate(booster);
+		});
+	}
 
 	void OnEnable()
 	{

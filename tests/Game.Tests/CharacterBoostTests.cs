@@ -1,4 +1,5 @@
 using System.Linq;
+using Boosts;
 using Xunit;
 
 namespace Game.Tests
@@ -14,14 +15,23 @@ namespace Game.Tests
 	{
 		const string FillMeter = "+0 swipe 2 1 2 2", Second = "+0 swipe 3 3 3 4", EatSuperfood = "+0 swipe 2 4 2 5";
 
-		/// <summary>A start whose profile has reached the level (as a saved profile would), played to that level's board.</summary>
-		internal static GameRun ToLevel(int level)
+		/// <summary>
+		/// A start whose profile has reached the level and holds what prepare gives it (as a saved profile would), played
+		/// from the level's popup (these lines first) to its board, or to the boost screen where the boosts are unlocked.
+		/// </summary>
+		internal static GameRun ToLevel(int level, System.Action<PlayerProfile> prepare = null, params string[] popup)
 		{
-			SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => BackendService.Instance.LocalProfile.MaxLevel = level);
+			SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
+			{
+				BackendService.Instance.LocalProfile.MaxLevel = level;
+				if (prepare != null)
+					prepare(BackendService.Instance.LocalProfile);
+			});
 			var run = new GameRun();
 			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 			RegionsAssistant.Instance.Regions[0].Levels[level - 1].OpenLevelDialog(false);
-			Assert.True(run.Play(3000, "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+0 wait board"));
+			Assert.True(run.Play(3000, new[] { "+0 wait LevelSelectedPopup/Play", "+20 wait LevelSelectedPopup/Play" }.Concat(popup)
+				.Concat(new[] { "+0 click LevelSelectedPopup/Play", "+0 wait board|LevelStartDescription/Go" }).ToArray()));
 			return run;
 		}
 
@@ -163,6 +173,71 @@ namespace Game.Tests
 				Assert.Equal(3, Remaining("Jam"));
 				Assert.True(run.Play(3000, "+0 swipe 2 1 2 2", "+0 wait YouWin"));
 				Assert.Equal(0, Remaining("Jam"));
+			}
+		}
+
+		static int Count(int powerId)
+		{
+			return Board.Active.GetSlots(allowChip: true).Count(s => s.Chip.PowerId == powerId);
+		}
+
+		[Fact]
+		public void EachBoostBoughtWithGoldOnTheBoostScreenIsEquippedAndTakesEffect()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(13, profile => profile.HardCurrencyAmount = 9))
+			{
+				// Each boost's first package: one for 3 gold, bought from the shop its empty button opens.
+				foreach (var boost in new[] { "DoubleSuperFood", "Megafood", "ShootingStar" })
+					Assert.True(run.Play(600, "+0 wait LevelStartDescription/Go", "+30 click " + boost, "+0 wait BoostShopPopup/Close", "+5 click Package1/Buy"));
+				Assert.Equal(0, ProfileAssistant.Instance.LocalProfile.HardCurrencyAmount);
+				Assert.True(BoostsAssistant.Instance.Boosts.All(b => b.IsSelected));
+				Assert.True(run.Play(600, "+0 wait LevelStartDescription/Go", "+30 click LevelStartDescription/Go", "+0 wait board"));
+				Assert.True(BoostsAssistant.Instance.Boosts.All(b => b.IsEquipped));
+				// The shooting star's intro turns a chip into a cherry; the meter's first fill zaps in two megafoods.
+				Assert.True(run.Until(() => Count(10) == 1, 300));
+				Assert.True(run.Play(3000, FillMeter, "+0 wait board", Second, "+0 wait board"));
+				Assert.Equal(2, Count((int)SuperfoodAttribute.ChipType.NorvedexFood));
+				Assert.Equal(0, BoostsAssistant.GetBoostAmount(Boost.DoubleSuperFood, TBCharacter.ECharacter.Brecky));
+				Assert.Equal(0, BoostsAssistant.GetBoostAmount(Boost.ShootingStar, TBCharacter.ECharacter.Brecky));
+			}
+		}
+
+		[Fact]
+		public void ABoostWithTooLittleGoldSendsToTheStoreAndItsCloseBackToTheShop()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(13, profile => profile.HardCurrencyAmount = 2))
+			{
+				Assert.True(run.Play(600, "+0 wait LevelStartDescription/Go", "+30 click Megafood", "+0 wait BoostShopPopup/Close", "+5 click Package1/Buy", "+0 wait Store/Close"));
+				Assert.True(run.Play(600, "+0 wait Store/Close", "+5 click Store/Close", "+0 wait BoostShopPopup/Close"));
+				Assert.Equal(2, ProfileAssistant.Instance.LocalProfile.HardCurrencyAmount);
+				Assert.Equal(0, BoostsAssistant.GetBoostAmount(Boost.Megafood, TBCharacter.ECharacter.Brecky));
+			}
+		}
+
+		[Fact]
+		public void TheInLevelBoostersSpendTheirChargeAsTheyAreUsed()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			// Bombs picked on the level's popup start with it; on the board the spoon scoops a sour drop, the hand swaps two
+			// chips that make no match.
+			using (var run = ToLevel(12, profile => { profile["spoon"] = 1; profile["hand"] = 1; profile["bombs"] = 1; }, "+0 click Bombs"))
+			{
+				var profile = ProfileAssistant.Instance.LocalProfile;
+				Assert.True(run.Until(() => profile["bombs"] == 0, 300));
+				Assert.Empty(SUBoosterButton.bag);
+				var goal = Board.Active.Data.Targets[0];
+				Assert.True(run.Play(600, "+0 wait board", "+0 click Field/Spoon", "+0 wait BoosterCut", "+5 press 6 0", "+0 wait Field/Spoon", "+0 wait board"));
+				Assert.Equal(0, profile["spoon"]);
+				Assert.True(run.Until(() => Board.Active.GetRemaining(goal) == 1, 300));
+				var red = Board.Active[0, 0].Chip;
+				Assert.True(run.Play(600, "+0 click Field/Hand", "+0 wait BoosterSwitch", "+5 swipe 0 0 1 0", "+0 wait Field/Hand", "+0 wait board"));
+				Assert.Equal(0, profile["hand"]);
+				Assert.Equal(red, Board.Active[1, 0].Chip);
 			}
 		}
 

@@ -93,13 +93,12 @@ namespace Game.Tests
 			using (var run = new GameRun())
 			{
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-				// The assistant's boost as its prefab holds it, unlocked from level 1; one bought as the boost shop buys it.
-				var boost = BoostsAssistant.Instance.gameObject.AddComponent<DoubleSuperFoodBoost>();
-				boost.UnlockLevel = 1;
-				BoostsAssistant.Instance.Boosts.Add(boost);
+				// The core prefab's boost, unlocked once its level was played (as a saved profile holds it); one bought as the boost shop buys it.
+				var boost = BoostsAssistant.Instance.GetBaseBoost(Boost.DoubleSuperFood);
+				ProfileAssistant.Instance.LocalProfile.LevelProgression[boost.UnlockLevel].PlayCount = 1;
 				BoostsAssistant.AdjustBoostVaultAmount(Boost.DoubleSuperFood, TBCharacter.ECharacter.None, 1);
 				boost.BuyBoost();
-				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 wait LevelStartDescription/Go", "+0 click LevelStartDescription/Go", "+0 wait board"));
+				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 wait LevelStartDescription/Go", "+30 click LevelStartDescription/Go", "+0 wait board"));
 				Assert.True(boost.IsEquipped);
 				// The superfood meter asks how many superfoods one fill zaps: the boost doubles it once and is spent.
 				Assert.Equal(2, SuperfoodCreator.OverrideGetSuperfoodChainedActivation());
