@@ -70,6 +70,22 @@ static partial class Prefabs
 		Piece("CherryChip", ResourceCategory.CherryChips, () => Based(PieceChip("CherryChip", 10, typeof(ChipCollector))));
 		Piece("BonusChip_Creation", ResourceCategory.Effects, () => PlayOnce("BonusChip_Creation", typeof(ChipColorBroadcaster)));
 		Engine.RegisterResource(ResourceCategory.Effects + "/BoostImpactMeterFx", () => Make.Prefab("BoostImpactMeterFx"));
+		// The tutorials' popup: a character's picture each, its line, and Next, which dismisses it.
+		Pool("TutorialPopup", () =>
+		{
+			var popup = Make.Prefab("TutorialPopup", typeof(RectTransform), typeof(TutorialPopup));
+			var tutorial = popup.GetComponent<TutorialPopup>();
+			tutorial.textUI = Make.Text("Text", popup.transform, "");
+			tutorial.LocalizeText = Make.Add<I2.Loc.Localize>(tutorial.textUI.gameObject);
+			tutorial.nextButton = Make.Button("Next", popup.transform, tutorial.DismissTutorial).gameObject;
+			tutorial.breckyVisible = Make.Obj("Brecky", popup.transform);
+			tutorial.dozerVisible = Make.Obj("Dozer", popup.transform);
+			tutorial.frankVisible = Make.Obj("Frank", popup.transform);
+			tutorial.fritzVisible = Make.Obj("Fritz", popup.transform);
+			tutorial.gregVisible = Make.Obj("Grrreg", popup.transform);
+			tutorial.rudyVisible = Make.Obj("Rudy", popup.transform);
+			return popup;
+		});
 		// The ladybird booster's ladybirds, one per chip colour, each a slot it crushes.
 		foreach (var color in Chip.colors)
 			Piece("Ladybird" + color, ResourceCategory.Effects, () => Make.Prefab("Ladybird" + color, typeof(Slot)));

@@ -263,6 +263,11 @@ static partial class Prefabs
 			Make.Text("Text", Make.Obj("Bubble", speech.transform, typeof(Animation)).transform, "");
 			return speech;
 		}).ToArray();
+		// The tutorials' swap hand, awake from the start (its Start hides the hand), with the hand's animator.
+		var hand = Make.Add<SwapHandBehaviour>(Make.Obj("SwapHand", prefab.transform));
+		hand.swap = Make.Obj("Hand", hand.transform, typeof(Animator)).transform;
+		hand.animator = hand.swap.GetComponent<Animator>();
+		hand.animator.runtimeAnimatorController = new RuntimeAnimatorController().AddParameter("Active", AnimatorControllerParameterType.Bool).AddState("Idle", loop: true);
 		return prefab;
 	}
 }

@@ -224,6 +224,9 @@ class Script
 					.Where(s => !string.IsNullOrEmpty(s));
 				text.Append("  [" + page.name + "] " + string.Join(" | ", texts) + "\n");
 			}
+			// A tutorial's popup over them.
+			foreach (var popup in UnityEngine.Object.FindObjectsOfType<TutorialPopup>().Where(p => p.gameObject.activeInHierarchy))
+				text.Append("  [TutorialPopup] " + string.Join(" | ", popup.GetComponentsInChildren<Text>().Select(t => t.text)) + "\n");
 		}
 		var map = MapCamera.main;
 		if (map && map.MainCamera)

@@ -128,22 +128,25 @@ public class CutSceneManager : MonoService<CutSceneManager>
 
 	/// <summary>
 	/// Once the board is in place (the level view's transition is over) and settled, plays the
-	/// board's own scenario, once per board.
+	/// board's own scenario, once per board, holding the board's swipes meanwhile.
 	/// </summary>
 	IEnumerator PlayBoardScenario()
 	{
-		yield return null;
-		var session = MonoService<SessionAssistant>.Instance ? MonoService<SessionAssistant>.Instance.CurrentSession : null;
-		while (session && session.CurrentLevelView && session.CurrentLevelView.WaitingForTransition)
-			yield return null;
 		var board = Board.Active;
 		if (!board || board == _scenarioBoard || board.Data.ScenarioData == null || board.Data.ScenarioData.Count == 0)
 			yield break;
 		_scenarioBoard = board;
+		// The board's tutorial holds it from the board's arrival: swipes go through only where a step lets them.
+		TutorialActive++;
+		yield return null;
+		var session = MonoService<SessionAssistant>.Instance ? MonoService<SessionAssistant>.Instance.CurrentSession : null;
+		while (session && session.CurrentLevelView && session.CurrentLevelView.WaitingForTransition)
+			yield return null;
 		while (board && !(board.Loaded && board.GetIsSettled()))
 			yield return null;
 		if (board)
 			yield return StartCoroutine(PlayScenario(board.Data.ScenarioData));
+		TutorialActive--;
 	}
 
 	/// <summary>

@@ -1,5 +1,6 @@
 using System.Linq;
 using Boosts;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -13,6 +14,9 @@ namespace Game.Tests
 	/// </summary>
 	public class CharacterBoostTests
 	{
+		/// <summary>The boost screen's tutorial (level 13) dismissed.</summary>
+		static readonly string[] Tutorial = { "+0 wait Next", "+0 click Next" };
+
 		const string FillMeter = "+0 swipe 2 1 2 2", Second = "+0 swipe 3 3 3 4", EatSuperfood = "+0 swipe 2 4 2 5";
 
 		/// <summary>
@@ -188,6 +192,7 @@ namespace Game.Tests
 				return;
 			using (var run = ToLevel(13, profile => profile.HardCurrencyAmount = 9))
 			{
+				Assert.True(run.Play(600, Tutorial));
 				// Each boost's first package: one for 3 gold, bought from the shop its empty button opens.
 				foreach (var boost in new[] { "DoubleSuperFood", "Megafood", "ShootingStar" })
 					Assert.True(run.Play(600, "+0 wait LevelStartDescription/Go", "+30 click " + boost, "+0 wait BoostShopPopup/Close", "+5 click Package1/Buy"));
@@ -211,6 +216,7 @@ namespace Game.Tests
 				return;
 			using (var run = ToLevel(13, profile => profile.HardCurrencyAmount = 2))
 			{
+				Assert.True(run.Play(600, Tutorial));
 				Assert.True(run.Play(600, "+0 wait LevelStartDescription/Go", "+30 click Megafood", "+0 wait BoostShopPopup/Close", "+5 click Package1/Buy", "+0 wait Store/Close"));
 				Assert.True(run.Play(600, "+0 wait Store/Close", "+5 click Store/Close", "+0 wait BoostShopPopup/Close"));
 				Assert.Equal(2, ProfileAssistant.Instance.LocalProfile.HardCurrencyAmount);
@@ -238,6 +244,51 @@ namespace Game.Tests
 				Assert.True(run.Play(600, "+0 click Field/Hand", "+0 wait BoosterSwitch", "+5 swipe 0 0 1 0", "+0 wait Field/Hand", "+0 wait board"));
 				Assert.Equal(0, profile["hand"]);
 				Assert.Equal(red, Board.Active[1, 0].Chip);
+			}
+		}
+
+		static TutorialPopup Popup()
+		{
+			return Object.FindObjectsOfType<TutorialPopup>().FirstOrDefault(p => p.gameObject.activeInHierarchy);
+		}
+
+		[Fact]
+		public void TheFirstLevelsTutorialShowsTheSwapLetsOnlyItThroughAndEndsWithIt()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
+				Assert.True(CutSceneManager.isPlaying);
+				Assert.Equal("Swap these two to line up three of a kind", Popup().textUI.text);
+				var board = Board.Active;
+				var chip = board[0, 0].Chip;
+				Assert.True(run.Play(300, "+0 swipe 0 0 0 1", "+30 wait board"));
+				Assert.Equal(chip, board[0, 0].Chip);
+				Assert.Equal(10, MonoService<SessionAssistant>.Instance.CurrentSession.MovesCount);
+				Assert.True(run.Play(600, "+0 swipe 5 0 5 1", "+5 wait board"));
+				Assert.Equal(9, MonoService<SessionAssistant>.Instance.CurrentSession.MovesCount);
+				Assert.False(CutSceneManager.isPlaying);
+				Assert.Equal(0, CutSceneManager.TutorialActive);
+				Assert.Null(Popup());
+			}
+		}
+
+		[Fact]
+		public void TheBoostScreensTutorialDarkensItUntilItsPopupIsDismissed()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(13))
+			{
+				Assert.True(run.Play(600, "+0 wait Next"));
+				Assert.True(CutSceneManager.isPlaying);
+				Assert.True(Darkener.m.IsActive);
+				Assert.True(Popup().breckyVisible.activeSelf);
+				Assert.True(run.Play(60, "+0 click Next", "+5 wait LevelStartDescription/Go"));
+				Assert.Null(Popup());
+				Assert.False(CutSceneManager.isPlaying);
 			}
 		}
 

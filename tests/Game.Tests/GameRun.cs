@@ -25,11 +25,13 @@ namespace Game.Tests
 			Scenes.BuildPreload();
 		}
 
-		/// <summary>A first start (seed 1), played from the title screen to the board of level 1.</summary>
+		/// <summary>A first start (seed 1), played from the title screen to the board of level 1, its tutorial left out.</summary>
 		public static GameRun ToBoard()
 		{
 			var run = new GameRun();
-			Xunit.Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
+			Xunit.Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+			Level.Selected.Boards[0].ScenarioData = null;
+			Xunit.Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 wait board"));
 			return run;
 		}
 

@@ -26,6 +26,7 @@ namespace Game.Tests
 			var run = new GameRun();
 			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 			var board = Level.Selected.Boards[0];
+			board.ScenarioData = null;
 			board[2, 3].BlockData = new BoardData.BlockData { Id = "Block", Level = 2 };
 			board[4, 2].BlockData = new BoardData.BlockData { Id = "Ice", Level = 1 };
 			board[2, 2].UnderData = new BoardData.UnderData { Id = "Jam", Level = 1 };

@@ -131,6 +131,7 @@ namespace UnityEngine
 		{
 			if (value == null || value is string || value.GetType().IsPrimitive || value.GetType().IsEnum) return value;
 			if (value is Object o) return map.TryGetValue(o, out var m) ? m : o;
+			if (value is Events.UnityEventBase e) return e.Copy(t => t is Object to && map.TryGetValue(to, out var mt) ? mt : t);
 			if (depth > 10) return null;
 			var type = value.GetType();
 			if (value is Array arr)

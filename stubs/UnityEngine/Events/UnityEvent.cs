@@ -13,11 +13,13 @@ namespace UnityEngine.Events
 	{
 		List<Delegate> calls = new List<Delegate>();
 
-		// For Instantiate: the copy has the same listeners, and listeners added to one later do not reach the other.
-		internal UnityEventBase Copy()
+		// For Instantiate: the copy has the same listeners, and listeners added to one later do not reach the other; a
+		// listener that is a method of an object copied along calls that method on the copy (as the engine's
+		// persistent calls do).
+		internal UnityEventBase Copy(Func<object, object> copied)
 		{
 			var copy = (UnityEventBase)MemberwiseClone();
-			copy.calls = new List<Delegate>(calls);
+			copy.calls = calls.ConvertAll(d => d.Target == null || copied(d.Target) == d.Target ? d : Delegate.CreateDelegate(d.GetType(), copied(d.Target), d.Method));
 			return copy;
 		}
 
