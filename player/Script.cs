@@ -11,7 +11,7 @@
 //   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
 //   <frame> press <x> <y>           the mouse pressed on board slot (x,y) for a frame (button and pointer down), then let go
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
-//   <frame> dump                    the active pages with their texts, the map camera's place and zoom, and the board as a grid
+//   <frame> dump                    the active pages with their texts, the FPS display, the music playing, the map camera's place and zoom, and the board as a grid
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there
 //   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
 //                                   "board|YouWin" waits for either
@@ -228,16 +228,39 @@ class Script
 			foreach (var popup in UnityEngine.Object.FindObjectsOfType<TutorialPopup>().Where(p => p.gameObject.activeInHierarchy))
 				text.Append("  [TutorialPopup] " + string.Join(" | ", popup.GetComponentsInChildren<Text>().Select(t => t.text)) + "\n");
 		}
+		var fps = UnityEngine.Object.FindObjectOfType<ShowFPS>();
+		if (fps)
+			text.Append("fps: " + fps.tmpText.text + "\n");
+		var audio = MonoService<AudioAssistant>.Instance;
+		if (audio)
+		{
+			var music = audio.GetComponent<AudioSource>();
+			text.Append("sound: music " + (music.isPlaying ? music.clip.name : "off") + ", effects " + (audio.muteEffects ? "off" : "on") + "\n");
+		}
 		var map = MapCamera.main;
 		if (map && map.MainCamera)
 			text.Append("map: camera at " + map.MainCamera.transform.position + ", zoom " + map.curZoom + "\n");
+		if (MapScreen.Instance && MapScreen.Instance.gameObject.activeInHierarchy && RegionsAssistant.HasInstance)
+		{
+			// Each region's level buttons (number, "L" when locked, a * a star), its challenge path's, the avatar's level.
+			text.Append("  " + (map.bAtRegionZoomLevel ? "region " + (map.CurrentRegion + 1) : "world") + " view, avatar at level "
+				+ MapAvatarsAssistant.Instance.CurrentAvatarLevelId + "\n");
+			foreach (var region in RegionsAssistant.Instance.Regions)
+				text.Append("  region " + (region.regionId + 1) + ": " + string.Join(" ", region.Levels
+					.Concat(region.GetComponentsInChildren<ChallengeLevelButton>(true).Where(b => b.gameObject.activeSelf)).Select(b =>
+					b.Level_id + (b.LockedView.activeSelf ? "L" : "") + new string('*', b.Stars.Count(s => s.activeSelf))
+					+ (b is ChallengeLevelButton ? "(challenge)" : ""))) + "\n");
+		}
+		var friends = FriendAvatarManager.Instance;
+		if (friends && friends.allAvatars.Any(a => a && a.activeInHierarchy))
+			text.Append("map: friends at " + string.Join(", ", friends.allAvatars.Where(a => a && a.activeInHierarchy).Select(a => a.transform.parent.name)) + "\n");
 		var board = Board.Active;
 		if (board)
 		{
 			var session = MonoService<SessionAssistant>.Instance ? MonoService<SessionAssistant>.Instance.CurrentSession : null;
 			var score = MonoService<ScoreAssistant>.Instance;
 			text.Append("board " + board.Width + "x" + board.Height + " level " + board.LevelNumber
-				+ (session ? " moves " + session.MovesCount : "") + (score ? " score " + score.Score.Value : "") + "\n");
+				+ (session ? " moves " + session.MovesCount : "") + (session && board.Level.Limitation == Limitation.Time ? " time " + session.TimeLeft : "") + (score ? " score " + score.Score.Value : "") + "\n");
 			for (int y = 0; y < board.Height; y++)
 			{
 				for (int x = 0; x < board.Width; x++)

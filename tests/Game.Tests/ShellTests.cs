@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
@@ -15,6 +16,15 @@ namespace Game.Tests
 		{
 			var run = GameRun.ToBoard();
 			Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
+			return run;
+		}
+
+		/// <summary>Level 1 won and level 2's popup closed, then the settings page from the map's top bar.</summary>
+		static GameRun InSettings()
+		{
+			var run = Won();
+			Assert.True(run.Play(1000, "+0 click YouWin/Continue", "+0 wait LevelSelectedPopup/Close", "+20 click LevelSelectedPopup/Close",
+				"+0 wait MapScreenTopBar/Settings", "+0 click MapScreenTopBar/Settings"));
 			return run;
 		}
 
@@ -39,8 +49,44 @@ namespace Game.Tests
 			using (var run = new GameRun(data))
 			{
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait Map3D", "+30 wait Map3D"));
-				Assert.Equal(UIAssistant.MapPage, UIAssistant.Instance.GetCurrentPage());
+				Assert.True(MapScreen.Instance.gameObject.activeInHierarchy);
 				Assert.Null(SessionAssistant.Instance.CurrentSession);
+			}
+		}
+
+		[Fact]
+		public void TheSettingsMuteMusicAndEffectsUntilTheNextStartAndHelpOpensTheHelpUrl()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			string data;
+			using (var run = InSettings())
+			{
+				data = run.Data;
+				var urls = new List<string>();
+				Application.logMessageReceived += (text, stack, type) => { if (text.StartsWith("Application.OpenURL")) urls.Add(text); };
+				Assert.True(run.Play(600, "+0 click Settings/Music", "+0 click Settings/Effects", "+0 click Settings/Help"));
+				Assert.Equal(new[] { "Application.OpenURL: https://help.example" }, urls);
+			}
+			using (var run = new GameRun(data))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+30 wait TitleScreen/Play"));
+				Assert.True(AudioAssistant.Instance.muteMusic && AudioAssistant.Instance.muteEffects);
+				Assert.False(Music().isPlaying);
+			}
+		}
+
+		[Fact]
+		public void FiveClicksOnTheDebugPagesButtonSendABugReport()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = InSettings())
+			{
+				Assert.True(run.Play(600, "+0 click Settings/Debug", "+0 click Debug/BugReport", "+0 click Debug/BugReport", "+0 click Debug/BugReport",
+					"+0 click Debug/BugReport", "+0 click Debug/BugReport"));
+				Assert.StartsWith("DID:", GameObject.Find("Output").GetComponent<UnityEngine.UI.Text>().text);
+				Assert.Empty(Engine.Errors);
 			}
 		}
 
@@ -72,6 +118,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ASettingSavedInConfigTxtIsItsFieldsValueAtTheStart()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				// Saved by an earlier start: pooling off, chips falling the simple way.
+				new TBDataAssistant().SaveConfigString("{'ClassInfo':[{'ClassName':'ObjectPoolManager','Fields':{'ObjectPoolEnabled':{'Value':'False'}}},"
+					+ "{'ClassName':'ChipViewComponent','Fields':{'FallingType':{'Value':'Simple'}}}]}");
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board", "+0 swipe 5 0 5 1"));
+				Assert.Equal(ChipViewComponent.EFallingType.Simple, ChipViewComponent.FallingType);
+				Assert.False(ObjectPoolManager.ObjectPoolEnabled);
+				// With no pools, the match's score bubble is a plain copy of its prefab.
+				Assert.True(run.Until(() => Object.FindObjectsOfType<ScoreBubble>().Any(), 300));
+				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
 		public void EachPagePlaysItsMusicAndAColourBombItsCascadeSounds()
 		{
 			if (Isolated.Elsewhere(this))
@@ -85,9 +150,6 @@ namespace Game.Tests
 
 				// A red colour bomb in a row of three reds: crushed, it zaps the reds with its cascade sounds.
 				Board.Active.Level.TargetScore = 100000;
-				// The bomb's zap and crush effects are the board's prefabs; without them it plays with its effects off.
-				var game = typeof(Board).Assembly.GetType("Game");
-				game.GetField("disableVFX").SetValue(Object.FindObjectOfType(game), true);
 				string[] rows = { "RGBYRG", "BYRGBY", "RGBYRG", "BYRGBY", "RGBYRG", "RRYGBY" };
 				for (int y = 0; y < rows.Length; y++)
 					for (int x = 0; x < rows[y].Length; x++)
@@ -96,6 +158,18 @@ namespace Game.Tests
 				Assert.True(run.Until(() => AudioAssistant.cascadeIndex > 0, 600));
 				Assert.True(run.Play(600, "+0 wait board"));
 				Assert.Empty(Engine.Errors);
+			}
+		}
+
+		[Fact]
+		public void TheFpsDisplayShowsTheFrameRateAgainstItsTarget()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(() => GameObject.Find("FPS").GetComponent<TMP_Text>().text.EndsWith("Trg:30"), 100));
 			}
 		}
 	}
