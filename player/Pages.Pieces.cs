@@ -1,4 +1,4 @@
-// The pieces' part of the UI: the superfood meter on the field's HUD, the boost screen's Go and the boost shop.
+// The pieces' part of the UI: the superfood meter on the field's HUD, the boost screen's Go, the boost shop, the in-level boosters.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,13 +36,14 @@ static partial class Pages
 			button.pageName = name == "Spoon" ? nameof(BoosterCut) : nameof(BoosterSwitch);
 			Panel<CPanel>(button.pageName, p =>
 			{
-				var booster = Make.Add<BoosterButton>(p.gameObject);
-				booster.boosterName = button.boosterName;
-				booster.pageName = button.pageName;
 				var animation = Make.Add<Animation>(Make.Obj(name, p));
 				animation.clip = new AnimationClip(name, 1f);
 				if (name == "Spoon")
+				{
+					// BoosterCut sits on its booster's button (RequireComponent).
+					Make.Add<BoosterButton>(p.gameObject);
 					Make.Add<BoosterCut>(p.gameObject).spoon = animation;
+				}
 				else
 					Make.Add<BoosterSwitch>(p.gameObject).hand = animation;
 			});
@@ -110,7 +111,7 @@ static partial class Pages
 			.AddState("Idle", loop: true).AddState("Full", Prefabs.Clip("Full", 0.3f, "SetReadyForZap"))
 			.AddTransition(null, "Full", "SuperfoodMeterFull").AddTransition("Full", "Idle");
 		// The scene's reference from the boost assistant (in the core prefab, made first) to the meter.
-		MonoService<Boosts.BoostsAssistant>.Instance.SuperfoodMeterCreator = creator;
+		MonoService<BoostsAssistant>.Instance.SuperfoodMeterCreator = creator;
 		// The boosts' intros start where they show and fly (the superfood boosts) to the meter, whose impact plays there.
 		creator.BoostIntroStartPositions = Enum.GetNames(typeof(Boost)).Select(name => Make.Obj(name + "Intro", meter.transform).AddComponent<RectTransform>()).ToArray();
 		creator.BoostImpactMeterFx = Make.Obj("BoostImpact", meter.transform).transform;

@@ -1,7 +1,6 @@
 // The board's blockers, the characters with their minigames, superfood and the boosts' pieces, in their plainest working
 // form: each prefab holds the children, components and fields its class reads; art is blank.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Boosts;
 using SharedCore;
@@ -59,6 +58,12 @@ static partial class Prefabs
 		// The effects the minigames take from their pools by name (Dozer's fireball and fire, Frank's impact).
 		foreach (var name in new[] { "DozerFireColumn", "MTLActivate_DozerMinigame", "DozerFireBall_MixM4H", "DozerFireBall_MixM4V", "DozerFireBall_MixMTL", CanonballExplosion.ImpactName, CanonballExplosion.ImpactTileName })
 			Pool(name, () => PlayOnce(name));
+		Pool("DozerFireballFinal", () =>
+		{
+			var fireball = Make.Prefab("DozerFireballFinal");
+			Make.Obj("FireballHolder", fireball.transform);
+			return fireball;
+		});
 		// The boosts: a button per boost on the boost screen (UI/Boosts<character>), the shooting star's cherry chips and
 		// their creation, the boosts' intros flying to the meter and its impact.
 		foreach (TBCharacter.ECharacter id in Enum.GetValues(typeof(TBCharacter.ECharacter)))
@@ -89,25 +94,19 @@ static partial class Prefabs
 		// The ladybird booster's ladybirds, one per chip colour, each a slot it crushes.
 		foreach (var color in Chip.colors)
 			Piece("Ladybird" + color, ResourceCategory.Effects, () => Make.Prefab("Ladybird" + color, typeof(Slot)));
-		Pool("DozerFireballFinal", () =>
-		{
-			var fireball = Make.Prefab("DozerFireballFinal");
-			Make.Obj("FireballHolder", fireball.transform);
-			return fireball;
-		});
 	}
 
 	/// <summary>The level the boosts unlock on: the boost screen shows from its first play on.</summary>
-	public const int BoostsUnlockLevel = 13;
+	const int BoostsUnlockLevel = 13;
 
 	static partial void CorePieces(Transform core)
 	{
 		// The boosts the assistant offers, each of its type, unlocked on the same level.
 		var assistant = core.Find("BoostsAssistant").GetComponent<BoostsAssistant>();
-		foreach (var type in new[] { typeof(DoubleSuperFoodBoost), typeof(MegafoodBoost), typeof(ShootingStarBoost) })
+		foreach (var (type, kind) in new[] { (typeof(DoubleSuperFoodBoost), Boost.DoubleSuperFood), (typeof(MegafoodBoost), Boost.Megafood), (typeof(ShootingStarBoost), Boost.ShootingStar) })
 		{
 			var boost = (BaseBoost)assistant.gameObject.AddComponent(type);
-			boost.BoostType = type == typeof(DoubleSuperFoodBoost) ? Boost.DoubleSuperFood : type == typeof(MegafoodBoost) ? Boost.Megafood : Boost.ShootingStar;
+			boost.BoostType = kind;
 			boost.UnlockLevel = BoostsUnlockLevel;
 			assistant.Boosts.Add(boost);
 		}
@@ -366,14 +365,13 @@ static partial class Prefabs
 		var cannon = Make.Prefab("Cannon", typeof(global::Cannon));
 		cannon.GetComponent<global::Cannon>().underToSpread = new BoardData.UnderData { Id = "Jam" };
 		var view = Make.Add<CannonView>(Make.Obj("View", cannon.transform));
-		var controller = new RuntimeAnimatorController();
+		var controller = new RuntimeAnimatorController().AddState("Idle", loop: true);
 		foreach (var step in new[] { "PrimeCannon:PrimeIntroFinished", "FireCannon:FiringTrigger", "DestroyCannon:DestructionFinished" })
 		{
 			var parts = step.Split(':');
 			controller.AddParameter(parts[0], AnimatorControllerParameterType.Trigger).AddState(parts[0], Clip(parts[0], 0.3f, "NotifyTrigger:" + parts[1]))
 				.AddTransition(null, parts[0], parts[0]).AddTransition(parts[0], "Idle");
 		}
-		controller.AddState("Idle", loop: true);
 		view.ViewChildren = Enumerable.Range(1, 4).Select(sides =>
 		{
 			var child = Make.Obj("Sides" + sides, view.transform, typeof(Animator), typeof(AnimationEvents));
