@@ -22,6 +22,7 @@ static partial class Scenes
 
 	static partial void MapScenes();
 	static partial void EventsScenes();
+	static partial void SocialMap(Transform map, MainRegionsAssistant regions);
 
 	/// <summary>The first scene: the splash, the loading panel with its bar, and GamePreloadScene under a root it destroys when done.</summary>
 	public static void BuildPreload()
@@ -55,6 +56,8 @@ static partial class Scenes
 		var root = Make.Root(name);
 		var view = Make.Add<LevelView>(root);
 		view.BoardPosition = Make.Obj("BoardPosition", root.transform).transform;
+		// The camera ProCamera2D drives and shakes: effects from the HUD start where it shows the HUD on the board's plane.
+		Make.Obj("GameCamera", root.transform, typeof(Camera), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2D), typeof(Com.LuisPedroFonseca.ProCamera2D.ProCamera2DShake));
 		Make.Wake(root);
 	}
 }

@@ -9,8 +9,9 @@
 //   <frame> pause                   the app goes to the background: OnApplicationFocus(false), OnApplicationPause(true) to all
 //   <frame> resume                  it comes back: OnApplicationPause(false), OnApplicationFocus(true)
 //   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
+//   <frame> press <x> <y>           the mouse pressed on board slot (x,y) for a frame (button and pointer down), then let go
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
-//   <frame> dump                    the active pages with their texts, the map camera's place and zoom, and the board as a grid
+//   <frame> dump                    the active pages with their texts, the FPS display, the music playing, the map camera's place and zoom, and the board as a grid
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there
 //   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
 //                                   "board|YouWin" waits for either
@@ -115,6 +116,15 @@ class Script
 				Engine.SendToAll("OnApplicationPause", false);
 				Engine.SendToAll("OnApplicationFocus", true);
 				break;
+			case "press":
+				var slot = SlotAt(int.Parse(words[2]), int.Parse(words[3]));
+				steps.Enqueue(() =>
+				{
+					Engine.PressMouseButton(0);
+					Engine.PointerDown(slot, Vector2.zero);
+				});
+				steps.Enqueue(() => Engine.PointerUp(slot, Vector2.zero));
+				break;
 			case "key":
 				Engine.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[2]));
 				break;
@@ -214,6 +224,18 @@ class Script
 					.Where(s => !string.IsNullOrEmpty(s));
 				text.Append("  [" + page.name + "] " + string.Join(" | ", texts) + "\n");
 			}
+			// A tutorial's popup over them.
+			foreach (var popup in UnityEngine.Object.FindObjectsOfType<TutorialPopup>().Where(p => p.gameObject.activeInHierarchy))
+				text.Append("  [TutorialPopup] " + string.Join(" | ", popup.GetComponentsInChildren<Text>().Select(t => t.text)) + "\n");
+		}
+		var fps = UnityEngine.Object.FindObjectOfType<ShowFPS>();
+		if (fps)
+			text.Append("fps: " + fps.tmpText.text + "\n");
+		var audio = MonoService<AudioAssistant>.Instance;
+		if (audio)
+		{
+			var music = audio.GetComponent<AudioSource>();
+			text.Append("sound: music " + (music.isPlaying ? music.clip.name : "off") + ", effects " + (audio.muteEffects ? "off" : "on") + "\n");
 		}
 		var map = MapCamera.main;
 		if (map && map.MainCamera)
@@ -229,13 +251,16 @@ class Script
 					b.Level_id + (b.LockedView.activeSelf ? "L" : "") + new string('*', b.Stars.Count(s => s.activeSelf))
 					+ (b is ChallengeLevelButton ? "(challenge)" : ""))) + "\n");
 		}
+		var friends = FriendAvatarManager.Instance;
+		if (friends && friends.allAvatars.Any(a => a && a.activeInHierarchy))
+			text.Append("map: friends at " + string.Join(", ", friends.allAvatars.Where(a => a && a.activeInHierarchy).Select(a => a.transform.parent.name)) + "\n");
 		var board = Board.Active;
 		if (board)
 		{
 			var session = MonoService<SessionAssistant>.Instance ? MonoService<SessionAssistant>.Instance.CurrentSession : null;
 			var score = MonoService<ScoreAssistant>.Instance;
 			text.Append("board " + board.Width + "x" + board.Height + " level " + board.LevelNumber
-				+ (session ? " moves " + session.MovesCount : "") + (score ? " score " + score.Score.Value : "") + "\n");
+				+ (session ? " moves " + session.MovesCount : "") + (session && board.Level.Limitation == Limitation.Time ? " time " + session.TimeLeft : "") + (score ? " score " + score.Score.Value : "") + "\n");
 			for (int y = 0; y < board.Height; y++)
 			{
 				for (int x = 0; x < board.Width; x++)
@@ -246,6 +271,13 @@ class Script
 				}
 				text.Append("\n");
 			}
+			// What lies on and under the chips, and the goals left.
+			foreach (var block in board.Slots.Where(s => s && s.Block).Select(s => s.Block).Distinct())
+				text.Append("block " + block.name + " at " + block.slots[0].X + "," + block.slots[0].Y + " level " + block.Level + "\n");
+			foreach (var slot in board.Slots.Where(s => s && s.Under))
+				text.Append("under " + slot.Under.name + " at " + slot.X + "," + slot.Y + "\n");
+			foreach (var target in board.Data.Targets)
+				text.Append("goal " + target.Name + " " + board.GetRemaining(target) + " of " + target.Count + "\n");
 		}
 		return text.ToString();
 	}
@@ -256,6 +288,7 @@ class Script
 		{
 			case ChipColor.Black: return 'K';
 			case ChipColor.Multicolor: return '*';
+			case ChipColor.Brown: return 'N';
 			default: return color.ToString()[0];
 		}
 	}

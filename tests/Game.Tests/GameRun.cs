@@ -13,23 +13,28 @@ namespace Game.Tests
 		public readonly string Data;
 		int frame;
 
-		public GameRun(string data = null, int seed = 1, string cdn = null)
+		/// <summary>A start with that data folder (a new one when null) and seed; cdn: the folder the CDN serves (default
+		/// assets/Cdn); server: the backend's state file, which runs on other data folders may share (default: in the data
+		/// folder).</summary>
+		public GameRun(string data = null, int seed = 1, string cdn = null, string server = null)
 		{
 			Engine.Reset();
 			Data = data ?? Directory.CreateTempSubdirectory("game-run").FullName;
 			Engine.DataPath = Data;
 			Engine.Seed = seed;
-			Servers.Start(cdn ?? Path.Combine(Engine.AssetsPath, "Cdn"));
+			Servers.Start(cdn ?? Path.Combine(Engine.AssetsPath, "Cdn"), server);
 			Prefabs.Register();
 			Scenes.Register();
 			Scenes.BuildPreload();
 		}
 
-		/// <summary>A first start (seed 1), played from the title screen to the board of level 1.</summary>
+		/// <summary>A first start (seed 1), played from the title screen to the board of level 1, its tutorial left out.</summary>
 		public static GameRun ToBoard()
 		{
 			var run = new GameRun();
-			Xunit.Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
+			Xunit.Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+			Level.Selected.Boards[0].ScenarioData = null;
+			Xunit.Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 wait board"));
 			return run;
 		}
 
