@@ -33,7 +33,7 @@ namespace UnityEngine
 		{
 			foreach (var e in events.ToArray())
 				if (e.time > from && e.time <= to)
-					target.SendMessage(e.functionName, (object)e.stringParameter ?? e, SendMessageOptions.DontRequireReceiver);
+					target.SendMessage(e.functionName, e, SendMessageOptions.DontRequireReceiver);
 		}
 	}
 }

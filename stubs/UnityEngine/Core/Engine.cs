@@ -260,6 +260,10 @@ namespace UnityEngine
 		{
 			var m = (value != null ? FindMethod(b.GetType(), name, 1) : null) ?? FindMethod(b.GetType(), name, 0) ?? FindMethod(b.GetType(), name, 1);
 			if (m == null) return false;
+			// An animation event gives its function the parameter of the function's type: the event, its int or its string.
+			var type = m.GetParameters().Select(p => p.ParameterType).FirstOrDefault();
+			if (value is AnimationEvent animationEvent && type != typeof(AnimationEvent))
+				value = type == typeof(int) ? (object)animationEvent.intParameter : animationEvent.stringParameter;
 			try { m.Invoke(b, m.GetParameters().Length == 0 ? null : new[] { value }); }
 			catch (Exception e) { Report(e); }
 			return true;
