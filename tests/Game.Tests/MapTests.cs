@@ -49,14 +49,14 @@ namespace Game.Tests
 			Assert.True(run.Until(() => MapScreen.Instance.gameObject.activeInHierarchy && !MapAssistant.Camera.DisableAllInput, 600));
 		}
 
-		/// <summary>Taps the level's button on the map, plays its level with the swap and closes its end popup.</summary>
-		static bool Play(GameRun run, int level, string swap, string end)
+		/// <summary>Taps the level's button on the map, plays its level with the swaps (lines split by ";") and closes its end popup.</summary>
+		static bool Play(GameRun run, int level, string swaps, string end)
 		{
 			var button = "Marker_" + (level > 20 ? level - 20 : level) + "/" + level;
 			Assert.True(run.Play(300, "+0 wait " + button));
 			Ready(run);
-			return run.Play(1000, "+0 tap " + button, "+0 wait LevelSelectedPopup/Play",
-				"+0 click LevelSelectedPopup/Play", "+0 wait board", "+0 " + swap, "+0 wait " + end, "+0 click " + end);
+			return run.Play(1000, new[] { "+0 tap " + button, "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play", "+0 wait board" }
+				.Concat(swaps.Split(';').Select(line => "+0 " + line)).Concat(new[] { "+0 wait " + end, "+0 click " + end }).ToArray());
 		}
 
 		static string Text(string path)
@@ -133,6 +133,24 @@ namespace Game.Tests
 			{
 				Assert.True(Play(run, 22, Lose, "NoMoreMoves/GiveUp"));
 				Assert.True(run.Play(1000, "+0 wait YouLose/Close", "+0 click YouLose/Close", "+0 wait ComingSoon/Close", "+0 click ComingSoon/Close", "+0 wait Map3D"));
+			}
+		}
+
+		[Fact]
+		public void ACharacterIsIntroducedWhenTheAvatarReachesTheFirstLevelThatPlaysIt()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = OnMap(6))
+			{
+				// Level 7 is the first to play Brecky; level 6 is won by two swaps on its placed chips.
+				Assert.True(Play(run, 6, "swipe 2 4 2 5;wait board;swipe 3 4 3 5", "YouWin/Continue"));
+				Assert.True(run.Play(1000, "+0 wait CharacterIntro/Content"));
+				Assert.Equal("Brecky", GameObject.Find("CharacterIntro/Content").GetComponentInChildren<UnityEngine.UI.Text>().text);
+				Assert.Equal(7, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
+				// Closed, the new level's popup opens.
+				Assert.True(run.Play(300, "+0 click Content/Brecky(Clone)/Close", "+0 wait LevelSelectedPopup/Play"));
+				Assert.Equal(7, Profile.SelectedLevel);
 			}
 		}
 
