@@ -11,7 +11,8 @@
 //   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
 //   <frame> press <x> <y>           the mouse pressed on board slot (x,y) for a frame (button and pointer down), then let go
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
-//   <frame> dump                    the active pages with their texts, the FPS display, the music playing, the map camera's place and zoom, and the board as a grid
+//   <frame> dump                    the active pages with their texts, the FPS display, the music playing, the map camera's place and zoom,
+//                                   the map's view, avatar and level buttons when it shows, and the board as a grid
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there
 //   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
 //                                   "board|YouWin" waits for either
