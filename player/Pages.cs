@@ -58,7 +58,14 @@ static partial class Pages
 		Panel<CPanel>("Pause", p =>
 		{
 			Make.Button("Resume", p, ui.UnPause);
-			Make.Button("Quit", p, () => sessions().Quit());
+			// Quitting a factory challenge's level loses the challenge's progress, once confirmed.
+			Make.Button("Quit", p, () =>
+			{
+				if (RegionsAssistant.Instance is ChallengeRegionsAssistant)
+					ui.ShowPage("FactoryChallengeConfirmReset");
+				else
+					sessions().Quit();
+			});
 		});
 		Panel<CPanel>(nameof(LevelStartDescription), p => Make.Button("Go", p, Make.Add<LevelStartDescription>(p.gameObject).OnGoButtonClick));
 		Panel<CPanel>("TargetIsReached", p => Make.Text("Title", p, "Target reached"));

@@ -104,6 +104,12 @@ public class ChallengeEventAssistant : MonoService<ChallengeEventAssistant>
         // Config is read again when Play is pressed on the title screen, so values fetched after
         // startup take effect.
         Messenger.AddListener("TitlePlayButtonClickedEvent", ParseExperiments);
+        UIAssistant.onShowPage += OnShowPage;
+    }
+
+    private void OnDestroy()
+    {
+        UIAssistant.onShowPage -= OnShowPage;
     }
 
     protected virtual void Start()
@@ -227,6 +233,35 @@ public class ChallengeEventAssistant : MonoService<ChallengeEventAssistant>
     {
         // An event type with no entry counts as not scheduled.
         return ScheduledScreens.ContainsKey(eventType) && ScheduledScreens[eventType];
+    }
+
+    /// <summary>
+    /// The map shown again after a level: first in what the map does, each challenge whose screen was scheduled
+    /// catches up: the reward of a threshold reached is shown and granted, and its shown count follows the real one.
+    /// </summary>
+    void OnShowPage(string page)
+    {
+        if (page != UIAssistant.MapPage || !MapTiming.Instance)
+            return;
+        foreach (var eventType in ScheduledScreens.Keys.Where(IsScreenSceduled).ToList())
+        {
+            ScheduledScreens[eventType] = false;
+            var challenge = GetEvent(eventType) as ChallengeEvent;
+            if (challenge == null)
+                continue;
+            bool done = false;
+            var task = new Task("ChallengeProgress[" + eventType + "]", (t, dt) => done, true, true);
+            task.onStart += t =>
+            {
+                var reward = challenge.GetCurrentRewardPair();
+                Action catchUp = () => { challenge.SetCollectedVisual(challenge.GetCollected()); done = true; };
+                if (challenge.IsNewThresholdReached() && reward.Value != null && !challenge.IsRewardGranted(reward.Key))
+                    challenge.TryGrantReward(reward.Key, reward.Value, catchUp);
+                else
+                    catchUp();
+            };
+            MapTiming.Instance.root.task.then(task);
+        }
     }
 
     #region Profile's helpers

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using SharedCore;
 
@@ -128,14 +129,13 @@ public class ChallengeEventChest : EventChestNode
 
 	public override void SaveStateThatUserShouldGetTheReward()
 	{
-		// The indexer assumes the event and chest entries already exist.
-		MonoService<BackendService>.Instance.LocalProfile.LocalEventsRewardsInt[EventId][ChestId] = (int)ChestState.REWARD_POSTPONED;
+		MonoService<BackendService>.Instance.LocalProfile.LocalEventsRewardsInt.GetOrAdd(EventId, new Dictionary<string, int>())[ChestId] = (int)ChestState.REWARD_POSTPONED;
 		MonoService<ProfileAssistant>.Instance.SaveLocalProfile();
 	}
 
 	public override void SaveStateRewardGrantedEventToProfile()
 	{
-		MonoService<BackendService>.Instance.LocalProfile.LocalEventsRewardsInt[EventId][ChestId] = (int)ChestState.REWARD_GRANTED;
+		MonoService<BackendService>.Instance.LocalProfile.LocalEventsRewardsInt.GetOrAdd(EventId, new Dictionary<string, int>())[ChestId] = (int)ChestState.REWARD_GRANTED;
 		MonoService<ProfileAssistant>.Instance.SaveProfile();
 	}
 }

@@ -195,8 +195,13 @@ public class ChallengeRegionsAssistant : RegionsAssistant
             IsSkipUpdateTrigger = false;
             return;
         }
-            
-            
+
+        // A level of the challenge lost: the challenge starts again from its first level.
+        if (MonoService<ProfileAssistant>.Instance.LocalProfile.RecentLevelCompleted == PlayerProfile.LevelEndCondition.Loose)
+        {
+            MonoService<ProfileAssistant>.Instance.LocalProfile.ActiveProgressionPath.Data.Clear();
+        }
+
         UpdateRegionViewForEventPath();
         _isReturnFromGame = false;
     }

@@ -134,6 +134,18 @@ public class EventChestNode : LevelButton
         REWARD_GRANTED = 2 // The chest has been opened.
     }
 
+    /// <summary>
+    /// A chest has no level to open: the map opening the dialog of the node the avatar stands on, or a tap, shows
+    /// what the perfect chest still asks for (three stars on every level).
+    /// </summary>
+    public override void OpenLevelDialog(bool focusCamera)
+    {
+        if (IsFinalPerfectChest && !IsChestCollected())
+        {
+            LTE3StarPopup.Show();
+        }
+    }
+
     public virtual void SelfRecover()
     {
     }
@@ -236,15 +248,14 @@ public class EventChestNode : LevelButton
 
     public virtual void SaveStateThatUserShouldGetTheReward()
     {
-        // Saved locally only, while the granted state uses SaveProfile. The indexer assumes the
-        // event and chest entries exist.
-        MonoService<BackendService>.Instance.LocalProfile.EventsRewardsInt[EventId][ChestId] = (int)ChestState.REWARD_POSTPONED;
+        // Saved locally only, while the granted state uses SaveProfile.
+        MonoService<BackendService>.Instance.LocalProfile.EventsRewardsInt.GetOrAdd(EventId, new Dictionary<string, int>())[ChestId] = (int)ChestState.REWARD_POSTPONED;
         MonoService<ProfileAssistant>.Instance.SaveLocalProfile();
     }
 
     public virtual void SaveStateRewardGrantedEventToProfile()
     {
-        MonoService<BackendService>.Instance.LocalProfile.EventsRewardsInt[EventId][ChestId] = (int)ChestState.REWARD_GRANTED;
+        MonoService<BackendService>.Instance.LocalProfile.EventsRewardsInt.GetOrAdd(EventId, new Dictionary<string, int>())[ChestId] = (int)ChestState.REWARD_GRANTED;
         MonoService<ProfileAssistant>.Instance.SaveProfile();
     }
 

@@ -37,8 +37,8 @@ public class HappyHourEventAssistant : MonoBehaviour
 
     public void SetUiText()
     {
-        // Integer division, so 90 minutes shows "1h" and 59 minutes shows "0h".
-        var eventHoursAmount = UnlimitedLivesMinutesReward / 60;
+        // In hours, so 90 minutes shows "1.5h" and 30 minutes "0.5h".
+        var eventHoursAmount = UnlimitedLivesMinutesReward / 60f;
 
         if (LivesCounterHoursText)
         {
@@ -56,7 +56,7 @@ public class HappyHourEventAssistant : MonoBehaviour
 
     public void LocalizationCallback()
     {
-        var eventHoursAmount = UnlimitedLivesMinutesReward / 60;
+        var eventHoursAmount = UnlimitedLivesMinutesReward / 60f;
 
         // Fills {0} only for the multiple-hour term, matching the term SetUiText chose.
         if (eventHoursAmount != 1)
@@ -192,6 +192,7 @@ public class HappyHourEventAssistant : MonoBehaviour
 
     public static void ShowEventAnnouncementPopup()
     {
-        MonoService<UIAssistant>.Instance.ShowPage("HappyHourAnnouncementPopup");
+        // Over the page now shown, which comes back when the popup is hidden.
+        MonoService<UIAssistant>.Instance.ShowPage("HappyHourAnnouncementPopup", false, true);
     }
 }

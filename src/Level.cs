@@ -35,12 +35,13 @@ public class Level : MonoService<Level>
 		// make sure all current active ABTest's are added, doesn't change if they are already active
 		MonoService<ABTestManager>.Instance.EnterValidExperiments("OnLevelSelected");
 
-		string numKey = num.ToString();
+		var eventLevel = EventLevel(num);
+		string numKey = CacheKey(num, eventLevel);
 		// On a cache hit the callback runs synchronously. On a miss it runs only if the load
 		// stored the level, so a failed load never calls it.
 		if (!all.ContainsKey(numKey))
 		{
-			MonoService<Level>.Instance.StartCoroutine(MonoService<Level>.Instance.RetrieveFromManifest(num, () =>
+			MonoService<Level>.Instance.StartCoroutine(MonoService<Level>.Instance.RetrieveFromManifest(num, eventLevel, () =>
 			{
 				if (all.ContainsKey(numKey) && callback != null)
 				{
@@ -52,6 +53,26 @@ public class Level : MonoService<Level>
 		{
 			callback(all[numKey]);
 		}
+	}
+
+	/// <summary>
+	/// The level of that number on the path now played when that path is an event's (an event map's): its key in
+	/// the event's files (the event bundle's manifest); null on the main path.
+	/// </summary>
+	static ManifestKey EventLevel(int num)
+	{
+		int eventId = ProfileAssistant.Instance.LocalProfile.ActiveProgressionPath.PathEventId;
+		var events = MonoService<LimitedTimeEventAssistant>.Instance.localEvents;
+		LimitedTimeEventAssistant.Event activeEvent;
+		ManifestKey key = null;
+		if (eventId >= 0 && events != null && events.Events.TryGetValue(eventId.ToString(), out activeEvent) && activeEvent.Levels != null)
+			activeEvent.Levels.TryGetValue(num, out key);
+		return key;
+	}
+
+	static string CacheKey(int num, ManifestKey eventLevel)
+	{
+		return eventLevel != null ? eventLevel.Source.Id + "/" + eventLevel.ConfigPath : num.ToString();
 	}
 
 	public static bool LevelHasBeenLoaded(int level)
@@ -96,7 +117,7 @@ public class Level : MonoService<Level>
 		return pathString;
 	}
 
-	public System.Collections.IEnumerator RetrieveFromManifest(int levelNum, Action callback)
+	public System.Collections.IEnumerator RetrieveFromManifest(int levelNum, ManifestKey eventLevel, Action callback)
 	{
 		ReferenceValue<int> configVersion = new ReferenceValue<int>();
 		// -1 remains the version when no source supplies one.
@@ -104,8 +125,9 @@ public class Level : MonoService<Level>
 
 		//treatment from A/B assignment associated with this level number
 		bool isStreamingAssets = false;
-		ABTestManager.Experiment.Treatment experimentTreatment;
-		string path = TryToRetrieveFromExperiment(levelNum, out experimentTreatment);
+		// The experiments replace main-path levels only.
+		ABTestManager.Experiment.Treatment experimentTreatment = null;
+		string path = eventLevel != null ? string.Empty : TryToRetrieveFromExperiment(levelNum, out experimentTreatment);
 		string[] fileNames = null;
 
 		// Ensure that experiment pulled files still exist, or it will cause crash for backwards compatable users
@@ -130,7 +152,14 @@ public class Level : MonoService<Level>
 			}
 
 			LevelManifest manifest;
-			if (Manifest.TryGetValue(levelNum, out manifest))
+			if (eventLevel != null)
+			{
+				// An event's level is a file of the event's bundle, under its config path.
+				string file = eventLevel.Source.GetFile(eventLevel.ConfigPath);
+				path = Path.GetDirectoryName(file);
+				fileNames = new[] { Path.GetFileName(file) };
+			}
+			else if (Manifest.TryGetValue(levelNum, out manifest))
 			{
 				configVersion.Value = manifest.version;
 				path = manifest.path;
@@ -189,7 +218,7 @@ public class Level : MonoService<Level>
 					{
 						if (level.Value != null)
 						{
-							all[levelNum.ToString()] = level.Value;
+							all[CacheKey(levelNum, eventLevel)] = level.Value;
 							level.Value.LevelNumber = levelNum;
 							if (experimentTreatment != null)
 							{

@@ -97,7 +97,7 @@ public class LevelButton : MonoBehaviour
     /// shows the level dialog once the level's data is loaded; with focusCamera the map camera
     /// first centres on the node.
     /// </summary>
-    public void OpenLevelDialog(bool focusCamera)
+    public virtual void OpenLevelDialog(bool focusCamera)
     {
         var profile = MonoService<ProfileAssistant>.Instance.LocalProfile;
         profile.SelectedLevel = Level_id;

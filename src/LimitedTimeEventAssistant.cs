@@ -784,8 +784,29 @@ public class LimitedTimeEventAssistant : MonoService<LimitedTimeEventAssistant>
 
     #endregion
 
+    /// <summary>
+    /// A map just shown: after what the map is doing come the announcements of the unlocked events the player may join
+    /// now, the happy hour's, then the limited time event's and the factory challenge's (each once a run).
+    /// </summary>
+    void OnMapShowed()
+    {
+        var root = MapTiming.Instance.root.task;
+        if (IsAnyEventOfTypeActiveAndUnlocked(EventType.HappyHour) && HappyHourEventAssistant.HappyHourEventRewardClaimable())
+            root.then(HappyHourEventAssistant.ShowActiveEventAnnouncementUntilInactiveTask());
+        if (LTEAnnouncementPopup.IsNeedToShowEventAnnounce(false))
+            root.then(LTEAnnouncementPopup.ShowActiveEventAnnouncementUntilInactiveTask(EventType.LTLE));
+        if (FactoryChallengeAnnouncementPopup.IsNeedToShowEventAnnounce(false))
+            root.then(LTEAnnouncementPopup.ShowActiveEventAnnouncementUntilInactiveTask(EventType.FactoryChallenge));
+    }
+
+    private void OnDestroy()
+    {
+        Messenger.RemoveListener(Map3DUIAssistant.OnMapShowed, OnMapShowed);
+    }
+
     private IEnumerator Start()
     {
+        Messenger.AddListener(Map3DUIAssistant.OnMapShowed, OnMapShowed);
         // LocalEvents reads TGConfig in its constructor, so it is created only once the backend is
         // initialised.
         while(!BackendService.IsInit) {

@@ -581,12 +581,15 @@ public class MapCamera : MonoBehaviour, IPointerClickHandler, IPointerDownHandle
         // every frame.
         Messenger.AddListener<string>("LockWrapper.Lock", OnLockInput);
         Messenger.AddListener<string>("UnlockWrapper.Lock", OnUnlockInput);
+        // A map scene just shown comes in from its world view.
+        Messenger.AddListener(MapEvents.OnCameraZoomIn, zoomIn);
     }
 
     void OnDisable()
     {
         Messenger.RemoveListener<string>("LockWrapper.Lock", OnLockInput);
         Messenger.RemoveListener<string>("UnlockWrapper.Lock", OnUnlockInput);
+        Messenger.RemoveListener(MapEvents.OnCameraZoomIn, zoomIn);
     }
 
     public void OnLockInput(string key)

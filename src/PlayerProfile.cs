@@ -351,17 +351,27 @@ public class PlayerProfile
 		return LevelProgression[levelID].HasBeatenLevel();
 	}
 
+	/// <summary>
+	/// Records a win on the path now played (an event map's own path, else the main one) and tells the
+	/// listeners of the level counts: a level won for the first time, stars gained, any win.
+	/// </summary>
 	public void SetLevelBeaten(int levelID, int score, int stars)
 	{
-		var counts = LevelProgression[levelID];
+		var counts = ActiveProgressionPath[levelID];
 		// The previous best is captured before Score is raised; comparing afterwards could never
 		// report a new high score. An equal score does not count.
-		int lastScore = counts.Score;
+		int lastScore = counts.Score, lastStars = counts.Stars;
+		bool isNew = !counts.HasBeatenLevel();
 		counts.WinCount++;
 		counts.Score = Mathf.Max(lastScore, score);
 		// Score and Stars only ever rise, while WinCount goes up on every win.
 		counts.Stars = Mathf.Max(counts.Stars, stars);
 		SessionAssistant.WasLastSessionHightScore = lastScore < score;
+		if (isNew)
+			SharedCore.Messenger.Broadcast("PlayerProfile.LevelCounts.OnNewLevelComplete");
+		if (counts.Stars > lastStars)
+			SharedCore.Messenger.Broadcast("PlayerProfile.LevelCounts.OnNewStarGained", counts.Stars - lastStars);
+		SharedCore.Messenger.Broadcast("PlayerProfile.LevelCounts.OnLevelComplete");
 	}
 
 	public bool GetIfBoardPreviouslyBeaten(int levelID, int boardID)

@@ -178,6 +178,8 @@ public class Region : MonoBehaviour
         // Ids go consecutively only to markers that have a LevelButton. The return is the next
         // free id, e.g. starting at 21 with 20 buttons returns 41.
         int levelId = startsFrom;
+        // Set up again (a challenge map after its progress was reset), the region lists each button once.
+        _createdButtons.Clear();
         foreach (Transform levelMarkerTransform in Markers.OrderedLevelMarkers)
         {
             if (levelMarkerTransform == null)

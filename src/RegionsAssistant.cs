@@ -107,6 +107,8 @@ public class RegionsAssistant : MonoBehaviour
 
         _instance = this;
         MonoService<ProfileAssistant>.Instance.LocalProfile.ActiveProgressionPath = MonoService<ProfileAssistant>.Instance.LocalProfile.LevelProgression;
+        // An event map left its own level count here.
+        LevelsPerRegion = Region.LevelsPerRegion;
         
         // Falls back to child Region components, which also fixes the order and numbering of
         // regions.
@@ -532,7 +534,7 @@ public class RegionsAssistant : MonoBehaviour
     /// <summary>The furthest level of the active path (the one the avatar stands on).</summary>
     public virtual int MaxLevelOfActivePath()
     {
-        return GetMaxLevelSave();
+        return Mathf.Clamp(NextLevel(), 0, GetLastAvailableLevelid());
     }
 
     /// <summary>The furthest level of the active path that has a node on this map.</summary>

@@ -209,7 +209,8 @@ public class Session : MonoBehaviour
         if (CurrentLevelView == null)
         {
             // Loading Location for current level
-            string sceneName = Board.Active.Level.GameSceneBackground;
+            // A map may set its own background for its levels (the event maps do).
+            string sceneName = RegionsAssistant.Instance.MBLSceneOverrideName() ?? Board.Active.Level.GameSceneBackground;
             yield return StartCoroutine(SceneLoader.Instance.BlockingLoad(sceneName));
 
             // Location loaded; Replacing UI buttons-stars and content

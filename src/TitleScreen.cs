@@ -34,6 +34,9 @@ public class TitleScreen : CPanel
 		if (GamePreloadScene.isFirstAppFlow)
 			LevelLoaderAssistant.Instance.StartFirstGameFlow();
 		else
+		{
 			MonoService<UIAssistant>.Instance.ShowMap(false);
+			Messenger.Broadcast(Map3DUIAssistant.OnMapShowed);
+		}
 	}
 }

@@ -167,7 +167,8 @@ namespace Game.Tests
 				Assert.True(run.Play(10, "+0 pause"));
 				Assert.True(pending.ContainsKey(1));
 				Assert.True(run.Play(10, "+0 resume"));
-				Assert.True(run.Until(() => pending.Count == 0, 600));
+				// (The shipped timed events' countdowns, scheduled when the events were taken in, stay.)
+				Assert.True(run.Until(() => !pending.ContainsKey(1), 600));
 				// Whether push is allowed went to the server once OneSignal answered.
 				Assert.True(run.Until(() => Events().Any(e => (int)e["event_id"] == 13), 600));
 			}

@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using SharedCore;
+using SyleRex.TG;
+using SyleRex.TG.Mediator.Config;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	using Assert = Xunit.Assert;
+
+	/// <summary>
+	/// The timed events through the game as the start joins it: announcements on the map, the event maps with their levels
+	/// and chests, the factory challenge, the star and level-up challenges, the happy hour, an event's end and its reminder.
+	/// Each run serves a copy of the shipped CDN folder listing the events it is about; events unlock at level 14, so each
+	/// start is past it, as a saved profile would have it.
+	/// </summary>
+	public class EventTests
+	{
+		static PlayerProfile Profile { get { return ProfileAssistant.Instance.LocalProfile; } }
+
+		/// <summary>The shipped CDN folder, copied with only these events listed; the first may end at that time.</summary>
+		static string Cdn(DateTime? end, params int[] events)
+		{
+			var source = Path.Combine(Engine.AssetsPath, "Cdn");
+			var dir = Directory.CreateTempSubdirectory("cdn").FullName;
+			foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				var copy = Path.Combine(dir, Path.GetRelativePath(source, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
+			var list = new JArray(events.Select(id => JObject.FromObject(new { ID = id, UpdatedAt = DateTime.UtcNow.AddDays(-1), EndDate = DateTime.UtcNow.AddYears(1) })));
+			if (end.HasValue)
+			{
+				var config = Path.Combine(dir, "events", events[0].ToString(), "config.json");
+				var json = JObject.Parse(File.ReadAllText(config));
+				list[0]["EndDate"] = json["EndDate"] = end.Value.ToUniversalTime();
+				File.WriteAllText(config, json.ToString());
+			}
+			File.WriteAllText(Path.Combine(dir, "events", "events.json"), list.ToString());
+			return dir;
+		}
+
+		/// <summary>
+		/// A start with levels 1 to 14 won (2 stars each) and the first level's flow behind, serving that CDN folder, on the
+		/// way to the map. The title screen takes in the events downloaded by the time it shows; those downloaded later are
+		/// taken in the way it does (LimitedTimeEventAssistant.OnPlayEnabled).
+		/// </summary>
+		static GameRun PastLevel14(string cdn)
+		{
+			var run = new GameRun(cdn: cdn);
+			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
+			Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
+			{
+				Profile.MaxLevel = 15;
+				for (int level = 1; level <= 14; level++)
+				{
+					Profile.LevelProgression[level].WinCount = 1;
+					Profile.LevelProgression[level].Stars = 2;
+				}
+			});
+			int events = JArray.Parse(File.ReadAllText(Path.Combine(cdn, "events", "events.json"))).Count;
+			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play") && run.Until(() => TGConfig.GameEvents.Count + ConfigLoadingInfo.Events.Count == events, 10000));
+			if (TGConfig.GameEvents.Count < events)
+				LimitedTimeEventAssistant.OnPlayEnabled();
+			Assert.True(run.Play(100, "+0 click TitleScreen/Play"));
+			return run;
+		}
+
+		/// <summary>Play on the popup shown, and the level won (the events' levels by their first move's line of four), back to the map.</summary>
+		static readonly string[] PlayAndWin = { "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play", "+0 wait board",
+			"+0 swipe 2 4 2 5", "+0 wait YouWin", "+0 click YouWin/Continue" };
+
+		/// <summary>Taken to the event map by the announcement's Let's go, with its first level's popup opened by a tap.</summary>
+		static void ToEventMap(GameRun run, string announcement)
+		{
+			Assert.True(run.Play(600, "+0 wait " + announcement + "/LetsGo", "+0 click " + announcement + "/LetsGo"));
+			// There once its camera has come in to the region.
+			Assert.True(run.Until(() => RegionsAssistant.Instance && !(RegionsAssistant.Instance is MainRegionsAssistant) && MapCamera.main.curZoom == 1 && !MapCamera.main.bTransInProgress, 1000));
+			Assert.True(run.Play(300, "+0 tap Marker_1/1"));
+		}
+
+		[Fact]
+		public void ALimitedTimeEventIsAnnouncedPlayedOnItsMapAndItsChestGrantsTheReward()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = PastLevel14(Cdn(null, 2)))
+			{
+				Assert.True(run.Play(600, "+0 wait LTEAnnouncementPopup/LetsGo"));
+				Assert.Equal("0/2", GameObject.Find("StandardView/Progress/Label").GetComponent<UnityEngine.UI.Text>().text);
+				ToEventMap(run, "LTEAnnouncementPopup");
+				Assert.True(run.Play(3000, PlayAndWin.Take(5).ToArray()));
+				// The event's own level, on the event's path; the main path's level 1 is as it was.
+				Assert.Equal("LTLE_Level_1", Board.Active.Level.Name);
+				Assert.True(run.Play(100, PlayAndWin.Skip(5).ToArray()));
+				Assert.Equal(1, Profile.EventsProgression["2"].MaxCompletedLevel());
+				Assert.Equal(1, Profile.LevelProgression[1].WinCount);
+				// The regular chest opens; then, on the perfect chest, what it asks for.
+				Assert.True(run.Play(3000, PlayAndWin.Concat(new[] { "+0 wait GenericRewardPopup/Close", "+0 click GenericRewardPopup/Close",
+					"+0 wait LTE3StarPopup/LetsGo", "+0 click LTE3StarPopup/LetsGo", "+0 wait Map3D" }).ToArray()));
+				Assert.Equal(50, Profile.HardCurrencyAmount);
+				Assert.Equal((int)EventChestNode.ChestState.REWARD_GRANTED, Profile.EventsRewardsInt["2"]["0"]);
+				Assert.Equal(4, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
+			}
+		}
+
+		[Fact]
+		public void AFactoryChallengeIsAnnouncedPlayedAndResetWhenALevelIsGivenUp()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = PastLevel14(Cdn(null, 3)))
+			{
+				ToEventMap(run, "FactoryChallengeAnnouncementPopup");
+				Assert.True(run.Play(3000, PlayAndWin));
+				Assert.True(run.Play(3000, "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play", "+0 wait board",
+					"+0 click PauseButton/Pause", "+0 click Pause/Quit", "+0 click FactoryChallengeConfirmReset/GiveUp",
+					"+0 wait YouLose/Close", "+0 click YouLose/Close", "+0 wait FactoryChallengeReset/Close", "+0 click FactoryChallengeReset/Close"));
+				Assert.Equal(0, Profile.ChallengesProgression["3"].MaxCompletedLevel());
+				Assert.Equal(1, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
+				Assert.Equal(new[] { 1, 2, 3 }, RegionsAssistant.Instance.Regions[0].Levels.Select(b => b.Level_id));
+			}
+		}
+
+		[Fact]
+		public void StarAndLevelUpChallengesCountAWinAndItsStarsAndGrantTheirRewards()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = PastLevel14(Cdn(null, 4, 5)))
+			{
+				Assert.True(run.Play(300, "+0 wait Map3D", "+0 pinch 2") && run.Until(() => MapCamera.main.curZoom == 1 && !MapCamera.main.bTransInProgress, 300));
+				Assert.True(run.Play(1500, "+0 wait Map3D", "+30 tap Marker_15/15", "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play", "+0 wait board"));
+				while (!UIAssistant.Instance.isScreenActive("YouWin"))
+				{
+					var move = Board.Active.FindMovesThatMatch(true)[0];
+					Assert.True(run.Play(1500, "+0 swipe " + move.fromX + " " + move.fromY + " " + move.toX + " " + move.toY, "+0 wait board|YouWin"));
+				}
+				int stars = Profile.LevelProgression[15].Stars;
+				Assert.True(run.Play(1500, "+0 click YouWin/Continue", "+0 wait GenericRewardPopup/Close", "+0 click GenericRewardPopup/Close",
+					"+0 wait GenericRewardPopup/Close", "+0 click GenericRewardPopup/Close", "+0 wait LevelSelectedPopup/Play"));
+				Assert.Equal(1, Profile.ChallengeEventProgress["5"].TargetCollectedVisual);
+				Assert.Equal(stars, Profile.ChallengeEventProgress["4"].TargetCollectedVisual);
+				Assert.Equal(2, Profile.ChallengeEventRewards["4"]["0"]);
+				Assert.Equal(2, Profile.ChallengeEventRewards["5"]["0"]);
+				Assert.Equal(10, Profile.HardCurrencyAmount);
+			}
+		}
+
+		[Fact]
+		public void TheHappyHourIsAnnouncedAndItsClaimGivesUnlimitedLivesAndTheMapBack()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = PastLevel14(Cdn(null, 1)))
+			{
+				Assert.True(run.Play(600, "+0 wait HappyHourAnnouncementPopup/Claim"));
+				Assert.Equal("0.5h", GameObject.Find("HappyHourAnnouncementPopup/Hours").GetComponent<TMPro.TMP_Text>().text);
+				Assert.True(run.Play(300, "+0 click HappyHourAnnouncementPopup/Claim", "+0 wait Map3D"));
+				Assert.True(Profile.UnlimitedLivesEndTime > DateTime.UtcNow.AddMinutes(29));
+				Assert.Equal(UIAssistant.MapPage, UIAssistant.Instance.GetCurrentPage());
+				Assert.False(MapCamera.main.DisableAllInput);
+			}
+		}
+
+		[Fact]
+		public void AnEventThatEndsShowsAsExpiredAndItsCloseLeadsBackToTheMainMap()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = PastLevel14(Cdn(DateTime.Now.AddSeconds(20), 2)))
+			{
+				Assert.True(run.Play(600, "+0 wait LTEAnnouncementPopup/LetsGo", "+0 click LTEAnnouncementPopup/LetsGo"));
+				Assert.True(run.Play(1000000, "+0 wait LTEExpiredPopup/Close", "+0 click LTEExpiredPopup/Close"));
+				Assert.True(run.Until(() => RegionsAssistant.Instance is MainRegionsAssistant && MapScreen.Instance.gameObject.activeInHierarchy, 1000));
+				Assert.False(LimitedTimeEventAssistant.IsOnEventMap);
+			}
+		}
+
+		[Fact]
+		public void AnEventsEndReminderIsScheduledWhenTheEventIsTakenInAndStaysThroughAPause()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = PastLevel14(Cdn(null, 2)))
+			{
+				var pending = Assets.SimpleAndroidNotifications.NotificationManager.Pending;
+				// The limited time event's countdown (id 10 on the core prefab).
+				Assert.True(pending.ContainsKey(10));
+				Assert.True(run.Play(100, "+0 pause", "+10 resume"));
+				Assert.True(pending.ContainsKey(10));
+			}
+		}
+
+		[Fact]
+		public void AWinCountsANewLevelOnceAndOnlyTheStarsItAdds()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var heard = new List<string>();
+			Messenger.AddListener("PlayerProfile.LevelCounts.OnNewLevelComplete", () => heard.Add("new"));
+			Messenger.AddListener<int>("PlayerProfile.LevelCounts.OnNewStarGained", stars => heard.Add("+" + stars));
+			Messenger.AddListener("PlayerProfile.LevelCounts.OnLevelComplete", () => heard.Add("win"));
+			var profile = new PlayerProfile();
+			profile.SetLevelBeaten(3, 900, 2);
+			profile.SetLevelBeaten(3, 500, 1);
+			profile.SetLevelBeaten(3, 1600, 3);
+			Assert.Equal(new[] { "new", "+2", "win", "win", "+1", "win" }, heard);
+			Assert.Equal(3, profile.LevelProgression[3].WinCount);
+		}
+	}
+}
