@@ -76,13 +76,12 @@ namespace Game.Tests
 		static readonly string[] PlayAndWin = { "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play", "+0 wait board",
 			"+0 swipe 2 4 2 5", "+0 wait YouWin", "+0 click YouWin/Continue" };
 
-		/// <summary>Taken to the event map by the announcement's Let's go, with its first level's popup opened by a tap.</summary>
+		/// <summary>Taken to the event map by the announcement's Let's go.</summary>
 		static void ToEventMap(GameRun run, string announcement)
 		{
 			Assert.True(run.Play(600, "+0 wait " + announcement + "/LetsGo", "+0 click " + announcement + "/LetsGo"));
 			// There once its camera has come in to the region.
 			Assert.True(run.Until(() => RegionsAssistant.Instance && !(RegionsAssistant.Instance is MainRegionsAssistant) && MapCamera.main.curZoom == 1 && !MapCamera.main.bTransInProgress, 1000));
-			Assert.True(run.Play(300, "+0 tap Marker_1/1"));
 		}
 
 		[Fact]
@@ -95,7 +94,7 @@ namespace Game.Tests
 				Assert.True(run.Play(600, "+0 wait LTEAnnouncementPopup/LetsGo"));
 				Assert.Equal("0/2", GameObject.Find("StandardView/Progress/Label").GetComponent<UnityEngine.UI.Text>().text);
 				ToEventMap(run, "LTEAnnouncementPopup");
-				Assert.True(run.Play(3000, PlayAndWin.Take(5).ToArray()));
+				Assert.True(run.Play(3000, new[] { "+0 tap Marker_1/1" }.Concat(PlayAndWin.Take(5)).ToArray()));
 				// The event's own level, on the event's path; the main path's level 1 is as it was.
 				Assert.Equal("LTLE_Level_1", Board.Active.Level.Name);
 				Assert.True(run.Play(100, PlayAndWin.Skip(5).ToArray()));
@@ -118,7 +117,10 @@ namespace Game.Tests
 			using (var run = PastLevel14(Cdn(null, 3)))
 			{
 				ToEventMap(run, "FactoryChallengeAnnouncementPopup");
-				Assert.True(run.Play(3000, PlayAndWin));
+				// The chest's reward, tapped.
+				Assert.True(run.Play(300, "+0 tap Marker_3/3", "+0 wait FactoryChallengeRewardPopup/Close"));
+				Assert.Equal("80", GameObject.Find("FactoryChallengeRewardPopup/Rewards/HardCurrency/Amount").GetComponent<TMPro.TMP_Text>().text);
+				Assert.True(run.Play(3000, new[] { "+0 click FactoryChallengeRewardPopup/Close", "+0 tap Marker_1/1" }.Concat(PlayAndWin).ToArray()));
 				Assert.True(run.Play(3000, "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play", "+0 wait board",
 					"+0 click PauseButton/Pause", "+0 click Pause/Quit", "+0 click FactoryChallengeConfirmReset/GiveUp",
 					"+0 wait YouLose/Close", "+0 click YouLose/Close", "+0 wait FactoryChallengeReset/Close", "+0 click FactoryChallengeReset/Close"));
