@@ -2,9 +2,11 @@
 // form: each prefab holds the children, components and fields its class reads; art is blank.
 using System;
 using System.Linq;
+using Boosts;
 using SharedCore;
 using TMPro;
 using UnityEngine;
+using UnityEngine.UI;
 
 static partial class Prefabs
 {
@@ -62,10 +64,52 @@ static partial class Prefabs
 			Make.Obj("FireballHolder", fireball.transform);
 			return fireball;
 		});
+		// The boosts: a button per boost on the boost screen (UI/Boosts<character>), the shooting star's cherry chips and
+		// their creation, the boosts' intros flying to the meter and its impact.
+		foreach (TBCharacter.ECharacter id in Enum.GetValues(typeof(TBCharacter.ECharacter)))
+		{
+			Engine.RegisterResource("UI/Boosts" + id, () => BoostButtons(id));
+			foreach (var intro in new[] { "BoostDoubleSuperfood", "BoostMegafood", "BoostShootingStar" })
+				Engine.RegisterResource(ResourceCategory.Boosts + "/" + intro + id + "Intro", () => Make.Prefab(intro + id + "Intro"));
+		}
+		Piece("CherryChip", ResourceCategory.CherryChips, () => Based(PieceChip("CherryChip", 10, typeof(ChipCollector))));
+		Piece("BonusChip_Creation", ResourceCategory.Effects, () => PlayOnce("BonusChip_Creation", typeof(ChipColorBroadcaster)));
+		Engine.RegisterResource(ResourceCategory.Effects + "/BoostImpactMeterFx", () => Make.Prefab("BoostImpactMeterFx"));
+		// The tutorials' popup: a character's picture each, its line, and Next, which dismisses it.
+		Pool("TutorialPopup", () =>
+		{
+			var popup = Make.Prefab("TutorialPopup", typeof(RectTransform), typeof(TutorialPopup));
+			var tutorial = popup.GetComponent<TutorialPopup>();
+			tutorial.textUI = Make.Text("Text", popup.transform, "");
+			tutorial.LocalizeText = Make.Add<I2.Loc.Localize>(tutorial.textUI.gameObject);
+			tutorial.nextButton = Make.Button("Next", popup.transform, tutorial.DismissTutorial).gameObject;
+			tutorial.breckyVisible = Make.Obj("Brecky", popup.transform);
+			tutorial.dozerVisible = Make.Obj("Dozer", popup.transform);
+			tutorial.frankVisible = Make.Obj("Frank", popup.transform);
+			tutorial.fritzVisible = Make.Obj("Fritz", popup.transform);
+			tutorial.gregVisible = Make.Obj("Grrreg", popup.transform);
+			tutorial.rudyVisible = Make.Obj("Rudy", popup.transform);
+			return popup;
+		});
+		// The ladybird booster's ladybirds, one per chip colour, each a slot it crushes.
+		foreach (var color in Chip.colors)
+			Piece("Ladybird" + color, ResourceCategory.Effects, () => Make.Prefab("Ladybird" + color, typeof(Slot)));
 	}
+
+	/// <summary>The level the boosts unlock on: the boost screen shows from its first play on.</summary>
+	const int BoostsUnlockLevel = 13;
 
 	static partial void CorePieces(Transform core)
 	{
+		// The boosts the assistant offers, each of its type, unlocked on the same level.
+		var assistant = core.Find("BoostsAssistant").GetComponent<BoostsAssistant>();
+		foreach (var (type, kind) in new[] { (typeof(DoubleSuperFoodBoost), Boost.DoubleSuperFood), (typeof(MegafoodBoost), Boost.Megafood), (typeof(ShootingStarBoost), Boost.ShootingStar) })
+		{
+			var boost = (BaseBoost)assistant.gameObject.AddComponent(type);
+			boost.BoostType = kind;
+			boost.UnlockLevel = BoostsUnlockLevel;
+			assistant.Boosts.Add(boost);
+		}
 		// What the superfood meter adds per match (pattern name up to its first "_"), per cascade step, per mix of two specials.
 		core.Find("TBDataAssistant").GetComponent<TBDataAssistant>().SuperfoodMeterValues = new[]
 		{
@@ -202,10 +246,43 @@ static partial class Prefabs
 	/// <summary>Superfood: a chip of the character's colour that the character eats when it is matched (and that mixes with a colour bomb).</summary>
 	static GameObject Superfood(string name, int powerId)
 	{
-		var chip = PieceChip(name, powerId, typeof(SuperfoodCollector), typeof(SuperfoodAttribute));
-		// The plain chip its look is made from where it flies away as a copy.
+		return Based(PieceChip(name, powerId, typeof(SuperfoodCollector), typeof(SuperfoodAttribute)));
+	}
+
+	/// <summary>A start-up booster's object: started with a level, it spends its charge and works through the level.</summary>
+	public static GameObject Booster(Type type)
+	{
+		return Make.Prefab(type.Name, type);
+	}
+
+	/// <summary>The chip with the plain chip its look is made from where it flies away as a copy.</summary>
+	static GameObject Based(GameObject chip)
+	{
 		chip.GetComponent<Chip>().BaseChip = Resources.Load<GameObject>(ResourceCategory.Items + "/SimpleChip");
 		return chip;
+	}
+
+	/// <summary>
+	/// The boost screen's buttons for a character's level: per boost its animator, a variant per state (named and labelled
+	/// after it), the box offering more, the counter and the colour icon.
+	/// </summary>
+	static GameObject BoostButtons(TBCharacter.ECharacter id)
+	{
+		var buttons = Make.Prefab("Boosts" + id);
+		foreach (Boost type in Enum.GetValues(typeof(Boost)))
+		{
+			var item = Make.Add<BoostUIItem>(Make.Obj(type.ToString(), buttons.transform, typeof(Animator)));
+			item.BoostType = type;
+			item.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController().AddParameter("State", AnimatorControllerParameterType.Int)
+				.AddParameter("EmptyPressed", AnimatorControllerParameterType.Trigger).AddParameter("ActivePressed", AnimatorControllerParameterType.Trigger)
+				.AddState("Idle", loop: true);
+			item.BoosterVariants = Enum.GetValues(typeof(BoostState)).Cast<BoostState>()
+				.Select(state => new BoosterVariant { State = state, GameObject = Make.Text(state.ToString(), item.transform, state.ToString()).gameObject }).ToArray();
+			item.BxAddBoost = Make.Obj("Add", item.transform);
+			item.AmmountCounters = new[] { Make.Obj("Amount", item.transform, typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
+			item.BoostColorIcons = new[] { Make.Obj("Icon", item.transform, typeof(Image)).GetComponent<Image>() };
+		}
+		return buttons;
 	}
 
 	/// <summary>An animation clip of that length whose events call these methods (name, or name:string argument) at its end.</summary>
@@ -288,14 +365,13 @@ static partial class Prefabs
 		var cannon = Make.Prefab("Cannon", typeof(global::Cannon));
 		cannon.GetComponent<global::Cannon>().underToSpread = new BoardData.UnderData { Id = "Jam" };
 		var view = Make.Add<CannonView>(Make.Obj("View", cannon.transform));
-		var controller = new RuntimeAnimatorController();
+		var controller = new RuntimeAnimatorController().AddState("Idle", loop: true);
 		foreach (var step in new[] { "PrimeCannon:PrimeIntroFinished", "FireCannon:FiringTrigger", "DestroyCannon:DestructionFinished" })
 		{
 			var parts = step.Split(':');
 			controller.AddParameter(parts[0], AnimatorControllerParameterType.Trigger).AddState(parts[0], Clip(parts[0], 0.3f, "NotifyTrigger:" + parts[1]))
 				.AddTransition(null, parts[0], parts[0]).AddTransition(parts[0], "Idle");
 		}
-		controller.AddState("Idle", loop: true);
 		view.ViewChildren = Enumerable.Range(1, 4).Select(sides =>
 		{
 			var child = Make.Obj("Sides" + sides, view.transform, typeof(Animator), typeof(AnimationEvents));
