@@ -57,11 +57,12 @@ namespace Game.Tests
 			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
 			Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
 			{
-				Profile.MaxLevel = 15;
+				var profile = MonoService<BackendService>.Instance.LocalProfile;
+				profile.MaxLevel = 15;
 				for (int level = 1; level <= 14; level++)
 				{
-					Profile.LevelProgression[level].WinCount = 1;
-					Profile.LevelProgression[level].Stars = 2;
+					profile.LevelProgression[level].WinCount = 1;
+					profile.LevelProgression[level].Stars = 2;
 				}
 			});
 			int events = JArray.Parse(File.ReadAllText(Path.Combine(cdn, "events", "events.json"))).Count;
