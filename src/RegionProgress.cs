@@ -131,6 +131,11 @@ public class RegionProgress : MonoBehaviour {
 		StartCoroutine(Init());
 	}
 
+	// Disabling stops the coroutines, an Init still waiting among them: the next OnEnable starts it again.
+	void OnDisable() {
+		inInit = false;
+	}
+
 	public void reInit() {
 
 		// Unless world view (1) is showing, zoom is reset so StartState's SetMenuQuick call is not

@@ -168,6 +168,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheRegionHudComesBackAfterTheTimedEventsAnnouncementsCoverTheMapAsItWakes()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				// A player who has won the levels up to 16: the timed events (from level 14) are announced as the map shows.
+				PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
+				Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
+				{
+					var profile = MonoService<BackendService>.Instance.LocalProfile;
+					profile.MaxLevel = 17;
+					for (int level = 1; level < 17; level++)
+						profile.LevelProgression[level].WinCount = profile.LevelProgression[level].Stars = 1;
+				});
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play",
+					"+0 wait HappyHourAnnouncementPopup/Claim", "+0 click HappyHourAnnouncementPopup/Claim", "+0 wait LTEAnnouncementPopup/Close",
+					"+0 click LTEAnnouncementPopup/Close", "+0 wait FactoryChallengeAnnouncementPopup/Close", "+0 click FactoryChallengeAnnouncementPopup/Close",
+					"+0 wait RegionBar"));
+				Assert.Equal("Region 1", Text("RegionBar/Region"));
+			}
+		}
+
+		[Fact]
 		public void AChallengePathUnlocksAfterTheAvatarsWalkItsLevelIsWonAndALossStartsItAgain()
 		{
 			if (Isolated.Elsewhere(this))
