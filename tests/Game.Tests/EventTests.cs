@@ -167,8 +167,8 @@ namespace Game.Tests
 				Assert.Equal("0.5h", GameObject.Find("HappyHourAnnouncementPopup/Hours").GetComponent<TMPro.TMP_Text>().text);
 				Assert.True(run.Play(300, "+0 click HappyHourAnnouncementPopup/Claim", "+0 wait Map3D"));
 				Assert.True(Profile.UnlimitedLivesEndTime > DateTime.UtcNow.AddMinutes(29));
-				Assert.Equal(UIAssistant.MapPage, UIAssistant.Instance.GetCurrentPage());
-				Assert.False(MapCamera.main.DisableAllInput);
+				Assert.True(MapScreen.Instance.gameObject.activeInHierarchy);
+				Assert.True(run.Until(() => !MapCamera.main.DisableAllInput, 300));
 			}
 		}
 

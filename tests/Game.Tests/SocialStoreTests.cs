@@ -22,11 +22,6 @@ namespace Game.Tests
 				return Servers.Backend.Events.ToList();
 		}
 
-		static string Page()
-		{
-			return UIAssistant.Instance.GetCurrentPage();
-		}
-
 		/// <summary>A start of a player past the first level's flow, from the title to the map.</summary>
 		static GameRun ToMap(string server = null)
 		{
@@ -129,7 +124,7 @@ namespace Game.Tests
 				}
 				Assert.True(Profile.MeetTheBudsEnabled);
 				Assert.True(run.Play(600, "+0 click MapScreenTopBar/MeetTheBuds", "+0 wait MeetTheBudsPopup/Close", "+0 click MeetTheBudsPopup/Close", "+0 wait Map3D"));
-				Assert.Equal(UIAssistant.MapPage, Page());
+				Assert.True(MapScreen.Instance.gameObject.activeInHierarchy);
 				Assert.Equal(3, Profile.HardCurrencyAmount);
 			}
 		}
