@@ -1,6 +1,6 @@
 // The timed events' scenes, in their plainest working form: the event maps the game goes to from an announcement's
 // Let's go ("EventRegion_Default" for the limited time event, "EventRegion_FactoryChallenge" for the factory challenge),
-// built as the main map is (Scenes.cs BuildMap), and the backgrounds of their levels.
+// built as the main map is (Scenes.Map.cs BuildMap), and the backgrounds of their levels.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,17 +76,7 @@ static partial class Scenes
 		var avatars = Make.Add<MapAvatarsAssistant>(Make.Obj("Avatars", root.transform));
 		Make.Set(avatars, "_playarAvatar", Make.Obj("PlayerAvatar", avatars.transform, typeof(PlayerAvatar), typeof(AvatarSplineWalker)).GetComponent<PlayerAvatar>());
 
-		var camera = Make.Add<MapCamera>(Make.Obj("MapCamera", root.transform));
-		var catcher = camera.GetComponent<BoxCollider>();
-		catcher.center = new Vector3(0, 0, -1);
-		catcher.size = new Vector3(1000, 1000, 0.1f);
-		var mainCamera = Make.Obj("MapMainCamera", camera.transform, typeof(Camera), typeof(TouchCamera));
-		mainCamera.transform.localRotation = Quaternion.Euler(30, 0, 0);
-		camera.MainCamera = mainCamera.GetComponent<Camera>();
-		Make.Set(camera, "_touchCam", mainCamera.GetComponent<TouchCamera>());
-		camera.TransitionEffectsRight = Make.Obj("TransitionEffectsRight", camera.transform);
-		camera.TransitionEffectsLeft = Make.Obj("TransitionEffectsLeft", camera.transform);
-		camera.RegionProperties = Make.Obj("RegionProperties", camera.transform).transform;
+		var camera = MapCameraRig(root.transform);
 		var regionProps = Make.Obj("Region_1", camera.RegionProperties).transform;
 		ZoomLevel(regionProps, "World", new Vector3(0, 17, -30), 0, 0, 0);
 		ZoomLevel(regionProps, "Region", new Vector3(0, 9, -16), 3, 3, 1);

@@ -41,12 +41,7 @@ static partial class Scenes
 		Make.Obj("ChallengePathAssistant", root.transform, typeof(ChallengePathAssistant));
 
 		var regions = Make.Add<MainRegionsAssistant>(Make.Obj("Regions", root.transform));
-		var camera = Make.Add<MapCamera>(Make.Obj("MapCamera", root.transform));
-		// Its collider lies just before the map, over all of it, so that a finger on the map reaches the camera's handlers first.
-		var catcher = camera.GetComponent<BoxCollider>();
-		catcher.center = new Vector3(0, 0, -1);
-		catcher.size = new Vector3(1000, 1000, 0.1f);
-		camera.RegionProperties = Make.Obj("RegionProperties", camera.transform).transform;
+		var camera = MapCameraRig(root.transform);
 		var levels = LevelList();
 		regions.Regions = new Region[levels.Keys.Count(name => name.StartsWith("region_"))];
 		for (int r = 0; r < regions.Regions.Length; r++)
@@ -67,16 +62,29 @@ static partial class Scenes
 
 		var avatars = Make.Add<MapAvatarsAssistant>(Make.Obj("Avatars", root.transform));
 		Make.Set(avatars, "_playarAvatar", Make.Obj("PlayerAvatar", avatars.transform, typeof(PlayerAvatar), typeof(AvatarSplineWalker)).GetComponent<PlayerAvatar>());
+		Make.Wake(root);
+		// MapAssistant wakes last: its Awake sets up the regions, the avatar and the camera.
+		Make.Wake(Make.Obj("MapAssistant", null, typeof(MapAssistant)));
+	}
 
+	/// <summary>
+	/// A map's camera: its collider just before the map and over all of it, so that a finger on the map reaches the
+	/// camera's handlers first; the camera itself, tilted down; its transition effects; the holder of the regions' zoom levels.
+	/// </summary>
+	static MapCamera MapCameraRig(Transform root)
+	{
+		var camera = Make.Add<MapCamera>(Make.Obj("MapCamera", root));
+		var catcher = camera.GetComponent<BoxCollider>();
+		catcher.center = new Vector3(0, 0, -1);
+		catcher.size = new Vector3(1000, 1000, 0.1f);
 		var mainCamera = Make.Obj("MapMainCamera", camera.transform, typeof(Camera), typeof(TouchCamera));
 		mainCamera.transform.localRotation = Quaternion.Euler(30, 0, 0);
 		camera.MainCamera = mainCamera.GetComponent<Camera>();
 		Make.Set(camera, "_touchCam", mainCamera.GetComponent<TouchCamera>());
 		camera.TransitionEffectsRight = Make.Obj("TransitionEffectsRight", camera.transform);
 		camera.TransitionEffectsLeft = Make.Obj("TransitionEffectsLeft", camera.transform);
-		Make.Wake(root);
-		// MapAssistant wakes last: its Awake sets up the regions, the avatar and the camera.
-		Make.Wake(Make.Obj("MapAssistant", null, typeof(MapAssistant)));
+		camera.RegionProperties = Make.Obj("RegionProperties", camera.transform).transform;
+		return camera;
 	}
 
 	/// <summary>A region's challenge path: a node for each of its levels below the region's levels, rewarded with gold.</summary>
