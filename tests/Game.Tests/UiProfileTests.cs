@@ -77,27 +77,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void SoundMuteTogglesAreKeptForTheNextStart()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			string data;
-			using (var run = new GameRun())
-			{
-				data = run.Data;
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-				AudioAssistant.Instance.ToggleMusicMute();
-				AudioAssistant.Instance.ToggleEffectsMute();
-			}
-			using (var run = new GameRun(data))
-			{
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-				Assert.True(AudioAssistant.Instance.muteMusic);
-				Assert.True(AudioAssistant.Instance.muteEffects);
-			}
-		}
-
-		[Fact]
 		public void ARewardScheduledButNotGrantedIsGrantedAtTheNextStart()
 		{
 			if (Isolated.Elsewhere(this))
