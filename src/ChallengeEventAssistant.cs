@@ -6,6 +6,7 @@ using NCalc;
 using SyleRex.TG;
 using SyleRex.TG.Config.Models.GameEvents;
 using SharedCore;
+using TMPro;
 using UnityEngine;
 
 /// <summary>

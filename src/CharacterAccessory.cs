@@ -1,3 +1,4 @@
+using I2.Loc;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;

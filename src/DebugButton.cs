@@ -1,4 +1,5 @@
 using SharedCore;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 
 using SharedCore;
 
+using DG.Tweening;
 
 public class EventRegion : Region
 {

@@ -1,3 +1,4 @@
+using Facebook.Unity;
 using UnityEngine;
 using SharedCore;
 using System.Linq;

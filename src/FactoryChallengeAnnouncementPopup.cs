@@ -1,5 +1,6 @@
 using SharedCore;
 using System.Collections.Generic;
+using TMPro;
 using I2.Loc;
 using UnityEngine;
 using SyleRex.TG;

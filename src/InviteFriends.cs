@@ -5,6 +5,7 @@ using TMPro;
 using System.Collections.Generic;
 using Facebook.Unity;
 using System.Linq;
+using I2.Loc;
 using SharedCore;
 
 /// <summary>

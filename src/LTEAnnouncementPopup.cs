@@ -2,6 +2,7 @@ using SharedCore;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using TMPro;
 using I2.Loc;
 
 /// <summary>

@@ -1,5 +1,6 @@
 using UnityEngine;
 using SharedCore;
+using I2.Loc;
 
 public class LevelSelectedPopup : MonoBehaviour
 {

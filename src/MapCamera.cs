@@ -7,6 +7,7 @@ using UnityEngine.EventSystems;
 using System;
 using System.Linq;
 using UnityEngine.UI;
+using DG.Tweening;
 
 /// <summary>
 /// Drives the world-map camera: pan and pinch within a region, tap to zoom between the world view

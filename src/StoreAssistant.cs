@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.Security;
+using MiniJSON;
 
 /// <summary>
 /// Singleton shop behaviour and Unity IAP listener. The purchase flow runs ProcessPurchase (local

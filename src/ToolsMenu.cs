@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using SRF;
 using Newtonsoft.Json;
+using DG.Tweening;
 
 using UnityEngine.EventSystems;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using SharedCore;
 using UnityEngine;
 using System;
+using DG.Tweening;
 using Random = UnityEngine.Random;
 
 [Serializable]

@@ -17,8 +17,14 @@ namespace SyleRex.TG.Core.Stateful
     /// Analytics client. Both calls wait for WithToken but send a null JWT, so no Authorization
     /// header is attached.
     /// </summary>
-    public partial class StatefulSonarClient
+    public class StatefulSonarClient : StatefulClientBase
     {
+        public StatefulSonarClient(Environment.IEnvironment environment, IStateManagerMediator stateManagerMediator)
+            : base(stateManagerMediator)
+        {
+            statelessClient = new StatelessTgClient(environment.Sonar);
+        }
+
         public void SendStats(JObject stats, 
 				IDictionary<String, String> parameters,
 				Action<TGResponse<AnalyticsResponse>> onSuccess, Action<Exception> onFail)

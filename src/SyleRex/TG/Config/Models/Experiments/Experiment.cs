@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using SyleRex.TG.Core;
 using System;
 using System.Collections.Generic;
+using MiniJSON;
 using Newtonsoft.Json.Linq;
 using SyleRex.TG.Mediator.Config;
 using SyleRex.TG.Tools;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using MiniJSON;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

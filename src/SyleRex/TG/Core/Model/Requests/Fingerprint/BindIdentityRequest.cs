@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using SyleRex.TG.Core.Model.Responses.Fingerprint;
-using static SyleRex.TG.Core.Net.Http;
+using SyleRex.TG.Core.Net.Http;
 
 namespace SyleRex.TG.Core.Model.Requests.Fingerprint
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using static SyleRex.TG.Core.Net.Http;
+using SyleRex.TG.Core.Net.Http;
 using Newtonsoft.Json;
 
 namespace SyleRex.TG.Core.Model.Requests.Fingerprint

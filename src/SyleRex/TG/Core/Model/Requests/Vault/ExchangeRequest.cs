@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using SyleRex.TG.Core.Model.Responses.Vault;
-using static SyleRex.TG.Core.Net.Http;
+using SyleRex.TG.Core.Net.Http;
 using Newtonsoft.Json.Linq;
 
 namespace SyleRex.TG.Core.Model.Requests.Vault

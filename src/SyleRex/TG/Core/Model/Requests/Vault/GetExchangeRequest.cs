@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Specialized;
-using static SyleRex.TG.Core.Net.Http;
+using SyleRex.TG.Core.Net.Http;
 
 namespace SyleRex.TG.Core.Model.Requests.Vault
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Specialized;
 using Newtonsoft.Json;
 using SyleRex.TG.Core.Model.Responses.Vault;
-using static SyleRex.TG.Core.Net.Http;
+using SyleRex.TG.Core.Net.Http;
 using SyleRex.TG.Tools;
 
 namespace SyleRex.TG.Core.Model.Requests.Vault

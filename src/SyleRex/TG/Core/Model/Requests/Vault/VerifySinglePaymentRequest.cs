@@ -1,7 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using SyleRex.TG.Core.Model.Responses.Vault;
-using static SyleRex.TG.Core.Net.Http;
+using SyleRex.TG.Core.Net.Http;
 
 namespace SyleRex.TG.Core.Model.Requests.Vault
 {

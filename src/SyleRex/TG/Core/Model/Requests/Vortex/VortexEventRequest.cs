@@ -1,6 +1,6 @@
 using System;
 using SyleRex.TG.Core.Model.Responses.Vortex;
-using static SyleRex.TG.Core.Net.Http;
+using SyleRex.TG.Core.Net.Http;
 
 namespace SyleRex.TG.Core.Model.Requests.Vortex
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SyleRex.TG.Core.Entity;
 using SyleRex.TG.Core.Model.Requests.Sonar;
 using Newtonsoft.Json;
 

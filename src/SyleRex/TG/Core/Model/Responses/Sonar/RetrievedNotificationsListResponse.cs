@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SyleRex.TG.Core.Entity;
 using Newtonsoft.Json;
 
 namespace SyleRex.TG.Core.Model.Responses.Sonar
