@@ -438,13 +438,7 @@ public class Board : MonoBehaviour
 	public Chip CreateChip(int x, int y, ChipColor color, int powerId, bool replace = false)
 	{
 		var slot = this[x, y];
-		Chip prefab;
-		if (!slot || !MonoService<ContentAssistant>.Instance.ChipById.TryGetValue(powerId, out prefab))
-		{
-			Log.Error(this, "Board cannot create chip {0}/{1} at ({2},{3})", color, powerId, x, y);
-			return null;
-		}
-		var chip = prefab.gameObject.Retrieve().GetComponent<Chip>();
+		var chip = MonoService<ContentAssistant>.Instance.ChipById[powerId].gameObject.Retrieve().GetComponent<Chip>();
 		chip.Color = color == ChipColor.Random ? RandomColorAt(x, y) : color;
 		// A chip matches on its colour's axes and on those its prefab lists.
 		int colorAxes = Chip.ConvertChipColorToMatchableAxis(chip.Color);

@@ -98,11 +98,6 @@ public class ProfileAssistant : MonoService<ProfileAssistant>
 	/// <summary>Writes the profile to the device; onQueued runs once the write is under way.</summary>
 	public void SaveLocalProfile(Action onQueued = null)
 	{
-		if (LocalProfile == null)
-		{
-			Log.Warning("ProfileAssistant: no profile to save");
-			return;
-		}
 		MonoService<BackendService>.Instance.SaveLocalData(LocalProfile);
 		if (onQueued != null)
 			onQueued();
@@ -111,11 +106,6 @@ public class ProfileAssistant : MonoService<ProfileAssistant>
 	/// <summary>Writes the profile to the device and sends it to the server; callback runs when the server took it.</summary>
 	public void SaveProfile(bool force = false, Action callback = null)
 	{
-		if (LocalProfile == null)
-		{
-			Log.Warning("ProfileAssistant: no profile to save");
-			return;
-		}
 		MonoService<BackendService>.Instance.SaveData(LocalProfile, callback, force);
 	}
 }

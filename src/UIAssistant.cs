@@ -336,12 +336,6 @@ public class UIAssistant : MonoService<UIAssistant>
 		Action<bool> onClose, Action<InputField> got1, Action<InputField> got2)
 	{
 		var page = GetPage(DialogPage);
-		if (page == null)
-		{
-			Log.Error("UIAssistant: no " + DialogPage + " page; answering no to " + title);
-			onClose(false);
-			return;
-		}
 		SetText<Text>(page, "Title", title);
 		SetText<Text>(page, "Message", message);
 		SetText<Text>(page, "Label1", label1);
@@ -398,7 +392,6 @@ public class UIAssistant : MonoService<UIAssistant>
 
 	static void Toast(string text, float duration, Color textColor, Color backgroundColor, int fontSize, bool replaceCurrent)
 	{
-		Debug.Log("Toast: " + text);
 		var ui = Instance;
 		if (!ui)
 			return;
