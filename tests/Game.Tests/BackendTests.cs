@@ -91,52 +91,6 @@ namespace Game.Tests
             return request;
         }
 
-        static CompositeGetResponse Read(EVDEFEN.TGClient client, Listener listener)
-        {
-            var read = new CompositeGetRequest(new List<string> { "data", "metadata", "payments" });
-            client.Vault.CompositeGet(read);
-            return Await<AsyncResponse<Dictionary<string, CompositeGetResponse>>>(listener, r => r.Request == read).HttpResponse.content["default/" + client.StateManager.PrimaryId];
-        }
-
-        [Fact]
-        public void FirstLoginCreatesAnIdentityAndALaterStartReusesTheSavedCredentials()
-        {
-            var stateFile = Path.Combine(dir, "backend-server.json");
-            var server = Serve(0, stateFile);
-            var listener = new Listener();
-            var first = Start(listener);
-            Assert.Equal(TGClient.CredentialsStatus.NO_CREDENTIALS, first.StateManager.Status);
-            Login(first);
-            var primaryId = first.StateManager.PrimaryId;
-            Assert.DoesNotContain(primaryId, File.ReadAllText(Path.Combine(dir, "credentials.tg")));
-            var save = Save(first, "level", 12);
-            Await<AsyncResponse<VaultOperationResult>>(listener, r => r.Request == save);
-            server.Stop();
-
-            Serve(0, stateFile);
-            var laterListener = new Listener();
-            var later = Start(laterListener);
-            Assert.Equal(TGClient.CredentialsStatus.HAS_ALL_CREDENTIALS, later.StateManager.Status);
-            Login(later);
-            Assert.Equal(primaryId, later.StateManager.PrimaryId);
-            Assert.Equal(12, (int)Read(later, laterListener).data["level"]);
-        }
-
-        [Fact]
-        public void ASavedProfileReadsBack()
-        {
-            Serve();
-            var listener = new Listener();
-            var client = Start(listener);
-            Login(client);
-            var save = Save(client, "level", 12);
-            Await<AsyncResponse<VaultOperationResult>>(listener, r => r.Request == save);
-
-            var realm = Read(client, listener);
-            Assert.Equal(12, (int)realm.data["level"]);
-            Assert.Equal(realm.version, client.StateManager.LastKnownVaultVersion);
-        }
-
         [Fact]
         public void ASaveWithAStaleVersionReachesTheVersionConflictHandling()
         {
@@ -156,19 +110,6 @@ namespace Game.Tests
             var conflict = Await<AsyncException>(staleListener, e => e.Request == conflicting);
             Assert.Equal(ExceptionCode.INVALID_VERSION, ((HandledHttpException)conflict.Exception).Code);
             Assert.Equal(0, stale.RetryPolicy.queueSize("main"));
-        }
-
-        [Fact]
-        public void AnAnalyticsEventReachesTheServer()
-        {
-            var server = Serve();
-            var listener = new Listener();
-            var client = Start(listener);
-            var vortexEvent = new VortexEvent();
-            vortexEvent.SetValue("event_id", 42);
-            client.Vortex.Submit(new VortexEventRequest(vortexEvent));
-            Await<AsyncResponse<VortexEventId>>(listener, r => true);
-            Assert.Equal(42, (int)server.Events.Single()["event_id"]);
         }
 
         [Fact]

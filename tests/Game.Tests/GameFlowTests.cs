@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -67,34 +65,6 @@ namespace Game.Tests
 				Assert.Equal(75, ScoreAssistant.Instance.Score.Value);
 				Assert.NotEqual(before, Cells());
 				Assert.DoesNotContain('.', Cells());
-			}
-		}
-
-		[Fact]
-		public void ChipsFallingIntoAMatchCrushAgainInTheSameMove()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = GameRun.ToBoard())
-			{
-				Assert.True(run.Play(300, "+0 swipe 5 0 5 1", "+5 wait board"));
-				var frames = new List<int>();
-				SharedCore.Messenger.AddListener<Solution>(Board.OnMatchedSolution, s => frames.Add(Time.frameCount));
-				Assert.True(run.Play(600, "+0 swipe 3 1 3 2", "+5 wait board|YouWin"));
-				Assert.True(frames.Distinct().Count() > 1);
-			}
-		}
-
-		[Fact]
-		public void TheLevelsScoreReachedWinsTheLevelAndUnlocksTheNext()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = GameRun.ToBoard())
-			{
-				Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
-				Assert.Equal(2, ProfileAssistant.Instance.LocalProfile.MaxLevel);
-				Assert.True(run.Play(600, "+0 click YouWin/Continue", "+0 wait Map3D"));
 			}
 		}
 

@@ -38,6 +38,30 @@ namespace Game.Tests
 			return run;
 		}
 
+		/// <summary>On level 1's board (seed 1), wins it: two swaps, the second with a cascade of four more matches.</summary>
+		public void WinLevelOne()
+		{
+			Xunit.Assert.True(Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
+		}
+
+		/// <summary>A first start (seed 1) with level 1 won, on its YouWin page.</summary>
+		public static GameRun Won()
+		{
+			var run = ToBoard();
+			run.WinLevelOne();
+			return run;
+		}
+
+		/// <summary>A start of a player past the first level's flow (server: as the constructor's), from the title to the map.</summary>
+		public static GameRun ToMap(string server = null)
+		{
+			var run = new GameRun(server: server);
+			Xunit.Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
+			Xunit.Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
+			return run;
+		}
+
 		/// <summary>Runs the lines (frames relative to now, "+N") to their end; false if they are not done in time.</summary>
 		public bool Play(int maxFrames, params string[] lines)
 		{

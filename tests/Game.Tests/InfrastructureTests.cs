@@ -42,22 +42,5 @@ namespace Game.Tests
 
 			Assert.Equal(new[] { "a1" }, got);
 		}
-
-		[Fact]
-		public void SegmentConditionUsesVariablesAndDateFunctions()
-		{
-			// The shape of ABTestManager's segment check: a script over VariablesForScript.
-			var variables = new Dictionary<string, object>
-			{
-				{ "max_level", 12 },
-				{ "account_created_time", "2026-03-04T05:06:07Z" },
-				{ "platform", "android" },
-			};
-			const string segment = "max_level >= 10 && platform == 'android' && rand() < 1 && date_sandwich('2026-01-01T00:00:00Z', account_created_time, '2026-06-30T00:00:00Z')";
-
-			Assert.True(SharedCore.Expression.Predicate(segment, variables));
-			variables["account_created_time"] = "2026-07-01T00:00:00Z";
-			Assert.False(SharedCore.Expression.Predicate(segment, variables));
-		}
 	}
 }

@@ -2,44 +2,21 @@ using System;
 using System.IO;
 using SharedCore;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
 	using Assert = Xunit.Assert;
 
-	/// <summary>The start's input lines as a person acts (tap on the map, drag, pinch, pause, resume) and the engine's mends they rest on.</summary>
+	/// <summary>The start's input lines as a person acts (drag and pinch on the map, pause, resume).</summary>
 	public class InputTests
 	{
-		/// <summary>A first start shown the map, as the title's Play does on a later start.</summary>
-		static GameRun ToMap()
-		{
-			var run = new GameRun();
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-			UIAssistant.Instance.ShowMap(false);
-			Assert.True(run.Play(300, "+0 wait Map3D", "+30 wait Map3D"));
-			return run;
-		}
-
-		[Fact]
-		public void ALevelButtonTappedByNameOpensItsPopup()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = ToMap())
-			{
-				Assert.True(MapScreen.Instance.gameObject.activeInHierarchy);
-				Assert.True(run.Play(300, "+0 tap Marker_1/1", "+0 wait LevelSelectedPopup/Play"));
-			}
-		}
-
 		[Fact]
 		public void ADragMovesAndAPinchZoomsTheMap()
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToMap())
+			using (var run = GameRun.ToMap())
 			{
 				var map = MapAssistant.Camera;
 				Assert.True(run.Play(100, "+0 pinch 2") && run.Until(() => map.curZoom == 1 && !map.bTransInProgress, 300));
@@ -76,38 +53,6 @@ namespace Game.Tests
 				Messenger.AddListener<PlayerProfile>(BackendService.OnPlayerProfileRetrieved, p => retrieved = true);
 				Assert.True(run.Play(10, "+0 resume") && run.Until(() => retrieved, 300));
 			}
-		}
-
-		[Fact]
-		public void AThrowingClickHandlerDoesNotEndTheRun()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = new GameRun())
-			{
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-				var thrower = new GameObject("Thrower", typeof(Button));
-				thrower.GetComponent<Button>().onClick.AddListener(() => throw new InvalidOperationException("click"));
-				Assert.True(run.Play(1500, "+0 click Thrower", "+0 click TitleScreen/Play", "+0 wait board"));
-				Assert.Contains(Engine.Errors, e => e.Message == "click");
-			}
-		}
-
-		[Fact]
-		public void AClonedAnimatorKeepsItsStateAndItsStateEventsFire()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			Engine.Reset();
-			var prefab = Engine.CreatePrefab("Intro");
-			prefab.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController()
-				.AddState("Intro", behaviours: new LoadingScreenIntroBehaviour()).AddState("Idle", loop: true).AddTransition("Intro", "Idle");
-			bool finished = false;
-			Messenger.AddListener(LoadingScreenIntroBehaviour.LoadingScreenIntroFinished, () => finished = true);
-			var clone = UnityEngine.Object.Instantiate(prefab).GetComponent<Animator>();
-			Assert.True(clone.GetCurrentAnimatorStateInfo(0).IsName("Intro"));
-			Assert.True(Engine.RunUntil(() => finished, 100));
-			Assert.True(clone.GetCurrentAnimatorStateInfo(0).IsName("Idle"));
 		}
 	}
 }

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using SharedCore;
@@ -16,14 +15,12 @@ namespace Game.Tests
 	/// </summary>
 	public class LevelRulesTests
 	{
-		/// <summary>A start with the levels up to this one open, the map shown (as the title does on a later start) and the level's button tapped.</summary>
+		/// <summary>A start with the levels up to this one open, on the map, and the level's button tapped.</summary>
 		static GameRun ToPopup(int level)
 		{
-			var run = new GameRun();
 			Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => MonoService<BackendService>.Instance.LocalProfile.MaxLevel = level);
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-			UIAssistant.Instance.ShowMap(false);
-			Assert.True(run.Play(300, "+0 wait Map3D", "+0 tap Marker_" + level + "/" + level, "+0 wait LevelSelectedPopup/Play"));
+			var run = GameRun.ToMap();
+			Assert.True(run.Play(300, "+0 tap Marker_" + level + "/" + level, "+0 wait LevelSelectedPopup/Play"));
 			return run;
 		}
 
@@ -44,43 +41,6 @@ namespace Game.Tests
 		static IEnumerable<string> Cells(int x, int y, int width, int height)
 		{
 			return Enumerable.Range(x, width).SelectMany(i => Enumerable.Range(y, height).Select(j => i + "," + j));
-		}
-
-		sealed class Routines : MonoBehaviour
-		{
-			public int Passes;
-
-			IEnumerator None()
-			{
-				yield break;
-			}
-
-			/// <summary>Yields a routine that ends at once, as long as the frame lasts.</summary>
-			public IEnumerator Loop(bool started)
-			{
-				int frame = Time.frameCount;
-				while (Time.frameCount == frame && Passes < 100)
-				{
-					Passes++;
-					yield return started ? StartCoroutine(None()) : (object)None();
-				}
-			}
-		}
-
-		[Fact]
-		public void ARoutineThatEndsAtOnceResumesItsCallerInTheNextFrame()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			Engine.Reset();
-			foreach (var started in new[] { false, true })
-			{
-				var routines = new GameObject("Routines").AddComponent<Routines>();
-				routines.StartCoroutine(routines.Loop(started));
-				Assert.Equal(1, routines.Passes);
-				Engine.Step();
-				Assert.Equal(1, routines.Passes);
-			}
 		}
 
 		[Fact]

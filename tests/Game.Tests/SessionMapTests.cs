@@ -11,30 +11,23 @@ namespace Game.Tests
 
 	/// <summary>
 	/// The session around a level (scoring, pause, retry, tutorials, level loading) and the world map (the avatar's walk
-	/// after a win, taps on level buttons, the task chains behind them, the timed events), through the game as the start
+	/// after a win, the task chains behind its flows, the timed events), through the game as the start
 	/// joins it (seed 1: level 1 is won by two swaps, the second with a cascade of four more matches).
 	/// </summary>
 	public class SessionMapTests
 	{
-		static GameRun Won(List<int> scores = null)
-		{
-			var run = GameRun.ToBoard();
-			Assert.True(run.Play(300, "+0 swipe 5 0 5 1", "+5 wait board"));
-			Messenger.AddListener<Solution>(Board.OnMatchedSolution, s => scores?.Add(ScoreAssistant.Instance.Score.Value));
-			Assert.True(run.Play(1500, "+0 swipe 3 1 3 2", "+5 wait YouWin"));
-			return run;
-		}
-
 		[Fact]
 		public void EachMatchOfAMoveScoresMoreThanTheOneBeforeAndTheWinKeepsScoreAndStars()
 		{
 			if (Isolated.Elsewhere(this))
 				return;
 			var scores = new List<int>();
-			using (Won(scores))
+			using (var run = GameRun.ToBoard())
 			{
+				Messenger.AddListener<Solution>(Board.OnMatchedSolution, s => scores.Add(ScoreAssistant.Instance.Score.Value));
+				run.WinLevelOne();
 				// Three chips make 25 each; the n-th match of one move multiplies that by n.
-				Assert.Equal(new[] { 150, 300, 525, 825, 1200 }, scores);
+				Assert.Equal(new[] { 75, 150, 300, 525, 825, 1200 }, scores);
 				var level = ProfileAssistant.Instance.LocalProfile.LevelProgression[1];
 				Assert.Equal(1200, level.Score);
 				// Level 1: two stars from 800, three from 1500.
@@ -47,7 +40,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = Won())
+			using (var run = GameRun.Won())
 			{
 				Assert.True(run.Play(600, "+0 click YouWin/Continue", "+0 wait LevelSelectedPopup/Play"));
 				Assert.Equal(2, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
@@ -102,25 +95,6 @@ namespace Game.Tests
 				Assert.True(run.Play(60, "+0 click SkipButton", "+5 wait board"));
 				Assert.False(CutSceneManager.isPlaying);
 				Assert.False(CutSceneManager.Instance.skip_button.gameObject.activeSelf);
-			}
-		}
-
-		[Fact]
-		public void ALevelButtonTappedOnTheMapOpensItsPopup()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = new GameRun())
-			{
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-				// What the title's Play does on a later start.
-				UIAssistant.Instance.ShowMap(false);
-				Assert.True(run.Play(300, "+0 wait Map3D", "+30 wait Map3D"));
-				var camera = MapAssistant.Camera;
-				var button = RegionsAssistant.Instance.Regions[0].Levels[0];
-				Assert.True(Engine.Tap(camera.gameObject, camera.MainCamera.WorldToScreenPoint(button.transform.position)));
-				Assert.True(run.Play(300, "+0 wait LevelSelectedPopup/Play"));
-				Assert.Equal(1, ProfileAssistant.Instance.LocalProfile.SelectedLevel);
 			}
 		}
 

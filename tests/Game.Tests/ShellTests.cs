@@ -11,18 +11,10 @@ namespace Game.Tests
 	/// <summary>The shell of the game, run from the start: first-launch flow, settings, sound, localization, pools, dev settings and tools.</summary>
 	public class ShellTests
 	{
-		/// <summary>A first start, with level 1 won by two swaps (seed 1).</summary>
-		static GameRun Won()
-		{
-			var run = GameRun.ToBoard();
-			Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
-			return run;
-		}
-
 		/// <summary>Level 1 won and level 2's popup closed, then the settings page from the map's top bar.</summary>
 		static GameRun InSettings()
 		{
-			var run = Won();
+			var run = GameRun.Won();
 			Assert.True(run.Play(1000, "+0 click YouWin/Continue", "+0 wait LevelSelectedPopup/Close", "+20 click LevelSelectedPopup/Close",
 				"+0 wait MapScreenTopBar/Settings", "+0 click MapScreenTopBar/Settings"));
 			return run;
@@ -44,7 +36,7 @@ namespace Game.Tests
 			if (Isolated.Elsewhere(this))
 				return;
 			string data;
-			using (var run = Won())
+			using (var run = GameRun.Won())
 				data = run.Data;
 			using (var run = new GameRun(data))
 			{
@@ -95,7 +87,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = Won())
+			using (var run = GameRun.Won())
 			{
 				Assert.True(run.Play(600, "+0 click YouWin/Continue", "+0 wait LevelSelectedPopup/Play"));
 				var popup = GameObject.Find("LevelSelectedPopup").transform;
@@ -109,7 +101,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = Won())
+			using (var run = GameRun.Won())
 			{
 				Assert.True(run.Play(1500, "+0 click YouWin/Continue", "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+5 wait board"));
 				Assert.Equal(2, Board.Active.LevelNumber);

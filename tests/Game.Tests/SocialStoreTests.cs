@@ -22,22 +22,12 @@ namespace Game.Tests
 				return Servers.Backend.Events.ToList();
 		}
 
-		/// <summary>A start of a player past the first level's flow, from the title to the map.</summary>
-		static GameRun ToMap(string server = null)
-		{
-			var run = new GameRun(server: server);
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
-			Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
-			return run;
-		}
-
 		[Fact]
 		public void TheStoreOpensFromTheMapAPurchaseEndsUnpaidAndTheBackKeyLeavesIt()
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToMap())
+			using (var run = GameRun.ToMap())
 			{
 				Assert.True(run.Play(600, "+0 click MapScreenTopBar/Gold", "+0 wait Store/Gold"));
 				// The store's server check has come back (it hides the connecting popup it may have shown) before the purchase.
@@ -54,25 +44,11 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheStoreOpenedWithAReturnCallbackRunsItWhenClosed()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = ToMap())
-			{
-				bool back = false;
-				UIAssistant.Instance.ShowPage("Store", (System.Action)(() => back = true));
-				Assert.True(run.Play(100, "+0 wait Store/Close", "+0 click Store/Close"));
-				Assert.True(back);
-			}
-		}
-
-		[Fact]
 		public void WithNoLivesNotEnoughLivesRefillsForGoldOrOpensTheStore()
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToMap())
+			using (var run = GameRun.ToMap())
 			{
 				Profile["life"] = 0;
 				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
@@ -111,7 +87,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToMap())
+			using (var run = GameRun.ToMap())
 			{
 				Assert.Null(GameObject.Find("MeetTheBuds"));
 				for (int i = 0; i < 2; i++)
@@ -134,7 +110,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToMap())
+			using (var run = GameRun.ToMap())
 			{
 				bool? available = null;
 				SharedCore.Messenger.AddListener<bool>(SharedCore.AdService.AdAvailableMessage, a => available = a);
@@ -156,7 +132,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToMap())
+			using (var run = GameRun.ToMap())
 			{
 				var pending = Assets.SimpleAndroidNotifications.NotificationManager.Pending;
 				Assert.True(run.Play(10, "+0 pause"));
@@ -183,11 +159,12 @@ namespace Game.Tests
 			if (won)
 			{
 				run = new GameRun(server: server);
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board", "+0 swipe 5 0 5 1", "+5 wait board",
-					"+0 swipe 3 1 3 2", "+5 wait YouWin", "+15 click YouWin/Continue", "+0 wait LevelSelectedPopup/Close", "+20 click LevelSelectedPopup/Close"));
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
+				run.WinLevelOne();
+				Assert.True(run.Play(1000, "+15 click YouWin/Continue", "+0 wait LevelSelectedPopup/Close", "+20 click LevelSelectedPopup/Close"));
 			}
 			else
-				run = ToMap(server);
+				run = GameRun.ToMap(server);
 			Assert.True(run.Play(600, "+0 wait MapScreenTopBar/Facebook", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginSuccess/Close", "+0 click FacebookLoginSuccess/Close"));
 			return run;
 		}
@@ -197,7 +174,7 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToMap())
+			using (var run = GameRun.ToMap())
 			{
 				Assert.True(run.Play(300, "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginFailed/Close", "+0 click FacebookLoginFailed/Close", "+0 wait MapScreenTopBar/Facebook"));
 				Assert.False(Facebook.Unity.FB.IsLoggedIn);

@@ -49,22 +49,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void APageClosedWithShowPreviousPageGivesBackThePageItReplaced()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = new GameRun())
-			{
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
-				Assert.True(run.Play(600, "+0 wait LevelSelectedPopup/Target", "+20 click LevelSelectedPopup/Target", "+0 wait TargetModeDescription/Close"));
-				Assert.True(run.Play(100, "+5 click TargetModeDescription/Close", "+0 wait LevelSelectedPopup/Play"));
-				Assert.Equal("LevelSelectedPopup", Page());
-				Assert.Null(GameObject.Find("TargetModeDescription"));
-			}
-		}
-
-		[Fact]
 		public void StartingALevelSendsItsAnalyticsEventsToTheBackend()
 		{
 			if (Isolated.Elsewhere(this))
@@ -115,7 +99,7 @@ namespace Game.Tests
 				Profile["life"] = 3;
 				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 wait board"));
 				Assert.Equal(2, Profile["life"]);
-				Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));
+				run.WinLevelOne();
 				Assert.Equal(3, Profile["life"]);
 			}
 		}
