@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -113,6 +114,7 @@ namespace Game.Tests
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 				Assert.True(run.Until(LoggedIn, 10000));
 				primaryId = BackendService.Instance.Client.StateManager.PrimaryId;
+				Assert.DoesNotContain(primaryId, File.ReadAllText(Path.Combine(data, "credentials.tg")));
 				ProfileAssistant.Instance.LocalProfile.MaxLevel = 2;
 				ProfileAssistant.Instance.SaveProfile();
 				Assert.True(run.Play(60, "+30 wait TitleScreen/Play"));
