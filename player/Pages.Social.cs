@@ -133,6 +133,8 @@ static partial class Pages
 	{
 		var picker = Make.Add<InviteFriends>(p.gameObject);
 		picker.AskForGoldMenu = askForGold;
+		if (askForGold)
+			picker.InviteLocalizationKey = "FB_AskGoldRequest";
 		picker.thisPageName = p.name;
 		picker.SendInvitationsButton = Make.Button("Send", p, picker.OnInviteFriendsButton);
 		picker.AllFriendsToggle = HeldToggle("AllFriends", p, on => picker.OnAllFriendsToggled());
@@ -172,7 +174,9 @@ static partial class Pages
 			list.Claim0Prefab = list.Claim1Prefab = GiftRow<GoldClaimListElement>("ClaimItem", row => Make.Button("Claim", row.transform, row.OnClaimClick));
 			list.Send0Prefab = list.Send1Prefab = GiftRow<GoldSendListElement>("SendItem", row =>
 			{
+				// A toggle as the editor makes it: on.
 				row.SelectedCheckmark = Make.Add<Toggle>(Make.Obj("Tick", row.transform));
+				row.SelectedCheckmark.isOn = true;
 				row.SelectedCheckmark.onValueChanged.AddListener(row.OnToggle);
 				row.RibbonTBFriend = Make.Obj("GameFriend", row.transform);
 				row.RibbonRegularFriend = Make.Obj("Friend", row.transform);

@@ -103,7 +103,8 @@ public class GoldGiftAssistant : MonoService<GoldGiftAssistant>
 		MonoService<ProfileAssistant>.Instance.SaveProfile();
 	}
 
-	/// <summary>Asks for or sends gold with an app request; numGoldSent then holds the recipients and callback runs.</summary>
+	/// <summary>Asks for or sends gold with an app request; numGoldSent then holds the recipients (those sent gold are
+	/// recorded, for the callback to save) and callback runs.</summary>
 	public void RequestGoldGift(List<string> fbIds, string message, Action callback, string requestKey)
 	{
 		numGoldSent = 0;
@@ -111,6 +112,9 @@ public class GoldGiftAssistant : MonoService<GoldGiftAssistant>
 		{
 			lastRecipients = recipients.ToList();
 			numGoldSent = lastRecipients.Count;
+			if (requestKey == FbRequestKeySendGold)
+				foreach (var id in lastRecipients)
+					State.GoldSentTo[id] = Now;
 			if (callback != null)
 				callback();
 		}));
@@ -136,7 +140,6 @@ public class GoldGiftAssistant : MonoService<GoldGiftAssistant>
 			var now = Now;
 			foreach (var row in rows.Where(r => lastRecipients.Contains(r.FbId)))
 			{
-				state.GoldSentTo[row.FbId] = now;
 				row.ConfirmSent();
 			}
 			state.SendLimitResetTime = now.AddDays(1);

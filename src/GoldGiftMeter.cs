@@ -23,6 +23,15 @@ public class GoldGiftMeter : MonoBehaviour
 		Instance = this;
 	}
 
+	/// <summary>Shows the gifts on the meter and how many more it needs.</summary>
+	void OnEnable()
+	{
+		var gifts = MonoService<GoldGiftAssistant>.Instance;
+		var onMeter = MonoService<ProfileAssistant>.Instance.LocalProfile.GoldGiftState.GiftsOnMeter;
+		giftsToNextLevel = gifts.GiftsPerGold - onMeter;
+		fill.fillAmount = (float)onMeter / gifts.GiftsPerGold;
+	}
+
 	void OnDisable()
 	{
 		isBlocked = false;

@@ -4,8 +4,8 @@ using UnityEngine;
 
 /// <summary>
 /// The friends leaderboard of the level popup: a row per friend with a score on the selected level, best first; a friend
-/// who asked for gold has Help on their row. helpingFriend is the friend whose request for gold the "HelpAFriendPopup"
-/// shows; helping sends that friend gold with the popup's text as message.
+/// who asked for gold and may be sent gold today has Help on their row. helpingFriend is the friend whose request for
+/// gold the "HelpAFriendPopup" shows; helping sends that friend gold with the popup's text as message.
 /// </summary>
 public class LeaderboardPopup : MonoBehaviour
 {
@@ -42,7 +42,8 @@ public class LeaderboardPopup : MonoBehaviour
 			entry.FbId = score.Key;
 			entry.Name.text = facebook.FB_IngameFriends[score.Key].name;
 			entry.Score.text = score.Value.ToString();
-			entry.HelpButton.SetActive(asks != null && asks.Any(r => r.ContainsKey("from") && ((Dictionary<string, object>)r["from"])["id"].ToString() == score.Key));
+			entry.HelpButton.SetActive(asks != null && asks.Any(r => r.ContainsKey("from") && ((Dictionary<string, object>)r["from"])["id"].ToString() == score.Key)
+				&& GoldGiftAssistant.CanSendGoldToFriend(score.Key));
 		}
 	}
 
@@ -55,7 +56,12 @@ public class LeaderboardPopup : MonoBehaviour
 
 	public void OnHelpFriendClicked(string message)
 	{
-		MonoService<GoldGiftAssistant>.Instance.RequestGoldGift(new List<string> { helpingFriend.FbId }, message, null, GoldGiftAssistant.FbRequestKeySendGold);
+		// Once sent, the rows are made again: the friend helped has no Help until gold may be sent again.
+		MonoService<GoldGiftAssistant>.Instance.RequestGoldGift(new List<string> { helpingFriend.FbId }, message, () =>
+		{
+			MonoService<ProfileAssistant>.Instance.SaveProfile();
+			OnEnable();
+		}, GoldGiftAssistant.FbRequestKeySendGold);
 		MonoService<UIAssistant>.Instance.HidePage("HelpAFriendPopup", false, false);
 	}
 }

@@ -3,11 +3,15 @@
 // dialog signs in as that user and the Graph answers from that user's data. Graph calls without a session fail the way
 // the SDK reports it (an OAuthException error); callbacks run at once, as the callers allow. The app requests sent to
 // each user are kept in FB.StateFile when the host names one, so that players of other runs sharing it receive them.
+// The session is kept on the device (facebook-session.json in the data folder): Init signs its person in again when
+// that person is the one at the device. Everyone's picture is a blank image served on 127.0.0.1 by the CDN stand-in.
+// The engine's reset (a new start of the app in the same process) ends the SDK's in-memory state, as a new process has.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Facebook.Unity
 {
@@ -40,8 +44,8 @@ namespace Facebook.Unity
 	}
 
 	/// <summary>
-	/// Someone the stand-in can sign in as (not part of the SDK). Graph fields ("id", "name", "first_name", and any a
-	/// test adds, e.g. "email", "picture") answer "me?fields=..."; Friends answer me/friends, InvitableFriends
+	/// Someone the stand-in can sign in as (not part of the SDK). Graph fields ("id", "name", "first_name", "picture",
+	/// and any a test adds, e.g. "email") answer "me?fields=..."; Friends answer me/friends, InvitableFriends
 	/// me/invitable_friends; AppRequests holds the requests others sent to this user (me/apprequests); Feed what they shared.
 	/// </summary>
 	public class FacebookLocalUser
@@ -58,6 +62,7 @@ namespace Facebook.Unity
 			Fields["id"] = id;
 			Fields["name"] = name;
 			Fields["first_name"] = name.Split(' ')[0];
+			Fields["picture"] = new Dictionary<string, object> { { "data", new Dictionary<string, object> { { "url", FB.PictureUrl(id) } } } };
 		}
 
 		public string Id { get { return (string)Fields["id"]; } }
@@ -81,7 +86,39 @@ namespace Facebook.Unity
 		public static string StateFile;
 
 		static FacebookLocalUser _user;
-		static int _requestCount;
+		// Request and post ids go on from the clock at each start, so that they differ from those of earlier starts.
+		static long _requestCount;
+		static string _pictureFolder, _pictureHost;
+
+		static FB()
+		{
+			Start();
+			UnityEngine.Engine.Resetting += Start;
+		}
+
+		static void Start()
+		{
+			IsInitialized = false;
+			AccessToken.CurrentAccessToken = null;
+			_user = null;
+			_requestCount = DateTime.UtcNow.Ticks;
+		}
+
+		static string SessionFile { get { return Path.Combine(UnityEngine.Application.persistentDataPath, "facebook-session.json"); } }
+
+		/// <summary>The address of the person's picture: a blank PNG the CDN stand-in serves from a folder of its own.</summary>
+		internal static string PictureUrl(string id)
+		{
+			if (_pictureHost == null)
+			{
+				_pictureFolder = Directory.CreateTempSubdirectory("facebook-pictures").FullName;
+				_pictureHost = Cdn.CdnServer.Start(_pictureFolder);
+			}
+			File.WriteAllBytes(Path.Combine(_pictureFolder, id + ".png"), Convert.FromBase64String(BlankPng));
+			return _pictureHost + id + ".png";
+		}
+
+		const string BlankPng = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==";
 
 		public static bool IsInitialized { get; private set; }
 
@@ -93,6 +130,9 @@ namespace Facebook.Unity
 			if (string.IsNullOrEmpty(appId))
 				throw new ArgumentException("appId cannot be null or empty!");
 			IsInitialized = true;
+			var kept = File.Exists(SessionFile) ? JObject.Parse(File.ReadAllText(SessionFile)) : null;
+			if (kept != null && LocalUser != null && (string)kept["user_id"] == LocalUser.Id)
+				SignIn(kept["permissions"].ToObject<List<string>>());
 			if (onInitComplete != null)
 				onInitComplete();
 		}
@@ -127,12 +167,7 @@ namespace Facebook.Unity
 			}
 			else
 			{
-				var granted = IsLoggedIn && _user == LocalUser ? AccessToken.CurrentAccessToken.Permissions.Concat(permissions) : permissions;
-				_user = LocalUser;
-				foreach (var u in People())
-					if (Requests().TryGetValue(u.Id, out var kept))
-						u.AppRequests = kept;
-				AccessToken.CurrentAccessToken = new AccessToken(_user.Id, granted);
+				SignIn(IsLoggedIn && _user == LocalUser ? AccessToken.CurrentAccessToken.Permissions.Concat(permissions) : permissions);
 				result = new Result(new Dictionary<string, object>
 				{
 					{ "user_id", _user.Id },
@@ -144,10 +179,22 @@ namespace Facebook.Unity
 				callback(result);
 		}
 
+		/// <summary>Signs the person at the device in with these permissions and keeps the session on the device.</summary>
+		static void SignIn(IEnumerable<string> permissions)
+		{
+			_user = LocalUser;
+			foreach (var u in People())
+				if (Requests().TryGetValue(u.Id, out var kept))
+					u.AppRequests = kept;
+			AccessToken.CurrentAccessToken = new AccessToken(_user.Id, permissions);
+			File.WriteAllText(SessionFile, new JObject { ["user_id"] = _user.Id, ["permissions"] = new JArray(AccessToken.CurrentAccessToken.Permissions) }.ToString());
+		}
+
 		public static void LogOut()
 		{
 			AccessToken.CurrentAccessToken = null;
 			_user = null;
+			File.Delete(SessionFile);
 		}
 
 		public static class Mobile

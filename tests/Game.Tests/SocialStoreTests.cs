@@ -176,7 +176,6 @@ namespace Game.Tests
 		/// </summary>
 		static GameRun SignedIn(string server, string device, string facebook, bool won)
 		{
-			Facebook.Unity.FB.LogOut();
 			SystemInfo.deviceName = device;
 			Facebook.Unity.FB.LocalUser = Servers.FacebookUser(facebook, "1003:Cy Doe");
 			GameRun run;
@@ -210,9 +209,11 @@ namespace Game.Tests
 			if (Isolated.Elsewhere(this))
 				return;
 			var server = Path.Combine(Directory.CreateTempSubdirectory("game-server").FullName, "server.json");
+			string bob;
 			// Bob won level 1 and asks his friends for gold from the gift screen.
 			using (var run = SignedIn(server, "bob-phone", "1002:Bob Ray,1001:Ann Lee", true))
 			{
+				bob = run.Data;
 				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
 				Assert.True(run.Play(600, "+0 wait LevelSelectedPopup/GoldGift", "+20 click LevelSelectedPopup/GoldGift", "+0 wait SendReceiveGoldPopup/Ask",
 					"+0 click SendReceiveGoldPopup/Ask", "+0 wait AskForGoldPopup/Send", "+0 click AskForGoldPopup/Send", "+0 wait SendReceiveGoldPopup/Close"));
@@ -222,16 +223,33 @@ namespace Game.Tests
 				var ann = Facebook.Unity.FB.LocalUser;
 				Assert.False(BackendService.Instance.CanBindSecondaryId(EVDEFEN.Model.SecondaryIdType.IDP_FACEBOOK, "1001"));
 				Assert.True(run.Play(600, "+0 wait Marker_2/FriendAvatar1(Clone)"));
+				// Bob's picture, from the address Facebook gives, is on his avatar.
+				Assert.True(run.Until(() => GameObject.Find("Marker_2/FriendAvatar1(Clone)/Portrait1").GetComponent<SpriteRenderer>().sprite != null, 600));
+				Assert.Single(ann.AppRequests, r => (string)r["data"] == GoldGiftAssistant.FbRequestKeyAskGold && (string)r["message"] == "Bob Ray needs gold! Send some?");
 				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
 				Assert.True(run.Play(600, "+0 wait LeaderboardEntry(Clone)/Help"));
 				Assert.Equal("Bob Ray | 1200", string.Join(" | ", GameObject.Find("LeaderboardEntry(Clone)").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
 				Assert.True(run.Play(600, "+20 click LeaderboardEntry(Clone)/Help", "+0 wait HelpAFriendPopup/Help"));
-				Assert.True(run.Play(600, "+10 click HelpAFriendPopup/Help", "+0 wait LevelSelectedPopup/Close", "+0 click LevelSelectedPopup/Close"));
+				Assert.True(run.Play(600, "+10 click HelpAFriendPopup/Help", "+0 wait LevelSelectedPopup/Close"));
+				// Helped once: the gift is recorded and Bob's row has no Help left.
+				Assert.True(run.Until(() => GameObject.Find("LeaderboardEntry(Clone)/Help") == null, 600));
+				Assert.True(Profile.GoldGiftState.GoldSentTo.ContainsKey("1002"));
+				Assert.True(run.Play(600, "+0 click LevelSelectedPopup/Close"));
 				Assert.Single(ann.Friends[0].AppRequests, r => (string)r["data"] == GoldGiftAssistant.FbRequestKeySendGold && (string)r["message"] == "Bob Ray asked you for gold!");
 				Assert.True(run.Play(600, "+0 wait MapScreenTopBar/Invite", "+0 click MapScreenTopBar/Invite", "+0 wait FriendListItem(Clone)", "+5 click InviteFriendsPopup/Send", "+0 wait Map3D"));
 				Assert.Single(ann.InvitableFriends[0].AppRequests, r => !r.ContainsKey("data"));
 				Assert.True(run.Play(100, "+0 click MapScreenTopBar/Share"));
 				Assert.Single(ann.Feed);
+			}
+			// Bob's next start on his device is signed in without pressing Facebook: his friends load.
+			SystemInfo.deviceName = "bob-phone";
+			Facebook.Unity.FB.LocalUser = Servers.FacebookUser("1002:Bob Ray,1001:Ann Lee", null);
+			using (var run = new GameRun(bob, server: server))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
+				Assert.True(run.Until(() => FacebookAssistant.Instance.IsAppFriendsReady, 600));
+				Assert.True(Facebook.Unity.FB.IsLoggedIn);
+				Assert.Null(GameObject.Find("MapScreenTopBar/Facebook"));
 			}
 		}
 
@@ -242,19 +260,23 @@ namespace Game.Tests
 				return;
 			var server = Path.Combine(Directory.CreateTempSubdirectory("game-server").FullName, "server.json");
 			string[] gift = { "+0 wait LevelSelectedPopup/GoldGift", "+20 click LevelSelectedPopup/GoldGift", "+0 wait SendReceiveGoldPopup/Close" };
-			using (var run = SignedIn(server, "ann-phone", "1001:Ann Lee,1002:Bob Ray", false))
+			// Ann and then Dee, each in a run of their own, send gold to every friend from the gift screen's first opening.
+			foreach (var sender in new[] { "1001:Ann Lee,1002:Bob Ray", "1004:Dee Fox,1002:Bob Ray" })
+				using (var run = SignedIn(server, sender.Substring(0, 4) + "-phone", sender, false))
+				{
+					RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
+					Assert.True(run.Play(600, gift.Concat(new[] { "+0 wait SendItem(Clone)", "+5 click SendReceiveGoldPopup/SendAll", "+0 wait SendReceiveGoldPopup/Toast" }).ToArray()));
+					Assert.Equal("Gold sent to 2 friends!", GameObject.Find("SendReceiveGoldPopup/Toast").GetComponent<TMPro.TMP_Text>().text);
+				}
+			using (var run = SignedIn(server, "bob-phone", "1002:Bob Ray,1001:Ann Lee,1004:Dee Fox", false))
 			{
 				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
-				Assert.True(run.Play(600, gift.Concat(new[] { "+0 wait SendItem(Clone)", "+0 click SendReceiveGoldPopup/AllFriends/Toggle",
-					"+5 click SendReceiveGoldPopup/SendAll", "+0 wait SendReceiveGoldPopup/Toast" }).ToArray()));
-				Assert.Equal("Gold sent to 2 friends!", GameObject.Find("SendReceiveGoldPopup/Toast").GetComponent<TMPro.TMP_Text>().text);
-			}
-			using (var run = SignedIn(server, "bob-phone", "1002:Bob Ray,1001:Ann Lee", false))
-			{
-				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
-				Assert.True(run.Play(600, gift.Concat(new[] { "+0 wait ClaimItem(Clone)/Claim", "+0 click ClaimItem(Clone)/Claim" }).ToArray()));
+				Assert.True(run.Play(600, gift.Concat(new[] { "+0 wait ClaimItem(Clone)/Claim" }).ToArray()));
+				Assert.Equal("Claim 3 more gift to get Gold!", GameObject.Find("Meter/GiftsToClaim").GetComponent<TMPro.TMP_Text>().text);
+				// Both gifts are there to claim.
+				Assert.True(run.Play(600, "+0 click ClaimItem(Clone)/Claim", "+30 click ClaimItem(Clone)/Claim"));
 				Assert.True(run.Until(() => GameObject.Find("ClaimItem(Clone)") == null, 600));
-				Assert.Equal(1, Profile.GoldGiftState.GiftsOnMeter);
+				Assert.Equal(2, Profile.GoldGiftState.GiftsOnMeter);
 				Assert.Empty(Facebook.Unity.FB.LocalUser.AppRequests);
 			}
 		}
