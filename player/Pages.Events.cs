@@ -92,6 +92,7 @@ static partial class Pages
 			var happyHour = Make.Add<HappyHourEventAssistant>(p.gameObject);
 			happyHour.LivesCounterHoursText = Make.Add<TextMeshProUGUI>(Make.Obj("Hours", p));
 			happyHour.DescriptionLocalizer = Localized<TextMeshProUGUI>("Description", p, null, happyHour.LocalizationCallback);
+			happyHour.MultipleHourLocalizationKey = "HH_Desc_Multiple";
 			Make.Button("Claim", p, happyHour.ClickClaimButton);
 		});
 	}

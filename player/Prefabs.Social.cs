@@ -10,12 +10,14 @@ static partial class Prefabs
 		var notifications = Make.Obj("Notifications", core).transform;
 		Make.Obj("Engagement", notifications, typeof(EngagementNotification)).GetComponent<DelayedNotification>().HandlerId = 1;
 		Make.Obj("LuckyDrawMissed", notifications, typeof(LuckyDrawMissedNotification)).GetComponent<DelayedNotification>().HandlerId = 2;
-		// The timed events' countdowns: one per event type, the repeats taking the ids after their own.
+		// The timed events' countdowns: one per event type, a day before its end, the repeats taking the ids after their own.
 		int id = 10;
 		foreach (var type in new[] { LimitedTimeEventAssistant.EventType.LTLE, LimitedTimeEventAssistant.EventType.FactoryChallenge })
 		{
 			var countdown = Make.Obj(type + "CountDown", notifications, typeof(LimitedTimeEventCountDownNotification)).GetComponent<LimitedTimeEventCountDownNotification>();
 			countdown.EventType = type;
+			countdown.LocalizationKey = "Notifications_" + type + "_01";
+			countdown.HoursBeforeEndToNotify = 24;
 			countdown.HandlerId = id;
 			id += 10;
 		}

@@ -376,6 +376,7 @@ public class ChallengePaths : MonoBehaviour
                     break;
             }
         }
+        ItemCounter.RefreshAll();
         yield return null;
     }
 

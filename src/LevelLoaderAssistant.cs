@@ -90,9 +90,10 @@ public class LevelLoaderAssistant : MonoBehaviour
 
         yield return null;
 
-        // A life is spent before the session starts. The save runs a frame later on
-        // ProfileAssistant, so it does not depend on this object staying active.
-        ProfileAssistant.Instance.LocalProfile[ "life" ]--;
+        // A life is spent before the session starts, unless lives are unlimited now. The save runs a
+        // frame later on ProfileAssistant, so it does not depend on this object staying active.
+        if (!ProfileAssistant.Instance.LocalProfile.HasUnlimitedLives)
+            ProfileAssistant.Instance.LocalProfile[ "life" ]--;
         SessionAssistant.Instance.StartLevel(Level.Selected);
         ProfileAssistant.Instance.StartCoroutine(SaveAfterDelay());
        

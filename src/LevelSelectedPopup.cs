@@ -102,9 +102,9 @@ public class LevelSelectedPopup : MonoBehaviour
             DoTimerClick();
             var profile = MonoService<ProfileAssistant>.Instance.LocalProfile;
 
-            // Both branches play the same sound. With no lives left, the NotEnoughLives page opens
-            // instead of the level.
-            if (profile["life"] > 0)
+            // Both branches play the same sound. With no lives left (and none unlimited), the
+            // NotEnoughLives page opens instead of the level.
+            if (profile["life"] > 0 || profile.HasUnlimitedLives)
             {
                 AudioAssistant.Shot("button_press_large");
 

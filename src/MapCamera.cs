@@ -1377,6 +1377,7 @@ public class MapCamera : MonoBehaviour, IPointerClickHandler, IPointerDownHandle
             var zoomVal = _regionProperties[newRegion][0].Zoom;
             CurrentRegion = newRegion;
             curZoom = 0;
+            UpdateDragBounds();
             ZoomToTarget(zoomVal, transitionSpeed, () => { TransitionFinished(); if ( OnFinished != null ) OnFinished.Invoke(); } );
         }
         else

@@ -111,6 +111,8 @@ public class PlayerProfile
 		var now = EVDEFEN.IndependentClock.Instance.ReliableUtcNow();
 		UnlimitedLivesEndTime = (UnlimitedLivesEndTime > now ? UnlimitedLivesEndTime : now).AddMinutes(minutes);
 	}
+	/// <summary>True until UnlimitedLivesEndTime: no life is spent on a level start.</summary>
+	[JsonIgnore] public bool HasUnlimitedLives { get { return UnlimitedLivesEndTime > EVDEFEN.IndependentClock.Instance.ReliableUtcNow(); } }
 
 	/// <summary>Rewards shown but not yet granted, replayed at the next start (by key).</summary>
 	public Dictionary<string, List<RewardData>> SceduledRewards = new Dictionary<string, List<RewardData>>();

@@ -376,8 +376,8 @@ public class Session : MonoBehaviour
         PlayerPrefs.SetInt(Game.FirstTimeFlowCompletedFlag, 1);
 
         var profile = MonoService<ProfileAssistant>.Instance.LocalProfile;
-        // Gives one life back, never above the limit.
-        if (profile["life"] < MonoService<ProjectParameters>.Instance.lifes_limit)
+        // Gives back the life the start spent (none while lives are unlimited), never above the limit.
+        if (!profile.HasUnlimitedLives && profile["life"] < MonoService<ProjectParameters>.Instance.lifes_limit)
             profile["life"]++;
 
         int level = profile.SelectedLevel;

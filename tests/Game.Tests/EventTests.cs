@@ -165,10 +165,16 @@ namespace Game.Tests
 			{
 				Assert.True(run.Play(600, "+0 wait HappyHourAnnouncementPopup/Claim"));
 				Assert.Equal("0.5h", GameObject.Find("HappyHourAnnouncementPopup/Hours").GetComponent<TMPro.TMP_Text>().text);
+				Assert.Equal("Happy hour! Claim 0.5 hours of unlimited lives", GameObject.Find("HappyHourAnnouncementPopup/Description").GetComponent<TMPro.TMP_Text>().text);
 				Assert.True(run.Play(300, "+0 click HappyHourAnnouncementPopup/Claim", "+0 wait Map3D"));
 				Assert.True(Profile.UnlimitedLivesEndTime > DateTime.UtcNow.AddMinutes(29));
 				Assert.True(MapScreen.Instance.gameObject.activeInHierarchy);
 				Assert.True(run.Until(() => !MapCamera.main.DisableAllInput, 300));
+				// With no life left, a level still starts, and spends none.
+				Profile["life"] = 0;
+				Assert.True(run.Play(1500, "+0 pinch 2", "+30 wait Marker_15/15", "+0 tap Marker_15/15", "+0 wait LevelSelectedPopup/Play",
+					"+0 click LevelSelectedPopup/Play", "+0 wait board"));
+				Assert.Equal(0, Profile["life"]);
 			}
 		}
 
@@ -191,12 +197,15 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = PastLevel14(Cdn(null, 2)))
+			using (var run = PastLevel14(Cdn(DateTime.Now.AddDays(3), 2)))
 			{
 				var pending = Assets.SimpleAndroidNotifications.NotificationManager.Pending;
-				// The limited time event's countdown (id 10 on the core prefab).
-				Assert.True(pending.ContainsKey(10));
-				Assert.True(run.Play(100, "+0 pause", "+10 resume"));
+				// The limited time event's countdown (id 10 on the core prefab), due a day before the event's end.
+				Assert.Equal("Only 24 hours left on the treasure isle!", pending[10]);
+				// The engagement reminder (id 1), scheduled by the pause, reads English too.
+				Assert.True(run.Play(100, "+0 pause"));
+				Assert.DoesNotContain("Notifications_", pending[1]);
+				Assert.True(run.Play(100, "+10 resume"));
 				Assert.True(pending.ContainsKey(10));
 			}
 		}

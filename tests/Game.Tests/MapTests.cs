@@ -89,9 +89,14 @@ namespace Game.Tests
 			using (var run = OnMap(20))
 			{
 				Assert.True(Play(run, 20, Win, "YouWin/Continue"));
+				Assert.True(run.Play(1000, "+0 wait OrsonTalkingHeadCenter"));
+				// From Orson to the popup, the camera shows region 2's world view, where its factory's intro plays.
+				var region2 = GameObject.Find("RegionProperties/Region_2/World").transform.position.x;
+				Assert.Equal(region2, MapAssistant.Camera.MainCamera.transform.position.x);
 				Assert.True(run.Play(1000, "+0 wait RegionUnlockedPopup/Close"));
 				Assert.Equal(1, MapAssistant.Camera.CurrentRegion);
 				Assert.Equal(0, MapAssistant.Camera.curZoom);
+				Assert.Equal(region2, MapAssistant.Camera.MainCamera.transform.position.x);
 				Assert.True(run.Play(1000, "+0 click RegionUnlockedPopup/Close", "+0 wait LevelSelectedPopup/Play"));
 				Assert.Equal(1, MapAssistant.Camera.curZoom);
 				Assert.Equal(21, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
@@ -233,6 +238,8 @@ namespace Game.Tests
 				Assert.True(run.Until(() => !path.GetFirstLevel().gameObject.activeSelf, 300));
 				Assert.True(path.IsFinished());
 				Assert.Equal(5, Profile.HardCurrencyAmount);
+				// The top bar shows it at once.
+				Assert.Equal("5", GameObject.Find("MapScreenTopBar/Gold/Count").GetComponent<UnityEngine.UI.Text>().text);
 			}
 		}
 	}
