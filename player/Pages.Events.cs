@@ -1,6 +1,7 @@
 // The timed events' pages, in their plainest working form: the announcements the map shows (the limited time event's,
-// the factory challenge's, the happy hour's), the loading page on the way to an event map, the expired popups, the
-// chests' reward previews, the three-star popup and the factory challenge's reset message (Pages.cs builds the rest).
+// the factory challenge's, the happy hour's), the loading page on the way to an event map, the event map's buttons, the
+// expired popups, the chests' reward previews, the three-star popup and the factory challenge's reset message (Pages.cs
+// builds the rest).
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -54,6 +55,7 @@ static partial class Pages
 			Make.Button("LetsGo", p, p.GetComponent<LTE3StarPopup>().OnButtoLetsGoClicked);
 		});
 		Panel<LoadingLimitedTimeEventsScreen>("LTELoadingLimitedTimeEvent", p => Make.Text("Text", p, "Loading"));
+		eventMapButtons = Panel<CPanel>("LTEMapButtons", p => Make.Button("Back", p, BackToMainMap));
 
 		// An event over: back to the map, the main one from an event map.
 		foreach (var name in new[] { "LTEExpiredPopup", "FactoryChallengeExpiredPopup" })
@@ -63,7 +65,7 @@ static partial class Pages
 				Make.Button("Close", p, () =>
 				{
 					if (LimitedTimeEventAssistant.IsOnEventMap)
-						MonoService<LimitedTimeEventAssistant>.Instance.GoToTheRegionMap();
+						BackToMainMap();
 					else
 						ui.ShowMap(false);
 				});
@@ -94,6 +96,27 @@ static partial class Pages
 			happyHour.DescriptionLocalizer = Localized<TextMeshProUGUI>("Description", p, null, happyHour.LocalizationCallback);
 			Make.Button("Claim", p, happyHour.ClickClaimButton);
 		});
+	}
+
+	/// <summary>The event map's buttons ("LTEMapButtons"): Back, to the main map.</summary>
+	static CPanel eventMapButtons;
+	static readonly string[] MapPageNames = { UIAssistant.MapPage, "MapScreenTopBar", "MapScreenWorldViewProgressUI" };
+
+	/// <summary>An event map loaded: its buttons show with the map's pages.</summary>
+	public static void EventMapButtons()
+	{
+		foreach (var name in MapPageNames)
+			if (!ui.GetPage(name).panels.Contains(eventMapButtons))
+				ui.GetPage(name).panels.Add(eventMapButtons);
+	}
+
+	/// <summary>From the event map back to the main map, whose pages show without the event map's buttons.</summary>
+	static void BackToMainMap()
+	{
+		foreach (var name in MapPageNames)
+			ui.GetPage(name).panels.Remove(eventMapButtons);
+		eventMapButtons.SetVisible(false, true);
+		MonoService<LimitedTimeEventAssistant>.Instance.GoToTheRegionMap();
 	}
 
 	/// <summary>A label showing a term's translation, which the callback may change (an I2 Localize with its event).</summary>

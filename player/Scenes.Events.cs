@@ -9,9 +9,6 @@ using UnityEngine.SceneManagement;
 
 static partial class Scenes
 {
-	/// <summary>The level nodes of an event map: one per level of the events shipped in assets/Cdn/events.</summary>
-	const int EventLevels = 2;
-
 	static partial void EventsScenes()
 	{
 		SceneManager.RegisterScene("EventRegion_Default", () => BuildEventMap("EventRegion_Default", false));
@@ -22,11 +19,16 @@ static partial class Scenes
 
 	/// <summary>
 	/// An event map: one region whose path runs through the event's levels to its chests (the limited time event's regular
-	/// chest, then its perfect one; the factory challenge's one chest, under its lid), the avatar, the map camera, timings.
+	/// chest, then its perfect one; the factory challenge's one chest, under its lid), the avatar, the map camera, timings;
+	/// the map's pages show its buttons (LTEMapButtons), the way back to the main map.
 	/// </summary>
 	static void BuildEventMap(string name, bool challenge)
 	{
 		var root = Make.Root(name);
+		Pages.EventMapButtons();
+		// A level node for each of the event's levels.
+		int eventLevels = MonoService<LimitedTimeEventAssistant>.Instance.LevelsInActiveEvent(
+			challenge ? LimitedTimeEventAssistant.EventType.FactoryChallenge : LimitedTimeEventAssistant.EventType.LTLE);
 		Make.Add<MapTiming>(root).WalkAnimationDuration = 1;
 		var regions = (RegionsAssistant)Make.Obj("Regions", root.transform, challenge ? typeof(ChallengeRegionsAssistant) : typeof(EventRegionsAssistant)).GetComponent<RegionsAssistant>();
 		var region = Make.Add<Region>(Make.Obj("Region_1", regions.transform));
@@ -34,8 +36,8 @@ static partial class Scenes
 		region.Markers = Make.Add<RegionMarkerList>(Make.Obj("Markers", region.transform));
 		// The path's nodes: the event's levels, then its chests.
 		var chestNodes = challenge ? new Func<Transform, EventChestNode>[] { Chest<ChallengeEventChest> }
-			: new Func<Transform, EventChestNode>[] { Chest<LTLERegularChestNode>, Chest<EventChestNode> };
-		int count = EventLevels + chestNodes.Length;
+			: new Func<Transform, EventChestNode>[] { Chest<LTLERegularChestNode>, Chest<LTLEPerfectChestNode> };
+		int count = eventLevels + chestNodes.Length;
 		region.Markers.OrderedLevelMarkers = new Transform[count];
 		var path = new Vector3[(count - 1) * 3 + 1];
 		var chests = new List<EventChestNode>();
@@ -47,7 +49,7 @@ static partial class Scenes
 			region.Markers.OrderedLevelMarkers[i] = marker;
 			for (int k = 0; k < 3 && i * 3 + k < path.Length; k++)
 				path[i * 3 + k] = marker.localPosition + new Vector3(2f * k / 3, 0, 0);
-			if (i < EventLevels)
+			if (i < eventLevels)
 			{
 				LevelButton<LevelButton>(Make.Obj("LevelButton", marker));
 				continue;
@@ -66,11 +68,13 @@ static partial class Scenes
 			eventRegions.Chests = chests.ToArray();
 		else
 		{
-			// The factory's lid stands over the chest until the challenge is done.
+			// The factory's lid stands over the chest until the challenge is done; it goes as the chest opens.
 			var challengeRegions = (ChallengeRegionsAssistant)regions;
 			challengeRegions.Chests = chests.Cast<ChallengeEventChest>().ToArray();
 			challengeRegions.LidGO = Make.Obj("Lid", chests[0].transform);
-			Make.Add<FactoryChallengeLid>(chests[0].gameObject).LidGO = challengeRegions.LidGO;
+			var lid = Make.Add<FactoryChallengeLid>(chests[0].gameObject);
+			lid.LidGO = challengeRegions.LidGO;
+			chests[0].onArriveEvent.AddListener(lid.HideLid);
 		}
 
 		var avatars = Make.Add<MapAvatarsAssistant>(Make.Obj("Avatars", root.transform));

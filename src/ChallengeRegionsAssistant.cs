@@ -200,6 +200,7 @@ public class ChallengeRegionsAssistant : RegionsAssistant
         if (MonoService<ProfileAssistant>.Instance.LocalProfile.RecentLevelCompleted == PlayerProfile.LevelEndCondition.Loose)
         {
             MonoService<ProfileAssistant>.Instance.LocalProfile.ActiveProgressionPath.Data.Clear();
+            MonoService<ProfileAssistant>.Instance.SaveProfile();
         }
 
         UpdateRegionViewForEventPath();

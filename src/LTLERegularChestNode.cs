@@ -45,6 +45,12 @@ public class LTLERegularChestNode : EventChestNode
 
     public override Task PlayerMovedOnThisButtonTask()
     {
+        // Reached before it is complete (the perfect chest, right after the regular one opened), the chest stays shut.
+        if (!IsComplete())
+        {
+            return base.PlayerMovedOnThisButtonTask();
+        }
+
         // Saved as postponed first, so the reward can be restored if the flow stops before
         // granting.
         SaveStateThatUserShouldGetTheReward();
@@ -92,7 +98,8 @@ public class LTLERegularChestNode : EventChestNode
     {
         var task = new Task("MoveAvatarToNextNodeIfNeed", lockInput: false, recentTask: true, autoDeactivateOnFinished: true);
 
-        if (!IsMoveNextSceduled)
+        // The final chest has no node after it.
+        if (!IsMoveNextSceduled && !IsFinalPerfectChest)
         {
             IsMoveNextSceduled = true;
 

@@ -10,7 +10,7 @@ namespace Game.Tests
 
 	/// <summary>
 	/// The world map through the game as the start joins it: level buttons, the flows after a level (region unlock,
-	/// factories, coming soon), the region HUD and challenge paths. Levels 17-22 and the challenge levels 101-103 are one
+	/// factories, coming soon), the region HUD and challenge paths. Levels 17-26 and the challenge levels 101-103 are one
 	/// board: swapping (1,2) with (1,3) wins it with two stars, (1,0) with (1,1) uses its one move short of the target.
 	/// </summary>
 	public class MapTests
@@ -129,9 +129,9 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = OnMap(22))
+			using (var run = OnMap(26))
 			{
-				Assert.True(Play(run, 22, Lose, "NoMoreMoves/GiveUp"));
+				Assert.True(Play(run, 26, Lose, "NoMoreMoves/GiveUp"));
 				Assert.True(run.Play(1000, "+0 wait YouLose/Close", "+0 click YouLose/Close", "+0 wait ComingSoon/Close", "+0 click ComingSoon/Close", "+0 wait Map3D"));
 			}
 		}
