@@ -51,9 +51,9 @@ namespace Game.Tests
 		/// way to the map. The title screen takes in the events downloaded by the time it shows; those downloaded later are
 		/// taken in the way it does (LimitedTimeEventAssistant.OnPlayEnabled).
 		/// </summary>
-		static GameRun PastLevel14(string cdn)
+		static GameRun PastLevel14(string cdn, string data = null)
 		{
-			var run = new GameRun(cdn: cdn);
+			var run = new GameRun(data, cdn: cdn);
 			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
 			Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
 			{
@@ -101,12 +101,39 @@ namespace Game.Tests
 				Assert.True(run.Play(100, PlayAndWin.Skip(5).ToArray()));
 				Assert.Equal(1, Profile.EventsProgression["2"].MaxCompletedLevel());
 				Assert.Equal(1, Profile.LevelProgression[1].WinCount);
-				// The regular chest opens; then, on the perfect chest, what it asks for.
+				// Both levels won with three stars: the regular chest opens, then the perfect one, each with its reward.
 				Assert.True(run.Play(3000, PlayAndWin.Concat(new[] { "+0 wait GenericRewardPopup/Close", "+0 click GenericRewardPopup/Close",
-					"+0 wait LTE3StarPopup/LetsGo", "+0 click LTE3StarPopup/LetsGo", "+0 wait Map3D" }).ToArray()));
-				Assert.Equal(50, Profile.HardCurrencyAmount);
-				Assert.Equal((int)EventChestNode.ChestState.REWARD_GRANTED, Profile.EventsRewardsInt["2"]["0"]);
+					"+0 wait GenericRewardPopup/Close", "+0 click GenericRewardPopup/Close", "+0 wait LTEMapButtons/Back" }).ToArray()));
+				Assert.True(run.Until(() => MapTiming.Instance.root.task.empty(), 600));
+				Assert.Equal(150, Profile.HardCurrencyAmount);
+				Assert.Equal(new[] { 2, 2 }, new[] { "0", "1" }.Select(chest => Profile.EventsRewardsInt["2"][chest]));
 				Assert.Equal(4, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
+				// The event is complete: no more announcement. Back leads to the main map.
+				Assert.False(LTEAnnouncementPopup.IsNeedToShowEventAnnounce(LimitedTimeEventAssistant.EventType.LTLE, false, false));
+				Assert.True(run.Play(100, "+0 click LTEMapButtons/Back"));
+				Assert.True(run.Until(() => RegionsAssistant.Instance is MainRegionsAssistant && MapScreen.Instance.gameObject.activeInHierarchy, 1000));
+				Assert.Null(GameObject.Find("LTEMapButtons"));
+			}
+		}
+
+		[Fact]
+		public void AnEventMapHasALevelNodeForEachLevelOfTheEvent()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			// The limited time event with a third level.
+			var cdn = Cdn(null, 2);
+			var dir = Path.Combine(cdn, "events", "2");
+			var config = JObject.Parse(File.ReadAllText(Path.Combine(dir, "config.json")));
+			config["Body"]["levels"]["level_3"] = JObject.FromObject(new { value = new { location = "levels.level_3" } });
+			File.WriteAllText(Path.Combine(dir, "config.json"), config.ToString());
+			File.WriteAllText(Path.Combine(dir, "manifest.json"), "{\"Files\": [{\"Location\": \"levels.level_1\"}, {\"Location\": \"levels.level_2\"}, {\"Location\": \"levels.level_3\"}]}");
+			File.Copy(Path.Combine(dir, "levels.level_2"), Path.Combine(dir, "levels.level_3"));
+			using (var run = PastLevel14(cdn))
+			{
+				ToEventMap(run, "LTEAnnouncementPopup");
+				Assert.Equal(new[] { "LevelButton", "LevelButton", "LevelButton", "LTLERegularChestNode", "LTLEPerfectChestNode" },
+					RegionsAssistant.Instance.Regions[0].Levels.Select(b => b.GetType().Name));
 			}
 		}
 
@@ -115,7 +142,8 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = PastLevel14(Cdn(null, 3)))
+			string cdn = Cdn(null, 3), data;
+			using (var run = PastLevel14(cdn))
 			{
 				ToEventMap(run, "FactoryChallengeAnnouncementPopup");
 				// The chest's reward, tapped.
@@ -128,6 +156,21 @@ namespace Game.Tests
 				Assert.Equal(0, Profile.ChallengesProgression["3"].MaxCompletedLevel());
 				Assert.Equal(1, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
 				Assert.Equal(new[] { 1, 2, 3 }, RegionsAssistant.Instance.Regions[0].Levels.Select(b => b.Level_id));
+				data = run.Data;
+			}
+			// The next start (a new process, whose announcement has not been shown): the reset kept. Both levels won, the
+			// chest opens with its reward and its lid is gone.
+			typeof(FactoryChallengeAnnouncementPopup).GetField("_HaveBeenShown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+			using (var run = PastLevel14(cdn, data))
+			{
+				ToEventMap(run, "FactoryChallengeAnnouncementPopup");
+				Assert.Equal(0, Profile.ChallengesProgression["3"].MaxCompletedLevel());
+				var lid = ((ChallengeRegionsAssistant)RegionsAssistant.Instance).LidGO;
+				Assert.True(lid.activeSelf);
+				Assert.True(run.Play(3000, new[] { "+0 tap Marker_1/1" }.Concat(PlayAndWin).Concat(PlayAndWin).Concat(new[] { "+0 wait GenericRewardPopup/Close",
+					"+0 click GenericRewardPopup/Close" }).ToArray()));
+				Assert.Equal(80, Profile.HardCurrencyAmount);
+				Assert.False(lid.activeSelf);
 			}
 		}
 
@@ -153,6 +196,23 @@ namespace Game.Tests
 				Assert.Equal(2, Profile.ChallengeEventRewards["4"]["0"]);
 				Assert.Equal(2, Profile.ChallengeEventRewards["5"]["0"]);
 				Assert.Equal(10, Profile.HardCurrencyAmount);
+				// On to level 20, its sixth new level: the level-up challenge's last reward (levels 17 on are won by one swap).
+				for (int level = 16; level <= 20; level++)
+				{
+					Assert.True(run.Play(1500, "+0 click LevelSelectedPopup/Play", "+0 wait board"));
+					while (!UIAssistant.Instance.isScreenActive("YouWin"))
+					{
+						var move = level < 17 ? Board.Active.FindMovesThatMatch(true)[0] : new Board.Move { fromX = 1, fromY = 2, toX = 1, toY = 3 };
+						Assert.True(run.Play(1500, "+0 swipe " + move.fromX + " " + move.fromY + " " + move.toX + " " + move.toY, "+0 wait board|YouWin"));
+					}
+					Assert.True(run.Play(1500, "+0 click YouWin/Continue"));
+					// Its rewards (a challenge's, the factory's) and region 2 unlocked closed, the next level's popup.
+					while (!(UIAssistant.Instance.isScreenActive("LevelSelectedPopup") && Profile.SelectedLevel == level + 1))
+						Assert.True(run.Play(1500, "+0 wait GenericRewardPopup/Close|FactoryRewardsPopup/Close|RegionUnlockedPopup/Close|LevelSelectedPopup/Play",
+							"+0 click GenericRewardPopup/Close|FactoryRewardsPopup/Close|RegionUnlockedPopup/Close"));
+				}
+				Assert.Equal(6, Profile.ChallengeEventProgress["5"].TargetCollectedVisual);
+				Assert.Equal(2, Profile.ChallengeEventRewards["5"]["2"]);
 			}
 		}
 
