@@ -14,8 +14,8 @@ static partial class Pages
 	{
 		var field = ui.pages.First(p => p.name == "Field").panels[0].transform;
 		Meter(field);
-		// Where the moves left show: the character's last zaps start there.
-		Make.Obj("Moves", field, typeof(MovesCounterLocator));
+		// The moves (or time) left: the character's last zaps start there.
+		Make.Obj("Moves", field, typeof(Text), typeof(MovesCounterLocator), typeof(MovesCounter));
 		// The boost screen's Go waits for the screen's animation and the boosts the level requires.
 		Make.Add<BoostNextButtonEnabler>(ui.GetPage(nameof(LevelStartDescription)).panels[0].transform.Find("Go").gameObject);
 		BoostShop();

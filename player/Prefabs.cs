@@ -154,6 +154,9 @@ static partial class Prefabs
 					var chip = Make.Prefab(name, typeof(Chip), typeof(ChipCollector), typeof(ChipViewComponent), typeof(SpriteRenderer), typeof(Animator));
 					chip.GetComponent<Chip>().chipType = name;
 					chip.GetComponent<Animator>().runtimeAnimatorController = ChipAnimator;
+					// A special chip collected for a colour goal flies there as a copy of the plain chip's look.
+					if (name != "SimpleChip")
+						Based(chip);
 					if (name == "M4V" || name == "M4H")
 					{
 						// The line bombs a match of four makes (power ids of the M4 patterns): crushed, they clear their column or row.

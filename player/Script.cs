@@ -12,7 +12,7 @@
 //   <frame> press <x> <y>           the mouse pressed on board slot (x,y) for a frame (button and pointer down), then let go
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
 //   <frame> dump                    the active pages with their texts, the FPS display, the music playing, the map camera's place and zoom,
-//                                   the map's view, avatar and level buttons when it shows, and the board as a grid
+//                                   the map's view, avatar and level buttons when it shows, the board as a grid and the field's star bar
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there
 //   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
 //                                   "board|YouWin" waits for either
@@ -279,6 +279,10 @@ class Script
 				text.Append("under " + slot.Under.name + " at " + slot.X + "," + slot.Y + "\n");
 			foreach (var target in board.Data.Targets)
 				text.Append("goal " + target.Name + " " + board.GetRemaining(target) + " of " + target.Count + "\n");
+			// The field's star bar: how full each of its three meters is (a full one, its star reached).
+			var bar = UnityEngine.Object.FindObjectOfType<ScoreBar>();
+			if (bar && bar.gameObject.activeInHierarchy)
+				text.Append("stars: " + string.Join(" ", new[] { bar.meter1, bar.meter2, bar.meter3 }.Select(m => m.fillAmount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture))) + "\n");
 		}
 		return text.ToString();
 	}

@@ -10,7 +10,7 @@ public class LevelTargetDescriptionScreen : MonoBehaviour
 
     private void OnEnable()
     {
-        // The target is read first, since both updates below do nothing while it is null.
+        // The target is read first: with none (a level with a score goal only) both updates below show the score goal.
         UpdateLevelTargetDescription();
         UpdateTargetInfoTitle();
         UpdateTargetDescription();
@@ -28,18 +28,18 @@ public class LevelTargetDescriptionScreen : MonoBehaviour
 
     private void UpdateTargetDescription()
     {
-        if (TargetDescriptionLocalize && myTarget != null)
+        if (TargetDescriptionLocalize)
         {
-            TargetDescriptionLocalize.Term = GetTargetDescriptionKey(myTarget.Name);
+            TargetDescriptionLocalize.Term = myTarget != null ? GetTargetDescriptionKey(myTarget.Name) : "ScoreTargetText";
             TargetDescriptionLocalize.OnLocalize(true);
         }
     }
 
     private void UpdateTargetInfoTitle()
     {
-        if (TargetInfoLocalize && myTarget != null)
+        if (TargetInfoLocalize)
         {
-            TargetInfoLocalize.Term = GetTargetLocalizeKey("Target_", myTarget.Name);
+            TargetInfoLocalize.Term = myTarget != null ? GetTargetLocalizeKey("Target_", myTarget.Name) : "Target_Score";
             TargetInfoLocalize.OnLocalize(true);
         }
     }

@@ -27,6 +27,12 @@ public class TargetDisplay : MonoBehaviour
 		return Target != null;
 	}
 
+	// Counts from the frame it shows (the bar shows it as a board with its target starts).
+	void OnEnable()
+	{
+		Update();
+	}
+
 	void Update()
 	{
 		var target = Target;

@@ -170,16 +170,69 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToPopup(2))
+			using (var run = ToPopup(3))
 			{
-				Assert.True(run.Play(300, "+20 click LevelSelectedPopup/Target", "+0 wait TargetModeDescription/Close"));
-				var page = Object.FindObjectOfType<LevelTargetDescriptionScreen>();
-				// Level 2's goal is its jam.
-				Assert.Equal("Target_Jam", page.TargetInfoLocalize.GetComponent<Text>().text);
-				Assert.Equal("JamTargetText", page.TargetDescriptionLocalize.GetComponent<Text>().text);
-				Assert.True(page.targetIcon.transform.Find("Jam").gameObject.activeSelf);
-				Assert.False(page.targetIcon.transform.Find("Collection").gameObject.activeSelf);
-				Assert.True(run.Play(300, "+0 click TargetModeDescription/Close", "+0 wait LevelSelectedPopup/Play"));
+				// Level 2's goal is its jam; level 3, opened after it, has a score goal only.
+				foreach (var level in new[] { new { Number = 2, Title = "Jam", Text = "Match the chips over the jam to clear it all", Icon = "Jam" },
+					new { Number = 3, Title = "Score", Text = "Reach the target score", Icon = (string)null } })
+				{
+					Assert.True(run.Play(300, "+20 click LevelSelectedPopup/Close", "+0 wait Map3D", "+20 tap Marker_" + level.Number + "/" + level.Number,
+						"+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Target", "+0 wait TargetModeDescription/Close"));
+					var page = Object.FindObjectOfType<LevelTargetDescriptionScreen>();
+					Assert.Equal(level.Title, page.TargetInfoLocalize.GetComponent<Text>().text);
+					Assert.Equal(level.Text, page.TargetDescriptionLocalize.GetComponent<Text>().text);
+					Assert.Equal(level.Icon, page.targetIcon.GetComponentsInChildren<Transform>().Skip(1).Select(t => t.name).SingleOrDefault());
+					Assert.True(run.Play(300, "+0 click TargetModeDescription/Close", "+0 wait LevelSelectedPopup/Play"));
+				}
+			}
+		}
+
+		[Fact]
+		public void TheFieldShowsTheGoalsMovesLeftAndStarBarAsTheyChange()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = AtLevel(2))
+			{
+				var session = SessionAssistant.Instance.CurrentSession;
+				var jam = GameObject.Find("Goals/Jam/Count").GetComponent<Text>();
+				var moves = GameObject.Find("Field/Moves").GetComponent<Text>();
+				var stars = Object.FindObjectOfType<ScoreBar>();
+				// Only the board's goal shows.
+				Assert.Single(GameObject.Find("Goals").GetComponentsInChildren<TargetDisplay>());
+				Assert.Equal("6", jam.text);
+				Assert.Equal(session.MovesCount.ToString(), moves.text);
+				Assert.Equal(0f, stars.meter1.fillAmount);
+				Assert.True(run.Play(600, "+0 swipe 2 5 2 6", "+5 wait board"));
+				Assert.Equal("3", jam.text);
+				Assert.Equal(session.MovesCount.ToString(), moves.text);
+				Assert.True(run.Until(() => stars.meter1.fillAmount == Mathf.Min(ScoreAssistant.Instance.Score.Value, 500) / 500f, 300));
+				Assert.True(stars.meter1.fillAmount > 0);
+			}
+		}
+
+		[Fact]
+		public void LevelSixteensColourGoalIsWonWithBreckysBombs()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = CharacterBoostTests.ToLevel(16))
+			{
+				var brecky = TBSessionAssistant.Instance.CurrentCharacter;
+				Assert.Equal(TBCharacter.ECharacter.Brecky, brecky.CharacterID);
+				var goal = Board.Active.Data.Targets.Single();
+				Assert.Equal(ChipColor.Red, goal.Color);
+				// Two swaps fill the meter, which zaps in her superfood; matched, she eats it and throws her bombs at red chips,
+				// which land as she ends: the goal falls before the board takes a swipe again.
+				Assert.True(run.Play(1500, "+0 swipe 2 1 2 2", "+0 wait board", "+0 swipe 3 3 3 4", "+0 wait board", "+0 swipe 2 4 2 5"));
+				Assert.True(run.Until(() => brecky.HasActiveMinigame, 1500));
+				int before = Board.Active.GetRemaining(goal);
+				Assert.True(run.Play(1500, "+0 wait board|YouWin"));
+				Assert.True(Board.Active.GetRemaining(goal) < before);
+				while (Board.Active.GetRemaining(goal) > 0)
+					Assert.True(run.Play(1500, AMatch(), "+5 wait board|YouWin"));
+				Assert.True(run.Play(3000, "+0 wait YouWin"));
+				Assert.Equal(0, Board.Active.GetRemaining(goal));
 			}
 		}
 
