@@ -19,6 +19,8 @@ public class ProfileAssistant : MonoService<ProfileAssistant>
 		Messenger.AddListener<PlayerProfile>(BackendService.OnPlayerProfileRetrieved, OnCloudProfile);
 		Messenger.AddListener(BackendService.OnNoRemotePlayerProfileFound, OnNoCloudProfile);
 		Messenger.AddListener<string>(SaveConflictPopup.SaveConflictResolutionEvent, OnSaveChosen);
+		// BackendService merged another identity's progress in.
+		Messenger.AddListener(ScreenNames.RestoreSavePopup.ToString(), RefreshMap);
 	}
 
 	void OnDestroy()
@@ -26,6 +28,7 @@ public class ProfileAssistant : MonoService<ProfileAssistant>
 		Messenger.RemoveListener<PlayerProfile>(BackendService.OnPlayerProfileRetrieved, OnCloudProfile);
 		Messenger.RemoveListener(BackendService.OnNoRemotePlayerProfileFound, OnNoCloudProfile);
 		Messenger.RemoveListener<string>(SaveConflictPopup.SaveConflictResolutionEvent, OnSaveChosen);
+		Messenger.RemoveListener(ScreenNames.RestoreSavePopup.ToString(), RefreshMap);
 	}
 
 	/// <summary>The server holds no profile yet: it gets this device's.</summary>
@@ -82,6 +85,14 @@ public class ProfileAssistant : MonoService<ProfileAssistant>
 	{
 		MonoService<BackendService>.Instance.LocalProfile = profile;
 		profile.PostLoad();
+		RefreshMap();
+	}
+
+	/// <summary>The map, built from the profile held when its scene woke, is built again from the one held now.</summary>
+	static void RefreshMap()
+	{
+		if (MapAssistant.Instance)
+			MapAssistant.Instance.InitMap();
 	}
 
 	public PlayerProfile LocalProfile

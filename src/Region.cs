@@ -185,7 +185,7 @@ public class Region : MonoBehaviour
             if (levelMarkerTransform == null)
                 continue;
 
-            LevelButton lvlButton = levelMarkerTransform.GetComponentInChildren<LevelButton>();
+            LevelButton lvlButton = levelMarkerTransform.GetComponentInChildren<LevelButton>(true);
             if (lvlButton)
             {
                 lvlButton.name = levelId.ToString();

@@ -77,8 +77,10 @@ namespace Game.Tests
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 				Assert.True(run.Until(() => Profile.MaxLevel == 3, 10000));
 				Assert.Equal(2, Profile.LevelProgression[2].Stars);
-				// Past the first level's flow: Play opens the map.
+				// Past the first level's flow: Play opens the map, built again from the profile taken in.
 				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 wait Map3D"));
+				Assert.Equal(3, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
+				Assert.False(RegionsAssistant.Instance.Regions[0].Levels[1].LockedView.activeSelf);
 			}
 		}
 
