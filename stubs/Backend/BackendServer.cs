@@ -4,8 +4,9 @@
 // it (HMAC-SHA256 of the body and the salt) and answered with a JWT (HS256, signed with the identity's key) in the
 // X-Jwt header, which Bearer calls must carry. The vault keeps one realm per identity with a version; a write whose
 // expected version is not the current one answers INVALID_VERSION. A secondary id (a device id) already bound stays
-// bound to its identity when another identity is created with it; a vault read returns the vaults of every identity
-// sharing a secondary id with the reader, and a merge of those into the reader's vault takes their shared ids with it.
+// bound to its identity when another identity is created or bound with it (a bind answers the holder, whose keys the
+// binder logs in with by that id); a vault read returns the vaults of every identity sharing a secondary id with the
+// reader, and a merge of those into the reader's vault takes their shared ids with it.
 // It holds no store: a payment verifies only when the billing stand-in issued its receipt (TestStore.WasIssued); any
 // other answers NOT_FOUND. Given a state file, it loads the identities, secondary-id bindings, vaults and analytics
 // events from it at start and writes them back (a temp file moved in place) after each request that may change them,
@@ -269,7 +270,13 @@ namespace Backend
 			string owner;
 			if (boundTo.TryGetValue(id, out owner) && owner != identity.Id)
 			{
-				throw new Fail(Code.PERMISSION_DENIED, "Secondary id is bound to another identity");
+				// The binder shares the id (its vault is read with the holder's, to be merged in) and gets the holder,
+				// whose keys it logs in with by that id.
+				if (!dryRun)
+				{
+					identity.SecondaryIds[id] = sid["data"] ?? new JObject();
+				}
+				return FullIdentityJson(identities[owner]);
 			}
 			if (!dryRun)
 			{

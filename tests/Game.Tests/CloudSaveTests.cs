@@ -171,6 +171,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheSameFacebookPersonLinkingOnASecondDeviceGetsTheirProgressThere()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var first = Played();
+			Facebook.Unity.FB.LocalUser = Servers.FacebookUser("1002:Bob Ray", null);
+			using (var run = new GameRun(first))
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginSuccess/Close"));
+			var holder = Vaults(first).Properties().Single().Name;
+			// Bob on his second device, past level 1's flow there, signs in with Facebook from the map.
+			Facebook.Unity.FB.LogOut();
+			UnityEngine.SystemInfo.deviceName = "second device";
+			using (var run = new GameRun(server: State(first)))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				UnityEngine.PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
+				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginSuccess/Close"));
+				Assert.True(run.Until(() => LoggedIn() && Profile.MaxLevel == 3 && Vaults(first).Count == 1, 10000));
+				Assert.Equal(holder, BackendService.Instance.Client.StateManager.PrimaryId);
+				Assert.Equal(2, Profile.LevelProgression[2].Stars);
+				Assert.Equal(3, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
+			}
+		}
+
+		[Fact]
 		public void AConfigOfferingANewerForcedVersionShowsTheUpdatePopup()
 		{
 			if (Isolated.Elsewhere(this))
