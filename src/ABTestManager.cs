@@ -366,6 +366,7 @@ public class ABTestManager : MonoService<ABTestManager>
         needPlayerSave = false;
 
         _isInit = true;
+        Level.OnLocalProfileLoaded();
     }
 
     IEnumerator WatchForExperimentsListUpdateComplete(ReferenceValue<int> remaining)

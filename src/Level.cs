@@ -333,12 +333,12 @@ public class Level : MonoService<Level>
 	}
 
 	/// <summary>
-	/// Config downloads funnel into the same path. Only a non-negative saved selection loads a
-	/// level.
+	/// Config downloads funnel into the same path, and so does ABTestManager once its experiments are known: the
+	/// saved selection (when non-negative) loads only then, so that the level cached is the player's treatment.
 	/// </summary>
 	static public void OnLocalProfileLoaded()
 	{
-		if (ProfileAssistant.Instance.LocalProfile.SelectedLevel >= 0)
+		if (ABTestManager.IsInit && ProfileAssistant.Instance.LocalProfile.SelectedLevel >= 0)
 		{
 			OnLevelSelected(ProfileAssistant.Instance.LocalProfile.SelectedLevel);
 		}

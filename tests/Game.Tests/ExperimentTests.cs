@@ -92,6 +92,40 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>The data folder of the participant's two starts, each in a process of its own.</summary>
+		static readonly string Participant = Path.Combine(Path.GetTempPath(), "game-run-participant");
+
+		/// <summary>The first start of the test below: a participant selects level 2 (its copy) and leaves.</summary>
+		public void AParticipantSelectsTheExperimentsLevel()
+		{
+			if (Directory.Exists(Participant))
+				Directory.Delete(Participant, true);
+			Directory.CreateDirectory(Participant);
+			using (var run = new GameRun(Participant))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(() => ABTestManager.IsInit && LevelTwoDownloaded(), 10000));
+				OpenLevelTwo(run);
+				Assert.Equal(15, Level.Selected.MoveCount);
+				ProfileAssistant.Instance.SaveLocalProfile();
+			}
+		}
+
+		[Fact]
+		public void AParticipantsNextStartWithTheExperimentsLevelSelectedPlaysItsCopy()
+		{
+			if (Isolated.Elsewhere(this, nameof(AParticipantSelectsTheExperimentsLevel)) && Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun(Participant))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				Assert.True(run.Until(() => ABTestManager.IsInit, 10000));
+				Assert.Equal(2, Level.Selected.LevelNumber);
+				OpenLevelTwo(run);
+				Assert.Equal(15, Level.Selected.MoveCount);
+			}
+		}
+
 		[Fact]
 		public void EnteringTheExperimentIsReportedWhenItsLevelStartsNotWhenItIsSelected()
 		{
