@@ -1,6 +1,7 @@
 // The cloud save's pages: the save-conflict popup (this device's save and the cloud's, each a row to pick, and Choose),
-// the popup telling that a save was restored from another identity, and the update popup with its listener, which
-// wakes with the title screen (BackendService waits for it before it asks).
+// the popup telling that a save was restored from another identity, and the update popup (Update: the store's page;
+// Later, when the update is not forced) with its listener, which wakes with the title screen (BackendService waits for
+// it before it asks).
 using UnityEngine;
 
 static partial class Pages
@@ -20,8 +21,13 @@ static partial class Pages
 			Make.Text("Title", p, "Your progress was restored");
 			Make.Button("Ok", p, () => ui.HidePopup(restore, false));
 		});
-		Panel<CPanel>(nameof(UpdateGameVersionPopup), p => Make.Text("Title", p, "A new version is available"));
-		Make.Obj(nameof(UpdateGameVersionPopup), ui.GetPage("TitleScreen").panels[0].transform, typeof(UpdateGameVersionPopup));
+		var update = Make.Add<UpdateGameVersionPopup>(Make.Obj(nameof(UpdateGameVersionPopup), ui.GetPage("TitleScreen").panels[0].transform));
+		Panel<CPanel>(nameof(UpdateGameVersionPopup), p =>
+		{
+			Make.Text("Title", p, "A new version is available");
+			Make.Button("Update", p, update.OnUpdateClick);
+			update.Later = Make.Button("Later", p, update.OnLaterClick).gameObject;
+		});
 	}
 
 	/// <summary>A save's row: its date, level and stars (labels of the popup's statics) and the check its button sets.</summary>

@@ -202,9 +202,28 @@ namespace Game.Tests
 				return;
 			using (var run = new GameRun(cdn: Path.Combine(Here(), "UpdateCdn")))
 			{
-				Assert.True(run.Play(10000, "+0 wait UpdateGameVersionPopup/Title"));
+				Assert.True(run.Play(10000, "+0 wait UpdateGameVersionPopup/Update"));
+				// Forced: it cannot be put off; its one way leads to the store.
+				Assert.Null(UnityEngine.GameObject.Find("UpdateGameVersionPopup/Later"));
+				var urls = new System.Collections.Generic.List<string>();
+				UnityEngine.Application.logMessageReceived += (text, stack, type) => { if (text.StartsWith("Application.OpenURL")) urls.Add(text); };
+				Assert.True(run.Play(60, "+0 click UpdateGameVersionPopup/Update", "+30 wait UpdateGameVersionPopup/Update"));
+				Assert.Equal(new[] { "Application.OpenURL: https://store.example" }, urls);
 				Assert.Equal("UpdateGameVersionPopup", UIAssistant.Instance.GetCurrentPage());
 			}
+		}
+
+		[Fact]
+		public void ANewerVersionNotForcedCanBePutOffAndTheGameGoesOn()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var cdn = Directory.CreateTempSubdirectory("update-cdn").FullName;
+			Directory.CreateDirectory(Path.Combine(cdn, "cfg"));
+			foreach (var file in new[] { "manifest.json", "config.json" })
+				File.WriteAllText(Path.Combine(cdn, "cfg", file), File.ReadAllText(Path.Combine(Here(), "UpdateCdn", "cfg", file)).Replace("true", "false"));
+			using (var run = new GameRun(cdn: cdn))
+				Assert.True(run.Play(10000, "+0 wait UpdateGameVersionPopup/Later", "+0 click UpdateGameVersionPopup/Later", "+0 click TitleScreen/Play", "+0 wait board"));
 		}
 	}
 }
