@@ -65,19 +65,36 @@ public class UIAssistant : MonoService<UIAssistant>
 		screenWidth = Screen.width;
 		screenHeight = Screen.height;
 		// BackendService restoring a save from another identity: the popups are put away and its popup shows.
-		SharedCore.Messenger.AddListener("HideAllUI", ResetUIAssistantState);
+		SharedCore.Messenger.AddListener("HideAllUI", HideAllUI);
 		SharedCore.Messenger.AddListener(ScreenNames.RestoreSavePopup.ToString(), ShowRestoreSavePopup);
 	}
 
 	void OnDestroy()
 	{
-		SharedCore.Messenger.RemoveListener("HideAllUI", ResetUIAssistantState);
+		SharedCore.Messenger.RemoveListener("HideAllUI", HideAllUI);
 		SharedCore.Messenger.RemoveListener(ScreenNames.RestoreSavePopup.ToString(), ShowRestoreSavePopup);
+	}
+
+	/// <summary>Everything put away: the popups, and a page shown in place of another, which comes back.</summary>
+	void HideAllUI()
+	{
+		if (replacedPage != null)
+			HidePage(currentPage, true);
+		ResetUIAssistantState();
 	}
 
 	void ShowRestoreSavePopup()
 	{
-		ShowPopup(ScreenNames.RestoreSavePopup.ToString());
+		StartCoroutine(ShowOverAPage(ScreenNames.RestoreSavePopup.ToString()));
+	}
+
+	/// <summary>Shows the page in place of the one shown, which comes back when it is hidden; during the preload there is
+	/// none yet, and the title would replace it.</summary>
+	IEnumerator ShowOverAPage(string name)
+	{
+		while (string.IsNullOrEmpty(currentPage))
+			yield return null;
+		ShowPage(name, false, true);
 	}
 
 	void Update()

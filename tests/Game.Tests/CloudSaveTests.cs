@@ -163,7 +163,10 @@ namespace Game.Tests
 				return;
 			using (var run = new GameRun(SecondDevice(Played())))
 			{
-				Assert.True(run.Play(10000, "+0 wait RestoreSavePopup/Ok", "+0 wait TitleScreen/Play", "+0 click RestoreSavePopup/Ok"));
+				// It shows in place of the title, which comes back with its Ok.
+				Assert.True(run.Play(10000, "+0 wait RestoreSavePopup/Ok"));
+				Assert.False(UIAssistant.Instance.GetPage("TitleScreen").panels[0].gameObject.activeSelf);
+				Assert.True(run.Play(600, "+0 click RestoreSavePopup/Ok", "+0 wait TitleScreen/Play"));
 				Assert.Equal(3, Profile.MaxLevel);
 				Assert.Equal("TitleScreen", UIAssistant.Instance.GetCurrentPage());
 				Assert.False(UIAssistant.Instance.GetPage("RestoreSavePopup").panels[0].gameObject.activeSelf);
