@@ -199,6 +199,25 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AnotherFacebookPersonOnAnIdentityLinkedToOneIsRefusedWithItsFailure()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var data = Played();
+			Facebook.Unity.FB.LocalUser = Servers.FacebookUser("1002:Bob Ray", null);
+			using (var run = new GameRun(data))
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginSuccess/Close"));
+			// Ann at the same device, whose identity is linked to Bob.
+			Facebook.Unity.FB.LogOut();
+			Facebook.Unity.FB.LocalUser = Servers.FacebookUser("1001:Ann Lee", null);
+			using (var run = new GameRun(data))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginFailed/Close"));
+				Assert.False(Facebook.Unity.FB.IsLoggedIn);
+			}
+		}
+
+		[Fact]
 		public void AConfigOfferingANewerForcedVersionShowsTheUpdatePopup()
 		{
 			if (Isolated.Elsewhere(this))
