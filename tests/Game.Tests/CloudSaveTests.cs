@@ -77,8 +77,10 @@ namespace Game.Tests
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 				Assert.True(run.Until(() => Profile.MaxLevel == 3, 10000));
 				Assert.Equal(2, Profile.LevelProgression[2].Stars);
-				// Past the first level's flow: Play opens the map.
+				// Past the first level's flow: Play opens the map, built again from the profile taken in.
 				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 wait Map3D"));
+				Assert.Equal(3, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
+				Assert.False(RegionsAssistant.Instance.Regions[0].Levels[1].LockedView.activeSelf);
 			}
 		}
 
@@ -161,10 +163,57 @@ namespace Game.Tests
 				return;
 			using (var run = new GameRun(SecondDevice(Played())))
 			{
-				Assert.True(run.Play(10000, "+0 wait RestoreSavePopup/Ok", "+0 wait TitleScreen/Play", "+0 click RestoreSavePopup/Ok"));
+				// It shows in place of the title, which comes back with its Ok.
+				Assert.True(run.Play(10000, "+0 wait RestoreSavePopup/Ok"));
+				Assert.False(UIAssistant.Instance.GetPage("TitleScreen").panels[0].gameObject.activeSelf);
+				Assert.True(run.Play(600, "+0 click RestoreSavePopup/Ok", "+0 wait TitleScreen/Play"));
 				Assert.Equal(3, Profile.MaxLevel);
 				Assert.Equal("TitleScreen", UIAssistant.Instance.GetCurrentPage());
 				Assert.False(UIAssistant.Instance.GetPage("RestoreSavePopup").panels[0].gameObject.activeSelf);
+			}
+		}
+
+		[Fact]
+		public void TheSameFacebookPersonLinkingOnASecondDeviceGetsTheirProgressThere()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var first = Played();
+			Facebook.Unity.FB.LocalUser = Servers.FacebookUser("1002:Bob Ray", null);
+			using (var run = new GameRun(first))
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginSuccess/Close"));
+			var holder = Vaults(first).Properties().Single().Name;
+			// Bob on his second device, past level 1's flow there, signs in with Facebook from the map.
+			Facebook.Unity.FB.LogOut();
+			UnityEngine.SystemInfo.deviceName = "second device";
+			using (var run = new GameRun(server: State(first)))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+				UnityEngine.PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
+				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginSuccess/Close"));
+				Assert.True(run.Until(() => LoggedIn() && Profile.MaxLevel == 3 && Vaults(first).Count == 1, 10000));
+				Assert.Equal(holder, BackendService.Instance.Client.StateManager.PrimaryId);
+				Assert.Equal(2, Profile.LevelProgression[2].Stars);
+				Assert.Equal(3, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
+			}
+		}
+
+		[Fact]
+		public void AnotherFacebookPersonOnAnIdentityLinkedToOneIsRefusedWithItsFailure()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var data = Played();
+			Facebook.Unity.FB.LocalUser = Servers.FacebookUser("1002:Bob Ray", null);
+			using (var run = new GameRun(data))
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginSuccess/Close"));
+			// Ann at the same device, whose identity is linked to Bob.
+			Facebook.Unity.FB.LogOut();
+			Facebook.Unity.FB.LocalUser = Servers.FacebookUser("1001:Ann Lee", null);
+			using (var run = new GameRun(data))
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginFailed/Close"));
+				Assert.False(Facebook.Unity.FB.IsLoggedIn);
 			}
 		}
 
@@ -175,9 +224,28 @@ namespace Game.Tests
 				return;
 			using (var run = new GameRun(cdn: Path.Combine(Here(), "UpdateCdn")))
 			{
-				Assert.True(run.Play(10000, "+0 wait UpdateGameVersionPopup/Title"));
+				Assert.True(run.Play(10000, "+0 wait UpdateGameVersionPopup/Update"));
+				// Forced: it cannot be put off; its one way leads to the store.
+				Assert.Null(UnityEngine.GameObject.Find("UpdateGameVersionPopup/Later"));
+				var urls = new System.Collections.Generic.List<string>();
+				UnityEngine.Application.logMessageReceived += (text, stack, type) => { if (text.StartsWith("Application.OpenURL")) urls.Add(text); };
+				Assert.True(run.Play(60, "+0 click UpdateGameVersionPopup/Update", "+30 wait UpdateGameVersionPopup/Update"));
+				Assert.Equal(new[] { "Application.OpenURL: https://store.example" }, urls);
 				Assert.Equal("UpdateGameVersionPopup", UIAssistant.Instance.GetCurrentPage());
 			}
+		}
+
+		[Fact]
+		public void ANewerVersionNotForcedCanBePutOffAndTheGameGoesOn()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			var cdn = Directory.CreateTempSubdirectory("update-cdn").FullName;
+			Directory.CreateDirectory(Path.Combine(cdn, "cfg"));
+			foreach (var file in new[] { "manifest.json", "config.json" })
+				File.WriteAllText(Path.Combine(cdn, "cfg", file), File.ReadAllText(Path.Combine(Here(), "UpdateCdn", "cfg", file)).Replace("true", "false"));
+			using (var run = new GameRun(cdn: cdn))
+				Assert.True(run.Play(10000, "+0 wait UpdateGameVersionPopup/Later", "+0 click UpdateGameVersionPopup/Later", "+0 click TitleScreen/Play", "+0 wait board"));
 		}
 	}
 }
