@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using I2.Loc;
-using Newtonsoft.Json.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -99,8 +98,8 @@ static partial class Pages
 		var firsts = Scenes.LevelList().Where(l => l.Key.StartsWith("region_")).SelectMany(l => l.Value).Select(level => new
 		{
 			level,
-			character = (string)JObject.Parse(File.ReadAllText(Path.Combine(Engine.AssetsPath, "StreamingAssets/levels/launch/map", level.ToString(), "level.json")))["Character"],
-		}).Where(l => l.character != null && l.character != "None").GroupBy(l => l.character, l => l.level).ToList();
+			data = LevelData.Load(Path.Combine(Engine.AssetsPath, "StreamingAssets/levels/launch/map", level.ToString(), "level.json")),
+		}).Where(l => l.data != null && l.data.Character != TBCharacter.ECharacter.None).GroupBy(l => l.data.Character.ToString(), l => l.level).ToList();
 		unlock.characterNames = firsts.Select(g => g.Key).ToArray();
 		unlock.appearLevel = firsts.Select(g => g.Min()).ToArray();
 	}
