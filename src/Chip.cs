@@ -899,10 +899,12 @@ public class Chip : PooledComponentInterface
 	#region beginning powerups methods
     /// <summary>
     /// Pooled chips are meant to be recycled, not destroyed. The error is skipped while quitting,
-    /// during pool teardown, or with VFX disabled.
+    /// during pool teardown, or with VFX disabled. A chip destroyed in place of its recycle (pooling
+    /// off) leaves the board's destroying count as Reset would.
     /// </summary>
     private void OnDestroy()
     {
+        Destroying = false;
         if (!Game.ApplicationQuitting && GetComponent<PooledObject>() != null)
         {
             UnregisterListeners();

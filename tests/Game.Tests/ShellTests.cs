@@ -137,6 +137,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void WithPoolingOffTheDestroyedChipsLeaveTheBoardAndLevelOnePlaysToItsEnd()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun())
+			{
+				new TBDataAssistant().SaveConfigString("{'ClassInfo':[{'ClassName':'ObjectPoolManager','Fields':{'ObjectPoolEnabled':{'Value':'False'}}}]}");
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board", "+0 swipe 5 0 5 1",
+					"+0 wait board", "+0 swipe 3 1 3 2", "+0 wait YouWin"));
+				Assert.False(ObjectPoolManager.ObjectPoolEnabled);
+			}
+		}
+
+		[Fact]
 		public void EachPagePlaysItsMusicAndAColourBombItsCascadeSounds()
 		{
 			if (Isolated.Elsewhere(this))
