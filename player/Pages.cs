@@ -148,13 +148,16 @@ static partial class Pages
 		return panel;
 	}
 
-	/// <summary>The darkener the tutorials dim the screen with: its camera, roots and pointing arrow.</summary>
+	/// <summary>
+	/// The darkener the tutorials dim the screen with: its camera, roots and pointing arrow; its dark background, and the
+	/// clear one that blocks input on its own (a finger on either touches nothing under it: player/Script.cs).
+	/// </summary>
 	static void Darkener(Transform parent)
 	{
 		var darkener = Make.Add<global::Darkener>(Make.Obj("Darkener", parent));
 		darkener.DarkenerRootObject = Make.Obj("DarkenerRoot", darkener.transform);
 		darkener.DarkenerBackgroundObject = Make.Obj("DarkenerBackground", darkener.DarkenerRootObject.transform);
-		darkener.ClearBackgroundObject = Make.Obj("ClearBackground", darkener.DarkenerRootObject.transform);
+		darkener.ClearBackgroundObject = Make.Obj("ClearBackground", darkener.transform);
 		darkener.myCam = Make.Obj("UI_CameraDark", darkener.transform, typeof(Camera)).GetComponent<Camera>();
 		darkener.UI_camera = uiCamera;
 		darkener.UI = darkener.transform;

@@ -11,9 +11,10 @@
 //   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
 //   <frame> press <x> <y>           the mouse pressed on board slot (x,y) for a frame (button and pointer down), then let go
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
-//   <frame> dump                    the active pages with their texts, the FPS display, the music playing, the map camera's place and zoom,
+//   <frame> dump                    the active pages with their texts (and the tutorial's popup and darkener), the FPS display, the music playing, the map camera's place and zoom,
 //                                   the map's view, avatar and level buttons when it shows, and the board as a grid
-//   <frame> wait <object>           holds the lines after it until an active object of that name is there
+//   <frame> wait <object>           holds the lines after it until an active object of that name is there (a finger can
+//                                   reach it: not under the tutorial's darkener)
 //   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
 //                                   "board|YouWin" waits for either
 // <frame> is a frame number, or +N: N frames after the line before (after its wait ended, a drag or pinch its last
@@ -59,7 +60,7 @@ class Script
 				at = words[0].StartsWith("+") ? previous + int.Parse(words[0].Substring(1)) : int.Parse(words[0]);
 			if (frame < at)
 				return;
-			if (words[1] == "wait" && !words[2].Split('|').Any(w => w == "board" ? BoardReady() : Find(w) != null))
+			if (words[1] == "wait" && !words[2].Split('|').Any(w => w == "board" ? BoardReady() : Find(w) is GameObject o && !Covered(o)))
 				return;
 			Debug.Log("Player: frame " + frame + ": " + string.Join(" ", words.Skip(1)));
 			Act(words);
@@ -83,8 +84,8 @@ class Script
 			case "click":
 			case "tap":
 				var target = Find(words[2]);
-				if (target == null || !Engine.Tap(target))
-					Debug.LogWarning("Player: nothing to " + words[1] + " named " + words[2]);
+				if (target == null || Covered(target) || !Engine.Tap(target))
+					Debug.LogWarning("Player: nothing to " + words[1] + " named " + words[2] + (target != null && Covered(target) ? ": the darkener covers it" : ""));
 				break;
 			case "swipe":
 				int x1 = int.Parse(words[2]), y1 = int.Parse(words[3]), x2 = int.Parse(words[4]), y2 = int.Parse(words[5]);
@@ -181,6 +182,17 @@ class Script
 		}
 	}
 
+	/// <summary>
+	/// The tutorial's darkener (or its clear input blocker) lies over the screen and the object is not lifted above it
+	/// (highlighted): a finger there touches the darkener.
+	/// </summary>
+	static bool Covered(GameObject target)
+	{
+		var darkener = Darkener.m;
+		return darkener && (darkener.DarkenerBackgroundObject.activeInHierarchy || darkener.ClearBackgroundObject.activeInHierarchy)
+			&& !target.GetComponentInParent<UnDarkenerParent>();
+	}
+
 	static GameObject SlotAt(int x, int y)
 	{
 		var board = Board.Active;
@@ -228,6 +240,8 @@ class Script
 			// A tutorial's popup over them.
 			foreach (var popup in UnityEngine.Object.FindObjectsOfType<TutorialPopup>().Where(p => p.gameObject.activeInHierarchy))
 				text.Append("  [TutorialPopup] " + string.Join(" | ", popup.GetComponentsInChildren<Text>().Select(t => t.text)) + "\n");
+			if (Darkener.m && Darkener.m.IsActive)
+				text.Append("  (the tutorial's darkener dims the screen)\n");
 		}
 		var fps = UnityEngine.Object.FindObjectOfType<ShowFPS>();
 		if (fps)

@@ -100,7 +100,7 @@ public class CutSceneManager : MonoService<CutSceneManager>
 	}
 
 	/// <summary>
-	/// Plays the steps in order, each to its end; a stop (skipped) ends it early.
+	/// Plays the steps in order, each to its end; a stop (skipped) ends it early. The darkener goes off with its end.
 	/// </summary>
 	public IEnumerator PlayScenario(List<ScenarioData> scenario)
 	{
@@ -115,6 +115,9 @@ public class CutSceneManager : MonoService<CutSceneManager>
 				break;
 			yield return StartCoroutine(step.Execute(this));
 		}
+		// The darkener a step turned on ends with the scenario.
+		if (Darkener.m && Darkener.m.IsActive)
+			Darkener.m.ActivateDarkener(false);
 		isPlaying = false;
 	}
 

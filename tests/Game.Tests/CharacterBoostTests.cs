@@ -286,9 +286,13 @@ namespace Game.Tests
 				Assert.True(CutSceneManager.isPlaying);
 				Assert.True(Darkener.m.IsActive);
 				Assert.True(Popup().breckyVisible.activeSelf);
+				// A boost under the darkener takes no click: the shop stays shut.
+				Assert.True(run.Play(60, "+0 click Megafood", "+5 wait Next"));
+				Assert.False(UIAssistant.Instance.isScreenActive(nameof(BoostShopPopup)));
 				Assert.True(run.Play(60, "+0 click Next", "+5 wait LevelStartDescription/Go"));
 				Assert.Null(Popup());
 				Assert.False(CutSceneManager.isPlaying);
+				Assert.False(Darkener.m.IsActive);
 			}
 		}
 
