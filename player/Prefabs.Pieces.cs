@@ -32,7 +32,7 @@ static partial class Prefabs
 		foreach (var color in new[] { "Red", "Green", "Blue", "Yellow", "Purple", "Orange" })
 			Piece("FoodChip" + color, ResourceCategory.Effects, () => PieceChip("FoodChip" + color, 0, typeof(ChipCollector)));
 		// Effects the pieces take from their pools.
-		Pool("MultiplierChipGlow", () => Make.Prefab("MultiplierChipGlow"));
+		Pool("MultiplierChipGlow", () => PlayOnce("MultiplierChipGlow"));
 		Pool("Multiplier_RisingNumber", () =>
 		{
 			var callout = Make.Prefab("Multiplier_RisingNumber", typeof(MultiplierCallout), typeof(ChipColorBroadcaster));
@@ -46,7 +46,16 @@ static partial class Prefabs
 			chip.GetComponent<VaultBlockFlyTowardChip>().VaultTrailEmiter = Make.Obj("Trail", chip.transform);
 			return chip;
 		});
-		Pool("VaultBlockTileHighlight", () => Effect("VaultBlockTileHighlight", "BeginOutro", typeof(VaultHighlightFx)));
+		// A prize's target tile lights until its chip lands; the outro then ends it (back to its pool).
+		Pool("VaultBlockTileHighlight", () =>
+		{
+			var highlight = Make.Prefab("VaultBlockTileHighlight", typeof(VaultHighlightFx), typeof(Animator), typeof(AnimationEvents));
+			highlight.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController()
+				.AddParameter("BeginOutro", AnimatorControllerParameterType.Trigger).AddState("Idle", loop: true)
+				.AddState("BeginOutro", Clip("BeginOutro", 0.3f, "DestroySelf")).AddTransition(null, "BeginOutro", "BeginOutro");
+			highlight.GetComponent<AnimationEvents>().recycleAnimation = "Idle";
+			return highlight;
+		});
 
 		// The characters (Resources "Characters/<id>"), the superfood the meter zaps in for them, and the megafood.
 		foreach (TBCharacter.ECharacter id in Enum.GetValues(typeof(TBCharacter.ECharacter)))
@@ -110,12 +119,14 @@ static partial class Prefabs
 			boost.UnlockLevel = BoostsUnlockLevel;
 			assistant.Boosts.Add(boost);
 		}
-		// What the superfood meter adds per match (pattern name up to its first "_"), per cascade step, per mix of two specials.
+		// What the superfood meter adds per match (pattern name up to its first "_"), per cascade step, per mix of two specials
+		// (and of a colour bomb with a plain chip).
 		core.Find("TBDataAssistant").GetComponent<TBDataAssistant>().SuperfoodMeterValues = new[]
 		{
 			Pair("M3", 50), Pair("M4", 75), Pair("MTL", 75), Pair("M5", 100),
 			Pair("Cascade0", 0), Pair("Cascade1", 10), Pair("Cascade2", 20), Pair("Cascade3", 30),
-			Pair("M4+M4", 60), Pair("M4+MTL", 70), Pair("MTL+MTL", 80), Pair("M5+M4", 90), Pair("M5+MTL", 100), Pair("M5+M5", 100), Pair("M5+SuperFood", 100),
+			Pair("M4+M4", 60), Pair("M4+MTL", 70), Pair("MTL+MTL", 80), Pair("M5+M4", 90), Pair("M5+MTL", 100), Pair("M5+M5", 100), Pair("M5+SuperFood", 100), Pair("M5+NorvedexFood", 100),
+			Pair("M5+SimpleChip", 100),
 		};
 	}
 
@@ -243,10 +254,25 @@ static partial class Prefabs
 		return effect;
 	}
 
-	/// <summary>Superfood: a chip of the character's colour that the character eats when it is matched (and that mixes with a colour bomb).</summary>
+	/// <summary>
+	/// Superfood: a chip of the character's colour that the character eats when it is matched, and that mixes with a colour
+	/// bomb. Its effects with one, as the colour bomb has its own: the mix, which ends itself; the crush, whose start holds
+	/// the character's zaps until it tells "Ready" (the chips that the mix set falling have landed) and which ends when
+	/// the mix is done.
+	/// </summary>
 	static GameObject Superfood(string name, int powerId)
 	{
-		return Based(PieceChip(name, powerId, typeof(SuperfoodCollector), typeof(SuperfoodAttribute)));
+		var chip = Based(PieceChip(name, powerId, typeof(SuperfoodCollector), typeof(SuperfoodAttribute)));
+		var food = chip.GetComponent<SuperfoodAttribute>();
+		food.m5MixEffectVertical = Effect(name + "M5MixVertical");
+		food.m5BottomMixHorizontal = Effect(name + "M5MixHorizontal");
+		food.m5CrushEffect = Make.Prefab(name + "M5Crush", typeof(Animator), typeof(AnimationEvents));
+		food.m5CrushEffect.GetComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController()
+			.AddParameter("Done", AnimatorControllerParameterType.Bool).AddState("Start", Clip("Start", 0.5f, "NotifyTrigger:Ready"))
+			.AddState("Hold", loop: true).AddState("End", Clip("End", 0.3f, "DestroySelf"))
+			.AddTransition("Start", "Hold").AddTransition("Hold", "End", "Done", 1);
+		food.m5CrushEffect.GetComponent<AnimationEvents>().recycleAnimation = "Start";
+		return chip;
 	}
 
 	/// <summary>A start-up booster's object: started with a level, it spends its charge and works through the level.</summary>

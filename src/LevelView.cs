@@ -122,8 +122,10 @@ public class LevelView : MonoBehaviour
 		if (camera && _board)
 			yield return StartCoroutine(MoveCamera(camera.transform, _board.transform.position + CameraOffset));
 		WaitingForTransition = false;
-		// The board is in view: the field's HUD with its pause button comes up.
-		MonoService<UIAssistant>.Instance.ShowPage("FieldPauseButton");
+		// The board is in view: the field's HUD comes up, and its pause button over it until the session ends (hiding the
+		// button gives the field back).
+		MonoService<UIAssistant>.Instance.ShowPage("Field");
+		MonoService<UIAssistant>.Instance.ShowPage("FieldPauseButton", false, true);
 		Messenger.Broadcast("CharacterArrivedAtBoardAndCameraCentered");
 	}
 

@@ -292,10 +292,11 @@ public class UIAssistant : MonoService<UIAssistant>
 		ShowPage(MapPage, queued, false);
 	}
 
-	/// <summary>Back from the pause page to the field with its pause button.</summary>
+	/// <summary>Back from the pause page to the field with its pause button over it.</summary>
 	public void UnPause()
 	{
-		ShowPage("FieldPauseButton");
+		ShowPage("Field");
+		ShowPage("FieldPauseButton", false, true);
 	}
 
 	/// <summary>Forgets the page history, the queue, popups and temporary pages (on leaving a level).</summary>

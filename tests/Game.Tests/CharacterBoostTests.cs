@@ -75,6 +75,52 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>The errors the game logs from now on.</summary>
+		static System.Collections.Generic.List<string> Errors()
+		{
+			var errors = new System.Collections.Generic.List<string>();
+			Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+			return errors;
+		}
+
+		[Fact]
+		public void ASuperfoodSwappedWithAColourBombLetsTheFallingChipsLandBeforeTheCharacterTurnsItsColourIntoFood()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(7))
+			{
+				var errors = Errors();
+				Assert.True(run.Play(3000, FillMeter, "+0 wait board", Second, "+0 wait board"));
+				// A colour bomb beside the superfood, a chip of Brecky's colour above the bomb, which falls in as they mix.
+				var food = Board.Active.GetSlots(allowChip: true).First(s => s.Chip.PowerId == (int)SuperfoodAttribute.ChipType.SuperFood);
+				int x = food.X - 1;
+				Board.Active.CreateChip(x, food.Y, ChipColor.Red, 8);
+				Board.Active.CreateChip(x, food.Y - 1, Character.FavoriteColor, 0);
+				Assert.True(run.Play(100, "+0 wait board", "+0 swipe " + food.X + " " + food.Y + " " + x + " " + food.Y));
+				Assert.True(run.Until(() => Character.HasActiveMinigame, 300));
+				Assert.True(run.Until(() => !Character.HasActiveMinigame, 1500));
+				// The level goes on to its end; its win logs no error.
+				Assert.True(run.Play(3000, "+0 wait YouWin"));
+				Assert.Empty(errors);
+			}
+		}
+
+		[Fact]
+		public void AColourBombSwappedWithAPlainChipOnACharactersLevelAddsItsMixToTheMeter()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(7))
+			{
+				var errors = Errors();
+				Board.Active.CreateChip(0, 0, ChipColor.Red, 8);
+				Assert.True(run.Play(300, "+0 wait board", "+0 swipe 0 0 1 0"));
+				Assert.True(run.Until(() => Boosts.BoostsAssistant.Instance.SuperfoodMeterCreator.CurrentMeterValue >= 100, 300));
+				Assert.Empty(errors);
+			}
+		}
+
 		[Fact]
 		public void DozersFireballsHitTheFrostingItsColumnFedUntilItGoes()
 		{
