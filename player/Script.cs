@@ -8,14 +8,16 @@
 //                                   (above 1 zooms in, below 1 out)
 //   <frame> pause                   the app goes to the background: OnApplicationFocus(false), OnApplicationPause(true) to all
 //   <frame> resume                  it comes back: OnApplicationPause(false), OnApplicationFocus(true)
-//   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
+//   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up (only where
+//                                   the board shows, as with press)
 //   <frame> press <x> <y>           the mouse pressed on board slot (x,y) for a frame (button and pointer down), then let go
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
 //   <frame> dump                    the active pages with their texts (and the tutorial's popup and darkener), the FPS display, the music playing, the map camera's place and zoom,
 //                                   the map's view, avatar and level buttons when it shows, and the board as a grid
 //   <frame> wait <object>           holds the lines after it until an active object of that name is there (a finger can
 //                                   reach it: not under the tutorial's darkener)
-//   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
+//   <frame> wait board              ... until the board shows (no page over it), is still and takes swipes (a session
+//                                   plays, nothing moves);
 //                                   "board|YouWin" waits for either
 // <frame> is a frame number, or +N: N frames after the line before (after its wait ended, a drag or pinch its last
 // frame). <object> is an active object's name or the end of its path ("YouWin/Continue"); "A|B" takes the first of them
@@ -92,9 +94,9 @@ class Script
 				Debug.Log("Player: swipe " + x1 + "," + y1 + " -> " + x2 + "," + y2);
 				var from = SlotAt(x1, y1);
 				var to = SlotAt(x2, y2);
-				if (from == null || to == null)
+				if (from == null || to == null || Covered(from) || Covered(to))
 				{
-					Debug.LogWarning("Player: no board slot at " + x1 + "," + y1 + " or " + x2 + "," + y2);
+					Debug.LogWarning("Player: no board slot to touch at " + x1 + "," + y1 + " or " + x2 + "," + y2);
 					break;
 				}
 				Engine.PointerDown(from, Vector2.zero);
@@ -120,6 +122,11 @@ class Script
 				break;
 			case "press":
 				var slot = SlotAt(int.Parse(words[2]), int.Parse(words[3]));
+				if (slot == null || Covered(slot))
+				{
+					Debug.LogWarning("Player: no board slot to touch at " + words[2] + "," + words[3]);
+					break;
+				}
 				steps.Enqueue(() =>
 				{
 					Engine.PressMouseButton(0);
@@ -193,18 +200,30 @@ class Script
 			&& !target.GetComponentInParent<UnDarkenerParent>();
 	}
 
+	/// <summary>The board's slot there, where a finger can reach it: the board shows (BoardShows).</summary>
 	static GameObject SlotAt(int x, int y)
 	{
-		var board = Board.Active;
+		var board = BoardShows() ? Board.Active : null;
 		var slot = board ? board[x, y] : null;
 		return slot ? slot.gameObject : null;
+	}
+
+	/// <summary>
+	/// The board shows, no page over it: the field's page (its HUD, with the pause button or without) or an in-level
+	/// booster's, which plays over the board.
+	/// </summary>
+	static bool BoardShows()
+	{
+		var ui = MonoService<UIAssistant>.Instance;
+		return ui && new[] { "Field", "FieldPauseButton", nameof(BoosterCut), nameof(BoosterSwitch) }.Contains(ui.GetCurrentPage());
 	}
 
 	static bool BoardReady()
 	{
 		var board = Board.Active;
 		var sessions = MonoService<SessionAssistant>.Instance;
-		return board && board.IsSettled && board.IsUserSwipesAllowed && sessions && sessions.IsPlaying && sessions.CurrentSession && !sessions.CurrentSession.IsPaused;
+		return board && board.IsSettled && board.IsUserSwipesAllowed && sessions && sessions.IsPlaying && sessions.CurrentSession && !sessions.CurrentSession.IsPaused
+			&& BoardShows();
 	}
 
 	/// <summary>The active object of that name, or whose path ends with it; of "A|B", the first there.</summary>

@@ -21,7 +21,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// A start whose profile has reached the level and holds what prepare gives it (as a saved profile would), played
-		/// from the level's popup (these lines first) to its board, or to the boost screen where the boosts are unlocked.
+		/// from the level's popup (these lines first) to its board, or to the boost screen where the boosts are unlocked (to
+		/// its tutorial's popup where it has one).
 		/// </summary>
 		internal static GameRun ToLevel(int level, System.Action<PlayerProfile> prepare = null, params string[] popup)
 		{
@@ -35,7 +36,7 @@ namespace Game.Tests
 			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 			RegionsAssistant.Instance.Regions[0].Levels[level - 1].OpenLevelDialog(false);
 			Assert.True(run.Play(3000, new[] { "+0 wait LevelSelectedPopup/Play", "+20 wait LevelSelectedPopup/Play" }.Concat(popup)
-				.Concat(new[] { "+0 click LevelSelectedPopup/Play", "+0 wait board|LevelStartDescription/Go" }).ToArray()));
+				.Concat(new[] { "+0 click LevelSelectedPopup/Play", "+0 wait board|LevelStartDescription/Go|Next" }).ToArray()));
 			return run;
 		}
 
@@ -252,6 +253,23 @@ namespace Game.Tests
 				Assert.Equal(2, Count((int)SuperfoodAttribute.ChipType.NorvedexFood));
 				Assert.Equal(0, BoostsAssistant.GetBoostAmount(Boost.DoubleSuperFood, TBCharacter.ECharacter.Brecky));
 				Assert.Equal(0, BoostsAssistant.GetBoostAmount(Boost.ShootingStar, TBCharacter.ECharacter.Brecky));
+			}
+		}
+
+		[Fact]
+		public void UnderTheBoostScreenTheBoardTakesNoSwipeUntilGoHandsItOver()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(13))
+			{
+				Assert.True(run.Play(600, Tutorial));
+				var session = MonoService<SessionAssistant>.Instance.CurrentSession;
+				// The board lies under the boost screen: no finger reaches it, and it is not ready for one.
+				Assert.False(run.Play(60, "+0 swipe 2 1 2 2", "+0 wait board"));
+				Assert.Equal(20, session.MovesCount);
+				Assert.True(run.Play(600, "+0 wait LevelStartDescription/Go", "+30 click LevelStartDescription/Go", "+0 wait board", "+0 swipe 2 1 2 2", "+0 wait board"));
+				Assert.Equal(19, session.MovesCount);
 			}
 		}
 

@@ -74,8 +74,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>Play on the popup shown, and the level won (the events' levels by their first move's line of four), back to the map.</summary>
-		static readonly string[] PlayAndWin = { "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play", "+0 wait board",
-			"+0 swipe 2 4 2 5", "+0 wait YouWin", "+0 click YouWin/Continue" };
+		static readonly string[] PlayAndWin = new[] { "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play" }
+			.Concat(GameRun.PastTheBoostScreen).Concat(new[] { "+0 swipe 2 4 2 5", "+0 wait YouWin", "+0 click YouWin/Continue" }).ToArray();
 
 		/// <summary>Taken to the event map by the announcement's Let's go.</summary>
 		static void ToEventMap(GameRun run, string announcement)
@@ -95,10 +95,10 @@ namespace Game.Tests
 				Assert.True(run.Play(600, "+0 wait LTEAnnouncementPopup/LetsGo"));
 				Assert.Equal("0/2", GameObject.Find("StandardView/Progress/Label").GetComponent<UnityEngine.UI.Text>().text);
 				ToEventMap(run, "LTEAnnouncementPopup");
-				Assert.True(run.Play(3000, new[] { "+0 tap Marker_1/1" }.Concat(PlayAndWin.Take(5)).ToArray()));
+				Assert.True(run.Play(3000, new[] { "+0 tap Marker_1/1" }.Concat(PlayAndWin.SkipLast(1)).ToArray()));
 				// The event's own level, on the event's path; the main path's level 1 is as it was.
 				Assert.Equal("LTLE_Level_1", Board.Active.Level.Name);
-				Assert.True(run.Play(100, PlayAndWin.Skip(5).ToArray()));
+				Assert.True(run.Play(100, PlayAndWin.TakeLast(1).ToArray()));
 				Assert.Equal(1, Profile.EventsProgression["2"].MaxCompletedLevel());
 				Assert.Equal(1, Profile.LevelProgression[1].WinCount);
 				// The regular chest opens; then, on the perfect chest, what it asks for.

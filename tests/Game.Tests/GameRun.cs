@@ -28,6 +28,9 @@ namespace Game.Tests
 			Scenes.BuildPreload();
 		}
 
+		/// <summary>After a level popup's Play, the lines to its board as a player goes: Go first where the boost screen shows.</summary>
+		public static readonly string[] PastTheBoostScreen = { "+0 wait board|LevelStartDescription/Go", "+30 click LevelStartDescription/Go", "+0 wait board" };
+
 		/// <summary>A first start (seed 1), played from the title screen to the board of level 1, its tutorial left out.</summary>
 		public static GameRun ToBoard()
 		{
@@ -63,9 +66,12 @@ namespace Game.Tests
 			return condition();
 		}
 
+		/// <summary>A frame; an exception the game threw in it (logged and kept, as the engine does) fails the test.</summary>
 		static void Step()
 		{
 			Engine.Step();
+			if (Engine.Errors.Count > 0)
+				throw new Xunit.Sdk.XunitException("The game threw: " + Engine.Errors[0]);
 		}
 
 		/// <summary>

@@ -88,8 +88,11 @@ namespace Game.Tests
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 				var thrower = new GameObject("Thrower", typeof(Button));
 				thrower.GetComponent<Button>().onClick.AddListener(() => throw new InvalidOperationException("click"));
-				Assert.True(run.Play(1500, "+0 click Thrower", "+0 click TitleScreen/Play", "+0 wait board"));
+				// Its exception is logged and kept (a run's test sees it and, as here, may clear it); the run goes on.
+				Engine.Tap(thrower);
 				Assert.Contains(Engine.Errors, e => e.Message == "click");
+				Engine.Errors.Clear();
+				Assert.True(run.Play(1500, "+0 click TitleScreen/Play", "+0 wait board"));
 			}
 		}
 

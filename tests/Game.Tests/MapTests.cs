@@ -55,8 +55,8 @@ namespace Game.Tests
 			var button = "Marker_" + (level > 20 ? level - 20 : level) + "/" + level;
 			Assert.True(run.Play(300, "+0 wait " + button));
 			Ready(run);
-			return run.Play(1000, new[] { "+0 tap " + button, "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play", "+0 wait board" }
-				.Concat(swaps.Split(';').Select(line => "+0 " + line)).Concat(new[] { "+0 wait " + end, "+0 click " + end }).ToArray());
+			return run.Play(1000, new[] { "+0 tap " + button, "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play" }
+				.Concat(GameRun.PastTheBoostScreen).Concat(swaps.Split(';').Select(line => "+0 " + line)).Concat(new[] { "+0 wait " + end, "+0 click " + end }).ToArray());
 		}
 
 		static string Text(string path)
