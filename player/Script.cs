@@ -8,13 +8,16 @@
 //                                   (above 1 zooms in, below 1 out)
 //   <frame> pause                   the app goes to the background: OnApplicationFocus(false), OnApplicationPause(true) to all
 //   <frame> resume                  it comes back: OnApplicationPause(false), OnApplicationFocus(true)
-//   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up
+//   <frame> swipe <x1> <y1> <x2> <y2> drag from board slot (x1,y1) to its neighbour (x2,y2): down, enter, up (only where
+//                                   the board shows, as with press)
 //   <frame> press <x> <y>           the mouse pressed on board slot (x,y) for a frame (button and pointer down), then let go
 //   <frame> key <KeyCode>           a key pressed for one frame (Escape, B, ...)
-//   <frame> dump                    the active pages with their texts, the FPS display, the music playing, the map camera's place and zoom,
+//   <frame> dump                    the active pages with their texts (and the tutorial's popup and darkener), the FPS display, the music playing, the map camera's place and zoom,
 //                                   the map's view, avatar and level buttons when it shows, the board as a grid and the field's star bar
-//   <frame> wait <object>           holds the lines after it until an active object of that name is there
-//   <frame> wait board              ... until the board is still and takes swipes (a session plays, nothing moves);
+//   <frame> wait <object>           holds the lines after it until an active object of that name is there (a finger can
+//                                   reach it: not under the tutorial's darkener)
+//   <frame> wait board              ... until the board shows (no page over it), is still and takes swipes (a session
+//                                   plays, nothing moves);
 //                                   "board|YouWin" waits for either
 // <frame> is a frame number, or +N: N frames after the line before (after its wait ended, a drag or pinch its last
 // frame). <object> is an active object's name or the end of its path ("YouWin/Continue"); "A|B" takes the first of them
@@ -59,7 +62,7 @@ class Script
 				at = words[0].StartsWith("+") ? previous + int.Parse(words[0].Substring(1)) : int.Parse(words[0]);
 			if (frame < at)
 				return;
-			if (words[1] == "wait" && !words[2].Split('|').Any(w => w == "board" ? BoardReady() : Find(w) != null))
+			if (words[1] == "wait" && !words[2].Split('|').Any(w => w == "board" ? BoardReady() : Find(w) is GameObject o && !Covered(o)))
 				return;
 			Debug.Log("Player: frame " + frame + ": " + string.Join(" ", words.Skip(1)));
 			Act(words);
@@ -83,17 +86,17 @@ class Script
 			case "click":
 			case "tap":
 				var target = Find(words[2]);
-				if (target == null || !Engine.Tap(target))
-					Debug.LogWarning("Player: nothing to " + words[1] + " named " + words[2]);
+				if (target == null || Covered(target) || !Engine.Tap(target))
+					Debug.LogWarning("Player: nothing to " + words[1] + " named " + words[2] + (target != null && Covered(target) ? ": the darkener covers it" : ""));
 				break;
 			case "swipe":
 				int x1 = int.Parse(words[2]), y1 = int.Parse(words[3]), x2 = int.Parse(words[4]), y2 = int.Parse(words[5]);
 				Debug.Log("Player: swipe " + x1 + "," + y1 + " -> " + x2 + "," + y2);
 				var from = SlotAt(x1, y1);
 				var to = SlotAt(x2, y2);
-				if (from == null || to == null)
+				if (from == null || to == null || Covered(from) || Covered(to))
 				{
-					Debug.LogWarning("Player: no board slot at " + x1 + "," + y1 + " or " + x2 + "," + y2);
+					Debug.LogWarning("Player: no board slot to touch at " + x1 + "," + y1 + " or " + x2 + "," + y2);
 					break;
 				}
 				Engine.PointerDown(from, Vector2.zero);
@@ -119,6 +122,11 @@ class Script
 				break;
 			case "press":
 				var slot = SlotAt(int.Parse(words[2]), int.Parse(words[3]));
+				if (slot == null || Covered(slot))
+				{
+					Debug.LogWarning("Player: no board slot to touch at " + words[2] + "," + words[3]);
+					break;
+				}
 				steps.Enqueue(() =>
 				{
 					Engine.PressMouseButton(0);
@@ -181,18 +189,41 @@ class Script
 		}
 	}
 
+	/// <summary>
+	/// The tutorial's darkener (or its clear input blocker) lies over the screen and the object is not lifted above it
+	/// (highlighted): a finger there touches the darkener.
+	/// </summary>
+	static bool Covered(GameObject target)
+	{
+		var darkener = Darkener.m;
+		return darkener && (darkener.DarkenerBackgroundObject.activeInHierarchy || darkener.ClearBackgroundObject.activeInHierarchy)
+			&& !target.GetComponentInParent<UnDarkenerParent>();
+	}
+
+	/// <summary>The board's slot there, where a finger can reach it: the board shows (BoardShows).</summary>
 	static GameObject SlotAt(int x, int y)
 	{
-		var board = Board.Active;
+		var board = BoardShows() ? Board.Active : null;
 		var slot = board ? board[x, y] : null;
 		return slot ? slot.gameObject : null;
+	}
+
+	/// <summary>
+	/// The board shows, no page over it: the field's page (its HUD, with the pause button or without) or an in-level
+	/// booster's, which plays over the board.
+	/// </summary>
+	static bool BoardShows()
+	{
+		var ui = MonoService<UIAssistant>.Instance;
+		return ui && new[] { "Field", "FieldPauseButton", nameof(BoosterCut), nameof(BoosterSwitch) }.Contains(ui.GetCurrentPage());
 	}
 
 	static bool BoardReady()
 	{
 		var board = Board.Active;
 		var sessions = MonoService<SessionAssistant>.Instance;
-		return board && board.IsSettled && board.IsUserSwipesAllowed && sessions && sessions.IsPlaying && sessions.CurrentSession && !sessions.CurrentSession.IsPaused;
+		return board && board.IsSettled && board.IsUserSwipesAllowed && sessions && sessions.IsPlaying && sessions.CurrentSession && !sessions.CurrentSession.IsPaused
+			&& BoardShows();
 	}
 
 	/// <summary>The active object of that name, or whose path ends with it; of "A|B", the first there.</summary>
@@ -228,6 +259,8 @@ class Script
 			// A tutorial's popup over them.
 			foreach (var popup in UnityEngine.Object.FindObjectsOfType<TutorialPopup>().Where(p => p.gameObject.activeInHierarchy))
 				text.Append("  [TutorialPopup] " + string.Join(" | ", popup.GetComponentsInChildren<Text>().Select(t => t.text)) + "\n");
+			if (Darkener.m && Darkener.m.IsActive)
+				text.Append("  (the tutorial's darkener dims the screen)\n");
 		}
 		var fps = UnityEngine.Object.FindObjectOfType<ShowFPS>();
 		if (fps)

@@ -21,7 +21,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// A start whose profile has reached the level and holds what prepare gives it (as a saved profile would), played
-		/// from the level's popup (these lines first) to its board, or to the boost screen where the boosts are unlocked.
+		/// from the level's popup (these lines first) to its board, or to the boost screen where the boosts are unlocked (to
+		/// its tutorial's popup where it has one).
 		/// </summary>
 		internal static GameRun ToLevel(int level, System.Action<PlayerProfile> prepare = null, params string[] popup)
 		{
@@ -35,7 +36,7 @@ namespace Game.Tests
 			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 			RegionsAssistant.Instance.Regions[0].Levels[level - 1].OpenLevelDialog(false);
 			Assert.True(run.Play(3000, new[] { "+0 wait LevelSelectedPopup/Play", "+20 wait LevelSelectedPopup/Play" }.Concat(popup)
-				.Concat(new[] { "+0 click LevelSelectedPopup/Play", "+0 wait board|LevelStartDescription/Go" }).ToArray()));
+				.Concat(new[] { "+0 click LevelSelectedPopup/Play", "+0 wait board|LevelStartDescription/Go|Next" }).ToArray()));
 			return run;
 		}
 
@@ -72,6 +73,52 @@ namespace Game.Tests
 				Assert.NotEmpty(MultiplierCallout.activeMultipliers);
 				Assert.True(run.Play(3000, "+0 wait YouWin"));
 				Assert.False(basket);
+			}
+		}
+
+		/// <summary>The errors the game logs from now on.</summary>
+		static System.Collections.Generic.List<string> Errors()
+		{
+			var errors = new System.Collections.Generic.List<string>();
+			Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
+			return errors;
+		}
+
+		[Fact]
+		public void ASuperfoodSwappedWithAColourBombLetsTheFallingChipsLandBeforeTheCharacterTurnsItsColourIntoFood()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(7))
+			{
+				var errors = Errors();
+				Assert.True(run.Play(3000, FillMeter, "+0 wait board", Second, "+0 wait board"));
+				// A colour bomb beside the superfood, a chip of Brecky's colour above the bomb, which falls in as they mix.
+				var food = Board.Active.GetSlots(allowChip: true).First(s => s.Chip.PowerId == (int)SuperfoodAttribute.ChipType.SuperFood);
+				int x = food.X - 1;
+				Board.Active.CreateChip(x, food.Y, ChipColor.Red, 8);
+				Board.Active.CreateChip(x, food.Y - 1, Character.FavoriteColor, 0);
+				Assert.True(run.Play(100, "+0 wait board", "+0 swipe " + food.X + " " + food.Y + " " + x + " " + food.Y));
+				Assert.True(run.Until(() => Character.HasActiveMinigame, 300));
+				Assert.True(run.Until(() => !Character.HasActiveMinigame, 1500));
+				// The level goes on to its end; its win logs no error.
+				Assert.True(run.Play(3000, "+0 wait YouWin"));
+				Assert.Empty(errors);
+			}
+		}
+
+		[Fact]
+		public void AColourBombSwappedWithAPlainChipOnACharactersLevelAddsItsMixToTheMeter()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(7))
+			{
+				var errors = Errors();
+				Board.Active.CreateChip(0, 0, ChipColor.Red, 8);
+				Assert.True(run.Play(300, "+0 wait board", "+0 swipe 0 0 1 0"));
+				Assert.True(run.Until(() => Boosts.BoostsAssistant.Instance.SuperfoodMeterCreator.CurrentMeterValue >= 100, 300));
+				Assert.Empty(errors);
 			}
 		}
 
@@ -210,6 +257,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void UnderTheBoostScreenTheBoardTakesNoSwipeUntilGoHandsItOver()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(13))
+			{
+				Assert.True(run.Play(600, Tutorial));
+				var session = MonoService<SessionAssistant>.Instance.CurrentSession;
+				// The board lies under the boost screen: no finger reaches it, and it is not ready for one.
+				Assert.False(run.Play(60, "+0 swipe 2 1 2 2", "+0 wait board"));
+				Assert.Equal(20, session.MovesCount);
+				Assert.True(run.Play(600, "+0 wait LevelStartDescription/Go", "+30 click LevelStartDescription/Go", "+0 wait board", "+0 swipe 2 1 2 2", "+0 wait board"));
+				Assert.Equal(19, session.MovesCount);
+			}
+		}
+
+		[Fact]
 		public void ABoostWithTooLittleGoldSendsToTheStoreAndItsCloseBackToTheShop()
 		{
 			if (Isolated.Elsewhere(this))
@@ -286,9 +350,36 @@ namespace Game.Tests
 				Assert.True(CutSceneManager.isPlaying);
 				Assert.True(Darkener.m.IsActive);
 				Assert.True(Popup().breckyVisible.activeSelf);
+				// A boost under the darkener takes no click: the shop stays shut.
+				Assert.True(run.Play(60, "+0 click Megafood", "+5 wait Next"));
+				Assert.False(UIAssistant.Instance.isScreenActive(nameof(BoostShopPopup)));
 				Assert.True(run.Play(60, "+0 click Next", "+5 wait LevelStartDescription/Go"));
 				Assert.Null(Popup());
 				Assert.False(CutSceneManager.isPlaying);
+				Assert.False(Darkener.m.IsActive);
+			}
+		}
+
+		[Fact]
+		public void ALevelFileThatIsNotJsonIsLeftOutOfTheCharactersIntroductionsAndTheGameStarts()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			// The assets with level 20's file cut off.
+			var assets = System.IO.Directory.CreateTempSubdirectory("assets").FullName;
+			foreach (var file in System.IO.Directory.GetFiles(Engine.AssetsPath, "*", System.IO.SearchOption.AllDirectories))
+			{
+				var copy = System.IO.Path.Combine(assets, System.IO.Path.GetRelativePath(Engine.AssetsPath, file));
+				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
+				System.IO.File.Copy(file, copy);
+			}
+			var level = System.IO.Path.Combine(assets, "StreamingAssets/levels/launch/map/20/level.json");
+			System.IO.File.WriteAllText(level, System.IO.File.ReadAllText(level).Substring(0, 100));
+			Engine.AssetsPath = assets;
+			using (var run = new GameRun())
+			{
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
+				Assert.Equal(new[] { 7, 8, 9, 10, 11, 12 }, Object.FindObjectOfType<CharacterUnlock>().appearLevel);
 			}
 		}
 
