@@ -186,7 +186,8 @@ public class RegionProgress : MonoBehaviour {
 			yield return null;
 		}
 
-		while (RegionsAssistant.Instance.Regions.Length < 2) {
+		// (an event map's single region is left for the main map's, which loads after the event map is gone)
+		while (RegionsAssistant.Instance == null || RegionsAssistant.Instance.Regions.Length < 2) {
 			yield return null;
 		}
 
