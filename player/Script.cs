@@ -94,7 +94,7 @@ class Script
 				Debug.Log("Player: swipe " + x1 + "," + y1 + " -> " + x2 + "," + y2);
 				var from = SlotAt(x1, y1);
 				var to = SlotAt(x2, y2);
-				if (from == null || to == null || Covered(from) || Covered(to))
+				if (from == null || to == null)
 				{
 					Debug.LogWarning("Player: no board slot to touch at " + x1 + "," + y1 + " or " + x2 + "," + y2);
 					break;
@@ -122,7 +122,7 @@ class Script
 				break;
 			case "press":
 				var slot = SlotAt(int.Parse(words[2]), int.Parse(words[3]));
-				if (slot == null || Covered(slot))
+				if (slot == null)
 				{
 					Debug.LogWarning("Player: no board slot to touch at " + words[2] + "," + words[3]);
 					break;
@@ -200,12 +200,12 @@ class Script
 			&& !target.GetComponentInParent<UnDarkenerParent>();
 	}
 
-	/// <summary>The board's slot there, where a finger can reach it: the board shows (BoardShows).</summary>
+	/// <summary>The board's slot there, where a finger can reach it: the board shows (BoardShows), the darkener does not cover it.</summary>
 	static GameObject SlotAt(int x, int y)
 	{
 		var board = BoardShows() ? Board.Active : null;
 		var slot = board ? board[x, y] : null;
-		return slot ? slot.gameObject : null;
+		return slot && !Covered(slot.gameObject) ? slot.gameObject : null;
 	}
 
 	/// <summary>
@@ -314,7 +314,7 @@ class Script
 				text.Append("goal " + target.Name + " " + board.GetRemaining(target) + " of " + target.Count + "\n");
 			// The field's star bar: how full each of its three meters is (a full one, its star reached).
 			var bar = UnityEngine.Object.FindObjectOfType<ScoreBar>();
-			if (bar && bar.gameObject.activeInHierarchy)
+			if (bar)
 				text.Append("stars: " + string.Join(" ", new[] { bar.meter1, bar.meter2, bar.meter3 }.Select(m => m.fillAmount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture))) + "\n");
 		}
 		return text.ToString();
