@@ -106,12 +106,13 @@ namespace Facebook.Unity
 
 		static string SessionFile { get { return Path.Combine(UnityEngine.Application.persistentDataPath, "facebook-session.json"); } }
 
-		/// <summary>The address of the person's picture: a blank PNG the CDN stand-in serves from a folder of its own.</summary>
+		/// <summary>The address of the person's picture: a blank PNG the CDN stand-in serves from a folder of its own, kept
+		/// with the run's data.</summary>
 		internal static string PictureUrl(string id)
 		{
 			if (_pictureHost == null)
 			{
-				_pictureFolder = Directory.CreateTempSubdirectory("facebook-pictures").FullName;
+				_pictureFolder = Directory.CreateDirectory(Path.Combine(UnityEngine.Application.persistentDataPath, "facebook-pictures")).FullName;
 				_pictureHost = Cdn.CdnServer.Start(_pictureFolder);
 			}
 			File.WriteAllBytes(Path.Combine(_pictureFolder, id + ".png"), Convert.FromBase64String(BlankPng));
