@@ -29,6 +29,7 @@ using Payment = SyleRex.TG.Core.Model.Responses.Vault.PaymentModel;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Fabric;
 
 public class BackendService : MonoService<BackendService>
 {

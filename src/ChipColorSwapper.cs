@@ -1,4 +1,5 @@
 using UnityEngine;
+using DG;
 using TMPro;
 using DG.Tweening;
 

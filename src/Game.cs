@@ -1,3 +1,4 @@
+using Fabric.Answers;
 using Fabric.Crashlytics;
 using SharedCore;
 using Newtonsoft.Json.Linq;
@@ -12,6 +13,8 @@ using System.Net.Security;
 using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.UI;
+using SRF.Service;
+using SRDebugger.Internal;
 
 #region Documentation
 

@@ -7,6 +7,7 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 using SharedCore;
+using Newtonsoft.Json;
 
 using SyleRex.TG.Config;
 

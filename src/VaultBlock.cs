@@ -4,6 +4,10 @@ using System.Linq;
 using SharedCore;
 using UnityEngine;
 using System;
+using System.Text.RegularExpressions;
+using SyleRex.TG.Tools;
+using UnityEngine.Assertions;
+using UnityEngine.Events;
 using DG.Tweening;
 using Random = UnityEngine.Random;
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
+using EVDEFEN.Model;
 using SyleRex.TG.Core.Model.Responses.Vortex;
 using UnityEngine;
 

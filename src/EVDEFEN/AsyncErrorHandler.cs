@@ -1,3 +1,4 @@
+using EVDEFEN.Model;
 namespace EVDEFEN {
 	/// <summary>
 	/// Takes a single AsyncException, the same argument IInternalResponseListener.onError receives.

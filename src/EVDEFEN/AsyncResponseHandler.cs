@@ -1,3 +1,4 @@
+using EVDEFEN.Model;
 namespace EVDEFEN {
 	/// <summary>
 	/// Generic over the payload type T, so one delegate serves every response type.

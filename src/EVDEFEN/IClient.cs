@@ -1,3 +1,4 @@
+using EVDEFEN.Net;
 using TGClient;
 
 namespace EVDEFEN {

@@ -1,3 +1,4 @@
+using EVDEFEN.Model;
 namespace EVDEFEN {
 	/// <summary>
 	/// Unlike IResponseListener, onError here receives no list of pending requests.

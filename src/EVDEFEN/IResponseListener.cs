@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using EVDEFEN.Model;
 using SyleRex.TG.Core.Model.Requests;
 
 namespace EVDEFEN {

@@ -1,3 +1,5 @@
+using System;
+using EVDEFEN.Model;
 using EVDEFEN.Net;
 using SyleRex.TG.Core.Model.Requests;
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using EVDEFEN.Model;
 using EVDEFEN.Net;
 using SyleRex.TG.Tools;
 using ServiceInfo = SyleRex.TG.Core.Model.ServiceInfo;

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using SyleRex.TG.Config;
 using SyleRex.TG.Mediator.Config;
+using Newtonsoft.Json.Linq;
 
 namespace SyleRex.TG.Config
 {
