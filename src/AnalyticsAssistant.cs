@@ -9,19 +9,9 @@ public class AnalyticsAssistant : MonoService<AnalyticsAssistant>
 	public void RegisterEventMonitor<T>(params object[] pars) where T : EventMonitor
 	{
 		var monitor = (T)Activator.CreateInstance(typeof(T), true);
-		try
-		{
-			monitor.Initialize(this, pars);
-			monitor.DoFinalDataOperations();
-			MonoService<DataAssistant>.Instance.DispatchEventFromMonitor(monitor);
-		}
-		catch (Exception e)
-		{
-			Log.Error("Analytics event " + typeof(T).Name + " failed: " + e.Message);
-		}
-		finally
-		{
-			monitor.DeInitialize();
-		}
+		monitor.Initialize(this, pars);
+		monitor.DoFinalDataOperations();
+		MonoService<DataAssistant>.Instance.DispatchEventFromMonitor(monitor);
+		monitor.DeInitialize();
 	}
 }

@@ -221,10 +221,6 @@ public class CutSceneManager : MonoService<CutSceneManager>
 				character.Hide();
 				_characters[id] = character;
 			}
-			else
-			{
-				Log.Error("No character prefab for " + id);
-			}
 			waiting(character);
 		});
 	}

@@ -18,9 +18,7 @@ public class MovesCounter : MonoBehaviour
 	void OnEnable()
 	{
 		Messenger.AddListener<int>(SessionAssistant.Events.OnMoveCountSet, Show);
-		var session = MonoService<SessionAssistant>.Instance.CurrentSession;
-		if (session)
-			Show(session.MovesCount);
+		Show(MonoService<SessionAssistant>.Instance.CurrentSession.MovesCount);
 		Update();
 	}
 
@@ -37,7 +35,7 @@ public class MovesCounter : MonoBehaviour
 	void Update()
 	{
 		var session = MonoService<SessionAssistant>.Instance.CurrentSession;
-		if (session && session.CurrentLevel != null && session.CurrentLevel.Limitation == Limitation.Time)
+		if (session && session.CurrentLevel.Limitation == Limitation.Time)
 			label.text = Mathf.CeilToInt(session.TimeLeft).ToString();
 	}
 }

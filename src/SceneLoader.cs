@@ -82,7 +82,5 @@ public class SceneLoader : MonoService<SceneLoader>
 		Scene scene = SceneManager.GetSceneByName(sceneName);
 		if (scene.IsValid() && scene.isLoaded)
 			SceneManager.SetActiveScene(scene);
-		else
-			Log.Warning("SetSceneActiveSave: scene " + sceneName + " is not loaded");
 	}
 }

@@ -161,11 +161,6 @@ public class UIAssistant : MonoService<UIAssistant>
 	void Show(string name, bool temporarilyReplaceCurrent, object[] context)
 	{
 		var page = GetPage(name);
-		if (page == null)
-		{
-			Log.Error("UIAssistant: no page named " + name);
-			return;
-		}
 
 		if (temporarilyReplaceCurrent)
 		{
@@ -274,11 +269,6 @@ public class UIAssistant : MonoService<UIAssistant>
 
 	public void ShowPopup(string name, bool instant = false)
 	{
-		if (GetPage(name) == null)
-		{
-			Log.Error("UIAssistant: no popup named " + name);
-			return;
-		}
 		if (!popups.Contains(name) && currentPage != name)
 			popups.Add(name);
 		SetPanels(name, true, instant);
