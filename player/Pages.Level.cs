@@ -28,7 +28,7 @@ static partial class Pages
 		stars.meter1 = meters[0]; stars.meter2 = meters[1]; stars.meter3 = meters[2];
 		stars.star1 = ends[0]; stars.star2 = ends[1]; stars.star3 = ends[2];
 
-		// The goal's title and description, and its icon: a child per target id of the goals it has terms for (colour goals
+		// The goal's title and description, and its icon: a child per target id of the shipped levels' goals (colour goals
 		// share "Collection"; 11 is the sour drops' power id); a level with a score goal only shows no icon.
 		Panel<CPanel>("TargetModeDescription", p =>
 		{
@@ -36,7 +36,7 @@ static partial class Pages
 			screen.TargetInfoLocalize = Make.Add<Localize>(Make.Text("Title", p, "").gameObject);
 			screen.TargetDescriptionLocalize = Make.Add<Localize>(Make.Text("Description", p, "").gameObject);
 			screen.targetIcon = Make.Add<ColorTargetIcon>(Make.Obj("TargetIcon", p));
-			foreach (var id in new[] { "Collection", "Block", "Ice", "Jam", "Basket", "FoodFight", "Brown", "11" })
+			foreach (var id in new[] { "Collection", "Block", "Ice", "Jam", "Basket", "FoodFight", "Brown", "11", "Cannon", "Vault" })
 				Make.Obj(id, screen.targetIcon.transform);
 			Make.Button("Close", p, screen.OnCloseClick);
 		});

@@ -130,11 +130,13 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = ToPopup(3))
+			using (var run = ToPopup(10))
 			{
-				// Level 2's goal is its jam; level 3, opened after it, has a score goal only.
+				// Level 2's goal is its jam; level 3, opened after it, has a score goal only; level 10's vault, which the page's
+				// switch names no terms for, takes its fallback terms.
 				foreach (var level in new[] { new { Number = 2, Title = "Jam", Text = "Match the chips over the jam to clear it all", Icon = "Jam" },
-					new { Number = 3, Title = "Score", Text = "Reach the target score", Icon = (string)null } })
+					new { Number = 3, Title = "Score", Text = "Reach the target score", Icon = (string)null },
+					new { Number = 10, Title = "Picnic basket", Text = "Match the chips beside the picnic baskets to fill them", Icon = "Vault" } })
 				{
 					Assert.True(run.Play(300, "+20 click LevelSelectedPopup/Close", "+0 wait Map3D", "+20 tap Marker_" + level.Number + "/" + level.Number,
 						"+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Target", "+0 wait TargetModeDescription/Close"));
