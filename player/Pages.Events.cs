@@ -18,12 +18,15 @@ static partial class Pages
 			Localized("Title", p, "LTLE_Announcement_Title", popup.InjectEventName);
 			popup.VariantStandartView = Make.Obj("StandardView", p);
 			popup.Variant3StarView = Make.Obj("ThreeStarView", p);
+			// Hidden until ShowScreen shows it: its Targets label is localized then, with the variant set (the perfect term).
+			popup.Variant3StarView.SetActive(false);
 			popup.RewardBlockRegular = RewardIcons("RewardsRegular", popup.VariantStandartView.transform);
 			popup.RewardBlockPerfected = RewardIcons("RewardsPerfected", popup.Variant3StarView.transform);
 			popup.RewardBlockComplete = Make.Obj("RewardsComplete", popup.Variant3StarView.transform);
 			popup.RegularProgressMeter = Meter("Progress", popup.VariantStandartView.transform);
 			popup.PerfectedProgressMeter = Meter("Progress", popup.Variant3StarView.transform);
-			popup.TargetsDescriptionRegular = Localized("Targets", p, "LTLE_Announcement_DescBasic", popup.InjectLevelCount).gameObject;
+			Localized("Targets", popup.VariantStandartView.transform, "LTLE_Announcement_DescBasic", popup.InjectLevelCount);
+			popup.TargetsDescriptionRegular = Localized("Targets", popup.Variant3StarView.transform, "LTLE_Announcement_DescBasic", popup.InjectLevelCount).gameObject;
 			popup.TargetsDescriptionComplete = Make.Text("TargetsComplete", p, "Event complete").gameObject;
 			Make.Button("LetsGo", p, popup.OnLetsGoButtonClicked);
 			Make.Button("Close", p, popup.OnCloseButtonClicked);

@@ -253,6 +253,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheAnnouncementOfAnEventWhoseRegularChestIsOpenAsksForThePerfectChest()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			// A saved profile with the event's levels won, not all with three stars: its regular chest is open.
+			Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => MonoService<BackendService>.Instance.LocalProfile.EventsRewardsInt["2"] = new Dictionary<string, int> { { "0", 2 } });
+			using (var run = PastLevel14(Cdn(null, 2)))
+			{
+				Assert.True(run.Play(600, "+0 wait LTEAnnouncementPopup/LetsGo"));
+				Assert.Contains("Win three stars on all 2 levels for the perfect chest", GameObject.Find("LTEAnnouncementPopup").GetComponentsInChildren<UnityEngine.UI.Text>().Select(t => t.text));
+			}
+		}
+
+		[Fact]
 		public void AnEventsEndReminderIsScheduledWhenTheEventIsTakenInAndStaysThroughAPause()
 		{
 			if (Isolated.Elsewhere(this))
