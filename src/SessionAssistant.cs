@@ -195,7 +195,7 @@ public class SessionAssistant : MonoService<SessionAssistant>
 		if(CurrentSession != null)
 		{
 			UIAssistant.Instance.ShowPage("Field");
-            UIAssistant.Instance.ShowPage("FieldPauseButton");
+            UIAssistant.Instance.ShowPage("FieldPauseButton", false, true);
 
 			CurrentSession.Wait = false;
 		}

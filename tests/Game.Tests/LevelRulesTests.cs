@@ -205,7 +205,12 @@ namespace Game.Tests
 			{
 				bool burnDown = false;
 				Messenger.AddListener(Board.OnBoardBurnDownStarted, () => burnDown = true);
-				Assert.True(run.Play(1500, "+0 swipe 2 5 2 6", "+5 wait board", "+0 swipe 6 5 6 6", "+5 wait YouWin"));
+				// Out of moves after the first swap, five more; the winning swap keeps the field's HUD on until the target's page.
+				SessionAssistant.Instance.CurrentSession._moveCount = 1;
+				Assert.True(run.Play(1500, "+0 swipe 2 5 2 6", "+5 wait NoMoreMoves", "+0 click NoMoreMoves/Moves/ExtraMoves", "+5 wait board", "+0 swipe 6 5 6 6"));
+				Assert.True(run.Until(() => !GameObject.Find("Field"), 1500));
+				Assert.Equal("TargetIsReached", UIAssistant.Instance.GetCurrentPage());
+				Assert.True(run.Play(1500, "+0 wait YouWin"));
 				Assert.False(burnDown);
 				Assert.Equal(3, ProfileAssistant.Instance.LocalProfile.MaxLevel);
 			}
