@@ -40,8 +40,10 @@ static partial class Pages
 				animation.clip = new AnimationClip(name, 1f);
 				if (name == "Spoon")
 				{
-					// BoosterCut sits on its booster's button (RequireComponent).
-					Make.Add<BoosterButton>(p.gameObject);
+					// BoosterCut sits on its booster's button (RequireComponent), whose click leaves the page.
+					var back = Make.Add<BoosterButton>(p.gameObject);
+					back.boosterName = button.boosterName;
+					back.pageName = button.pageName;
 					Make.Add<BoosterCut>(p.gameObject).spoon = animation;
 				}
 				else

@@ -75,5 +75,6 @@ public class BoosterSwitch : MonoBehaviour
 
         hand.gameObject.SetActive(false);
         MonoService<UIAssistant>.Instance.ShowPage("Field");
+        MonoService<UIAssistant>.Instance.ShowPage("FieldPauseButton", false, true);
     }
 }

@@ -309,7 +309,7 @@ public class UIAssistant : MonoService<UIAssistant>
 		ShowPage(MapPage, queued, false);
 	}
 
-	/// <summary>Back from the pause page to the field with its pause button over it.</summary>
+	/// <summary>Back from the pause page (or an in-level booster's) to the field with its pause button over it.</summary>
 	public void UnPause()
 	{
 		ShowPage("Field");

@@ -301,11 +301,14 @@ namespace Game.Tests
 				Assert.True(run.Until(() => profile["bombs"] == 0, 300));
 				Assert.Empty(SUBoosterButton.bag);
 				var goal = Board.Active.Data.Targets[0];
-				Assert.True(run.Play(600, "+0 wait board", "+0 click Field/Spoon", "+0 wait BoosterCut", "+5 press 6 0", "+0 wait Field/Spoon", "+0 wait board"));
+				// The spoon's page left before a pick costs nothing; after either booster the pause button is back.
+				Assert.True(run.Play(600, "+0 wait board", "+0 click Field/Spoon", "+0 wait BoosterCut", "+5 click BoosterCut", "+0 wait PauseButton/Pause"));
+				Assert.Equal(1, profile["spoon"]);
+				Assert.True(run.Play(600, "+0 wait board", "+0 click Field/Spoon", "+0 wait BoosterCut", "+5 press 6 0", "+0 wait Field/Spoon", "+0 wait board", "+0 wait PauseButton/Pause"));
 				Assert.Equal(0, profile["spoon"]);
 				Assert.True(run.Until(() => Board.Active.GetRemaining(goal) == 1, 300));
 				var red = Board.Active[0, 0].Chip;
-				Assert.True(run.Play(600, "+0 click Field/Hand", "+0 wait BoosterSwitch", "+5 swipe 0 0 1 0", "+0 wait Field/Hand", "+0 wait board"));
+				Assert.True(run.Play(600, "+0 click Field/Hand", "+0 wait BoosterSwitch", "+5 swipe 0 0 1 0", "+0 wait Field/Hand", "+0 wait board", "+0 wait PauseButton/Pause"));
 				Assert.Equal(0, profile["hand"]);
 				Assert.Equal(red, Board.Active[1, 0].Chip);
 			}
