@@ -194,7 +194,8 @@ public class RegionProgress : MonoBehaviour {
 		yield return null;
 		yield return null;
 
-		StartState();
+		// The bar hidden above comes back also when the zoom is the one the HUD was last set for (the map shown again).
+		reInit();
 
 		inInit = false;
 	}

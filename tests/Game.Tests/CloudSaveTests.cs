@@ -170,6 +170,8 @@ namespace Game.Tests
 				Assert.Equal(3, Profile.MaxLevel);
 				Assert.Equal("TitleScreen", UIAssistant.Instance.GetCurrentPage());
 				Assert.False(UIAssistant.Instance.GetPage("RestoreSavePopup").panels[0].gameObject.activeSelf);
+				// The map at world zoom, covered and shown again (as the popup covers it when the restore comes on the map), shows its region bar.
+				Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait RegionBar", "+0 click MapScreenTopBar/Settings", "+0 click Settings/Close", "+0 wait RegionBar"));
 			}
 		}
 
