@@ -2,7 +2,7 @@
 // (assets/StreamingAssets/levels/launch/config.json) with a level button per level, the avatar's path through them, its
 // Happy Monster factory and (the first region) its challenge path; the avatar, the map camera with each region's zoom
 // levels, the challenge path assistant and timings. The map lies on the z = 0 plane; the camera looks at it from z < 0,
-// tilted down. Regions sit side by side along x.
+// tilted down. Regions sit side by side, each going on from the last one's last level.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -13,9 +13,6 @@ using UnityEngine.SceneManagement;
 
 static partial class Scenes
 {
-	/// <summary>How far apart the regions lie along x.</summary>
-	const float RegionSpacing = 40;
-
 	/// <summary>
 	/// The levels of each part of the shipped level list, in order: "region_N" holds the levels of region N, and
 	/// "challenge_region_N" those of its challenge path.
@@ -46,7 +43,9 @@ static partial class Scenes
 		regions.Regions = new Region[levels.Keys.Count(name => name.StartsWith("region_"))];
 		for (int r = 0; r < regions.Regions.Length; r++)
 		{
-			var offset = new Vector3(r * RegionSpacing, 0, 0);
+			// The avatar's path goes on from region to region: a region's first level (at (-3, -5) in it) lies a step (2
+			// along x) right of the last level of the region before.
+			var offset = r == 0 ? Vector3.zero : regions.Regions[r - 1].Markers.OrderedLevelMarkers.Last().position + new Vector3(5, 5, 0);
 			regions.Regions[r] = BuildRegion(r, levels["region_" + (r + 1)].Count, regions.transform, offset);
 			// The region's zoom levels (world, region): the camera's place, and the corners of its drag bounds around it
 			// in the order MapCamera.GetBounds reads them (br, bl give x; tl the top y and depth, tr the bottom ones).

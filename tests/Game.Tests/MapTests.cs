@@ -102,6 +102,10 @@ namespace Game.Tests
 				Assert.Equal(1, MapAssistant.Camera.curZoom);
 				Assert.Equal(21, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
 				Assert.Equal(21, Profile.SelectedLevel);
+				// The camera ends on level 21: a tap on it opens its popup again.
+				Assert.True(run.Play(300, "+0 click LevelSelectedPopup/Close"));
+				Ready(run);
+				Assert.True(run.Play(300, "+0 tap Marker_1/21", "+0 wait LevelSelectedPopup/Play"));
 			}
 		}
 
