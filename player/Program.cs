@@ -58,10 +58,7 @@ static class Program
 		Scenes.BuildPreload();
 
 		for (int frame = 0; frame < frames && !Engine.QuitRequested; frame++)
-		{
-			script.Run(frame);
-			Engine.Step();
-		}
+			Engine.Step(() => script.Run(frame));
 		Engine.SendToAll("OnApplicationQuit");
 		Servers.Stop();
 		Debug.Log("Player: stopped after frame " + Time.frameCount + " with " + Engine.Errors.Count + " errors");

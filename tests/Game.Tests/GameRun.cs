@@ -71,10 +71,7 @@ namespace Game.Tests
 			var script = new Script(lines);
 			int start = frame;
 			for (; frame - start < maxFrames && !script.Done; frame++)
-			{
-				script.Run(frame);
-				Step();
-			}
+				Step(() => script.Run(frame));
 			return script.Done;
 		}
 
@@ -91,9 +88,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>A frame; an exception the game threw in it (logged and kept, as the engine does) fails the test.</summary>
-		static void Step()
+		static void Step(Action input = null)
 		{
-			Engine.Step();
+			Engine.Step(input);
 			if (Engine.Errors.Count > 0)
 				throw new Xunit.Sdk.XunitException("The game threw: " + Engine.Errors[0]);
 		}

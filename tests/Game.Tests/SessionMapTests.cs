@@ -55,12 +55,15 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = GameRun.ToBoard())
+			using (var run = new GameRun())
 			{
-				Assert.True(run.Play(300, "+0 click PauseButton/Pause", "+0 click Pause/Quit", "+0 wait Map3D"));
+				// Paused on the first frame level 1's board shows, before the objects shown with it have had their Start.
+				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait PauseButton/Pause",
+					"+0 click PauseButton/Pause", "+0 click Pause/Quit", "+0 wait Map3D"));
 				Assert.Null(SessionAssistant.Instance.CurrentSession);
 				Assert.False(SessionAssistant.Instance.IsPlaying);
 				Assert.Equal(1, ProfileAssistant.Instance.LocalProfile.MaxLevel);
+				Assert.True(run.Play(600, "+0 tap Marker_1/1", "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+0 wait board"));
 			}
 		}
 

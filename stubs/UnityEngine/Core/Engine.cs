@@ -66,15 +66,14 @@ namespace UnityEngine
 			return true;
 		}
 
-		// One frame: Start for new behaviours, Update, Invokes, coroutines, LateUpdate, end of frame, destruction, time.
-		public static void Step()
+		// One frame: Start for new behaviours, the host's input (a behaviour's Start runs before input reaches it), Start for
+		// those the input woke, Update, Invokes, coroutines, LateUpdate, end of frame, destruction, time.
+		public static void Step(Action input = null)
 		{
+			StartNew();
+			input?.Invoke();
 			FrameStarted?.Invoke();
-			for (int i = 0; i < behaviours.Count; i++)
-			{
-				var b = behaviours[i];
-				if (b is MonoBehaviour mb && !mb.started && mb.isActiveAndEnabled) { mb.started = true; Message(mb, "Start"); }
-			}
+			StartNew();
 			ForEachStarted("Update");
 			foreach (var (at, act) in later.Where(l => l.at <= Time.time).ToList()) { later.Remove((at, act)); Guard(act); }
 			ResumeCoroutines();
@@ -87,6 +86,15 @@ namespace UnityEngine
 			behaviours.RemoveAll(b => b.destroyed);
 			AwaitBackground();
 			Time.Advance(FrameStep);
+		}
+
+		static void StartNew()
+		{
+			for (int i = 0; i < behaviours.Count; i++)
+			{
+				var b = behaviours[i];
+				if (b is MonoBehaviour mb && !mb.started && mb.isActiveAndEnabled) { mb.started = true; Message(mb, "Start"); }
+			}
 		}
 
 		// On a device a frame lasts its 1/30 s, time enough for the background work it started (a file load, an
