@@ -450,6 +450,14 @@ public class ChipViewComponent : PooledComponentInterface
 		{
 			(this).transform.position = Vector3.MoveTowards(this.transform.position, this.transform.parent.position, Time.deltaTime * 4f);
 		}
+		// The exact and simple falls go straight to the slot: there the path's points are reached, and, as after the
+		// acceleration fall, the chip is not ready to fall on while points are left.
+		if (FallingType != EFallingType.Acceleration)
+		{
+			if (transform.position == transform.parent.position)
+				Points.Clear();
+			ViewNotReadyToFall = Points.Count > 0;
+		}
 	}
 
 	public void StopMovementAndSnapToSlot()

@@ -124,6 +124,8 @@ namespace Game.Tests
 				Assert.False(ObjectPoolManager.ObjectPoolEnabled);
 				// With no pools, the match's score bubble is a plain copy of its prefab.
 				Assert.True(run.Until(() => Object.FindObjectsOfType<ScoreBubble>().Any(), 300));
+				// The simple fall fills the holes and the board settles: the level plays on to its win.
+				Assert.True(run.Play(1500, "+0 wait board", "+0 swipe 3 1 3 2", "+0 wait YouWin"));
 				Assert.Empty(Engine.Errors);
 			}
 		}
