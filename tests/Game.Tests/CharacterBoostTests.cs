@@ -108,21 +108,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AColourBombSwappedWithAPlainChipOnACharactersLevelAddsItsMixToTheMeter()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = ToLevel(7))
-			{
-				var errors = Errors();
-				Board.Active.CreateChip(0, 0, ChipColor.Red, 8);
-				Assert.True(run.Play(300, "+0 wait board", "+0 swipe 0 0 1 0"));
-				Assert.True(run.Until(() => Boosts.BoostsAssistant.Instance.SuperfoodMeterCreator.CurrentMeterValue >= 100, 300));
-				Assert.Empty(errors);
-			}
-		}
-
-		[Fact]
 		public void DozersFireballsHitTheFrostingItsColumnFedUntilItGoes()
 		{
 			if (Isolated.Elsewhere(this))

@@ -70,20 +70,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void MovesRunningOutBeforeTheScoreLosesTheLevel()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = GameRun.ToBoard())
-			{
-				Board.Active.Level.TargetScore = 100000;
-				SessionAssistant.Instance.CurrentSession._moveCount = 1;
-				Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait NoMoreMoves", "+0 click NoMoreMoves/GiveUp", "+5 wait YouLose"));
-				Assert.Equal(1, ProfileAssistant.Instance.LocalProfile.MaxLevel);
-			}
-		}
-
-		[Fact]
 		public void TheLevelPopupStartsTheLevelOnlyWithALifeLeft()
 		{
 			if (Isolated.Elsewhere(this))

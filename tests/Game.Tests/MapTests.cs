@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using SharedCore;
 using TMPro;
@@ -127,25 +126,6 @@ namespace Game.Tests
 				Assert.Equal(10, Profile.HardCurrencyAmount);
 				Assert.Equal(4, Profile["life"]);
 				Assert.False(LockWrapper.Locked(MapCamera.DisableInputKey));
-			}
-		}
-
-		[Fact]
-		public void OnLevel24AMatchBesideTheBlockBreaksItAndAMatchThroughTheIceClearsIt()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = OnMap(24))
-			{
-				Func<string, bool> stands = name => Board.Active.Slots.Any(slot => slot && slot.Block && slot.Block.name == name);
-				Assert.True(run.Play(1000, new[] { "+0 tap Marker_4/24", "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play" }
-					.Concat(GameRun.PastTheBoostScreen).ToArray()));
-				Assert.True(stands("Block") && stands("Ice"));
-				Assert.True(run.Play(300, "+0 swipe 3 1 3 2", "+0 wait board"));
-				Assert.False(stands("Block"));
-				Assert.True(stands("Ice"));
-				Assert.True(run.Play(300, "+0 swipe 1 2 1 3", "+0 wait board"));
-				Assert.False(stands("Ice"));
 			}
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using SharedCore;
+using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -47,6 +48,10 @@ namespace Game.Tests
 				Assert.Equal(2, Level.Selected.LevelNumber);
 				var marker = RegionsAssistant.Instance.Regions[0].Levels[1].transform.position;
 				Assert.True(Vector3.Distance(marker, MapAvatarsAssistant.Instance.PlayerAvatar.transform.position) < 0.01f);
+				// The popup shows the level's number and name in English.
+				var popup = GameObject.Find("LevelSelectedPopup").transform;
+				Assert.Equal("Level 2", popup.Find("Number").GetComponent<TMP_Text>().text);
+				Assert.Equal("Level 2", popup.Find("Name").GetComponent<TMP_Text>().text);
 			}
 		}
 
@@ -74,6 +79,7 @@ namespace Game.Tests
 				Board.Active.Level.TargetScore = 100000;
 				SessionAssistant.Instance.CurrentSession._moveCount = 1;
 				Assert.True(run.Play(1500, "+0 swipe 5 0 5 1", "+5 wait NoMoreMoves", "+0 click NoMoreMoves/GiveUp", "+5 wait YouLose"));
+				Assert.Equal(1, ProfileAssistant.Instance.LocalProfile.MaxLevel);
 				Assert.True(run.Play(1500, "+0 click YouLose/Retry", "+5 wait board"));
 				Assert.Equal(10, SessionAssistant.Instance.CurrentSession.MovesCount);
 				Assert.Equal(0, ScoreAssistant.Instance.Score.Value);

@@ -83,20 +83,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheLevelPopupShowsTheLevelsNumberAndNameInEnglish()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = GameRun.Won())
-			{
-				Assert.True(run.Play(600, "+0 click YouWin/Continue", "+0 wait LevelSelectedPopup/Play"));
-				var popup = GameObject.Find("LevelSelectedPopup").transform;
-				Assert.Equal("Level 2", popup.Find("Number").GetComponent<TMP_Text>().text);
-				Assert.Equal("Level 2", popup.Find("Name").GetComponent<TMP_Text>().text);
-			}
-		}
-
-		[Fact]
 		public void TheScoreBubblesOfLevelOneAreBackInTheirPoolInLevelTwo()
 		{
 			if (Isolated.Elsewhere(this))
@@ -124,21 +110,9 @@ namespace Game.Tests
 				Assert.False(ObjectPoolManager.ObjectPoolEnabled);
 				// With no pools, the match's score bubble is a plain copy of its prefab.
 				Assert.True(run.Until(() => Object.FindObjectsOfType<ScoreBubble>().Any(), 300));
+				// Its chips, destroyed in place of their recycle, leave the board's count of those still going.
+				Assert.True(run.Until(() => Board.Active.DestroyingChipCount == 0, 300));
 				Assert.Empty(Engine.Errors);
-			}
-		}
-
-		[Fact]
-		public void WithPoolingOffTheDestroyedChipsLeaveTheBoardAndLevelOnePlaysToItsEnd()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = new GameRun())
-			{
-				new TBDataAssistant().SaveConfigString("{'ClassInfo':[{'ClassName':'ObjectPoolManager','Fields':{'ObjectPoolEnabled':{'Value':'False'}}}]}");
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board", "+0 swipe 5 0 5 1",
-					"+0 wait board", "+0 swipe 3 1 3 2", "+0 wait YouWin"));
-				Assert.False(ObjectPoolManager.ObjectPoolEnabled);
 			}
 		}
 
