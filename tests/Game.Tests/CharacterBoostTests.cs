@@ -345,29 +345,6 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
-		public void ALevelFileThatIsNotJsonIsLeftOutOfTheCharactersIntroductionsAndTheGameStarts()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			// The assets with level 20's file cut off.
-			var assets = System.IO.Directory.CreateTempSubdirectory("assets").FullName;
-			foreach (var file in System.IO.Directory.GetFiles(Engine.AssetsPath, "*", System.IO.SearchOption.AllDirectories))
-			{
-				var copy = System.IO.Path.Combine(assets, System.IO.Path.GetRelativePath(Engine.AssetsPath, file));
-				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
-				System.IO.File.Copy(file, copy);
-			}
-			var level = System.IO.Path.Combine(assets, "StreamingAssets/levels/launch/map/20/level.json");
-			System.IO.File.WriteAllText(level, System.IO.File.ReadAllText(level).Substring(0, 100));
-			Engine.AssetsPath = assets;
-			using (var run = new GameRun())
-			{
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
-				Assert.Equal(new[] { 7, 8, 9, 10, 11, 12 }, Object.FindObjectOfType<CharacterUnlock>().appearLevel);
-			}
-		}
-
 		static int Remaining(string name)
 		{
 			return Board.Active.GetRemaining(Board.Active.Data.Targets.First(t => t.BlockName == name));

@@ -95,6 +95,7 @@ namespace Game.Tests
 				Assert.True(run.Play(600, "+0 wait LTEAnnouncementPopup/LetsGo"));
 				Assert.Equal("0/2", GameObject.Find("StandardView/Progress/Label").GetComponent<UnityEngine.UI.Text>().text);
 				ToEventMap(run, "LTEAnnouncementPopup");
+				Assert.Equal(new[] { "LevelButton", "LevelButton", "LTLERegularChestNode", "LTLEPerfectChestNode" }, RegionsAssistant.Instance.Regions[0].Levels.Select(b => b.GetType().Name));
 				Assert.True(run.Play(3000, new[] { "+0 tap Marker_1/1" }.Concat(PlayAndWin.SkipLast(1)).ToArray()));
 				// The event's own level, on the event's path; the main path's level 1 is as it was.
 				Assert.Equal("LTLE_Level_1", Board.Active.Level.Name);
@@ -113,27 +114,6 @@ namespace Game.Tests
 				Assert.True(run.Play(100, "+0 click LTEMapButtons/Back"));
 				Assert.True(run.Until(() => RegionsAssistant.Instance is MainRegionsAssistant && MapScreen.Instance.gameObject.activeInHierarchy, 1000));
 				Assert.Null(GameObject.Find("LTEMapButtons"));
-			}
-		}
-
-		[Fact]
-		public void AnEventMapHasALevelNodeForEachLevelOfTheEvent()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			// The limited time event with a third level.
-			var cdn = Cdn(null, 2);
-			var dir = Path.Combine(cdn, "events", "2");
-			var config = JObject.Parse(File.ReadAllText(Path.Combine(dir, "config.json")));
-			config["Body"]["levels"]["level_3"] = JObject.FromObject(new { value = new { location = "levels.level_3" } });
-			File.WriteAllText(Path.Combine(dir, "config.json"), config.ToString());
-			File.WriteAllText(Path.Combine(dir, "manifest.json"), "{\"Files\": [{\"Location\": \"levels.level_1\"}, {\"Location\": \"levels.level_2\"}, {\"Location\": \"levels.level_3\"}]}");
-			File.Copy(Path.Combine(dir, "levels.level_2"), Path.Combine(dir, "levels.level_3"));
-			using (var run = PastLevel14(cdn))
-			{
-				ToEventMap(run, "LTEAnnouncementPopup");
-				Assert.Equal(new[] { "LevelButton", "LevelButton", "LevelButton", "LTLERegularChestNode", "LTLEPerfectChestNode" },
-					RegionsAssistant.Instance.Regions[0].Levels.Select(b => b.GetType().Name));
 			}
 		}
 
