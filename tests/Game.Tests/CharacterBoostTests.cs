@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Boosts;
 using UnityEngine;
@@ -77,9 +78,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>The errors the game logs from now on.</summary>
-		static System.Collections.Generic.List<string> Errors()
+		static List<string> Errors()
 		{
-			var errors = new System.Collections.Generic.List<string>();
+			var errors = new List<string>();
 			Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
 			return errors;
 		}

@@ -186,11 +186,9 @@ namespace Game.Tests
 			// Bob on his second device, past level 1's flow there, signs in with Facebook from the map.
 			Facebook.Unity.FB.LogOut();
 			UnityEngine.SystemInfo.deviceName = "second device";
-			using (var run = new GameRun(server: State(first)))
+			using (var run = GameRun.ToMap(State(first)))
 			{
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-				UnityEngine.PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
-				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginSuccess/Close"));
+				Assert.True(run.Play(10000, "+0 click MapScreenTopBar/Facebook", "+0 wait FacebookLoginSuccess/Close"));
 				Assert.True(run.Until(() => LoggedIn() && Profile.MaxLevel == 3 && Vaults(first).Count == 1, 10000));
 				Assert.Equal(holder, BackendService.Instance.Client.StateManager.PrimaryId);
 				Assert.Equal(2, Profile.LevelProgression[2].Stars);

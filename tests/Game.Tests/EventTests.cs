@@ -54,23 +54,21 @@ namespace Game.Tests
 		static GameRun PastLevel14(string cdn, string data = null)
 		{
 			var run = new GameRun(data, cdn: cdn);
-			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
-			Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
+			int events = JArray.Parse(File.ReadAllText(Path.Combine(cdn, "events", "events.json"))).Count;
+			return GameRun.ToMap(run, profile =>
 			{
-				var profile = MonoService<BackendService>.Instance.LocalProfile;
 				profile.MaxLevel = 15;
 				for (int level = 1; level <= 14; level++)
 				{
 					profile.LevelProgression[level].WinCount = 1;
 					profile.LevelProgression[level].Stars = 2;
 				}
+			}, () =>
+			{
+				Assert.True(run.Until(() => TGConfig.GameEvents.Count + ConfigLoadingInfo.Events.Count == events, 10000));
+				if (TGConfig.GameEvents.Count < events)
+					LimitedTimeEventAssistant.OnPlayEnabled();
 			});
-			int events = JArray.Parse(File.ReadAllText(Path.Combine(cdn, "events", "events.json"))).Count;
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play") && run.Until(() => TGConfig.GameEvents.Count + ConfigLoadingInfo.Events.Count == events, 10000));
-			if (TGConfig.GameEvents.Count < events)
-				LimitedTimeEventAssistant.OnPlayEnabled();
-			Assert.True(run.Play(100, "+0 click TitleScreen/Play"));
-			return run;
 		}
 
 		/// <summary>Play on the popup shown, and the level won (the events' levels by their first move's line of four), back to the map.</summary>
@@ -117,13 +115,16 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
+		/// <summary>The data folder of the factory challenge's two starts, each in a process of its own (a folder to a test run).</summary>
+		static readonly string Challenger = Path.Combine(Path.GetTempPath(), "game-run-challenger-" + Environment.ProcessId);
+
+		/// <summary>The first start of the test below: the challenge announced, played and reset when a level is given up.</summary>
 		public void AFactoryChallengeIsAnnouncedPlayedAndResetWhenALevelIsGivenUp()
 		{
-			if (Isolated.Elsewhere(this))
-				return;
-			string cdn = Cdn(null, 3), data;
-			using (var run = PastLevel14(cdn))
+			if (Directory.Exists(Challenger))
+				Directory.Delete(Challenger, true);
+			Directory.CreateDirectory(Challenger);
+			using (var run = PastLevel14(Cdn(null, 3), Challenger))
 			{
 				ToEventMap(run, "FactoryChallengeAnnouncementPopup");
 				// The chest's reward, tapped.
@@ -136,12 +137,17 @@ namespace Game.Tests
 				Assert.Equal(0, Profile.ChallengesProgression["3"].MaxCompletedLevel());
 				Assert.Equal(1, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
 				Assert.Equal(new[] { 1, 2, 3 }, RegionsAssistant.Instance.Regions[0].Levels.Select(b => b.Level_id));
-				data = run.Data;
 			}
-			// The next start (a new process, whose announcement has not been shown): the reset kept. Both levels won, the
-			// chest opens with its reward and its lid is gone.
-			typeof(FactoryChallengeAnnouncementPopup).GetField("_HaveBeenShown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-			using (var run = PastLevel14(cdn, data))
+		}
+
+		[Fact]
+		public void AFactoryChallengesResetIsKeptOnTheNextStartAndItsChestOpensOnceBothLevelsAreWon()
+		{
+			if (Isolated.Elsewhere(this, nameof(AFactoryChallengeIsAnnouncedPlayedAndResetWhenALevelIsGivenUp)) && Isolated.Elsewhere(this))
+				return;
+			// The next start, whose announcement has not been shown: the reset kept. Both levels won, the chest opens with
+			// its reward and its lid is gone.
+			using (var run = PastLevel14(Cdn(null, 3), Challenger))
 			{
 				ToEventMap(run, "FactoryChallengeAnnouncementPopup");
 				Assert.Equal(0, Profile.ChallengesProgression["3"].MaxCompletedLevel());

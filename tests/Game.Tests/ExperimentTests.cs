@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using SyleRex.TG;
@@ -92,8 +93,8 @@ namespace Game.Tests
 			}
 		}
 
-		/// <summary>The data folder of the participant's two starts, each in a process of its own.</summary>
-		static readonly string Participant = Path.Combine(Path.GetTempPath(), "game-run-participant");
+		/// <summary>The data folder of the participant's two starts, each in a process of its own (a folder to a test run).</summary>
+		static readonly string Participant = Path.Combine(Path.GetTempPath(), "game-run-participant-" + Environment.ProcessId);
 
 		/// <summary>The first start of the test below: a participant selects level 2 (its copy) and leaves.</summary>
 		public void AParticipantSelectsTheExperimentsLevel()

@@ -65,6 +65,20 @@ namespace Game.Tests
 			return run;
 		}
 
+		/// <summary>A returning player's start on that run (the first level's flow behind, as an earlier start saved it), from
+		/// the title to the map; profile: run on the profile as it loads (as BackendService holds it; it may come in before
+		/// the other services wake), as a saved profile would have it; title: run on the title, before its Play.</summary>
+		public static GameRun ToMap(GameRun run, Action<PlayerProfile> profile, Action title = null)
+		{
+			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
+			SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => profile(BackendService.Instance.LocalProfile));
+			Xunit.Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
+			if (title != null)
+				title();
+			Xunit.Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
+			return run;
+		}
+
 		/// <summary>Runs the lines (frames relative to now, "+N") to their end; false if they are not done in time.</summary>
 		public bool Play(int maxFrames, params string[] lines)
 		{

@@ -25,18 +25,13 @@ namespace Game.Tests
 		/// </summary>
 		static GameRun OnMap(int maxLevel, int stars = 1, bool challenges = false)
 		{
-			var run = new GameRun();
-			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
-			// The loaded profile, as BackendService holds it (it may come in before the other services wake).
-			Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
+			var run = GameRun.ToMap(new GameRun(), profile =>
 			{
-				var profile = MonoService<BackendService>.Instance.LocalProfile;
 				profile.MaxLevel = maxLevel;
 				profile.IsChallengeEnabled = challenges;
 				for (int level = 1; level < maxLevel; level++)
 					profile.LevelProgression[level].Stars = stars;
 			});
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait RegionBar"));
 			Ready(run);
 			Assert.True(run.Play(100, "+0 pinch 2") && run.Until(() => MapAssistant.Camera.curZoom == 1 && !MapAssistant.Camera.bTransInProgress, 300));
 			Ready(run);
@@ -177,19 +172,15 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = new GameRun())
+			// A player who has won the levels up to 16: the timed events (from level 14) are announced as the map shows.
+			using (var run = GameRun.ToMap(new GameRun(), profile =>
 			{
-				// A player who has won the levels up to 16: the timed events (from level 14) are announced as the map shows.
-				PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
-				Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
-				{
-					var profile = MonoService<BackendService>.Instance.LocalProfile;
-					profile.MaxLevel = 17;
-					for (int level = 1; level < 17; level++)
-						profile.LevelProgression[level].WinCount = profile.LevelProgression[level].Stars = 1;
-				});
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play",
-					"+0 wait HappyHourAnnouncementPopup/Claim", "+0 click HappyHourAnnouncementPopup/Claim", "+0 wait LTEAnnouncementPopup/Close",
+				profile.MaxLevel = 17;
+				for (int level = 1; level < 17; level++)
+					profile.LevelProgression[level].WinCount = profile.LevelProgression[level].Stars = 1;
+			}))
+			{
+				Assert.True(run.Play(10000, "+0 wait HappyHourAnnouncementPopup/Claim", "+0 click HappyHourAnnouncementPopup/Claim", "+0 wait LTEAnnouncementPopup/Close",
 					"+0 click LTEAnnouncementPopup/Close", "+0 wait FactoryChallengeAnnouncementPopup/Close", "+0 click FactoryChallengeAnnouncementPopup/Close",
 					"+0 wait RegionBar"));
 				Assert.Equal("Region 1", Text("RegionBar/Region"));

@@ -263,12 +263,9 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = new GameRun())
+			SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => BackendService.Instance.LocalProfile.MaxLevel = 12);
+			using (var run = GameRun.ToMap())
 			{
-				SharedCore.Messenger.AddListener(BackendService.OnLocalProfileLoaded, () => BackendService.Instance.LocalProfile.MaxLevel = 12);
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
-				PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
-				Assert.True(run.Play(600, "+0 click TitleScreen/Play", "+0 wait MapScreenTopBar/Gold"));
 				RegionsAssistant.Instance.Regions[0].Levels[11].OpenLevelDialog(false);
 				Assert.True(run.Play(1500, "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+0 wait board"));
 				// The game's own way to complete the board (its "for testing only" entry).
