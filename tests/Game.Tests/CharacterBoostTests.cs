@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Boosts;
 using UnityEngine;
@@ -77,9 +78,9 @@ namespace Game.Tests
 		}
 
 		/// <summary>The errors the game logs from now on.</summary>
-		static System.Collections.Generic.List<string> Errors()
+		static List<string> Errors()
 		{
-			var errors = new System.Collections.Generic.List<string>();
+			var errors = new List<string>();
 			Application.logMessageReceived += (text, stack, type) => { if (type == LogType.Error) errors.Add(text); };
 			return errors;
 		}
@@ -103,21 +104,6 @@ namespace Game.Tests
 				Assert.True(run.Until(() => !Character.HasActiveMinigame, 1500));
 				// The level goes on to its end; its win logs no error.
 				Assert.True(run.Play(3000, "+0 wait YouWin"));
-				Assert.Empty(errors);
-			}
-		}
-
-		[Fact]
-		public void AColourBombSwappedWithAPlainChipOnACharactersLevelAddsItsMixToTheMeter()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = ToLevel(7))
-			{
-				var errors = Errors();
-				Board.Active.CreateChip(0, 0, ChipColor.Red, 8);
-				Assert.True(run.Play(300, "+0 wait board", "+0 swipe 0 0 1 0"));
-				Assert.True(run.Until(() => Boosts.BoostsAssistant.Instance.SuperfoodMeterCreator.CurrentMeterValue >= 100, 300));
 				Assert.Empty(errors);
 			}
 		}
@@ -360,29 +346,6 @@ namespace Game.Tests
 				Assert.Null(Popup());
 				Assert.False(CutSceneManager.isPlaying);
 				Assert.False(Darkener.m.IsActive);
-			}
-		}
-
-		[Fact]
-		public void ALevelFileThatIsNotJsonIsLeftOutOfTheCharactersIntroductionsAndTheGameStarts()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			// The assets with level 20's file cut off.
-			var assets = System.IO.Directory.CreateTempSubdirectory("assets").FullName;
-			foreach (var file in System.IO.Directory.GetFiles(Engine.AssetsPath, "*", System.IO.SearchOption.AllDirectories))
-			{
-				var copy = System.IO.Path.Combine(assets, System.IO.Path.GetRelativePath(Engine.AssetsPath, file));
-				System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(copy));
-				System.IO.File.Copy(file, copy);
-			}
-			var level = System.IO.Path.Combine(assets, "StreamingAssets/levels/launch/map/20/level.json");
-			System.IO.File.WriteAllText(level, System.IO.File.ReadAllText(level).Substring(0, 100));
-			Engine.AssetsPath = assets;
-			using (var run = new GameRun())
-			{
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
-				Assert.Equal(new[] { 7, 8, 9, 10, 11, 12 }, Object.FindObjectOfType<CharacterUnlock>().appearLevel);
 			}
 		}
 

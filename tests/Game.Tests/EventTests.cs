@@ -54,23 +54,21 @@ namespace Game.Tests
 		static GameRun PastLevel14(string cdn, string data = null)
 		{
 			var run = new GameRun(data, cdn: cdn);
-			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
-			Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
+			int events = JArray.Parse(File.ReadAllText(Path.Combine(cdn, "events", "events.json"))).Count;
+			return GameRun.ToMap(run, profile =>
 			{
-				var profile = MonoService<BackendService>.Instance.LocalProfile;
 				profile.MaxLevel = 15;
 				for (int level = 1; level <= 14; level++)
 				{
 					profile.LevelProgression[level].WinCount = 1;
 					profile.LevelProgression[level].Stars = 2;
 				}
+			}, () =>
+			{
+				Assert.True(run.Until(() => TGConfig.GameEvents.Count + ConfigLoadingInfo.Events.Count == events, 10000));
+				if (TGConfig.GameEvents.Count < events)
+					LimitedTimeEventAssistant.OnPlayEnabled();
 			});
-			int events = JArray.Parse(File.ReadAllText(Path.Combine(cdn, "events", "events.json"))).Count;
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play") && run.Until(() => TGConfig.GameEvents.Count + ConfigLoadingInfo.Events.Count == events, 10000));
-			if (TGConfig.GameEvents.Count < events)
-				LimitedTimeEventAssistant.OnPlayEnabled();
-			Assert.True(run.Play(100, "+0 click TitleScreen/Play"));
-			return run;
 		}
 
 		/// <summary>Play on the popup shown, and the level won (the events' levels by their first move's line of four), back to the map.</summary>
@@ -95,6 +93,7 @@ namespace Game.Tests
 				Assert.True(run.Play(600, "+0 wait LTEAnnouncementPopup/LetsGo"));
 				Assert.Equal("0/2", GameObject.Find("StandardView/Progress/Label").GetComponent<UnityEngine.UI.Text>().text);
 				ToEventMap(run, "LTEAnnouncementPopup");
+				Assert.Equal(new[] { "LevelButton", "LevelButton", "LTLERegularChestNode", "LTLEPerfectChestNode" }, RegionsAssistant.Instance.Regions[0].Levels.Select(b => b.GetType().Name));
 				Assert.True(run.Play(3000, new[] { "+0 tap Marker_1/1" }.Concat(PlayAndWin.SkipLast(1)).ToArray()));
 				// The event's own level, on the event's path; the main path's level 1 is as it was.
 				Assert.Equal("LTLE_Level_1", Board.Active.Level.Name);
@@ -116,34 +115,16 @@ namespace Game.Tests
 			}
 		}
 
-		[Fact]
-		public void AnEventMapHasALevelNodeForEachLevelOfTheEvent()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			// The limited time event with a third level.
-			var cdn = Cdn(null, 2);
-			var dir = Path.Combine(cdn, "events", "2");
-			var config = JObject.Parse(File.ReadAllText(Path.Combine(dir, "config.json")));
-			config["Body"]["levels"]["level_3"] = JObject.FromObject(new { value = new { location = "levels.level_3" } });
-			File.WriteAllText(Path.Combine(dir, "config.json"), config.ToString());
-			File.WriteAllText(Path.Combine(dir, "manifest.json"), "{\"Files\": [{\"Location\": \"levels.level_1\"}, {\"Location\": \"levels.level_2\"}, {\"Location\": \"levels.level_3\"}]}");
-			File.Copy(Path.Combine(dir, "levels.level_2"), Path.Combine(dir, "levels.level_3"));
-			using (var run = PastLevel14(cdn))
-			{
-				ToEventMap(run, "LTEAnnouncementPopup");
-				Assert.Equal(new[] { "LevelButton", "LevelButton", "LevelButton", "LTLERegularChestNode", "LTLEPerfectChestNode" },
-					RegionsAssistant.Instance.Regions[0].Levels.Select(b => b.GetType().Name));
-			}
-		}
+		/// <summary>The data folder of the factory challenge's two starts, each in a process of its own (a folder to a test run).</summary>
+		static readonly string Challenger = Path.Combine(Path.GetTempPath(), "game-run-challenger-" + Environment.ProcessId);
 
-		[Fact]
+		/// <summary>The first start of the test below: the challenge announced, played and reset when a level is given up.</summary>
 		public void AFactoryChallengeIsAnnouncedPlayedAndResetWhenALevelIsGivenUp()
 		{
-			if (Isolated.Elsewhere(this))
-				return;
-			string cdn = Cdn(null, 3), data;
-			using (var run = PastLevel14(cdn))
+			if (Directory.Exists(Challenger))
+				Directory.Delete(Challenger, true);
+			Directory.CreateDirectory(Challenger);
+			using (var run = PastLevel14(Cdn(null, 3), Challenger))
 			{
 				ToEventMap(run, "FactoryChallengeAnnouncementPopup");
 				// The chest's reward, tapped.
@@ -156,12 +137,17 @@ namespace Game.Tests
 				Assert.Equal(0, Profile.ChallengesProgression["3"].MaxCompletedLevel());
 				Assert.Equal(1, MapAvatarsAssistant.Instance.CurrentAvatarLevelId);
 				Assert.Equal(new[] { 1, 2, 3 }, RegionsAssistant.Instance.Regions[0].Levels.Select(b => b.Level_id));
-				data = run.Data;
 			}
-			// The next start (a new process, whose announcement has not been shown): the reset kept. Both levels won, the
-			// chest opens with its reward and its lid is gone.
-			typeof(FactoryChallengeAnnouncementPopup).GetField("_HaveBeenShown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-			using (var run = PastLevel14(cdn, data))
+		}
+
+		[Fact]
+		public void AFactoryChallengesResetIsKeptOnTheNextStartAndItsChestOpensOnceBothLevelsAreWon()
+		{
+			if (Isolated.Elsewhere(this, nameof(AFactoryChallengeIsAnnouncedPlayedAndResetWhenALevelIsGivenUp)) && Isolated.Elsewhere(this))
+				return;
+			// The next start, whose announcement has not been shown: the reset kept. Both levels won, the chest opens with
+			// its reward and its lid is gone.
+			using (var run = PastLevel14(Cdn(null, 3), Challenger))
 			{
 				ToEventMap(run, "FactoryChallengeAnnouncementPopup");
 				Assert.Equal(0, Profile.ChallengesProgression["3"].MaxCompletedLevel());

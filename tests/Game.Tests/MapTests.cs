@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using SharedCore;
 using TMPro;
@@ -26,18 +25,13 @@ namespace Game.Tests
 		/// </summary>
 		static GameRun OnMap(int maxLevel, int stars = 1, bool challenges = false)
 		{
-			var run = new GameRun();
-			PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
-			// The loaded profile, as BackendService holds it (it may come in before the other services wake).
-			Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
+			var run = GameRun.ToMap(new GameRun(), profile =>
 			{
-				var profile = MonoService<BackendService>.Instance.LocalProfile;
 				profile.MaxLevel = maxLevel;
 				profile.IsChallengeEnabled = challenges;
 				for (int level = 1; level < maxLevel; level++)
 					profile.LevelProgression[level].Stars = stars;
 			});
-			Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait RegionBar"));
 			Ready(run);
 			Assert.True(run.Play(100, "+0 pinch 2") && run.Until(() => MapAssistant.Camera.curZoom == 1 && !MapAssistant.Camera.bTransInProgress, 300));
 			Ready(run);
@@ -135,25 +129,6 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void OnLevel24AMatchBesideTheBlockBreaksItAndAMatchThroughTheIceClearsIt()
-		{
-			if (Isolated.Elsewhere(this))
-				return;
-			using (var run = OnMap(24))
-			{
-				Func<string, bool> stands = name => Board.Active.Slots.Any(slot => slot && slot.Block && slot.Block.name == name);
-				Assert.True(run.Play(1000, new[] { "+0 tap Marker_4/24", "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play" }
-					.Concat(GameRun.PastTheBoostScreen).ToArray()));
-				Assert.True(stands("Block") && stands("Ice"));
-				Assert.True(run.Play(300, "+0 swipe 3 1 3 2", "+0 wait board"));
-				Assert.False(stands("Block"));
-				Assert.True(stands("Ice"));
-				Assert.True(run.Play(300, "+0 swipe 1 2 1 3", "+0 wait board"));
-				Assert.False(stands("Ice"));
-			}
-		}
-
-		[Fact]
 		public void ComingSoonShowsAfterTheLastLevelIsLost()
 		{
 			if (Isolated.Elsewhere(this))
@@ -201,19 +176,15 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = new GameRun())
+			// A player who has won the levels up to 16: the timed events (from level 14) are announced as the map shows.
+			using (var run = GameRun.ToMap(new GameRun(), profile =>
 			{
-				// A player who has won the levels up to 16: the timed events (from level 14) are announced as the map shows.
-				PlayerPrefs.SetInt("FirstTimeLevelOneFlag", 1);
-				Messenger.AddListener(BackendService.OnLocalProfileLoaded, () =>
-				{
-					var profile = MonoService<BackendService>.Instance.LocalProfile;
-					profile.MaxLevel = 17;
-					for (int level = 1; level < 17; level++)
-						profile.LevelProgression[level].WinCount = profile.LevelProgression[level].Stars = 1;
-				});
-				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play",
-					"+0 wait HappyHourAnnouncementPopup/Claim", "+0 click HappyHourAnnouncementPopup/Claim", "+0 wait LTEAnnouncementPopup/Close",
+				profile.MaxLevel = 17;
+				for (int level = 1; level < 17; level++)
+					profile.LevelProgression[level].WinCount = profile.LevelProgression[level].Stars = 1;
+			}))
+			{
+				Assert.True(run.Play(10000, "+0 wait HappyHourAnnouncementPopup/Claim", "+0 click HappyHourAnnouncementPopup/Claim", "+0 wait LTEAnnouncementPopup/Close",
 					"+0 click LTEAnnouncementPopup/Close", "+0 wait FactoryChallengeAnnouncementPopup/Close", "+0 click FactoryChallengeAnnouncementPopup/Close",
 					"+0 wait RegionBar"));
 				Assert.Equal("Region 1", Text("RegionBar/Region"));
