@@ -153,7 +153,7 @@ public class CutSceneManager : MonoService<CutSceneManager>
 	}
 
 	/// <summary>
-	/// Ends the running scenario and its steps and clears the tutorial state the board held.
+	/// Ends the running scenario, its steps and the tutorial popups they showed, and clears the tutorial state the board held.
 	/// </summary>
 	public void StopBoardScenario()
 	{
@@ -165,6 +165,8 @@ public class CutSceneManager : MonoService<CutSceneManager>
 			action.StopAllCoroutines();
 			action.gameObject.SetActive(false);
 		}
+		foreach (var popup in FindObjectsOfType<TutorialPopup>())
+			popup.DismissTutorial();
 		if (skip_button)
 			skip_button.gameObject.SetActive(false);
 		isPlaying = false;
