@@ -317,15 +317,21 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void TheFirstLevelsTutorialShowsTheSwapLetsOnlyItThroughAndEndsWithIt()
+		public void TheFirstLevelsTutorialShowsAMatchingSwapLetsOnlyItThroughAndEndsWithItOrAQuit()
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			using (var run = new GameRun())
+			// Seed 2: the hand's swap matches on any seed's board. A quit during the tutorial takes its popup; played again, one shows.
+			using (var run = new GameRun(seed: 2))
 			{
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play", "+0 click TitleScreen/Play", "+0 wait board"));
+				Assert.NotNull(Popup());
+				Assert.True(run.Play(300, "+0 click PauseButton/Pause", "+0 click Pause/Quit", "+0 wait Map3D"));
+				Assert.Null(Popup());
+				Assert.True(run.Until(() => !MapAssistant.Camera.DisableAllInput, 600));
+				Assert.True(run.Play(600, "+0 tap Marker_1/1", "+0 wait LevelSelectedPopup/Play", "+0 click LevelSelectedPopup/Play", "+0 wait board"));
 				Assert.True(CutSceneManager.isPlaying);
-				Assert.Equal("Swap these two to line up three of a kind", Popup().textUI.text);
+				Assert.Equal("Swap these two to line up three of a kind", Assert.Single(Object.FindObjectsOfType<TutorialPopup>()).textUI.text);
 				var board = Board.Active;
 				var chip = board[0, 0].Chip;
 				Assert.True(run.Play(300, "+0 swipe 0 0 0 1", "+30 wait board"));

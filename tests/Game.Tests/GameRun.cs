@@ -41,7 +41,7 @@ namespace Game.Tests
 			return run;
 		}
 
-		/// <summary>On level 1's board (seed 1), wins it: two swaps, the second with a cascade of four more matches.</summary>
+		/// <summary>On level 1's board (seed 1), wins it: two swaps, the second with one more match in its cascade.</summary>
 		public void WinLevelOne()
 		{
 			Xunit.Assert.True(Play(1500, "+0 swipe 5 0 5 1", "+5 wait board", "+0 swipe 3 1 3 2", "+5 wait YouWin"));

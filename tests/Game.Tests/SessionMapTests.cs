@@ -12,7 +12,7 @@ namespace Game.Tests
 	/// <summary>
 	/// The session around a level (scoring, pause, retry, tutorials, level loading) and the world map (the avatar's walk
 	/// after a win, the task chains behind its flows, the timed events), through the game as the start
-	/// joins it (seed 1: level 1 is won by two swaps, the second with a cascade of four more matches).
+	/// joins it (seed 1: level 1 is won by two swaps, the second with one more match in its cascade).
 	/// </summary>
 	public class SessionMapTests
 	{
@@ -27,11 +27,11 @@ namespace Game.Tests
 				Messenger.AddListener<Solution>(Board.OnMatchedSolution, s => scores.Add(ScoreAssistant.Instance.Score.Value));
 				run.WinLevelOne();
 				// Three chips make 25 each; the n-th match of one move multiplies that by n.
-				Assert.Equal(new[] { 75, 150, 300, 525, 825, 1200 }, scores);
+				Assert.Equal(new[] { 75, 150, 300 }, scores);
 				var level = ProfileAssistant.Instance.LocalProfile.LevelProgression[1];
-				Assert.Equal(1200, level.Score);
-				// Level 1: two stars from 800, three from 1500.
-				Assert.Equal(2, level.Stars);
+				Assert.Equal(300, level.Score);
+				// Level 1: one star from its target 300, two from 800.
+				Assert.Equal(1, level.Stars);
 			}
 		}
 

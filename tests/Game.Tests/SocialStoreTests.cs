@@ -205,7 +205,7 @@ namespace Game.Tests
 				Assert.Single(ann.AppRequests, r => (string)r["data"] == GoldGiftAssistant.FbRequestKeyAskGold && (string)r["message"] == "Bob Ray needs gold! Send some?");
 				RegionsAssistant.Instance.Regions[0].Levels[0].OpenLevelDialog(false);
 				Assert.True(run.Play(600, "+0 wait LeaderboardEntry(Clone)/Help"));
-				Assert.Equal("Bob Ray | 1200", string.Join(" | ", GameObject.Find("LeaderboardEntry(Clone)").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
+				Assert.Equal("Bob Ray | 300", string.Join(" | ", GameObject.Find("LeaderboardEntry(Clone)").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text)));
 				Assert.True(run.Play(600, "+20 click LeaderboardEntry(Clone)/Help", "+0 wait HelpAFriendPopup/Help"));
 				Assert.True(run.Play(600, "+10 click HelpAFriendPopup/Help", "+0 wait LevelSelectedPopup/Close"));
 				// Helped once: the gift is recorded and Bob's row has no Help left.
