@@ -46,8 +46,11 @@ public class OneSignal
 	public static void IdsAvailable()
 	{
 		Action answer = null;
+		int frame = UnityEngine.Time.frameCount;
 		answer = () =>
 		{
+			if (UnityEngine.Time.frameCount == frame)
+				return;
 			UnityEngine.Engine.FrameStarted -= answer;
 			if (idsAvailableDelegate != null)
 				idsAvailableDelegate(null, null);
