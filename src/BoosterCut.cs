@@ -69,7 +69,6 @@ public class BoosterCut : MonoBehaviour
             }
             yield return 0;
         }
-        MonoService<UIAssistant>.Instance.ShowPage("Field");
-        MonoService<UIAssistant>.Instance.ShowPage("FieldPauseButton", false, true);
+        MonoService<UIAssistant>.Instance.UnPause();
     }
 }

@@ -74,7 +74,6 @@ public class BoosterSwitch : MonoBehaviour
 			yield return 0;
 
         hand.gameObject.SetActive(false);
-        MonoService<UIAssistant>.Instance.ShowPage("Field");
-        MonoService<UIAssistant>.Instance.ShowPage("FieldPauseButton", false, true);
+        MonoService<UIAssistant>.Instance.UnPause();
     }
 }
