@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SharedCore;
 using TMPro;
 using UnityEngine;
@@ -52,6 +53,8 @@ namespace Game.Tests
 				var popup = GameObject.Find("LevelSelectedPopup").transform;
 				Assert.Equal("Level 2", popup.Find("Number").GetComponent<TMP_Text>().text);
 				Assert.Equal("Level 2", popup.Find("Name").GetComponent<TMP_Text>().text);
+				// Every level on the map has its name's term (a shipped level's file names it Level_<number>).
+				Assert.All(RegionsAssistant.Instance.Regions.SelectMany(r => r.Levels), b => Assert.True(I2.Loc.LocalizationManager.TryGetTermTranslation("Level_" + b.Level_id, out _)));
 			}
 		}
 
