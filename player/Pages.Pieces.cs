@@ -38,14 +38,12 @@ static partial class Pages
 			{
 				var animation = Make.Add<Animation>(Make.Obj(name, p));
 				animation.clip = new AnimationClip(name, 1f);
+				// Each page holds its booster's button (BoosterCut's RequireComponent, BoosterSwitch's field), whose click leaves it.
+				var back = Make.Add<BoosterButton>(p.gameObject);
+				back.boosterName = button.boosterName;
+				back.pageName = button.pageName;
 				if (name == "Spoon")
-				{
-					// BoosterCut sits on its booster's button (RequireComponent), whose click leaves the page.
-					var back = Make.Add<BoosterButton>(p.gameObject);
-					back.boosterName = button.boosterName;
-					back.pageName = button.pageName;
 					Make.Add<BoosterCut>(p.gameObject).spoon = animation;
-				}
 				else
 					Make.Add<BoosterSwitch>(p.gameObject).hand = animation;
 			});

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// A start-up booster (bombs, ladybird, rainbow) picked before a level. A click puts the booster
 /// in the bag, when the profile holds a charge of it, or takes it out again; the SUBooster
-/// object of each booster in the bag spends the charge and leaves the bag when the level starts.
+/// object of each booster in the bag spends the charge and leaves the bag when the level starts, and goes when the level ends.
 /// </summary>
 public class SUBoosterButton : MonoBehaviour, IPointerClickHandler
 {
@@ -16,13 +16,23 @@ public class SUBoosterButton : MonoBehaviour, IPointerClickHandler
 	public GameObject selectedMark;
 	/// <summary>The booster's object, made when a level starts with the booster in the bag.</summary>
 	public GameObject booster;
+	GameObject made;
 
 	void Awake()
 	{
 		Messenger.AddListener(SessionAssistant.Events.OnStartSession, () =>
 		{
 			if (bag.Contains(boosterName))
-				Instantiate(booster);
+				made = Instantiate(booster);
+		});
+		// The booster's object goes with the level it was made for, out of play at once.
+		Messenger.AddListener<LevelData>(SessionAssistant.Events.OnLevelCleanup, level =>
+		{
+			if (made)
+			{
+				made.SetActive(false);
+				Destroy(made);
+			}
 		});
 	}
 

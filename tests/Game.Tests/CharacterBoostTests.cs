@@ -287,6 +287,9 @@ namespace Game.Tests
 				Assert.True(run.Until(() => profile["bombs"] == 0, 300));
 				Assert.Empty(SUBoosterButton.bag);
 				var goal = Board.Active.Data.Targets[0];
+				// The hand's page left before a swap keeps its charge, and the board's swipes swap again (a matching one takes a move).
+				Assert.True(run.Play(600, "+0 wait board", "+0 click Field/Hand", "+0 wait BoosterSwitch", "+5 click BoosterSwitch", "+0 wait PauseButton/Pause", Second, "+0 wait board"));
+				Assert.Equal(new[] { 1, 19 }, new[] { profile["hand"], SessionAssistant.Instance.CurrentSession.MovesCount });
 				// The spoon's page left before a pick costs nothing; after either booster the pause button is back.
 				Assert.True(run.Play(600, "+0 wait board", "+0 click Field/Spoon", "+0 wait BoosterCut", "+5 click BoosterCut", "+0 wait PauseButton/Pause"));
 				Assert.Equal(1, profile["spoon"]);
@@ -297,6 +300,21 @@ namespace Game.Tests
 				Assert.True(run.Play(600, "+0 click Field/Hand", "+0 wait BoosterSwitch", "+5 swipe 0 0 1 0", "+0 wait Field/Hand", "+0 wait board", "+0 wait PauseButton/Pause"));
 				Assert.Equal(0, profile["hand"]);
 				Assert.Equal(red, Board.Active[1, 0].Chip);
+			}
+		}
+
+		[Fact]
+		public void StartUpBoostersGoWithALevelQuitBeforeTheyEnd()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = ToLevel(12, profile => { profile["bombs"] = 1; profile["ladybird"] = 1; profile["rainbow"] = 1; }, "+0 click Bombs", "+0 click Ladybird", "+0 click Rainbow"))
+			{
+				Assert.True(run.Play(300, "+0 wait PauseButton/Pause", "+0 click PauseButton/Pause", "+0 click Pause/Quit", "+0 wait Map3D"));
+				// The next level starts and plays its board with no booster of the last one left running.
+				RegionsAssistant.Instance.Regions[0].Levels[11].OpenLevelDialog(false);
+				Assert.True(run.Play(3000, "+0 wait LevelSelectedPopup/Play", "+20 click LevelSelectedPopup/Play", "+0 wait board", Second, "+0 wait board"));
+				Assert.Equal(19, SessionAssistant.Instance.CurrentSession.MovesCount);
 			}
 		}
 
