@@ -20,6 +20,19 @@ public class AttachAnimationEvents : MonoBehaviour
     [SerializeField] List<FrameCallback> callbacks;
     [SerializeField] bool useAnimator = true;
 
+    private readonly List<AnimationClip> attachedClips = new List<AnimationClip>();
+
+    private void OnDestroy()
+    {
+        string id = GetInstanceID().ToString();
+        foreach (var clip in attachedClips)
+        {
+            if (clip != null)
+                clip.events = clip.events.Where(e => e.stringParameter != id).ToArray();
+        }
+        attachedClips.Clear();
+    }
+
     private void ExecuteCallback(AnimationEvent animationEvent)
     {
         // Events added to a clip are seen by every object playing that clip. The instance ID keeps
@@ -70,6 +83,7 @@ public class AttachAnimationEvents : MonoBehaviour
         {
 
             AnimationEvent _callback;
+            attachedClips.Add(clip);
             // This is seconds per frame despite its name. At 30 fps, frame 15 lands at 0.5 s.
             float frameRate = 1f / clip.frameRate;
 
@@ -78,7 +92,7 @@ public class AttachAnimationEvents : MonoBehaviour
                 _callback = new AnimationEvent();
                 // Negative frames take the second branch. Either result is clamped to
                 // 0..clip.length below.
-                float timestamp = callbacks[i].frame >= 0 ? frameRate * callbacks[i].frame : clip.length + (frameRate * callbacks[i].frame + 1);
+                float timestamp = callbacks[i].frame >= 0 ? frameRate * callbacks[i].frame : clip.length + frameRate * (callbacks[i].frame + 1);
 
                 if (timestamp >= clip.length)
                     timestamp = clip.length;

@@ -16,7 +16,7 @@ namespace UnityEngine
 
 	public class AnimationClip : Object
 	{
-		internal readonly List<AnimationEvent> events = new List<AnimationEvent>();
+		List<AnimationEvent> added = new List<AnimationEvent>();
 
 		public AnimationClip() { }
 		/// <summary>Host entry: a clip of the given name and length in seconds.</summary>
@@ -26,12 +26,14 @@ namespace UnityEngine
 		public float frameRate { get; set; } = 60f;
 		public WrapMode wrapMode { get; set; }
 
-		public void AddEvent(AnimationEvent evt) { events.Add(evt); }
+		public AnimationEvent[] events { get => added.ToArray(); set => added = new List<AnimationEvent>(value); }
+
+		public void AddEvent(AnimationEvent evt) { added.Add(evt); }
 
 		// Sends the events whose time lies in (from, to], as seconds into the clip; from is below 0 on the first step of a play.
 		internal void Fire(GameObject target, float from, float to)
 		{
-			foreach (var e in events.ToArray())
+			foreach (var e in events)
 				if (e.time > from && e.time <= to)
 					target.SendMessage(e.functionName, e, SendMessageOptions.DontRequireReceiver);
 		}
