@@ -246,7 +246,7 @@ public class AudioAssistant : MonoService<AudioAssistant>
 			yield return 0;
 		}
 
-		music.volume = globalMusicVolume;
+		music.volume = targetVol;
 	}
 				   
 	//Shot a random sound from the group
@@ -572,7 +572,7 @@ public class AudioAssistant : MonoService<AudioAssistant>
                 }
                 else
                 {
-					oneSource.PlayOneShot(chosen, volume);
+					oneSource.PlayOneShot(chosen, 1f);
                 }
 
                 oneSource.loop = loop;

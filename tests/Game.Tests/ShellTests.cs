@@ -126,8 +126,12 @@ namespace Game.Tests
 			{
 				Assert.True(run.Play(10000, "+0 wait TitleScreen/Play"));
 				Assert.True(run.Until(() => Playing("Map"), 300));
+				// A track's own volume holds once its fade-in ends.
+				AudioAssistant.Instance.tracks.Find(t => t.name == "GamePlay").volume = 0.5f;
 				Assert.True(run.Play(10000, "+0 click TitleScreen/Play", "+0 wait board"));
 				Assert.True(run.Until(() => Playing("GamePlay"), 300));
+				Assert.True(run.Until(() => Music().volume >= 0.5f, 120));
+				Assert.Equal(0.5f, Music().volume);
 
 				// A red colour bomb in a row of three reds: crushed, it zaps the reds with its cascade sounds.
 				Board.Active.Level.TargetScore = 100000;
