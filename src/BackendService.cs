@@ -711,7 +711,7 @@ public class BackendService : MonoService<BackendService>
 		lastServerSave = json;
 
 		var profileType = data.GetType().ToString();
-		var metaData = new Meta {tpe = profileType, meta = JObject.Parse("{version:" + 0.4f + "}"), timestamp = DateTime.UtcNow};
+		var metaData = new Meta {tpe = profileType, meta = JObject.Parse("{version:" + 0.4f.ToString(System.Globalization.CultureInfo.InvariantCulture) + "}"), timestamp = DateTime.UtcNow};
 		update.put.metadata[profileType] = metaData;
 		return update;
 	}
@@ -987,7 +987,7 @@ public class BackendService : MonoService<BackendService>
 
 							if (callback != null)
 							{
-								callback(response, exception);
+								callback(e == null ? response : r, e);
 							}
 						});
 						Client.Fingerprint.LoginBySecondaryId(loginRequest);
@@ -1380,9 +1380,11 @@ public class BackendService : MonoService<BackendService>
 			var curVerSpl = Application.version.Split('.');
 			if (reqVerSpl.Length > 0 && curVerSpl.Length > 0)
 			{
-				var reqMajorVer = float.Parse(reqVerSpl[0] + "." + reqVerSpl[1]);
-				var curMajorVer = float.Parse(curVerSpl[0] + "." + curVerSpl[1]);
-				if (curMajorVer < reqMajorVer)
+				var reqMajorVer = int.Parse(reqVerSpl[0]);
+				var curMajorVer = int.Parse(curVerSpl[0]);
+				var reqMinorVer = reqVerSpl.Length > 1 ? int.Parse(reqVerSpl[1]) : 0;
+				var curMinorVer = curVerSpl.Length > 1 ? int.Parse(curVerSpl[1]) : 0;
+				if (curMajorVer < reqMajorVer || (curMajorVer == reqMajorVer && curMinorVer < reqMinorVer))
 				{
 					bRedownload = true;
 				}
@@ -1467,6 +1469,10 @@ public class BackendService : MonoService<BackendService>
 										{
 											if (result != null)
 											{
+												if (!_localFiles.ContainsKey(levelNumber))
+												{
+													_localFiles[levelNumber] = new LevelManifest();
+												}
 												if (fileName.Contains(".zip"))
 												{
 													Instance.StartCoroutine(UnzipLevelDownload(result, levelNumber.ToString(), delegate	{
