@@ -42,7 +42,7 @@ public class BasketBlock : IBlock, IBasketMinigameTargetable {
     public string ChipRelayerName = "SlotFront";
     public int ChipRelayerValue = 4;
 
-    public bool IsDestroying => !destroying;
+    public bool IsDestroying => destroying;
 
     bool enabledInSequence = true;
     public bool EnabledInSequence {
