@@ -55,10 +55,10 @@ public class BasketContextMenu : BlockContextMenu
         }
         else
         {
-            // This path needs all three keys present, or the dictionary indexer throws
-            // KeyNotFoundException.
-            ourId.text = MonoService<ToolsMenu>.Instance.blockData.Properties["SequenceId"];
-            linkedId.text = MonoService<ToolsMenu>.Instance.blockData.Properties["LinkedSequenceId"];
+            // The sequence ids may be unset and then show as empty; Countdown must be present,
+            // or the dictionary indexer throws KeyNotFoundException.
+            ourId.text = MonoService<ToolsMenu>.Instance.blockData.Properties.ContainsKey("SequenceId") ? MonoService<ToolsMenu>.Instance.blockData.Properties["SequenceId"] : string.Empty;
+            linkedId.text = MonoService<ToolsMenu>.Instance.blockData.Properties.ContainsKey("LinkedSequenceId") ? MonoService<ToolsMenu>.Instance.blockData.Properties["LinkedSequenceId"] : string.Empty;
             countdown.text = MonoService<ToolsMenu>.Instance.blockData.Properties["Countdown"];
         }
         // Listeners are added after the fields are filled, so the filling above does not write
