@@ -42,7 +42,7 @@ public class BoosterCut : MonoBehaviour
 			// that moment.
 			if ((Input.GetMouseButtonDown(0) || (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended)))
 				target = Slot.Selected;
-			if (target != null && (!target.Chip || target.Chip.GetComponent<DropChipCollector>()))
+			if (target != null && (!target.Chip || !target.Chip.GetComponent<DropChipCollector>()))
 			{
 				spoon.transform.position = target.transform.position;
 				spoon.gameObject.SetActive(true);

@@ -279,8 +279,8 @@ namespace Game.Tests
 		{
 			if (Isolated.Elsewhere(this))
 				return;
-			// Bombs picked on the level's popup start with it; on the board the spoon scoops a sour drop, the hand swaps two
-			// chips that make no match.
+			// Bombs picked on the level's popup start with it; on the board the spoon crushes a chip but leaves a sour drop, the
+			// hand swaps two chips that make no match.
 			using (var run = ToLevel(12, profile => { profile["spoon"] = 1; profile["hand"] = 1; profile["bombs"] = 1; }, "+0 click Bombs"))
 			{
 				var profile = ProfileAssistant.Instance.LocalProfile;
@@ -293,9 +293,13 @@ namespace Game.Tests
 				// The spoon's page left before a pick costs nothing; after either booster the pause button is back.
 				Assert.True(run.Play(600, "+0 wait board", "+0 click Field/Spoon", "+0 wait BoosterCut", "+5 click BoosterCut", "+0 wait PauseButton/Pause"));
 				Assert.Equal(1, profile["spoon"]);
-				Assert.True(run.Play(600, "+0 wait board", "+0 click Field/Spoon", "+0 wait BoosterCut", "+5 press 6 0", "+0 wait Field/Spoon", "+0 wait board", "+0 wait PauseButton/Pause"));
+				var drop = Board.Active[6, 0].Chip;
+				Assert.True(run.Play(600, "+0 wait board", "+0 click Field/Spoon", "+0 wait BoosterCut", "+5 press 6 0", "+30 wait BoosterCut"));
+				Assert.Equal(1, profile["spoon"]);
+				Assert.True(run.Play(600, "+0 press 7 0", "+0 wait Field/Spoon", "+0 wait board", "+0 wait PauseButton/Pause"));
 				Assert.Equal(0, profile["spoon"]);
-				Assert.True(run.Until(() => Board.Active.GetRemaining(goal) == 1, 300));
+				Assert.Equal(drop, Board.Active[6, 0].Chip);
+				Assert.Equal(2, Board.Active.GetRemaining(goal));
 				var red = Board.Active[0, 0].Chip;
 				Assert.True(run.Play(600, "+0 click Field/Hand", "+0 wait BoosterSwitch", "+5 swipe 0 0 1 0", "+0 wait Field/Hand", "+0 wait board", "+0 wait PauseButton/Pause"));
 				Assert.Equal(0, profile["hand"]);
