@@ -36,6 +36,11 @@ public class BoosterSwitch : MonoBehaviour
             {
                 chipA = c;
                 chipB = c1;
+                Vector3 delta = c1.transform.position - c.Slot.transform.position;
+                if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y))
+                    side = delta.x > 0 ? Side.Right : Side.Left;
+                else
+                    side = delta.y > 0 ? Side.Top : Side.Bottom;
             }
         };
         while (chipA == null || chipB == null)
