@@ -33,6 +33,10 @@ public class CameraSplineWalker : MonoBehaviour {
 		{
 			FindRegionSpline(levelFrom,regionId);
 		}
+		else
+		{
+			Spline = spline;
+		}
 		
 		if (Spline == null || Spline.ControlPointCount== 0)
 		{
@@ -63,6 +67,8 @@ public class CameraSplineWalker : MonoBehaviour {
 	{
 		if (spline == null)
 			FindRegionSpline (level, regionId);
+		else
+			Spline = spline;
 
 
 		int levelOffset = regionId * 20 + 1;
