@@ -130,13 +130,15 @@ public class CannonView : MonoBehaviour
         {
             var eventHandler = CurrentViewChild.ViewChildGameObject.GetComponent<AnimationEvents>();
             // The callback runs only when the animator raises PrimeIntroFinished.
-            eventHandler.onTrigger += t =>
+            void OnPrimeTrigger(string t)
             {
                 if (t == "PrimeIntroFinished")
                 {
+                    eventHandler.onTrigger -= OnPrimeTrigger;
                     callback();
                 }
-            };  
+            }
+            eventHandler.onTrigger += OnPrimeTrigger;
         }
     }
 
@@ -148,13 +150,15 @@ public class CannonView : MonoBehaviour
         if (callback != null)
         {
             var eventHandler = CurrentViewChild.ViewChildGameObject.GetComponent<AnimationEvents>();
-            eventHandler.onTrigger += t =>
+            void OnFireTrigger(string t)
             {
                 if (t == "FiringTrigger")
                 {
+                    eventHandler.onTrigger -= OnFireTrigger;
                     callback();
                 }
-            };
+            }
+            eventHandler.onTrigger += OnFireTrigger;
         }
     }
 
