@@ -120,12 +120,13 @@ public class CanonballExplosion
             if (slot)
             {
                 CrushSlotWithEffectAndScore(slot);
+                slotsList.Remove(slot);
             }
         }
         
         
-        // Centre cells stay in the list because distance 0 never equals i. The loop therefore
-        // normally runs all eight rings, for example 8 × 0.15 s = 1.2 s.
+        // Centre cells are removed from the list once crushed, so the loop ends after the
+        // outermost ring, for example 2 × 0.15 s for a 5×5 area.
         while(i<9&&slotsList.Count>0)
         {
             yield return new WaitForSeconds(_delayBetweanCrushing);
