@@ -344,9 +344,9 @@ public class ChallengeEventAssistant : MonoService<ChallengeEventAssistant>
         }
 
         /// <summary>
-        /// Requires the levels or stars left across all regions to be at least the sum of the
-        /// targets. For example, intervals 5, 10, 15 need 30 or more left. Other types pass with 0,
-        /// and with no regions instance this returns false.
+        /// Requires the levels or stars left across all regions to be at least the targets still
+        /// to collect. For example, intervals 5, 10, 15 with 12 collected need 18 or more left.
+        /// Other types pass with 0, and with no regions instance this returns false.
         /// </summary>
         public virtual bool TargetsAvailable()
         {
@@ -356,10 +356,10 @@ public class ChallengeEventAssistant : MonoService<ChallengeEventAssistant>
                 switch (GetEventType())
                 {
                     case LimitedTimeEventAssistant.EventType.LevelUpChallenge:
-                        targetsLeft = MainRegionsAssistant.LevelsLeftOnAllRegions() - GetSumOfAllTargets();
+                        targetsLeft = MainRegionsAssistant.LevelsLeftOnAllRegions() - GetTargetsLeft();
                         break;
                     case LimitedTimeEventAssistant.EventType.StarChallenge:
-                        targetsLeft = MainRegionsAssistant.StarsLeftOnAllRegions() - GetSumOfAllTargets();
+                        targetsLeft = MainRegionsAssistant.StarsLeftOnAllRegions() - GetTargetsLeft();
                         break;
                     default:
                         break;
