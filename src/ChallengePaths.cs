@@ -333,7 +333,7 @@ public class ChallengePaths : MonoBehaviour
 
     public bool IsChallengeCompleted()
     {
-        return _challengeLevels.Length >= _challengeLevels.Length;
+        return _state.IsFinished;
     }
 
 
