@@ -421,9 +421,9 @@ public class Character : MonoBehaviour, IBoardSettleBlocker {
 	bool NeedsToWaitForMinigame()
 	{
 		// Reads the session's current character, which may be a different instance from this one.
-		return TBSessionAssistant.Instance.CurrentCharacter.IsPendingActivation 
-			|| (TBSessionAssistant.Instance.CurrentCharacter
-			&& TBSessionAssistant.Instance.CurrentCharacter.IsActive());
+		return TBSessionAssistant.Instance.CurrentCharacter
+			&& (TBSessionAssistant.Instance.CurrentCharacter.IsPendingActivation
+			|| TBSessionAssistant.Instance.CurrentCharacter.IsActive());
 	}
 
 	public int BlockingResolutionPriority => 200;
