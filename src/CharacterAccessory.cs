@@ -205,7 +205,10 @@ public class CharacterAccessory : MonoBehaviour
 			{
 				amtValue = "1";
 
-				AnimController.SetTrigger(OnCollectibleHasArrivedAnimTrigger);
+				if (AnimController)
+				{
+					AnimController.SetTrigger(OnCollectibleHasArrivedAnimTrigger);
+				}
 			}
 			CurrentAmt.text = amtValue;
 			// The scored flag makes Scored broadcast at most once until OnEnable or EditModeToggle
