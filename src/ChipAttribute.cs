@@ -370,7 +370,11 @@ public class ChipAttribute : PooledComponentInterface
 
 			//In case the user didn't implement a trigger, 
 			//assume that if it was destroyed we should return anyway.
-			if(!done.Value && onDoneCallback != null) onDoneCallback();
+			if(!done.Value)
+			{
+				done.Value = true;
+				if(onDoneCallback != null) onDoneCallback();
+			}
 		}
 		else if(onDoneCallback != null) onDoneCallback();
 	}
