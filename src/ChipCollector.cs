@@ -69,7 +69,7 @@ public class ChipCollector : PooledComponentInterface
     {
         CollectionValue = Chip.ApplyMultiplier(CollectionValue, MultiplierCount);
 
-        Board.ReduceTargetCount(self.Color, _MappedTargetId, string.Empty, CollectionValue);
+        Board.ReduceTargetCount(color, _MappedTargetId, string.Empty, CollectionValue);
     }
     
     protected IEnumerator FlyToGoal(Chip chipToFly)
