@@ -10,6 +10,7 @@ public class ChipColorSwapper : MonoBehaviour
 	ParticleSystem effect;
 	SpriteRenderer sprite;
 	TextMeshPro text;
+	int appliedSortingOffset;
     
     /// <summary>
     /// Reads the field named after the colour. For example, ChipColor.Red reads the Red field.
@@ -82,9 +83,9 @@ public class ChipColorSwapper : MonoBehaviour
             {
                 sprite.sortingLayerName = chipColorReference.SpriteLayer;
             }
-            // The offset is added on every colour change. With an offset of 2, three changes raise
-            // the order by 6.
-            sprite.sortingOrder += chipColorReference.SpriteSortingOffset;
+            // Only a change of the offset is added, so repeated colour changes keep the same order.
+            sprite.sortingOrder += chipColorReference.SpriteSortingOffset - appliedSortingOffset;
+            appliedSortingOffset = chipColorReference.SpriteSortingOffset;
         }
     }
     public void AssignToParticleSystem(Color color)
