@@ -19,7 +19,7 @@ public class ChipColorVisibility : MonoBehaviour
 
     public ApplicationType VisibleIf = ApplicationType.PRIMARY_MATCH;
     
-    ChipColor ChipColor;
+    [SerializeField] ChipColor ChipColor;
     public ChipColor[] ExtraChipColors;
 
     ChipColorBroadcaster chipReference;
