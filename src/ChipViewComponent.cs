@@ -64,6 +64,8 @@ public class ChipViewComponent : PooledComponentInterface
 
 	private Coroutine _bounceCoroutine;
 
+	private bool _bounceFinished;
+
 	public const float ImpulseMixStrength = 3f;
 
 	private const float AdditionalLinearImpulseSpeed = 2.5f;
@@ -151,7 +153,7 @@ public class ChipViewComponent : PooledComponentInterface
 	{
 		get
 		{
-			if (!MovingOrAboutToStart)
+			if (!MovingOrAboutToStart || Points.Count == 0)
 			{
 				return 0f;
 			}
@@ -421,7 +423,7 @@ public class ChipViewComponent : PooledComponentInterface
             // coroutines when the object is disabled.
             if (_bounceCoroutine == null)
             {
-                _bounceCoroutine = StartCoroutine(DoBounce());
+                StartBounce();
             }
         }
 	}
@@ -460,6 +462,16 @@ public class ChipViewComponent : PooledComponentInterface
 		}
 	}
 
+	private void StartBounce()
+	{
+		_bounceFinished = false;
+		Coroutine bounce = StartCoroutine(DoBounce());
+		if (!_bounceFinished)
+		{
+			_bounceCoroutine = bounce;
+		}
+	}
+
 	public void StopMovementAndSnapToSlot()
 	{
 		Points.Clear();
@@ -481,6 +493,7 @@ public class ChipViewComponent : PooledComponentInterface
 		if(impulsePreventBounceTimer > 0)
 		{
 			Moving = false;
+			_bounceFinished = true;
 			yield break;
 		}
 
@@ -527,6 +540,7 @@ public class ChipViewComponent : PooledComponentInterface
 		}
         _pointsAccrued = 0;
 		_bounceCoroutine = null;
+		_bounceFinished = true;
 	}
 
 	private void DoChipBounceSound(int blocksFell)
@@ -594,7 +608,7 @@ public class ChipViewComponent : PooledComponentInterface
 		// bounce.
 		if (Speed == 0f && _pointsAccrued > 0 && _bounceCoroutine == null)
 		{
-			_bounceCoroutine = StartCoroutine(DoBounce());
+			StartBounce();
 		}
 	}
 
