@@ -72,14 +72,16 @@ public class ColorWheelMinigame : IMinigame
         //SPIN DAT WHEEL OUTSIDE
         while (true)
         {
-            // Keeps the wheel turning each frame until the player touches.
-            LeanTween.rotateAround(creator.holder.gameObject, Vector3.forward, 12000, 20);
+            // Keeps the wheel turning until the player touches.
+            if (!LeanTween.isTweening(creator.holder.gameObject))
+                LeanTween.rotateAround(creator.holder.gameObject, Vector3.forward, 12000, 20);
 
             if (ControlAssistant.IsTouched())
             {
                 // Roll values 0–10 pick the jackpot. Otherwise a uniformly random present colour
                 // is picked.
                 goTo = Game.Random.Range(0,100) <= 10 ? JACKPOT : availableColors[Game.Random.Range(0,availableColors.Count)];
+                LeanTween.cancel(creator.holder.gameObject);
                 break;
             }
             yield return null;

@@ -26,6 +26,17 @@ public static class LeanTween
 		if (running.Capacity < maxSimultaneousTweens) running.Capacity = maxSimultaneousTweens;
 	}
 
+	// Stops the object's tweens where they are, with no completion callback.
+	public static void cancel(GameObject gameObject)
+	{
+		running.RemoveAll(d => d.target == gameObject);
+	}
+
+	public static bool isTweening(GameObject gameObject)
+	{
+		return running.Exists(d => d.target == gameObject && !d.done);
+	}
+
 	// Turns the object by degrees about its own axis over time.
 	public static LTDescr rotateAround(GameObject gameObject, Vector3 axis, float add, float time)
 	{
@@ -59,7 +70,7 @@ public static class LeanTween
 
 public class LTDescr
 {
-	readonly GameObject target;
+	internal readonly GameObject target;
 	readonly float time;
 	readonly Action<float> apply;
 	float passed;
