@@ -395,6 +395,7 @@ public class ContentAssistant : MonoService<ContentAssistant>
             if (cachedResource)
             {
                 _resourcesCache.Add(loadStr, cachedResource);
+                state?.onComplete?.Invoke(cachedResource);
                 if (profileContentAssistant)
                 {
                     time = Time.realtimeSinceStartup - time;
@@ -408,6 +409,7 @@ public class ContentAssistant : MonoService<ContentAssistant>
             else
             {
                 Log.Warning(this, "Can't load resource name: " + resourceName + " category: " + resourceTypeName + " type: " + typeof(T));
+                state?.onComplete?.Invoke(null);
             }
             if (profileContentAssistant)
             {
@@ -752,6 +754,7 @@ public class ContentAssistant : MonoService<ContentAssistant>
 
     float freeMemoryTime;
     IEnumerator _FreeMemoryRoutine;
+    Action _freeMemoryPending;
 
     public void FreeMemory(Action OnComplete)
     {
@@ -765,7 +768,9 @@ public class ContentAssistant : MonoService<ContentAssistant>
         {
             StopCoroutine(_FreeMemoryRoutine);
             _FreeMemoryRoutine = null;
+            OnComplete = _freeMemoryPending + OnComplete;
         }
+        _freeMemoryPending = OnComplete;
         _FreeMemoryRoutine = DoFreeMemory(OnComplete);
         StartCoroutine(_FreeMemoryRoutine);
     }
@@ -774,6 +779,8 @@ public class ContentAssistant : MonoService<ContentAssistant>
     {
         yield return Resources.UnloadUnusedAssets(); 
         GC.Collect();
+        _FreeMemoryRoutine = null;
+        _freeMemoryPending = null;
 
         if (OnComplete != null) 
         {
