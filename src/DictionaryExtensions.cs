@@ -12,7 +12,7 @@ public static class DictionaryExtensions
         if (result == null)
         {
             result = defaultValue;
-            dictionary.Add(key, defaultValue);
+            dictionary[key] = defaultValue;
         }
         return result;
     }
