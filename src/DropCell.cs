@@ -27,7 +27,7 @@ public class DropCell : MonoBehaviour {
                 transform.rotation = Quaternion.Euler(ROTATION_TOP);
                 // The content is counter-rotated so the multiplier label keeps its orientation
                 // whichever way the cell turns.
-                ContentContainer.transform.rotation = Quaternion.Euler(-ROTATION_TOP);
+                ContentContainer.transform.localRotation = Quaternion.Euler(-ROTATION_TOP);
                 break;
             case Side.Bottom:
                 transform.rotation = Quaternion.Euler(ROTATION_BOTTOM);
@@ -35,11 +35,11 @@ public class DropCell : MonoBehaviour {
                 break;
             case Side.Right:
                 transform.rotation = Quaternion.Euler(ROTATION_RIGHT);
-                ContentContainer.transform.rotation = Quaternion.Euler(-ROTATION_RIGHT);
+                ContentContainer.transform.localRotation = Quaternion.Euler(-ROTATION_RIGHT);
                 break;
             case Side.Left:
                 transform.rotation = Quaternion.Euler(ROTATION_LEFT);
-                ContentContainer.transform.rotation = Quaternion.Euler(-ROTATION_LEFT);
+                ContentContainer.transform.localRotation = Quaternion.Euler(-ROTATION_LEFT);
                 break;
             default:
                 // Any side other than the four cardinal ones throws.
