@@ -170,7 +170,7 @@ namespace EVDEFEN
         /// <returns>Meta element with given identifier</returns>
         public TGResponse<Dictionary<string, Meta>> GetSingleMeta(string id)
         {
-            // This call reads cm.Jwt without calling EnsureCredentialsAreValid first.
+            EnsureCredentialsAreValid();
             return client.GetSingleMeta(id, cm.Jwt);
         }
 
