@@ -75,7 +75,7 @@ namespace EVDEFEN
 
         /// <summary>
         /// Holds success callbacks queued during identity creation or INITIALIZING. They all run
-        /// once creation succeeds, and then the list is cleared. On failure only the current
+        /// once creation succeeds, and the list is cleared as they are taken. On failure only the current
         /// onFailure runs, and the list is kept.
         /// </summary>
         private List<Action> waitingForIdentity = new List<Action>();
@@ -100,10 +100,14 @@ namespace EVDEFEN
                     Fingerprint.CreateIdentity (new CreateIdentityRequest(LogonStrategy.GenerateSecondaryIdentifier()), new AsyncCallback<FullIdentity>(
                         (success) => {
                             ProtocolPolicy.Instance.Log ("AA: Identity created continuing...");
-                            foreach (var callback in waitingForIdentity) {
+                            List<Action> callbacks;
+                            lock (this) {
+                                callbacks = new List<Action> (waitingForIdentity);
+                                waitingForIdentity.Clear();
+                            }
+                            foreach (var callback in callbacks) {
                                 callback ();
                             }
-                            waitingForIdentity.Clear();
                         }, (fault) => {
                             ProtocolPolicy.Instance.Log ("AA: Identity creation exception, {0}", fault);
                             onFailure();
