@@ -24,7 +24,7 @@ public class EventChestNode : LevelButton
         {
             // A non-empty server reward list for this chest replaces the serialized list;
             // otherwise the inspector list is kept.
-            if (_activeEvent.Rewards.ContainsKey(ChestId) && _activeEvent.Rewards[ChestId].Count > 0)
+            if (_activeEvent != null && _activeEvent.Rewards.ContainsKey(ChestId) && _activeEvent.Rewards[ChestId].Count > 0)
             {
                 _chestReward = _activeEvent.Rewards[ChestId]; // Update reward from server
 
