@@ -268,7 +268,7 @@ public class EventRegionsAssistant : RegionsAssistant
         if (PerfectChest.IsComplete() && PerfectChest.IsChestGrantedButUserLoseTheRewardEvent())
         {
             PerfectChest.SaveStateThatUserShouldGetTheReward();
-            RegularChest.RecoverReward();
+            PerfectChest.RecoverReward();
         }
 
         if (RegularChest.IsComplete())
