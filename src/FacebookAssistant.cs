@@ -665,7 +665,11 @@ public class FacebookAssistant : MonoService<FacebookAssistant>
 										PendingFacebookRequests[type] = new List<Dictionary<string, object>>();
 									}
 
-									PendingFacebookRequests[type].Add(request);
+									var requestId = request.ContainsKey("id") ? request["id"].ToString() : null;
+									if (requestId == null || !PendingFacebookRequests[type].Any(r => r.ContainsKey("id") && r["id"].ToString() == requestId))
+									{
+										PendingFacebookRequests[type].Add(request);
+									}
 								}
 							}
 
