@@ -73,7 +73,8 @@ public class FacebookShareButton : MonoBehaviour
 		if (!Facebook.Unity.FB.IsLoggedIn)
 		{
 			// When logged out, the share runs only after login succeeds. This listener is removed
-			// only in OnDisable.
+			// when the share runs or in OnDisable.
+			Messenger.RemoveListener("FacebookAssistant.OnFacebookLoginSuccess", this.DoShareLink);
 			Messenger.AddListener("FacebookAssistant.OnFacebookLoginSuccess", this.DoShareLink);
 			MonoService<FacebookAssistant>.Instance.SignInFacebook();
 		}
@@ -85,6 +86,7 @@ public class FacebookShareButton : MonoBehaviour
 
 	void DoShareLink()
 	{
+		Messenger.RemoveListener("FacebookAssistant.OnFacebookLoginSuccess", DoShareLink);
 		// The share result is ignored.
 		System.Action<bool> cb = delegate(bool result) {
 		};
