@@ -10,10 +10,10 @@ public class FactoryChallengeLid : MonoBehaviour
 	public GameObject LidGO;
 
 	/// <summary>
-	/// Listeners are added once in Awake and removed in OnDisable; re-enabling does not add them
+	/// Listeners are added in OnEnable and removed in OnDisable, so re-enabling adds them
 	/// back.
 	/// </summary>
-	public void Awake()
+	public void OnEnable()
 	{
 		Messenger.AddListener(ChallengeRegionsAssistantEvents.OnHideLid, HideLid);
 		Messenger.AddListener(ChallengeRegionsAssistantEvents.OnShowLid, ShowLid);
