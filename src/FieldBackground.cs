@@ -19,6 +19,11 @@ public class FieldBackground : MonoBehaviour
 	{
 		LoadBackground();
 	}
+
+	void OnDestroy()
+	{
+		UIAssistant.onScreenResize -= LoadBackground;
+	}
 	#endregion
 
 	void LoadBackground()
