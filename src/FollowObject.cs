@@ -32,7 +32,7 @@ public class FollowObject : MonoBehaviour {
 		Vector3 target;
 		
 		if (followOtherObject) {
-			target = transform.position;
+			target = ignoreStartOffset ? transform.position : transform.position - offset;
 			if (followX) {
 				target.x = otherObject.position.x;
 			}
@@ -52,7 +52,7 @@ public class FollowObject : MonoBehaviour {
 			}
 			
 		} else {
-			target = otherObject.position;
+			target = ignoreStartOffset ? otherObject.position : otherObject.position - offset;
 			if (followX) {
 				target.x = transform.position.x;
 			}
