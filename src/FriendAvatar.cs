@@ -53,7 +53,7 @@ public class FriendAvatar : MonoBehaviour
         // are ignored.
         if (open)
         {
-            if (Input.touchCount > 0 || Input.GetMouseButtonDown(0))
+            if ((Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began) || Input.GetMouseButtonDown(0))
             {
                 OnAvatarTapped();
             }
