@@ -97,6 +97,14 @@ public class GoldGiftsScrollList : MonoBehaviour
 			return;
 		}
 
+		foreach (var claimElement in GoldClaimListElements)
+		{
+			if (claimElement != null)
+				claimElement.gameObject.Recycle();
+		}
+
+		GoldClaimListElements.Clear();
+
 		// With no requests, this returns without broadcasting OnContentUpdate.
 		if (MonoService<GoldGiftAssistant>.Instance.CurrentGoldRequests.Count < 1)
 		{
