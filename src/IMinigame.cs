@@ -111,6 +111,10 @@ public abstract class IMinigame : MonoBehaviour
                 // Burn down a move
                 MonoService<SessionAssistant>.Instance.CurrentSession.MovesCount--;
             }
+            else
+            {
+                validChips.Remove(chip);
+            }
             yield return new WaitForSeconds(SuperfoodReplaceDelayBurndown);
         }
 
