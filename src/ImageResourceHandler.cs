@@ -56,6 +56,18 @@ public class ImageResourceHandler : MonoBehaviour
     }
 
     /// <summary>
+    /// Unregisters any associated messages.
+    /// </summary>
+    private void OnDestroy()
+    {
+        if (!string.IsNullOrEmpty(MessageToLoad))
+            Messenger.RemoveListener(MessageToLoad, AsyncContentLoad);
+
+        if (!string.IsNullOrEmpty(MessageToUnload))
+            Messenger.RemoveListener(MessageToUnload, UnloadAsset);
+    }
+
+    /// <summary>
     /// Initializes immediately if not configured to use listeners.
     /// </summary>
     private void OnEnable()
