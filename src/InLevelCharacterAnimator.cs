@@ -348,6 +348,8 @@ public class InLevelCharacterAnimator : MonoBehaviour
 	// CORGI-382, CORGI-366 - Critical Path - Chew Eat State Animation Bug
 	public virtual void SetTransitionToChew(bool transitionToChew)
 	{
+		LazyInitialize();
+
 		_animator.SetBool(TransitionToChew, transitionToChew);
 	}
 
