@@ -103,7 +103,7 @@ public class Level : MonoService<Level>
 	{
 		// With LevelsPerRegion 20, level 45 gives map.regions.region_3.levels.level_5. A remainder
 		// of 0 becomes LevelsPerRegion.
-		int reg = levelNum / RegionsAssistant.LevelsPerRegion + 1;
+		int reg = (levelNum - 1) / RegionsAssistant.LevelsPerRegion + 1;
 		levelNum = levelNum % RegionsAssistant.LevelsPerRegion;
 
 		//offset for modded last levels
