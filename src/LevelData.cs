@@ -96,6 +96,7 @@ public class LevelData
                     NullValueHandling = NullValueHandling.Ignore,
                     TypeNameHandling = TypeNameHandling.Auto,
                     TypeNameAssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple,
+                    Binder = new LevelTypeBinder(),
                     PreserveReferencesHandling = PreserveReferencesHandling.Objects
                 }
             );
@@ -131,6 +132,19 @@ public class LevelData
             PreserveReferencesHandling = PreserveReferencesHandling.Objects
         }));
         Path = path;
+    }
+
+    private class LevelTypeBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            Type type = string.IsNullOrEmpty(assemblyName) ? Type.GetType(typeName) : Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || type.Assembly != typeof(LevelData).Assembly)
+            {
+                throw new JsonSerializationException("Type not allowed in level data: " + typeName);
+            }
+            return type;
+        }
     }
 
     public void InitializeBoards()
