@@ -190,6 +190,7 @@ public class LightMapColorBleed : MonoBehaviour {
         } else {
             Debug.Log("    Bleed, nothing modified");
         }
+        Object.DestroyImmediate(source);
         // Returns 1 when this pass changed the texture, whatever the number of pixels.
         return (modified == true) ? 1 : 0;
     }
