@@ -478,7 +478,7 @@ public class LimitedTimeEventAssistant : MonoService<LimitedTimeEventAssistant>
     public string GetEventMblName(EventType type = EventType.LTLE)
     {
         var evt = GetFirstActiveEvent(type);
-        var mblName = evt.MblScene;
+        var mblName = evt?.MblScene;
         // Every type other than LTLE falls back to the challenge MBL scene.
         return !string.IsNullOrEmpty(mblName) ? mblName : ((type == EventType.LTLE) ? DefaultEventMblName : DefaultChallengeMblName);
     }
@@ -720,6 +720,7 @@ public class LimitedTimeEventAssistant : MonoService<LimitedTimeEventAssistant>
     public int GetActiveEventProgress(EventType type)
     {
         var activeEvent = GetFirstActiveEvent(type);
+        if (activeEvent == null) return 0;
         var eventProg = GetProgressionForEvent(activeEvent.Id, type == EventType.FactoryChallenge ? 2 : 1);
         // Counts stars over level indices 0 to LevelsInEvent of the event's progression.
         return PlayerProfile.StarsCollectedOnProgressionRegion(eventProg, 0, activeEvent.LevelsInEvent);
