@@ -29,6 +29,11 @@ public class LimitedTimeEventCountDownNotification : DelayedNotification
 		Messenger.AddListener<LimitedTimeEventAssistant.Event>(LimitedTimeEventAssistant.EventIsActive, ReactToEventActivatedDateSet);
 	}
 
+	protected virtual void OnDisable()
+	{
+		Messenger.RemoveListener<LimitedTimeEventAssistant.Event>(LimitedTimeEventAssistant.EventIsActive, ReactToEventActivatedDateSet);
+	}
+
 	protected override bool GetDependenciesMet ()
 	{
 		return base.GetDependenciesMet () && MonoService<LimitedTimeEventAssistant>.HasInstance();
