@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class LoadingTimeMeasureHelper : MonoService<LoadingTimeMeasureHelper>
 {
-	private static float _applicationPauseStart;
+	private static float _applicationPauseStart = -1;
 	private static float _applicationPauseEnd;
 	private static float _suspendTime;
 
@@ -28,11 +28,16 @@ public class LoadingTimeMeasureHelper : MonoService<LoadingTimeMeasureHelper>
 			_applicationPauseStart = Time.realtimeSinceStartup;
 			return;
 		}
+		if (_applicationPauseStart == -1)
+		{
+			return;
+		}
 		_applicationPauseEnd = Time.realtimeSinceStartup;
 
 		// Paused time is summed so it is not counted as load time. Start at 0, paused 2–7, loaded
 		// at 12: load time is 7.
 		_suspendTime += _applicationPauseEnd - _applicationPauseStart;
+		_applicationPauseStart = -1;
 	}
 
 	public void GameLoaded()
