@@ -10,13 +10,12 @@ public class MayaCameraConverter : MonoBehaviour
     }
 
     /// <summary>
-    /// Near clip, far clip and field of view all take the x scale every frame; the y and z scales
-    /// are ignored.
+    /// Near clip, far clip and field of view take the x, y and z scales respectively every frame.
     /// </summary>
     void LateUpdate()
     {
         _camera.nearClipPlane = transform.localScale.x;
-        _camera.farClipPlane = transform.localScale.x;
-        _camera.fieldOfView = transform.localScale.x;
+        _camera.farClipPlane = transform.localScale.y;
+        _camera.fieldOfView = transform.localScale.z;
     }
 }
