@@ -37,7 +37,12 @@ public class NetworkDetection
 			{0, "UNKNOWN"}
 		};
 
-		_telephonyManager = new AndroidJavaObject("android.telephony.TelephonyManager");
+		using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+		using (var contextClass = new AndroidJavaClass("android.content.Context"))
+		{
+			var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+			_telephonyManager = activity.Call<AndroidJavaObject>("getSystemService", contextClass.GetStatic<string>("TELEPHONY_SERVICE"));
+		}
 	}
 
 	public static NetworkDetection Instance
