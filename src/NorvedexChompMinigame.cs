@@ -96,7 +96,8 @@ public class NorvedexChompMinigame : IMinigame
 
     IEnumerator StartMinigame()
     {
-        // The session stays paused for the whole sequence and is unpaused only after landing.
+        // The session stays paused for the whole sequence and is unpaused after landing, or early
+        // if the character is gone after take-off.
         MonoService<SessionAssistant>.Instance.CurrentSession.IsPaused = true;
         ResetSlotDamageRules();
         var candidates = GetCandidates(_eaten);
@@ -111,6 +112,12 @@ public class NorvedexChompMinigame : IMinigame
         var takeoffEndPoint = CalculateChompPoint();
         
         yield return DoTakeOff(_tbchar.transform.position, takeoffEndPoint, TakeOffDuration);
+
+        if (!_tbchar)
+        {
+            MonoService<SessionAssistant>.Instance.CurrentSession.IsPaused = false;
+            yield break;
+        }
 
         while (!highlightingDone.Value)
             yield return 0;
@@ -267,7 +274,8 @@ public class NorvedexChompMinigame : IMinigame
         }
         // This snaps to the exact end point, since the curve may stop short of it on the last
         // frame.
-        _tbchar.transform.position = endPosition;
+        if (_tbchar)
+            _tbchar.transform.position = endPosition;
         MonoService<SessionAssistant>.Instance.CurrentSession.EventCounter();
 	}
 
@@ -290,7 +298,8 @@ public class NorvedexChompMinigame : IMinigame
             yield return 0;
         }
 
-        _tbchar.transform.position = endPosition;
+        if (_tbchar)
+            _tbchar.transform.position = endPosition;
     }
 
     /// <summary>
