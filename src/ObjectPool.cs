@@ -229,7 +229,9 @@ public class ObjectPool : MonoBehaviour
 	public void MultiFrameInitialize() {
 		if (_initialize == null) {
 			if (_instances == null || _instances.Count < startSize) {
-				_initialize = StartCoroutine(MultiFrameInitializeCoroutine());
+				Coroutine routine = StartCoroutine(MultiFrameInitializeCoroutine());
+				// A fill that completes within this call has already finished, so keep no handle.
+				if (!Initialized()) _initialize = routine;
 			}
 		}
 	}
