@@ -386,6 +386,7 @@ public class PicnicBasketMinigame : IMinigame
             {
                 // If basket is at 1 health, we need to choose a different target before adding as it would be damaged and not deliver
                 RedirectChosenBasketIfAboutToDie(ref chosen, targetChip, ref basketTargets);
+                picnickBasket = chosen as BasketBlock;
 
                 // to see picnic basket animation when you use additional bomb on a baskets 
                 if (chosen.Color != ChipColor.Multicolor && targetChip != null && targetChip.Color != chosen.Color)
@@ -528,8 +529,8 @@ public class PicnicBasketMinigame : IMinigame
             var picnickBasket = slot.Block as BasketBlock;
             
             // A basket covers several slots, so it is added only once. Baskets not enabled in
-            // sequence or not IsDestroying are skipped.
-            if (picnickBasket.EnabledInSequence == false || !picnickBasket.IsDestroying || parsedBaskets.Contains(picnickBasket))
+            // sequence or already IsDestroying are skipped.
+            if (picnickBasket.EnabledInSequence == false || picnickBasket.IsDestroying || parsedBaskets.Contains(picnickBasket))
             {
                 continue;
             }
