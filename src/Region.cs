@@ -224,7 +224,7 @@ public class Region : MonoBehaviour
         int stars = StarsCollectedInThisRegion();
         // Returns the first factory in list order whose threshold is met and that is not
         // destroyed, or null if there is none.
-        factory = Factories.Find(f => f.StarsThreshold <= stars && !f.IsDestroyed);
+        factory = Factories.Find(f => f && f.StarsThreshold <= stars && !f.IsDestroyed);
         return factory;
     }
 
@@ -259,6 +259,8 @@ public class Region : MonoBehaviour
         {
             foreach (var fabric  in Factories)
             {
+                if (fabric == null)
+                    continue;
                 fabric.gameObject.SetActive(false);
             }
             return;
