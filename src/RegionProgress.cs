@@ -461,6 +461,7 @@ public class RegionProgress : MonoBehaviour {
 		// This cancels every coroutine on this component, including a pending DelayTurnOnTopbar or
 		// inputOn and any running progress animation.
 		StopAllCoroutines();
+		inInit = false;
 
 		// Holding B forces the animated fill even when an instant one was asked for.
 		if (!instant || Input.GetKey(KeyCode.B)) {
