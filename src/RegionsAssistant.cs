@@ -610,7 +610,7 @@ public class RegionsAssistant : MonoBehaviour
 
     private IEnumerator ShowCommingSoon()
     {
-        if (MonoService<ProfileAssistant>.Instance.LocalProfile.RecentLevelCompleted == PlayerProfile.LevelEndCondition.Loose)
+        if (MonoService<ProfileAssistant>.Instance.LocalProfile.RecentLevelCompleted == PlayerProfile.LevelEndCondition.Win)
         {
             yield return new WaitForSeconds(MapTiming.Instance.DelayBeforeShowCommingSoon);
             MonoService<UIAssistant>.Instance.ShowPage("ComingSoon", false, true);

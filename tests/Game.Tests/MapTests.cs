@@ -129,14 +129,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void ComingSoonShowsAfterTheLastLevelIsLost()
+		public void ComingSoonShowsAfterTheLastLevelIsWon()
 		{
 			if (Isolated.Elsewhere(this))
 				return;
 			using (var run = OnMap(26))
 			{
-				Assert.True(Play(run, 26, Lose, "NoMoreMoves/GiveUp"));
-				Assert.True(run.Play(1000, "+0 wait YouLose/Close", "+0 click YouLose/Close", "+0 wait ComingSoon/Close", "+0 click ComingSoon/Close", "+0 wait Map3D"));
+				Assert.True(Play(run, 26, Win, "YouWin/Continue"));
+				Assert.True(run.Play(1000, "+0 wait ComingSoon/Close", "+0 click ComingSoon/Close", "+0 wait Map3D"));
 			}
 		}
 
