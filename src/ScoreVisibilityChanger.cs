@@ -23,7 +23,7 @@ public class ScoreVisibilityChanger : MonoBehaviour
 
     void UpdateVisibility(string level)
     {
-		if (MonoService<SessionAssistant>.Instance.CurrentSession.CurrentLevel == null) return;
+		if (MonoService<SessionAssistant>.Instance.CurrentSession == null || MonoService<SessionAssistant>.Instance.CurrentSession.CurrentLevel == null) return;
 		foreach (var gameObject in ShowForScoreTargetGreaterThanZero)
         {
             // Switching off first makes objects that stay active still get OnDisable and OnEnable.
