@@ -21,9 +21,14 @@ public class ScreenOrientationMask : MonoBehaviour
 
     void Awake()
     {
-        // Subscribed once in Awake and never removed here, so resizes toggle the children even
+        // Subscribed once in Awake and removed only in OnDestroy, so resizes toggle the children even
         // while this component is disabled.
         UIAssistant.onScreenResize += UpdateContent;
+    }
+
+    void OnDestroy()
+    {
+        UIAssistant.onScreenResize -= UpdateContent;
     }
 
 	// Use this for initialization
