@@ -222,7 +222,7 @@ public partial class SelectTargetMinigame : IMinigame
             for (var index = 0; index < candidates.Count; index++)
             {
                 if ((leftToRight && candidates[index].transform.position.x < _tbchar.transform.position.x) ||
-                    (candidates[index].transform.position.x > _tbchar.transform.position.x))
+                    (!leftToRight && candidates[index].transform.position.x > _tbchar.transform.position.x))
                     passedCandidates.Add(candidates[index]);
             }
 
