@@ -16,6 +16,9 @@ namespace SharedCore {
             get {
                 if (_value == null) {
                     _value = new ReferenceValue<T>();
+                    if (!string.IsNullOrEmpty(json)) {
+                        TryLoadFromJsonString(json);
+                    }
                 }
                 // The stored json is reparsed only while the held value is null, so a result that
                 // is still null is reparsed on every read.
