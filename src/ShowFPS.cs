@@ -191,8 +191,9 @@ public class ShowFPS : MonoBehaviour
                         }
                     }
                 }
-                // The display shows the lowest recent rate, the current rate, then the target.
-                t = lowestRecentFPS.ToString() + "  " + fpsText + "  Trg:" + fpsTarg.ToString();
+                // The display shows the lowest recent rate, the current rate, the target, then the
+                // percent of good frames when that option is on.
+                t = lowestRecentFPS.ToString() + "  " + fpsText + "  Trg:" + fpsTarg.ToString() + (showPercentTargetFPS ? percentText : string.Empty);
 
 
                 // Text is assigned only on change, so the text mesh is not rebuilt every frame.
