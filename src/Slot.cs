@@ -648,8 +648,8 @@ public class Slot : MonoBehaviour,
 		
 		if (allowCallbacks && b._cachedChip != null && b.onChipExit != null) b.onChipExit(b);
 		b._cachedChip = c;
-		Board.MatchProcessor.SetMatchable(_cachedChip.X, _cachedChip.Y, _cachedChip.Matchable);
-		Board.MatchProcessor.SetMatchable(b._cachedChip.X, b._cachedChip.Y, b._cachedChip.Matchable);
+		Board.MatchProcessor.SetMatchable(X, Y, _cachedChip ? _cachedChip.Matchable : MatchableItem.NullMatchable);
+		Board.MatchProcessor.SetMatchable(b.X, b.Y, b._cachedChip ? b._cachedChip.Matchable : MatchableItem.NullMatchable);
 
 		if (updatePositions)
 		{
