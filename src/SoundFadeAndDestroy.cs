@@ -42,12 +42,14 @@ public class SoundFadeAndDestroy : MonoBehaviour
         if(mySound == null)
             mySound = GetComponent<AudioSource>();
         
-        // Fading starts at once. Volume falls linearly from its current level to zero, e.g. 0.8
-        // with a 2 s fade gives 0.4 after 1 s.
+        // Fading starts fadeOutTime before the sound ends. Volume then falls linearly from its
+        // current level to zero, e.g. 0.8 with a 2 s fade gives 0.4 after 1 s.
         totalTime = timer = fadeOutTime;
         if(mySound != null)
         {
             fadeFromVolume = mySound.volume;
+            if(mySound.clip != null)
+                timer = mySound.clip.length - mySound.time;
         }
     }
 
@@ -67,7 +69,7 @@ public class SoundFadeAndDestroy : MonoBehaviour
             mySound.volume = fadeFromVolume * normalTime;
             
             timer -= Time.deltaTime;
-            // A fade time of 0 ends on the first Update. The whole GameObject is destroyed, not
+            // A fade time of 0 ends when the sound ends. The whole GameObject is destroyed, not
             // just this component.
             if(timer <= 0f || normalTime <= 0f)
             {
