@@ -177,7 +177,7 @@ public class SpawnEffect : MonoBehaviour
         // the delay is kept tracked.
         result = null;
         yield return new WaitForSeconds(delay);
-        RecycleObject(target);
+        target.Recycle();
     }
 
     void RecycleObject(GameObject target)
