@@ -22,13 +22,16 @@ public class SrDebuggerPerformanceTextDisplay : MonoBehaviour
         }
 
         StringBuilder builder = new StringBuilder();
-        // Needs an SrDebuggerAnalyticsProcessor to have been constructed first, since LogCache is
+        // Shows no entries until an SrDebuggerAnalyticsProcessor has been constructed, since LogCache is
         // null before that.
-        foreach (String log in SrDebuggerAnalyticsProcessor.LogCache)
+        if (SrDebuggerAnalyticsProcessor.LogCache != null)
         {
-            builder.Append(log);
-            builder.Append(Environment.NewLine);
-            builder.Append(Environment.NewLine);
+            foreach (String log in SrDebuggerAnalyticsProcessor.LogCache)
+            {
+                builder.Append(log);
+                builder.Append(Environment.NewLine);
+                builder.Append(Environment.NewLine);
+            }
         }
 
         this.TextDisplay.text = builder.ToString();
