@@ -50,7 +50,7 @@ public class SuperfoodAttribute : ChipAttribute
 					SuperfoodCollector component3 = secondary.GetComponent<SuperfoodCollector>();
 					if ((bool)component3)
 					{
-						secondary.GetComponent<SuperfoodCollector>().MakeCharacterEatFood(false);
+						component3.StartCoroutine(component3.MakeCharacterEatFood(false));
 					}
 					base.Self.GetComponent<SuperfoodCollector>().MakeCharacterEatFoodReferenceComplete(false, completedEating);
 				};
