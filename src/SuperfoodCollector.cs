@@ -30,7 +30,7 @@ public class SuperfoodCollector : ChipCollector {
 		if (secondary.chipType == "M5") {
 			// Any over no matching slots gives false. So with no chip of the favorite color left,
 			// this food goes to the character.
-			bool shouldEat = Board.Active.GetSlots(true, false, false, true).Any(slot => slot.Chip && (slot.Chip.Color == TBSessionAssistant.Instance.CurrentCharacter.FavoriteColor));
+			bool shouldEat = TBSessionAssistant.Instance.CurrentCharacter && Board.Active.GetSlots(true, false, false, true).Any(slot => slot.Chip && (slot.Chip.Color == TBSessionAssistant.Instance.CurrentCharacter.FavoriteColor));
 			if (!shouldEat) {
 				// eaten is cleared first because CharacterShouldEat refuses once it is set.
 				eaten = false;
@@ -54,7 +54,10 @@ public class SuperfoodCollector : ChipCollector {
 			visualClone.StartCoroutine(FlyToCharacter(
 				foodClone,
 				true,
-				() => EatFoodForCharacterActivation()
+				() => {
+					SharedCore.Messenger.Broadcast(ChipCollectorEvents.OnCharacterCollectSuperFood);
+					(TBSessionAssistant.Instance.CurrentSession as TBSession).eatenFood += FoodValue;
+				}
 			));
 		}
 	}
