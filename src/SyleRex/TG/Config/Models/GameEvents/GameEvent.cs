@@ -62,7 +62,7 @@ namespace SyleRex.TG.Config.Models.GameEvents
         /// </summary>
         public bool CheckPastDue()
         {
-            if (DateTime.Now > EndDate.DateTime)
+            if (DateTimeOffset.Now > EndDate)
             {
                 Participation = ParticipationEnum.PAST_DUE;
                 ProtocolPolicy.Log("GameEvent:: Event " + Name + " is past due!");
