@@ -27,7 +27,7 @@ namespace SyleRex.TG.Config.Mutations
     }        
 
     /// <summary>
-    /// None evaluates on every call. Lazy caches the first result until RefreshCondition. Static
+    /// Dynamic evaluates on every call. Lazy caches the first result until RefreshCondition. Static
     /// evaluates once in Init and is never cleared. Init must run before CheckCondition so the
     /// context and mode are set.
     /// </summary>
@@ -67,7 +67,7 @@ namespace SyleRex.TG.Config.Mutations
 
         public bool CheckCondition()
         {
-            if (computeMode == MutationComputeMode.None)
+            if (computeMode == MutationComputeMode.Dynamic)
                 return Check();
             else
             {

@@ -33,6 +33,5 @@ namespace SyleRex.TG.Config.Mutations
 		Static = 1,
 		[JsonProperty("lazy")]
 		Lazy = 2,
-		None = Dynamic,
 	}
 }
