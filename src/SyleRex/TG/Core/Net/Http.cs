@@ -8,6 +8,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using SyleRex.TG.Core.Exceptions;
 using SyleRex.TG.Core.Model;
@@ -198,7 +199,8 @@ namespace SyleRex.TG.Core.Net
                 // data is null.
                 if (method == Method.GET || data == null)
                 {
-                    request.BeginGetResponse(GetResponseCallback<T>, state);
+                    var responseResult = request.BeginGetResponse(GetResponseCallback<T>, state);
+                    RegisterTimeout(responseResult, request);
                 }
                 // else send the data as a JSON body
                 else
@@ -241,6 +243,15 @@ namespace SyleRex.TG.Core.Net
             }
         }
 
+        private static void RegisterTimeout(IAsyncResult result, HttpWebRequest request)
+        {
+            ThreadPool.RegisterWaitForSingleObject(result.AsyncWaitHandle, (s, timedOut) =>
+            {
+                if (timedOut)
+                    ((HttpWebRequest)s).Abort();
+            }, request, request.Timeout, true);
+        }
+
         private void GetRequestStreamCallback<T>(IAsyncResult asynchronousResult)
         {
             var state = (RequestState<T>)asynchronousResult.AsyncState;
@@ -256,7 +267,8 @@ namespace SyleRex.TG.Core.Net
                 {
                     streamWriter.Write(requestString);
                 }
-                request.BeginGetResponse(GetResponseCallback<T>, state);
+                var responseResult = request.BeginGetResponse(GetResponseCallback<T>, state);
+                RegisterTimeout(responseResult, request);
             }
             catch (WebException webException)
             {
@@ -362,6 +374,8 @@ namespace SyleRex.TG.Core.Net
                     exception = new Exceptions.ConnectionProblem(ex);
                 if (state.Callback != null)
                     state.Callback.Fail(exception);
+                if (ex.Response != null)
+                    ex.Response.Close();
             }
             catch (SocketException socketException)
             {
