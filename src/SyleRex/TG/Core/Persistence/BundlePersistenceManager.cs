@@ -21,7 +21,11 @@ namespace SyleRex.TG.Core.Persistence
             {
                 // Creates the missing folders first, since WriteAllBytes fails if the directory
                 // does not exist.
-                Directory.CreateDirectory(Path.GetDirectoryName(dataPath));
+                string directory = Path.GetDirectoryName(dataPath);
+                if (!string.IsNullOrEmpty(directory))
+                {
+                    Directory.CreateDirectory(directory);
+                }
 
                 string fileName = dataPath;
                 if (fileName.EndsWith(".json"))
