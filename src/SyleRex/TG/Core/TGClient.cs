@@ -20,9 +20,14 @@ namespace SyleRex.TG.Core
     {
         /// <summary>
         /// Success callbacks held while an identity is being created. They run in order and the
-        /// list is cleared only after creation succeeds.
+        /// list is cleared once creation succeeds or fails.
         /// </summary>
         private List<Action> waitingForIdentity = new List<Action>();
+
+        /// <summary>
+        /// Failure callbacks held while an identity is being created.
+        /// </summary>
+        private List<Action> waitingForIdentityFailure = new List<Action>();
 
         public TGClient(IEnvironment environment, CredentialManager cm, Mediator.LogonStrategy.BaseLogonStrategy logonStrategy)
         {
@@ -92,6 +97,7 @@ namespace SyleRex.TG.Core
                     // onSuccess is queued before CreateIdentity, so it runs together with any
                     // callbacks queued meanwhile under INITIALIZING.
                     waitingForIdentity.Add(onSuccess);
+                    waitingForIdentityFailure.Add(onFailure);
                     Fingerprint.CreateIdentity(
                         LogonStrategy.GenerateSecondaryIdentifier(),
                         result =>
@@ -102,17 +108,25 @@ namespace SyleRex.TG.Core
                             }
 
                             waitingForIdentity.Clear();
+                            waitingForIdentityFailure.Clear();
                         },
                         fail =>
                         {
-                            onFailure?.Invoke();
+                            var failures = new List<Action>(waitingForIdentityFailure);
+                            waitingForIdentity.Clear();
+                            waitingForIdentityFailure.Clear();
+                            foreach (var action in failures)
+                            {
+                                action?.Invoke();
+                            }
                         }
                     );
                     break;
                 case CredentialsStatus.INITIALIZING:
-                    // Creation is already in progress. Only onSuccess is kept, and it runs when
-                    // that creation succeeds.
+                    // Creation is already in progress. onSuccess runs when that creation
+                    // succeeds, onFailure when it fails.
                     waitingForIdentity.Add(onSuccess);
+                    waitingForIdentityFailure.Add(onFailure);
                     break;
                 case CredentialsStatus.HAS_ALL_CREDENTIALS:
                     // onSuccess is invoked directly here, so it must be non-null in this state.
