@@ -59,7 +59,7 @@ namespace SyleRex.TG.Mediator.Config
 			{
 				if (participation)
 				{
-					AddItem(experiment);
+					AddItem?.Invoke(experiment);
 				}
 				else
 				{
