@@ -111,6 +111,9 @@ public class TBCharacter : Character
 		// The chew sound has its own object, so it has to be destroyed here or it keeps playing
 		// after the character is disabled.
 		killChewSound();
+		// Deactivation stops running coroutines, so their handles are cleared to let new waits start.
+		_waitingForFoodCoroutine = null;
+		_waitingForFoodToStopCoroutine = null;
     }
     
     public override void Reset()
