@@ -10,6 +10,7 @@ public class TimeGatedButton : Button {
     public float ClickTimeout = 0.5f;
 
     protected override void OnEnable() {
+        base.OnEnable();
         // Clicks stay blocked until real time moves past the moment of enabling.
         _lastTimeClicked = Time.realtimeSinceStartup;
     }
