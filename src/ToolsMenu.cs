@@ -410,10 +410,12 @@ public class ToolsMenu : MonoService<ToolsMenu>
 				// Deletes the board shown now and falls back to the first board.
 				level.Boards.RemoveAt(boardIndex);
 				boardIndex = 0;
+				board.SrcData = level.Boards[boardIndex];
+				board.Data = board.SrcData.SerializedDeepClone();
 				Debug.LogWarning("'Deleted current Board' Saving...!");
 
-				// deleteSave silences the copy-without-parent error in Save, since SrcData has
-				// just left Boards. _needToSave routes the save through the naming dialog.
+				// deleteSave silences the copy-without-parent error in Save after a board is
+				// removed. _needToSave routes the save through the naming dialog.
 				deleteSave = true;
 				_needToSave = true;
 				DefaultSave(true, reLoadBoard );
@@ -469,7 +471,7 @@ public class ToolsMenu : MonoService<ToolsMenu>
 		{
 			if(relativePath.IndexOf("levels/levels") >= 0)
 			{
-				relativePath = srcBoardPath.Remove (0, "levels".Length);
+				relativePath = relativePath.Remove (0, "levels".Length);
 			}
 		}
 		
@@ -1371,7 +1373,7 @@ public class ToolsMenu : MonoService<ToolsMenu>
 	{
 		// Applies blockData to the block opened for editing and resyncs SrcData for every cell it
 		// covers.
-		if (editingContextSlot)
+		if (editingContextSlot && editingContextSlot.Block)
         {
             IBlock block = editingContextSlot.Block;
             block.BlockData = blockData;
