@@ -8,12 +8,14 @@ public class TriggeredButton : Button {
     protected bool isPressed;
     
     protected override void OnEnable() {
+        base.OnEnable();
         // The flag is reset on both enable and disable, so only a disable/enable cycle rearms the
         // button.
         isPressed = false;
     }
 
     protected override void OnDisable() {
+        base.OnDisable();
         isPressed = false;
     }
 
