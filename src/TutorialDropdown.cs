@@ -17,7 +17,8 @@ public class TutorialDropdown : MonoBehaviour
         // instead.
         field.value = Mathf.Max(0, options.IndexOf(selectedOption));
         // Write back so the caller holds the option actually shown.
-        selectedOption = field.options[field.value].text;
+        if (field.options.Count > 0)
+            selectedOption = field.options[field.value].text;
     }
 
     public void ContentAssistantInitialize(string titleString, ref string selectedOption, string category)
