@@ -468,12 +468,6 @@ public static class UnityExtension
 
             if (sprite && sprite.enabled && sprite.gameObject.activeSelf)
             {
-                if (!string.IsNullOrEmpty(newSpriteLayer))
-                {
-                    sprite.sortingLayerName = newSpriteLayer;
-                }
-                sprite.sortingOrder += spriteSortingOffset;
-
                 GameObject newSpriteObject = new GameObject("Sprite_" + id++);
                 newSpriteObject.transform.SetParent(comp.transform, true);
                 newSpriteObject.transform.localPosition = sprite.transform.localPosition;
@@ -481,6 +475,12 @@ public static class UnityExtension
 
                 SpriteRenderer duplicate = newSpriteObject.AddComponent<SpriteRenderer>();
                 duplicate.CopyComponentValues(sprite);
+
+                if (!string.IsNullOrEmpty(newSpriteLayer))
+                {
+                    duplicate.sortingLayerName = newSpriteLayer;
+                }
+                duplicate.sortingOrder += spriteSortingOffset;
             }
         }
 
@@ -691,7 +691,10 @@ public static class UnityExtension
             yield return 0;
         }
 
-        subject.transform.position = target;
+        if (subject)
+        {
+            subject.transform.position = target;
+        }
 
         if (finishCallback != null)
         {
@@ -825,7 +828,10 @@ public static class UnityExtension
             yield return 0;
         }
 
-        subject.transform.localScale = targetSize;
+        if (subject)
+        {
+            subject.transform.localScale = targetSize;
+        }
 
         if (finishCallback != null)
         {
