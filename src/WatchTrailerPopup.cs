@@ -214,6 +214,10 @@ public class WatchTrailerPopup : MonoBehaviour
 				// Holds back gold flies. The reward task waits until GoldFlyDelay is 0 or less,
 				// which happens after the fade-out or on disable.
 				MapScreen.Instance.GoldFlyDelay++;
+				onDisableAction = () =>
+				{
+					MapScreen.Instance.GoldFlyDelay--;
+				};
 				rewardSequence.then(
 					"WaitToShow",
 					(t, dt) => { return MapScreen.Instance.GoldFlyDelay <= 0; },
@@ -290,6 +294,7 @@ public class WatchTrailerPopup : MonoBehaviour
 			// panel returns. Otherwise the gold waits until the popup closes.
 			if (HideThenShow && displayReward)
 			{
+				onDisableAction = null;
 				MapScreen.Instance.GoldFlyDelay--;
 				yield return new WaitWhile(() => { return !rewardSequence.finished(); } );
 			}

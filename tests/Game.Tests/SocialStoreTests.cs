@@ -83,6 +83,20 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TheTrailersGoldStillFliesWhenItsPopupIsClosedWhileTheVideoPlays()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = GameRun.ToMap())
+			{
+				Assert.True(run.Play(600, "+0 click MapScreenTopBar/Trailer", "+0 wait WatchTrailerPopup/Play", "+0 click WatchTrailerPopup/Play"));
+				Assert.True(run.Until(() => MapScreen.Instance.GoldFlyDelay > 0, 600));
+				Assert.True(run.Play(600, "+0 click WatchTrailerPopup/Close", "+0 wait MapScreenTopBar/Trailer"));
+				Assert.True(run.Until(() => Profile.HardCurrencyAmount == 3, 600));
+			}
+		}
+
+		[Fact]
 		public void TheTrailerGivesItsGoldOnceAndAfterItMeetTheBudsOpensAndClosesBackToTheMap()
 		{
 			if (Isolated.Elsewhere(this))
