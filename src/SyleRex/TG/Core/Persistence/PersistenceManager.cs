@@ -31,7 +31,10 @@ namespace SyleRex.TG.Core.Persistence
                 }
 
                 // Creates the parent folder if needed. WriteAllText replaces the whole file.
-                Directory.CreateDirectory(Path.GetDirectoryName(dataPath));
+                string directory = Path.GetDirectoryName(dataPath);
+                if (!string.IsNullOrEmpty(directory)) {
+                    Directory.CreateDirectory(directory);
+                }
                 File.WriteAllText(dataPath, json);
             }
         }
