@@ -12,11 +12,11 @@ namespace SyleRex.TG.Config.Models.GameEvents
 		public DateTimeOffset EndDate;
 
 		/// <summary>
-		/// Compared on the clock reading, as GameEvent.CheckPastDue does.
+		/// Compared as instants, as GameEvent.CheckPastDue does.
 		/// </summary>
 		public bool IsPastDue()
 		{
-			return DateTime.Now > EndDate.DateTime;
+			return DateTimeOffset.Now > EndDate;
 		}
 	}
 }
