@@ -35,8 +35,8 @@ public class VaultBlockContextMenu : BlockContextMenu
 
         if (!ToolsMenu.Instance.isEditingBlock() || ToolsMenu.Instance.blockData == null || ToolsMenu.Instance.blockData.Properties == null)
         {
-            // No default VaultGroupId is written here, so the select branch needs the key to exist
-            // already; indexing a missing key throws KeyNotFoundException.
+            // No default VaultGroupId is written here; the select branch shows a missing one as
+            // empty.
             if (ToolsMenu.Instance.blockData.Properties == null)
             {
                 ToolsMenu.Instance.blockData.Properties = new Dictionary<string, string>();
@@ -50,7 +50,7 @@ public class VaultBlockContextMenu : BlockContextMenu
         else
         {
             //works only when a block is selected in select mode.
-            vaultGroupId.text = ToolsMenu.Instance.blockData.Properties[VaultGroupIdKey];
+            vaultGroupId.text = ToolsMenu.Instance.blockData.Properties.ContainsKey(VaultGroupIdKey) ? ToolsMenu.Instance.blockData.Properties[VaultGroupIdKey] : string.Empty;
         }
         // Added after the field is filled, so loading the value does not write it back. It is
         // removed in OnDisable, so re-enabling does not add it twice.
