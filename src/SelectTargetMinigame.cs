@@ -241,7 +241,8 @@ public partial class SelectTargetMinigame : IMinigame
 
             yield return 0;
         }
-        _tbchar.transform.position = endPosition;
+        if (_tbchar)
+            _tbchar.transform.position = endPosition;
         Messenger.Broadcast("RudyFlyBy", false);
     }
 
@@ -265,7 +266,8 @@ public partial class SelectTargetMinigame : IMinigame
             yield return 0;
         }
 
-        _tbchar.transform.position = endPosition;
+        if (_tbchar)
+            _tbchar.transform.position = endPosition;
         Messenger.Broadcast(TBSessionAssistant.TBEvents.SetMaintainActivationAnimation, true);
     }
 
@@ -287,7 +289,8 @@ public partial class SelectTargetMinigame : IMinigame
             yield return 0;
         }
         
-        _tbchar.transform.position = endPosition;
+        if (_tbchar)
+            _tbchar.transform.position = endPosition;
         // The event counter is advanced only after the character has landed.
         MonoService<SessionAssistant>.Instance.CurrentSession.EventCounter();
     }
