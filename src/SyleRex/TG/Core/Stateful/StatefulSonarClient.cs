@@ -12,7 +12,7 @@ namespace SyleRex.TG.Core.Stateful {
     /// Notification calls against the Sonar endpoint. Each request is built at call time, and only
     /// cm.Jwt is read later inside WithToken.
     /// </summary>
-    public class StatefulSonarClient : StatefulClientBase {
+    public partial class StatefulSonarClient : StatefulClientBase {
         internal StatefulSonarClient(IEnvironment environment, IStateManagerMediator stateManagerMediator) :
             base(stateManagerMediator) {
             statelessClient = new StatelessTgClient(environment.Sonar);

@@ -17,7 +17,7 @@ namespace SyleRex.TG.Core.Stateful
     /// Analytics client. Both calls wait for WithToken but send a null JWT, so no Authorization
     /// header is attached.
     /// </summary>
-    public class StatefulSonarClient : StatefulClientBase
+    public partial class StatefulSonarClient : StatefulClientBase
     {
         public StatefulSonarClient(Environment.IEnvironment environment, IStateManagerMediator stateManagerMediator)
             : base(stateManagerMediator)
