@@ -288,7 +288,7 @@ public class ChipViewComponent : PooledComponentInterface
 		Slot nextNeighborSlotWithChip = FallProcessor.GetNextNeighborSlotWithChip(_chip.Slot);
 		// Taking the speed of the next chip along the path lets a column keep moving together
 		// instead of each chip starting from rest.
-		if ((bool)nextNeighborSlotWithChip && (bool)nextNeighborSlotWithChip.Chip && nextNeighborSlotWithChip.Chip.View.Speed > 0f)
+		if (nextNeighborSlotWithChip && nextNeighborSlotWithChip.Chip && nextNeighborSlotWithChip.Chip.View.Speed > 0f)
 		{
 			Speed = nextNeighborSlotWithChip.Chip.View.Speed;
 		}
@@ -382,7 +382,7 @@ public class ChipViewComponent : PooledComponentInterface
 			Speed += (float)SROptions.Current.Acceleration * Time.smoothDeltaTime;
 
 			Slot nextNeighborSlotWithChip = FallProcessor.GetNextNeighborSlotWithChip(_chip.Slot);
-			if ((bool)nextNeighborSlotWithChip && (bool)nextNeighborSlotWithChip.Chip && nextNeighborSlotWithChip.Chip.View.Speed > 0f)
+			if (nextNeighborSlotWithChip && nextNeighborSlotWithChip.Chip && nextNeighborSlotWithChip.Chip.View.Speed > 0f)
 			{
 				// If the chip ahead has already run Update this frame, its speed already includes
 				// this frame's acceleration. Otherwise the acceleration is added here, so speeds
@@ -414,7 +414,7 @@ public class ChipViewComponent : PooledComponentInterface
 			Slot nextNeighborSlotWithChip = FallProcessor.GetNextNeighborSlotWithChip(_chip.Slot);
 			// Taking the larger fall count of the chip ahead lets a landed column bounce with the
 			// same height.
-			if ((bool)nextNeighborSlotWithChip && (bool)nextNeighborSlotWithChip.Chip && nextNeighborSlotWithChip.Chip.View._pointsAccrued > _pointsAccrued)
+			if (nextNeighborSlotWithChip && nextNeighborSlotWithChip.Chip && nextNeighborSlotWithChip.Chip.View._pointsAccrued > _pointsAccrued)
 			{
 				_pointsAccrued = nextNeighborSlotWithChip.Chip.View._pointsAccrued;
 			}           
@@ -659,7 +659,7 @@ public class ChipViewComponent : PooledComponentInterface
 		if (result.transform.parent != null)
 		{
 			UnDarkenerParent component = result.transform.parent.gameObject.GetComponent<UnDarkenerParent>();
-			if ((bool)component)
+			if (component)
 			{
 				component.HighlightChildren();
 			}
@@ -710,14 +710,14 @@ public class ChipViewComponent : PooledComponentInterface
 		foreach (TextMeshPro disabledTextMeshPro in disabledTextMeshPros)
 		{
 			// Components destroyed in the meantime are skipped.
-			if ((bool)disabledTextMeshPro)
+			if (disabledTextMeshPro)
 			{
 				disabledTextMeshPro.enabled = true;
 			}
 		}
 		foreach (Renderer disabledRenderer in disabledRenderers)
 		{
-			if ((bool)disabledRenderer)
+			if (disabledRenderer)
 			{
 				disabledRenderer.enabled = true;
 			}
@@ -810,7 +810,7 @@ public class ChipViewComponent : PooledComponentInterface
 			Gizmos.DrawLine(this.transform.position + new Vector3(-0.1f, 0.1f), this.transform.position - new Vector3(-0.1f, 0.1f));
 		}
 		Gizmos.color = UnityEngine.Color.green;
-		if ((bool)_chip.Slot)
+		if (_chip.Slot)
 		{
 			Gizmos.DrawLine(this.transform.position, _chip.Slot.transform.position);
 		}

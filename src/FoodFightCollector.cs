@@ -82,7 +82,7 @@ public class FoodFightCollector : ChipCollector
 		int finalValue = self.ApplyMultiplier(value);
 		self.Slot.Pause(FoodFightSlotPauseTime);
 		FoodFightBlock localAssociated = associatedBlock;
-		if ((bool)localAssociated)
+		if (localAssociated)
 		{
 			// Damage is predicted at crush time but applied only on arrival. If the block is gone
 			// by then, no damage is dealt.
@@ -112,7 +112,7 @@ public class FoodFightCollector : ChipCollector
 		replacedVisual.transform.SetParent(self.Slot.transform, false);
 		yield return new WaitForSeconds(0.125f);
 		yield return new WaitForSeconds(PauseFlight);
-		if ((bool)localAssociated)
+		if (localAssociated)
 		{
 			ReferenceValue<bool> triggeredFadeout = new ReferenceValue<bool>(false);
 			Vector3 targetPosition = new Vector3(self.transform.position.x, localAssociated.transform.position.y, localAssociated.transform.position.z);
@@ -127,7 +127,7 @@ public class FoodFightCollector : ChipCollector
 				}
 			}, delegate
 			{
-				if ((bool)localAssociated)
+				if (localAssociated)
 				{
 					localAssociated.TakeDamage(finalValue);
 				}

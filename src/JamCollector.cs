@@ -17,7 +17,7 @@ public class JamCollector : UnderCollector
 	{
 		Messenger.AddListener("CharacterAccessory.PositionUpdated", OnAccessoryPositionUpdated);
 		// The target is looked up on enable and again on every accessory position update.
-		if (MonoService<CutSceneManager>.HasInstance() && (bool)MonoService<CutSceneManager>.Instance.CurrentCharacter)
+		if (MonoService<CutSceneManager>.HasInstance() && MonoService<CutSceneManager>.Instance.CurrentCharacter)
 		{
 			CollectionTarget = MonoService<CutSceneManager>.Instance.CurrentCharacter.GetAccessory(TargetMethod.Collect, "jam");
 		}
@@ -31,7 +31,7 @@ public class JamCollector : UnderCollector
 	public override IEnumerator PerformUnderCollection()
 	{
 		// Nothing flies when there is no accessory or it is already predicted complete.
-		if ((bool)CollectionTarget && !CollectionTarget.PredictedToBeComplete())
+		if (CollectionTarget && !CollectionTarget.PredictedToBeComplete())
 		{
 			CollectionTarget.OnUnderOnTheWay(Under);
 			sortJamOnTop();

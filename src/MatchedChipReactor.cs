@@ -15,7 +15,7 @@ public abstract class MatchedChipReactor : MonoBehaviour
 
 	protected virtual void Start()
 	{
-		if ((bool)_chip && _chip.MatchableProperties != null)
+		if (_chip && _chip.MatchableProperties != null)
 		{
 			foreach (Chip.MatchableAxes matchableProperty in _chip.MatchableProperties)
 			{

@@ -133,7 +133,7 @@ public class ScoreAssistant : MonoService<ScoreAssistant> {
         // point.
         Vector3 position = Board.Active.GetBoardWorldPositionForCoordinates(solution.Select(c => c.Slot));
         foreach (var chip in solution) {
-            if ((bool)chip && Board.MarkScored(chip)) {
+            if (chip && Board.MarkScored(chip)) {
                 var scores = chip.Score();
                 if (scores > 0) {
                     scores = chip.ApplyMultiplier(scores);
