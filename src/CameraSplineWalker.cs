@@ -46,7 +46,7 @@ public class CameraSplineWalker : MonoBehaviour {
 		}
 		// Each region holds 20 levels, and this converts the global level to a 1-based local one.
 		// For example, region 1, level 25 becomes local level 5.
-		int levelOffset = regionId * 20 + 1;
+		int levelOffset = regionId * Region.LevelsPerRegion + 1;
 		levelFrom  = levelFrom - levelOffset + 1;
 		levelTo = levelTo - levelOffset + 1;
 
@@ -71,7 +71,7 @@ public class CameraSplineWalker : MonoBehaviour {
 			Spline = spline;
 
 
-		int levelOffset = regionId * 20 + 1;
+		int levelOffset = regionId * Region.LevelsPerRegion + 1;
 		level = level - levelOffset + 1;
 
 		int levelIndex = IndexToSplinePoint (level);

@@ -25,7 +25,7 @@ public abstract class ObviLiaEventMonitor : EventMonitor
         {
             // (MaxLevel - 1) / 20 uses integer division, so levels 1–20 map to 0 and 21–40 map to
             // 1. With MaxLevel 45 and 3 regions, 44 / 20 = 2 >= 2, so the status is 1.
-            Add("last_region_status", ( ProfileAssistant.Instance.LocalProfile.MaxLevel - 1 ) / 20 >= RegionsAssistant.Instance.Regions.Length - 1 ? 1 : 0 );
+            Add("last_region_status", ( ProfileAssistant.Instance.LocalProfile.MaxLevel - 1 ) / Region.LevelsPerRegion >= RegionsAssistant.Instance.Regions.Length - 1 ? 1 : 0 );
             Add("max_level_status", ProfileAssistant.Instance.LocalProfile.GetIfLevelPreviouslyBeaten( RegionsAssistant.Instance.GetLastAvailableLevelid() ) ? 1 : 0 );
         }
 
