@@ -44,19 +44,19 @@ public class ColorTargetBar : MonoBehaviour
 		{
 			return;
 		}
-		int num = 0;
+		int shown = 0;
 		foreach (TargetDisplay target in targets)
 		{
 			target.gameObject.SetActive(false);
 			if (target.HasTarget())
 			{
-				num++;
+				shown++;
 				target.gameObject.SetActive(true);
 			}
 		}
 		if (containerImage != null)
 		{
-			containerImage.enabled = (num > 0);
+			containerImage.enabled = (shown > 0);
 		}
 	}
 }

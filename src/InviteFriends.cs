@@ -225,10 +225,9 @@ public class InviteFriends : MonoBehaviour
     /// </summary>
     void FilterByName(List<KeyValuePair<string, FacebookAssistant.FacebookFriendData>> friends, string filter, bool reFiltering)
     {
-        int num = friends.Count;
         filter = filter.ToLower();
 
-        for (int i = num - 1; i >= 0; i--)
+        for (int i = friends.Count - 1; i >= 0; i--)
         {
             if (string.IsNullOrEmpty(friends[i].Key))
             {

@@ -200,9 +200,9 @@ public class LightMapColorBleed : MonoBehaviour {
         // With no lightmaps in the scene the array is not replaced.
         if (LightmapSettings.lightmaps.Length > 0)
         {
-            int num = LightmapSettings.lightmaps.Length;
-            m_lightmapArray = new Texture2D[num];
-            for (int i = 0; i < num; i++)
+            int count = LightmapSettings.lightmaps.Length;
+            m_lightmapArray = new Texture2D[count];
+            for (int i = 0; i < count; i++)
             {
                 m_lightmapArray[i] = LightmapSettings.lightmaps[i].lightmapFar;
             }

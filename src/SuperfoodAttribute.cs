@@ -40,17 +40,17 @@ public class SuperfoodAttribute : ChipAttribute
 		if (secondary.chipType != "M5")
 		{
 			SharedCore.AnimationEvents component = mixEffect.GetComponentInChildren<SharedCore.AnimationEvents>();
-			if ((bool)component)
+			if (component)
 			{
 				// This runs when the effect's AnimationEvents is destroyed. The partner eats only
 				// if it carries a SuperfoodCollector, but this chip's own collector is always
 				// called with the shared flag.
 				component.onDestroy += delegate
 				{
-					SuperfoodCollector component3 = secondary.GetComponent<SuperfoodCollector>();
-					if ((bool)component3)
+					SuperfoodCollector partnerCollector = secondary.GetComponent<SuperfoodCollector>();
+					if (partnerCollector)
 					{
-						component3.StartCoroutine(component3.MakeCharacterEatFood(false));
+						partnerCollector.StartCoroutine(partnerCollector.MakeCharacterEatFood(false));
 					}
 					base.Self.GetComponent<SuperfoodCollector>().MakeCharacterEatFoodReferenceComplete(false, completedEating);
 				};

@@ -248,8 +248,8 @@ public class SuperfoodCreator : MonoBehaviour, IBoardSettleBlocker
 	{
 		// The ratio can pass 1 once the meter overshoots, and fillAmount clamps it. Each frame
 		// closes about deltaTime*MeterFillSpeed of the gap: at 60 fps and speed 5, about 8%.
-		float num = (float)CurrentMeterValue / (float)SuperfoodSpawnThreshold;
-		MeterFillImage.fillAmount = Mathf.Lerp(MeterFillImage.fillAmount, num, Time.deltaTime * MeterFillSpeed);
+		float fill = (float)CurrentMeterValue / SuperfoodSpawnThreshold;
+		MeterFillImage.fillAmount = Mathf.Lerp(MeterFillImage.fillAmount, fill, Time.deltaTime * MeterFillSpeed);
 	}
 
 	public void ResetMeter()
@@ -350,7 +350,7 @@ public class SuperfoodCreator : MonoBehaviour, IBoardSettleBlocker
 	{
 		// The blocker is registered only with a character set and a full meter. The targets must
 		// also be unreached, unless this is the session's last board.
-		if ((bool)Board.Active && (bool)Board.Active.Data && Board.Active.Level.Character != 0 && CurrentMeterValue >= SuperfoodSpawnThreshold && (!Board.Active.TargetsReached || MonoService<SessionAssistant>.Instance.CurrentSession.IsLastBoardInLevel(Board.Active.Data.NextBoardIndex - 1)))
+		if (Board.Active && Board.Active.Data && Board.Active.Level.Character != 0 && CurrentMeterValue >= SuperfoodSpawnThreshold && (!Board.Active.TargetsReached || MonoService<SessionAssistant>.Instance.CurrentSession.IsLastBoardInLevel(Board.Active.Data.NextBoardIndex - 1)))
 		{
 			board.RegisterSettleBlocker(this);
 		}
@@ -358,7 +358,7 @@ public class SuperfoodCreator : MonoBehaviour, IBoardSettleBlocker
 
 	private void ReactToSolutionCollapsed(Solution solution)
 	{
-		if ((bool)Board.Active && (bool)Board.Active.Data && Board.Active.Level.Character != 0 && !MonoService<SessionAssistant>.Instance.CurrentSession.Board.BurnDownStartedOnThisBoard)
+		if (Board.Active && Board.Active.Data && Board.Active.Level.Character != 0 && !MonoService<SessionAssistant>.Instance.CurrentSession.Board.BurnDownStartedOnThisBoard)
 		{
 			// The pattern name must contain '_'. Its prefix is the match key, so "match3_L" looks
 			// up "match3".
@@ -375,7 +375,7 @@ public class SuperfoodCreator : MonoBehaviour, IBoardSettleBlocker
 
 	private void ReactToMixEvent(Chip primaryChip, Chip secondaryChip)
 	{
-		if ((bool)Board.Active && (bool)Board.Active.Data && Board.Active.Level.Character != 0)
+		if (Board.Active && Board.Active.Data && Board.Active.Level.Character != 0)
 		{
 			if (MonoService<ContentAssistant>.Instance.ChipByType.ContainsKey(primaryChip.chipType) && MonoService<ContentAssistant>.Instance.ChipByType.ContainsKey(secondaryChip.chipType) && _mixValueDictionary.ContainsKey((int)MonoService<ContentAssistant>.Instance.ChipByType[primaryChip.chipType].PowerId) && _mixValueDictionary[(int)MonoService<ContentAssistant>.Instance.ChipByType[primaryChip.chipType].PowerId].ContainsKey((int)MonoService<ContentAssistant>.Instance.ChipByType[secondaryChip.chipType].PowerId))
 			{
@@ -583,7 +583,7 @@ public class SuperfoodCreator : MonoBehaviour, IBoardSettleBlocker
 			return null;
 		}
 		Slot slot = superfoodTarget.SlotForSuperfoodTutorialHighPriorityTarget();
-		if ((bool)slot)
+		if (slot)
 		{
 			return slot;
 		}
@@ -618,7 +618,7 @@ public class SuperfoodCreator : MonoBehaviour, IBoardSettleBlocker
 				continue;
 			}
 			Slot targetSlot = GetTargetSlot();
-			if ((bool)targetSlot && (bool)targetSlot.Chip)
+			if (targetSlot && targetSlot.Chip)
 			{
 				// Chained zaps start from the previous target slot instead of the meter icon.
 				Vector3 origin = ((!SlotForChainedZipZap) ? GetOriginForSuperFoodZapShoot() : SlotForChainedZipZap.transform.position);
@@ -632,7 +632,7 @@ public class SuperfoodCreator : MonoBehaviour, IBoardSettleBlocker
 				if (i == 0 || SlotForChainedZipZap == null)
 				{
 					AudioAssistant.Shot("sfx_superfood_meter_filled");
-					if ((bool)AnimationController)
+					if (AnimationController)
 					{
 						AnimationController.SetTrigger("SuperfoodMeterFull");
 						if (WasBoost)

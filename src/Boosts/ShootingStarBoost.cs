@@ -131,8 +131,8 @@ namespace Boosts
         {
             // The draw happens for every generated chip, so the generator advances whether or not
             // the chip is changed.
-            double num = Board.Active.Generator.Generator.NextDouble();
-            if ((newChip.powerupId == 0) && (num <= this.spawnChance))
+            double roll = Board.Active.Generator.Generator.NextDouble();
+            if ((newChip.powerupId == 0) && (roll <= this.spawnChance))
             {
                 // The power id is set on the clone, not on the rules that were passed in.
                 newChip = newChip.Clone();
