@@ -84,15 +84,15 @@ public class AttachAnimationEvents : MonoBehaviour
 
             AnimationEvent _callback;
             attachedClips.Add(clip);
-            // This is seconds per frame despite its name. At 30 fps, frame 15 lands at 0.5 s.
-            float frameRate = 1f / clip.frameRate;
+            // At 30 fps, frame 15 lands at 0.5 s.
+            float secondsPerFrame = 1f / clip.frameRate;
 
             for (int i = 0; i < callbacks.Count; ++i)
             {
                 _callback = new AnimationEvent();
                 // Negative frames take the second branch. Either result is clamped to
                 // 0..clip.length below.
-                float timestamp = callbacks[i].frame >= 0 ? frameRate * callbacks[i].frame : clip.length + frameRate * (callbacks[i].frame + 1);
+                float timestamp = callbacks[i].frame >= 0 ? secondsPerFrame * callbacks[i].frame : clip.length + secondsPerFrame * (callbacks[i].frame + 1);
 
                 if (timestamp >= clip.length)
                     timestamp = clip.length;
