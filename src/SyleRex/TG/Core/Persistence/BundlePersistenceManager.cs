@@ -21,11 +21,7 @@ namespace SyleRex.TG.Core.Persistence
             {
                 // Creates the missing folders first, since WriteAllBytes fails if the directory
                 // does not exist.
-                string directory = Path.GetDirectoryName(dataPath);
-                if (!string.IsNullOrEmpty(directory))
-                {
-                    Directory.CreateDirectory(directory);
-                }
+                CreateDataFolder();
 
                 string fileName = dataPath;
                 if (fileName.EndsWith(".json"))

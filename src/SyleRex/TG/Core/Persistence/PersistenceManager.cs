@@ -31,11 +31,19 @@ namespace SyleRex.TG.Core.Persistence
                 }
 
                 // Creates the parent folder if needed. WriteAllText replaces the whole file.
-                string directory = Path.GetDirectoryName(dataPath);
-                if (!string.IsNullOrEmpty(directory)) {
-                    Directory.CreateDirectory(directory);
-                }
+                CreateDataFolder();
                 File.WriteAllText(dataPath, json);
+            }
+        }
+
+        /// <summary>
+        /// Creates the data file's folder when it is missing; a path with no folder needs none.
+        /// </summary>
+        protected void CreateDataFolder()
+        {
+            string directory = Path.GetDirectoryName(dataPath);
+            if (!string.IsNullOrEmpty(directory)) {
+                Directory.CreateDirectory(directory);
             }
         }
 
