@@ -274,6 +274,7 @@ public class Session : MonoBehaviour
         MonoService<SessionAssistant>.Instance.IsPlaying = true;
         ReachedTheTarget = false;
         _targetRoutineIsOver = false;
+        _limitationRoutineIsOver = false;
         if (limitationType == Limitation.Time)
             StartCoroutine(TimeLimitation());
         StartCoroutine(BaseSession());
