@@ -336,13 +336,20 @@ public class ABTestManager : MonoService<ABTestManager>
             if (!string.IsNullOrEmpty(pendingExperimentId))
                 BackendService.Instance.ConfigHelper.GetAsync(pendingExperimentId + "/config.json", BackendConfigHelper.EConfigType.EXPERIMENTS, (result) =>
                 {
-                    if (result != null)
+                    // Counted down even when the config fails to parse, so the watcher below ends.
+                    try
                     {
-                        var textData = Encoding.UTF8.GetString(result);
-                        if (!string.IsNullOrEmpty(textData))
-                            ParseNewExperiment(textData);
+                        if (result != null)
+                        {
+                            var textData = Encoding.UTF8.GetString(result);
+                            if (!string.IsNullOrEmpty(textData))
+                                ParseNewExperiment(textData);
+                        }
                     }
-                    experimentsRemaining.Value--;
+                    finally
+                    {
+                        experimentsRemaining.Value--;
+                    }
                 });
             else
                 experimentsRemaining.Value--;
@@ -728,6 +735,8 @@ public class ABTestManager : MonoService<ABTestManager>
                                 }
                                 else
                                 {
+                                    // The experiment's folder is new for its first plain file.
+                                    Directory.CreateDirectory(Path.GetDirectoryName(refLocalPath.Value));
                                     File.WriteAllBytes(refLocalPath.Value, result);
                                 }
                             }

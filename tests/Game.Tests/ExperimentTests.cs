@@ -64,6 +64,46 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>The shipped CDN with two experiments more: 3 has a plain file as its asset, 4's variant no distribution.</summary>
+		static string CdnWithTwoMoreExperiments()
+		{
+			var shipped = Path.Combine(Engine.AssetsPath, "Cdn");
+			var cdn = Directory.CreateTempSubdirectory("cdn").FullName;
+			foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
+			{
+				var copy = Path.Combine(cdn, Path.GetRelativePath(shipped, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
+			var list = cdn + "/experiments/experiments.json";
+			File.WriteAllText(list, File.ReadAllText(list).Replace(" ]", ", { \"id\": 3 }, { \"id\": 4 } ]"));
+			const string config = "{{ \"id\": {0}, \"name\": \"n{0}\", \"settings\": {{ \"exposure\": 1, \"minVersion\": \"1.0.0\" }}, \"data\": {{ \"variants\": " +
+				"[ {{ \"id\": 1, \"name\": \"v\", {1}\"treatments\": [ {{ \"path\": \"notes.txt\", \"type\": \"binary\", \"value\": " +
+				"{{ \"location\": \"notes.txt\", \"name\": \"notes.txt\", \"fileid\": 1, \"sha256\": \"-\", \"version\": 1 }} }} ] }} ] }} }}";
+			foreach (var id in new[] { 3, 4 })
+			{
+				Directory.CreateDirectory(cdn + "/experiments/" + id);
+				File.WriteAllText(cdn + "/experiments/" + id + "/config.json", string.Format(config, id, id == 3 ? "\"distribution\": 100, " : ""));
+				File.WriteAllText(cdn + "/experiments/" + id + "/notes.txt", "notes");
+			}
+			return cdn;
+		}
+
+		[Fact]
+		public void AnExperimentThatFailsToParseLeavesTheOthersAndAPlainFileAssetIsSaved()
+		{
+			if (Isolated.Elsewhere(this))
+				return;
+			using (var run = new GameRun(cdn: CdnWithTwoMoreExperiments()))
+			{
+				// Experiment 4's parse throws, as the engine logs it.
+				Assert.Throws<Xunit.Sdk.XunitException>(() => run.Until(() => ABTestManager.IsInit, 10000));
+				Engine.Errors.Clear();
+				Assert.True(run.Until(() => ABTestManager.IsInit && File.Exists(ABTestManager.AssetPath + "/3/notes.txt"), 10000));
+				Assert.Equal(new[] { "1", "2", "3" }, ABTestManager.Instance.GetExperimentsCopy().Keys.OrderBy(k => k));
+			}
+		}
+
 		[Fact]
 		public void APlayerOutsideTheSegmentIsNotDrawn()
 		{
