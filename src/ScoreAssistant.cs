@@ -300,8 +300,7 @@ public class ScoreAssistant : MonoService<ScoreAssistant> {
             return;
         }
 
-        // Adds to baseScore rather than overwriting it, so repeated calls accumulate.
-        slot.Chip.baseScore += setScore;
+        slot.Chip.baseScore = setScore;
         slot.Chip.ScoreColor = scoreColor;
     }
 
