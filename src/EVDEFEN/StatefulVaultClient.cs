@@ -503,7 +503,7 @@ namespace EVDEFEN
         /// </summary>
         /// <param name="request">Wrapper with List of objects that describe keys to be deleted</param>
         /// <param name="callback">Callback to handle incoming response</param>
-        public void DeleteExchange(ExchangeGetRequest request, AsyncCallback<List<ExchangeData>> callback = null)
+        public void DeleteExchange(ExchangeDeleteRequest request, AsyncCallback<JObject> callback = null)
         {
             PersistRequest(request, callback);
             RetryNextPengingRequest();
@@ -522,7 +522,7 @@ namespace EVDEFEN
         /// </summary>
         /// <param name="request">Wrapper with targeted user's primary identifier, context, key, provided data and desired applcation id</param>
         /// <param name="callback">Callback to handle incoming response</param>
-        public void PutExchange(ExchangePutRequest request, AsyncCallback<List<ExchangeData>> callback = null)
+        public void PutExchange(ExchangePutRequest request, AsyncCallback<JObject> callback = null)
         {
             PersistRequest(request, callback);
             RetryNextPengingRequest();
