@@ -85,6 +85,7 @@ public class FriendAvatarManager : MonoBehaviour
         Messenger.RemoveListener("FinishedMapCameraTransition", RegionChanged);
         Messenger.RemoveListener("FacebookAssistant.OnFacebookLoginSuccess", RegionChanged);
         Messenger.RemoveListener(FacebookAssistant.OnPublicVaultsReady, RegionChanged);
+        Messenger.RemoveListener("FacebookAssistant.OnFbLogout", DeleteAllFriendAvatars);
     }
 
     /// <summary>
@@ -266,7 +267,7 @@ public class FriendAvatarManager : MonoBehaviour
             return;
         }
 
-        regionId = MapAssistant.Camera.CurrentRegionIndex;
+        regionId = MapAssistant.Camera != null ? MapAssistant.Camera.CurrentRegionIndex : -1;
         bool disableAll = false;
 
         // When zoomed fully out, at 0 or below, every avatar is hidden.
