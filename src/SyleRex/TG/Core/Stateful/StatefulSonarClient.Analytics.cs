@@ -19,12 +19,6 @@ namespace SyleRex.TG.Core.Stateful
     /// </summary>
     public partial class StatefulSonarClient : StatefulClientBase
     {
-        public StatefulSonarClient(Environment.IEnvironment environment, IStateManagerMediator stateManagerMediator)
-            : base(stateManagerMediator)
-        {
-            statelessClient = new StatelessTgClient(environment.Sonar);
-        }
-
         public void SendStats(JObject stats, 
 				IDictionary<String, String> parameters,
 				Action<TGResponse<AnalyticsResponse>> onSuccess, Action<Exception> onFail)
