@@ -26,14 +26,7 @@ namespace Game.Tests
 		/// <summary>The shipped CDN folder, copied with only these events listed; the first may end at that time.</summary>
 		static string Cdn(DateTime? end, params int[] events)
 		{
-			var source = Path.Combine(Engine.AssetsPath, "Cdn");
-			var dir = Directory.CreateTempSubdirectory("cdn").FullName;
-			foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-			{
-				var copy = Path.Combine(dir, Path.GetRelativePath(source, file));
-				Directory.CreateDirectory(Path.GetDirectoryName(copy));
-				File.Copy(file, copy);
-			}
+			var dir = GameRun.ShippedCdnCopy();
 			var list = new JArray(events.Select(id => JObject.FromObject(new { ID = id, UpdatedAt = DateTime.UtcNow.AddDays(-1), EndDate = DateTime.UtcNow.AddYears(1) })));
 			if (end.HasValue)
 			{

@@ -67,14 +67,7 @@ namespace Game.Tests
 		/// <summary>The shipped CDN with two experiments more: 3 has a plain file as its asset, 4's variant no distribution.</summary>
 		static string CdnWithTwoMoreExperiments()
 		{
-			var shipped = Path.Combine(Engine.AssetsPath, "Cdn");
-			var cdn = Directory.CreateTempSubdirectory("cdn").FullName;
-			foreach (var file in Directory.GetFiles(shipped, "*", SearchOption.AllDirectories))
-			{
-				var copy = Path.Combine(cdn, Path.GetRelativePath(shipped, file));
-				Directory.CreateDirectory(Path.GetDirectoryName(copy));
-				File.Copy(file, copy);
-			}
+			var cdn = GameRun.ShippedCdnCopy();
 			var list = cdn + "/experiments/experiments.json";
 			File.WriteAllText(list, File.ReadAllText(list).Replace(" ]", ", { \"id\": 3 }, { \"id\": 4 } ]"));
 			const string config = "{{ \"id\": {0}, \"name\": \"n{0}\", \"settings\": {{ \"exposure\": 1, \"minVersion\": \"1.0.0\" }}, \"data\": {{ \"variants\": " +

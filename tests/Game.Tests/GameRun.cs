@@ -28,6 +28,20 @@ namespace Game.Tests
 			Scenes.BuildPreload();
 		}
 
+		/// <summary>A copy of the shipped CDN folder (assets/Cdn) in a new temporary folder, for a run to serve it changed.</summary>
+		public static string ShippedCdnCopy()
+		{
+			var source = Path.Combine(Engine.AssetsPath, "Cdn");
+			var dir = Directory.CreateTempSubdirectory("cdn").FullName;
+			foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+			{
+				var copy = Path.Combine(dir, Path.GetRelativePath(source, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(copy));
+				File.Copy(file, copy);
+			}
+			return dir;
+		}
+
 		/// <summary>After a level popup's Play, the lines to its board as a player goes: Go first where the boost screen shows.</summary>
 		public static readonly string[] PastTheBoostScreen = { "+0 wait board|LevelStartDescription/Go", "+30 click LevelStartDescription/Go", "+0 wait board" };
 
